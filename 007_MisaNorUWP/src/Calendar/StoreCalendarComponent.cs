@@ -1,0 +1,62 @@
+using MisaNor.Core.Calendar;
+using MisaNor.Core.Calendar.Events;
+using MisaNor.Core.Calendar.Models;
+using MisaNor.UWP.Common.Utils;
+using MisaNor.UWP.Common.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Windows.ApplicationModel.Core;
+using Windows.Foundation;
+using Windows.UI.Core;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Controls.Primitives;
+
+namespace MisaNor.UWP.Calendar
+{
+    public class StoreCalendarComponent : CalendarComponent
+    {
+        private Controls.CalendarControl _popup;
+
+        public Orientation Orientation { get; set; }
+
+        public bool ShowMaxValueButton { get; set; }
+        public bool ShowMinValueButton { get; set; }
+
+        public override async void ShowCalendar(CalendarEventHandler valueChanged = null)
+        {
+            // Docked top or bottom stacks the picker vertically; left, right or any other option
+            // lays it out horizontally.
+            Orientation = DockedOptions == DockedOptions.Bottom || DockedOptions == DockedOptions.Top ? Orientation.Vertical : Orientation.Horizontal;
+
+            // Closes any open pop-up first so only one is ever tracked in _popup.
+            if (_popup != null) CloseCalendar();
+
+            ValueChanged = valueChanged;
+            _popup = new Controls.CalendarControl(this);
+            var result = await _popup.ShowAsync();
+
+            // Runs after the dialog ends, raising CalendarClosed with the picked date.
+            CloseCalendar();
+        }
+
+        public override void CloseCalendar()
+        {
+            base.CloseCalendar();
+            // Guards against a second close, since _popup is cleared after the event.
+            if (_popup == null) return;
+            _popup.Close();
+
+            //when the calendar had been closed, we want to update the viewmodel with the new date
+            CalendarClosed?.Invoke(new CalendarEventArgs(_popup.Date));
+
+            _popup = null;
+        }
+
+        public override async Task RunOnUiThread(Func<object> func)
+        {
+            // The dispatcher awaits only the scheduling; func's return value is discarded.
+            await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => { func(); });
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Windows.UI.Xaml.Controls;
+
+namespace MisaNor.UWP.Controls.Reports
+{
+    /// <summary>
+    /// Takes its look from the default style keyed to this type.
+    /// </summary>
+    public sealed class SingleReportsListHeader : Control
+    {
+        public SingleReportsListHeader()
+        {
+            // DefaultStyleKey ties the control to the style keyed by this type.
+            this.DefaultStyleKey = typeof(SingleReportsListHeader);
+        }
+    }
+}

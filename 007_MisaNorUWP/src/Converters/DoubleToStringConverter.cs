@@ -1,0 +1,37 @@
+using MvvmCross.Converters;
+using MvvmCross.Platforms.Uap.Converters;
+using System;
+using System.Globalization;
+
+namespace MisaNor.UWP.Converters
+{
+    public class NativeDoubleToStringConverter : MvxNativeValueConverter<DoubleToStringConverter>
+    {
+    }
+
+    /// <summary>
+    /// Shows doubles with German formatting, e.g. 1.5 as "1,5".
+    /// </summary>
+    public class DoubleToStringConverter : MvxValueConverter<double, string>
+    {
+        protected override string Convert(double value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value.ToString(new System.Globalization.CultureInfo("de-DE")); ;
+        }
+
+        protected override double ConvertBack(string value, Type targetType, object parameter, CultureInfo culture)
+        {
+            double result = 0.0;
+            // Parsing uses the current culture, not de-DE, so display and input agree only when
+            // the UI runs German; unparsable text becomes 0.
+            var success = double.TryParse(value, out result);
+            if (success)
+            {
+                return result;
+            } else
+            {
+                return 0.0;
+            }
+        }
+    }
+}

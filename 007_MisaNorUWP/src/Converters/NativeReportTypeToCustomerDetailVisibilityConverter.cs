@@ -1,0 +1,12 @@
+using MvvmCross.Platforms.Uap.Converters;
+
+namespace MisaNor.UWP.Converters
+{
+    /// <summary>
+    /// Wraps ReportTypeToCustomerDetailVisibilityConverter so XAML can bind to it as a native UWP
+    /// converter.
+    /// </summary>
+    public class NativeReportTypeToCustomerDetailVisibilityConverter : MvxNativeValueConverter<ReportTypeToCustomerDetailVisibilityConverter>
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using MisaNor.Core.Models.Synchronization;
+using MvvmCross.Converters;
+
+namespace MisaNor.UWP.Converters
+{
+    public class SyncStateToImageConverter : MvxValueConverter<SynchronizationStatus, string>
+    {
+        protected override string Convert(SynchronizationStatus value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == SynchronizationStatus.Synced)
+            {
+                return "/Assets/syncstate/ellipse_1-3.png";
+            }
+            else if (value == SynchronizationStatus.NotSynced)
+            {
+                return "/Assets/syncstate/ellipse_2-3.png";
+            }
+            // Completed and ToBeRemoved get no image.
+            return "";
+        }
+    }
+}

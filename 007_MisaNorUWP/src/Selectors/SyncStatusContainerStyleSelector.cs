@@ -1,0 +1,66 @@
+using System;
+using MisaNor.Core.Models.Customers;
+using MisaNor.Core.Models.Orders;
+using MisaNor.Core.Models.Users;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Media;
+
+namespace MisaNor.UWP.Selectors
+{
+    /// <summary>
+    /// Picks the list item container style from an item's sync status, so deleted and client-error
+    /// rows look different from the rest.
+    /// </summary>
+    public class SyncStatusContainerStyleSelector : StyleSelector
+    {
+        protected override Style SelectStyleCore(object item, DependencyObject container)
+        {
+            var synchronizable = item as Core.Models.Synchronization.ISynchronizable;
+            var styleName = string.Empty;
+            object stylePointer = null;
+
+            if (synchronizable != null)
+            {
+                // Deleted and ErrorClientPending get the deleted style; every other known status,
+                // including ErrorServerPending, gets the standard article style.
+                switch (synchronizable.SyncStatus)
+                {
+                    case Core.Models.Synchronization.SynchronizationStatus.Unmodified:
+                        styleName = "ShoppingCartContainerStyleArticle";
+                        break;
+                    case Core.Models.Synchronization.SynchronizationStatus.Modified:
+                        styleName = "ShoppingCartContainerStyleArticle";
+                        break;
+                    case Core.Models.Synchronization.SynchronizationStatus.New:
+                        styleName = "ShoppingCartContainerStyleArticle";
+                        break;
+                    case Core.Models.Synchronization.SynchronizationStatus.Deleted:
+                        styleName = "SyncDeletedListViewItemStyle";
+                        break;
+                    case Core.Models.Synchronization.SynchronizationStatus.ErrorClientPending:
+                        styleName = "SyncDeletedListViewItemStyle";
+                        break;
+                    case Core.Models.Synchronization.SynchronizationStatus.ErrorServerPending:
+                        styleName = "ShoppingCartContainerStyleArticle";
+                        break;
+                    default:
+                        // A status value outside the listed cases throws rather than falling back
+                        // to a default style.
+                        throw new ArgumentOutOfRangeException();
+                }
+            }
+            else
+            {
+                // Items that are not ISynchronizable always get the standard article style.
+                styleName = "ShoppingCartContainerStyleArticle";
+            }
+
+            // TryGetValue does not throw on a missing key; the cast below then returns null and
+            // the container keeps its default style.
+            Application.Current.Resources.TryGetValue(styleName, out stylePointer);
+
+            return stylePointer as Style;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Threading.Tasks;
+using MisaNor.Core;
+using MisaNor.Core.Models.WebInterface;
+using MisaNor.Core.Services.System;
+using Windows.System;
+
+namespace MisaNor.UWP.Services.System
+{
+    public class OpenWebUIService : IOpenWebUIService
+    {
+        public async Task<bool> OpenBackendUI(WebUILocation location)
+        {
+            string pagename;
+
+            switch(location)
+            {
+                case WebUILocation.VacationRequests:
+                    pagename = "vacationRequests";
+                    break;
+
+                case WebUILocation.QueuedOrders:
+                    pagename = "queuedOrders";
+                    break;
+
+                default:
+                    return false;
+
+            }
+
+
+            var baseUrl = GlobalConstants.BaseUrl;
+
+            var uri = new global::System.Uri(baseUrl + "/index.php/admin#/" + pagename);
+
+            bool result = await Launcher.LaunchUriAsync(uri);
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using MisaNor.Core.Services.System;
+using System.IO;
+using System.Threading.Tasks;
+using Windows.Web.Http;
+using Windows.Web.Http.Filters;
+
+namespace MisaNor.UWP.Services.System
+{
+    class StoreWebRequestService : IWebRequestService
+    {
+        public async Task<string> GetStringAsync(global::System.Uri url)
+        {
+            var client = CreateHttpClient();
+            var result = await client.GetStringAsync(url);
+
+            return result;
+        }
+
+        /// <summary>
+        /// Each request builds a new client with the default protocol filter and does not dispose
+        /// it.
+        /// </summary>
+        private HttpClient CreateHttpClient()
+        {
+            var httpClientHandler = new HttpBaseProtocolFilter();
+
+            var client = new HttpClient(httpClientHandler);
+
+            return client;
+        }
+
+        public async Task<Stream> GetStreamAsync(global::System.Uri url)
+        {
+            var client = CreateHttpClient();
+            var result = await client.GetInputStreamAsync(url);
+
+            // The input stream is wrapped as a .NET Stream; a null result gives null.
+            return result?.AsStreamForRead();
+        }
+    }
+}
