@@ -1,20 +1,13 @@
 using Prinonor.Common;
-using Prinonor.Common.MvvmCross.Core;
 using Prinonor.Common.Sqlite;
 using Prinonor.Common.Sqlite.Configurations;
-using Prinonor.MvvmCross.Plugins.Network;
 using MvvmCross.IoC;
 using MvvmCross.ViewModels;
 using MisaNor.Core.Services;
 using MisaNor.Core.Services.Database;
-using MisaNor.Core.Services.Network;
-using MisaNor.Core.Services.Validator;
 using MisaNor.Core.ViewModels;
-using MvvmCross.Logging;
 using Refit;
 using MisaNor.Core.Services.Rest;
-using MisaNor.Core.X509;
-using MisaNor.Core.Packages;
 
 namespace MisaNor.Core.Application
 {

@@ -114,7 +114,6 @@ namespace MisaNor.Core.Calendar
         /// </summary>
         DateTime DateByOpening { get; set; }
         Task<int> CalculateMonthItems(DateTime date);
-        List<CalendarDateTime> GetAllMonthList(DateTime currentYear);
         void SwipeLeft();
         void SwipeRight();
         void SelectItem(CalendarDateTime item);

@@ -1,4 +1,3 @@
-using MisaNor.Core.Models.Base;
 using MisaNor.Core.Models.Exceptions;
 using MisaNor.Core.Persistence;
 using MisaNor.Core.Services.ExceptionHandling;
@@ -16,7 +15,6 @@ using Newtonsoft.Json;
 
 using SQLite;
 
-using SQLiteNetExtensions.Extensions;
 using SQLiteNetExtensionsAsync.Extensions;
 
 using System;

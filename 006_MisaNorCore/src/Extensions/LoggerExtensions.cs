@@ -6,7 +6,7 @@ namespace MisaNor.Core.Extensions
 {
 	public static class LoggerExtensions
 	{
-		public static void ForAll(string message)
+		public static void ForAll(this string message)
 		{
 			// Writes the same message once at every Severity level so every log filter shows it.
 			var values = Enum.GetValues(typeof(Severity));

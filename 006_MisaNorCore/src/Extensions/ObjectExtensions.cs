@@ -10,7 +10,6 @@ using Prinonor.Common.Sqlite.Database;
 using NodaMoney;
 using SQLiteNetExtensions.Attributes;
 using MisaNor.Core.Models.Common;
-using Prinonor.Common.Maths;
 using System.Threading;
 
 namespace MisaNor.Core.Extensions

@@ -1,8 +1,8 @@
+using System.IO;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.IO;
 
 namespace MisaNor.Core.Extensions
 {

@@ -1,5 +1,4 @@
 using MisaNor.Core.Models.Common;
-using MisaNor.Core.Models.Rest.DTO;
 using System.Collections.Generic;
 
 namespace MisaNor.Core.Filter

@@ -2,22 +2,18 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Extensions;
-using MisaNor.Core.Models.Localization;
-using MisaNor.Core.Models.Mappings;
 using MisaNor.Core.Models.Materials;
 using MisaNor.Core.Models.Orders;
-using MisaNor.Core.Models.Persons;
 using MisaNor.Core.Models.Products;
-using MisaNor.Core.Models.Responses.Auth;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.Services.Synchronization;
 using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite.Database;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using MisaNor.Core.Models.Routes;
 using MisaNor.Core.Models.Synchronization;
 using SQLite;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.RestWrapper
 {
@@ -36,10 +32,10 @@ namespace MisaNor.Core.RestWrapper
         /// <param name="step">Abarbeitungsfortschritt für ProgressNotification-Step</param>
         /// <param name="maxSteps">Anzahl der abzuarbeitenden Objekte insgesamt - Abarbeitungsfortschritt für ProgressNotification</param>
         /// <returns></returns>
-        public abstract Task<bool> SendItems(SQLiteAsyncConnection connection,
+        public virtual Task<bool> SendItems(SQLiteAsyncConnection connection,
                                              ISynchronizationService synchronizationService,
                                              int step,
-                                             int maxSteps);
+                                             int maxSteps) => Task.FromResult(true);
 
         /// <summary>
         /// Hier werden alle Daten ins lokale Model übertragen
@@ -48,9 +44,9 @@ namespace MisaNor.Core.RestWrapper
         /// <param name="synchronizationService"></param>
         /// <param name="pageNumber">Angeforderte Seitennummer (optional, für redundante Synchronisierung von die Seite herum)</param>
         /// <returns></returns>
-        public abstract Task<bool> Migrate(SQLiteAsyncConnection connection,
+        public virtual Task<bool> Migrate(SQLiteAsyncConnection connection,
                                            ISynchronizationService synchronizationService,
-                                           int pageNumber = -1);
+                                           int pageNumber = -1) => Task.FromResult(true);
 
 
         public Type Type => GetType();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MisaNor.Core.Calendar.Views;
 using Prinonor.Common.Holidays;
 using MvvmCross.ViewModels;
 

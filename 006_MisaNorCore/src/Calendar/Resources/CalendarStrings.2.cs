@@ -3,15 +3,10 @@ namespace MisaNor.Core.Calendar.Resources
     /// <summary>
     /// Localized labels the calendar shows, set by the host app for its culture.
     /// </summary>
-    public class CalendarStrings
+    public partial class CalendarStrings
     {
         #region Public Properties  
 
-        /// <summary>
-        /// Gets or sets the value of cancel.
-        /// </summary>
-        /// <value>The value of cancel.</value>
-        public string Cancel { get; set; }
 
         /// <summary>
         /// Gets or sets the value of ok.
@@ -19,11 +14,6 @@ namespace MisaNor.Core.Calendar.Resources
         /// <value>The value of ok.</value>
         public string Ok { get; set; }
 
-        /// <summary>
-        /// Gets or sets the value of today.
-        /// </summary>
-        /// <value>The value of today.</value>
-        public string Today { get; set; }
 
         /// <summary>
         /// Gets or sets the value of day.

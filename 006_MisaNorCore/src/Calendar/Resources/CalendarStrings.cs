@@ -4,7 +4,7 @@ namespace MisaNor.Core.Calendar.Resources
     /// <summary>
     /// Default German labels for the calendar; each can be overridden after construction.
     /// </summary>
-    public class CalendarStrings
+    public partial class CalendarStrings
     {
         public string Today { get; set; }
 

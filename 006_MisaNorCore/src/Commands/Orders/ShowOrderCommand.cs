@@ -20,7 +20,7 @@ namespace MisaNor.Core.Commands.Orders
             {
                 // Read-only detail view for orders that have been sent or are waiting to be sent.
                 if (order.SyncStatus == SynchronizationStatus.Pending ||
-                    order.SyncStatus == SynchronizationStatus.Synchronized)
+                    order.SyncStatus == SynchronizationStatus.Ok)
                 {
                     NavigateTo<OrderDetailViewModel, OrderDetailViewModel.Parameter>(new OrderDetailViewModel.Parameter()
                     {
@@ -49,7 +49,7 @@ namespace MisaNor.Core.Commands.Orders
                     });
                 }
                 if (order.SyncStatus == SynchronizationStatus.Pending ||
-                    order.SyncStatus == SynchronizationStatus.Synchronized)
+                    order.SyncStatus == SynchronizationStatus.Ok)
                 {
                     NavigateTo<SeminarDetailViewModel, SeminarDetailViewModel.Parameter>(new SeminarDetailViewModel.Parameter()
                     {

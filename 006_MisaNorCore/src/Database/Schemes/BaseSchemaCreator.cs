@@ -118,7 +118,7 @@ namespace MisaNor.Core.Database.Schemes
                 var lastSync = syncs.LastOrDefault();
                 // With no sync history the state is treated as Success, so a Reload entry is
                 // created.
-                var lastSyncState = lastSync?.State ?? SynchronizationState.Success;
+                var lastSyncState = lastSync?.State ?? SynchronizationState.Finished;
 
                 // Avoids stacking several Reload entries when multiple creators request a reload
                 // in one migration.

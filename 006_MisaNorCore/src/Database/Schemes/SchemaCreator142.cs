@@ -25,7 +25,7 @@ namespace MisaNor.Core.Database.Schemes
                 var customerFix = new SynchronizationFix("deleted_customer_fix", typeof(DeletedCustomerFix));
                 // forceRecreation makes sure the row is written even if a row with the same key
                 // already exists.
-                await connection.UpdateItem(customerFix, touchProperties: false, forceRecreation: true, clone: false);
+                await connection.UpdateItem(customerFix);
             }
             catch(Exception e)
             {

@@ -27,7 +27,7 @@ namespace MisaNor.Core.Database.Schemes
             try
             {
                 var customerFix = new SynchronizationFix("deleted_customer_fix", typeof(DeletedCustomerFix));
-                await connection.UpdateItem(customerFix, touchProperties: false, forceRecreation: true, clone: false);
+                await connection.UpdateItem(customerFix);
             }
             catch (Exception e)
             {

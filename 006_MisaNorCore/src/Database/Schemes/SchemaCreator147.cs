@@ -86,7 +86,7 @@ namespace MisaNor.Core.Database.Schemes
             // rewritten.
             await RecreateTable<SynchronizationFix>(connection);
             var netPriceFix = new SynchronizationFix("netpricediscount_fix", typeof(NetPriceDiscountFix));
-            await connection.UpdateItem(netPriceFix, touchProperties: false, forceRecreation: true, clone: false);
+            await connection.UpdateItem(netPriceFix);
             SendEvent(realCount, realCount);
             return true;
         }

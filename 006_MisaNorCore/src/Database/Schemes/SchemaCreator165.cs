@@ -1,5 +1,4 @@
 using MisaNor.Core.Models.BonusAgreements;
-using MisaNor.Core.Workers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Services;
-using MisaNor.Core.Workers.Articles;
 using System;
 using System.Collections.Generic;
 

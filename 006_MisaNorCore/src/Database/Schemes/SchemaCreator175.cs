@@ -1,5 +1,4 @@
 using MisaNor.Core.Models.Articles;
-using MisaNor.Core.Workers.Articles;
 using System;
 using System.Collections.Generic;
 

@@ -15,6 +15,7 @@ using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Users;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.DatabaseViews.Customers
 {

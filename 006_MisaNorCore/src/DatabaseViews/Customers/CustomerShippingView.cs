@@ -12,6 +12,7 @@ using SQLitePCL;
 using MisaNor.Core.DatabaseViews;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Customers;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.DatabaseViews.Customers
 {

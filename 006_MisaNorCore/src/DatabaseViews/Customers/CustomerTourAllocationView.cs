@@ -13,6 +13,7 @@ using MisaNor.Core.Extensions;
 using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite.Database;
 using SQLite;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.DatabaseViews.Customers
 {

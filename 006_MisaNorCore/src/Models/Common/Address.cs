@@ -239,7 +239,7 @@ namespace MisaNor.Core.Models.Common
         /// Makes an unsaved copy: Id is left null so the insert gets a new auto-increment key, and
         /// Location is duplicated rather than shared.
         /// </summary>
-        public Address([NotNull] Address address)
+        public Address([System.Diagnostics.CodeAnalysis.NotNull] Address address)
         {
             Id = null;
             Salutation = address?.Salutation;

@@ -11,6 +11,7 @@ using Prinonor.Common.Sqlite.Database;
 using NodaMoney;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.Models.CustomerConditions
 {

@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 using NodaMoney;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.Models.CustomerConditions
 {

@@ -1,6 +1,5 @@
 using System;
 using MisaNor.Core.Annotations;
-using MisaNor.Core.Converters;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.RestWrapper.Customers;
 using SQLite;

@@ -12,9 +12,7 @@ using Newtonsoft.Json;
 using NodaMoney;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using MisaNor.Core.Models.PrineroBase.Monitoring;
 using MisaNor.Core.Models.Synchronization;
-using MisaNor.Core.Enums;
 using System.ComponentModel;
 using MisaNor.Core.Models.Tree;
 

@@ -1,4 +1,3 @@
-using Prinonor.Common.Attributes;
 using MisaNor.Core.Annotations;
 
 namespace MisaNor.Core.Models.Customers

@@ -1,7 +1,6 @@
 using System;
 using MisaNor.Core.Extensions;
 using Prinonor.Common.ObjectModel;
-using Prinonor.Common.SQLiteExtensions.Attributes;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

@@ -3,8 +3,6 @@ using System.Runtime.Serialization;
 using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.Tree;
 using Prinonor.Common.ObjectModel;
-using Prinonor.Common.SQLiteExtensions;
-using Prinonor.Common.SQLiteExtensions.Attributes;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

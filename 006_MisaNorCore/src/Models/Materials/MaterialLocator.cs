@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Prinonor.Common;
-using Prinonor.Common.Extensions;
 
 
 namespace MisaNor.Core.Models.Materials

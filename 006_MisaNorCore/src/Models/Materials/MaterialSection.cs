@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MisaNor.Core.Models.Tree;
 using Prinonor.Common.ObjectModel;
-using Prinonor.Common.SQLiteExtensions.Attributes;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

@@ -1,7 +1,4 @@
-using MisaNor.Core.Converter.Money;
 using Prinonor.Common.ObjectModel;
-using Prinonor.Common.SQLiteExtensions;
-using Prinonor.Common.Terms;
 using NodaMoney;
 using Newtonsoft.Json;
 using SQLite;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MisaNor.Core.Models.Basis;
 using Prinonor.Common.Debugging;
 
 namespace MisaNor.Core.Models.Synchronization

@@ -1,5 +1,4 @@
 using MisaNor.Core.Models.Synchronization;
-using MisaNor.Core.Models.Synchronization.Abstract;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

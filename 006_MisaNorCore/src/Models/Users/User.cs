@@ -2,7 +2,6 @@ using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Synchronization;
-using MisaNor.Core.Models.Synchronization.Abstract;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

@@ -4,7 +4,6 @@ using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Rest;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Tours;
-using Prinonor.Common.Formatting;
 using Prinonor.Common.MvvmCross.Converters;
 using SQLite;
 using Newtonsoft.Json;

@@ -14,6 +14,7 @@ using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Services.Synchronization;
 using Newtonsoft.Json;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.RestWrapper.Articles
 {
@@ -95,7 +96,7 @@ namespace MisaNor.Core.RestWrapper.Articles
                     var localArticle = await connection.GetItem<Article>(item => item.Id == articleWrapper.Id);
                     // Local rows with pending changes are left untouched so an import cannot
                     // overwrite unsent edits.
-                    if (localArticle != null && localArticle.SyncStatus != SyncStatus.None)
+                    if (localArticle != null && localArticle.SyncStatus != SynchronizationStatus.Ok)
                     {
                         Logger.Log($"Artikel mit Id={localArticle.Id} hat SyncState={localArticle.SyncStatus}. Wird ignoriert");
                         continue;
@@ -157,7 +158,7 @@ namespace MisaNor.Core.RestWrapper.Articles
                         if (localProduct == null)
                         {
                             localProduct = new Product(articleWrapper.ProductId, String.Empty);
-                            await connection.UpdateItem(localProduct, saveChildren: false, saveParents: false);
+                            await connection.UpdateItem(localProduct, withChildren: false);
                         }
 
                         articleWrapper.Product = localProduct;
@@ -170,7 +171,7 @@ namespace MisaNor.Core.RestWrapper.Articles
                         if (localMaterialGroup == null)
                         {
                             localMaterialGroup = new MaterialGroup(articleWrapper.MaterialGroupId, "");
-                            await connection.UpdateItem(localMaterialGroup, saveChildren: false, saveParents: false);
+                            await connection.UpdateItem(localMaterialGroup, withChildren: false);
                         }
 
                         articleWrapper.MaterialGroup = localMaterialGroup;
@@ -199,9 +200,9 @@ namespace MisaNor.Core.RestWrapper.Articles
             if (success)
             {
                 if (articles != null && articles.Any())
-                    await connection.UpdateItems(articles, saveChildren: false, saveParents: false);
+                    await connection.UpdateItems(articles, withChildren: false);
                 if (seminars != null && seminars.Any())
-                    await connection.UpdateItems(seminars, saveChildren: false, saveParents: false);
+                    await connection.UpdateItems(seminars, withChildren: false);
                 await connection.Commit();
             }
             else
@@ -273,14 +274,14 @@ namespace MisaNor.Core.RestWrapper.Articles
                     City = wrapper.SeminarCity,
                     PostalCode = wrapper.SeminarPostalCode
                 };
-                await connection.UpdateItem(location, saveChildren: false, saveParents: false);
+                await connection.UpdateItem(location, withChildren: false);
 
                 var address = new Address
                 {
                     Location = location,
                     LocationId = location.Id
                 };
-                await connection.UpdateItem(address, saveChildren: false, saveParents: false);
+                await connection.UpdateItem(address, withChildren: false);
 
                 seminar.Address = address;
                 seminar.AddressId = address.Id;

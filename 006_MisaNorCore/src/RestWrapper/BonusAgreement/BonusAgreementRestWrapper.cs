@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MisaNor.Core.Annotations;
 using MisaNor.Core.Extensions;
-using MisaNor.Core.Helpers;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Rest;
 using MisaNor.Core.Models.Synchronization;
@@ -12,7 +11,6 @@ using Refit;
 using Prinonor.Common.Debugging;
 using MisaNor.Core.Services;
 using Prinonor.Common.Sqlite.Database;
-using MisaNor.Core.RestWrapper.Customer;
 using MisaNor.Core.Services.Bonusvereinbarung;
 using MisaNor.Core.Models.BonusAgreements;
 using MisaNor.Core.Services.Synchronization;
@@ -119,9 +117,9 @@ namespace MisaNor.Core.RestWrapper.BonusAgreement
                                                    int maxSteps)
         {
             var inserted = await connection.GetTable<Models.BonusAgreements.BonusAgreementRequest>(item => item.SyncStatus == SynchronizationStatus.Inserted,
-                                                                      fetchNestedObjects: true);
+                                                                      recursive: true);
             var updated  = await connection.GetTable<Models.BonusAgreements.BonusAgreementRequest>(item => item.SyncStatus == SynchronizationStatus.Updated,
-                                                                      fetchNestedObjects: true);
+                                                                      recursive: true);
 
             // Example: 2 inserted and 3 updated give sub steps 0 to 4 out of 5.
             var maxSubSteps = inserted.Count + updated.Count;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using MisaNor.Core.Annotations;
 using MisaNor.Core.Converter;
 using MisaNor.Core.CustomEventArgs;
-using MisaNor.Core.Enums;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Services.Synchronization;

@@ -183,7 +183,7 @@ namespace MisaNor.Core.RestWrapper.Common
             {
                 return address;
             }
-            if (!_ignoreSyncState && localCustomer.SyncStatus != Item.SyncState.Synced)
+            if (!_ignoreSyncState && localCustomer.SyncStatus != SynchronizationStatus.Ok)
             {
                     Logger.Warning($"customer [{localCustomer.Id}] has sync state = {localCustomer.SyncStatus}");
                     return null;
@@ -195,7 +195,7 @@ namespace MisaNor.Core.RestWrapper.Common
 
             address = await BaseAddressRestWrapper.ChangeAddress(localCustomer.AddressId, address, connection);
 
-            if (!_ignoreSyncState && address.SyncStatus != Item.SyncState.Synced)
+            if (!_ignoreSyncState && address.SyncStatus != SynchronizationStatus.Ok)
             {
                 Logger.Warning($"address [{address.Id}] has sync state = {address.SyncStatus}");
                 return null;
@@ -208,7 +208,7 @@ namespace MisaNor.Core.RestWrapper.Common
                 localCustomer.AddressId = address.Id;
                 localCustomer.Address = address;
 
-                await connection.UpdateItem(localCustomer, cache: false, raiseEvents: false);
+                await connection.UpdateItem(localCustomer);
             }
 
             return address;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Common;
 using System.Linq;
-using MisaNor.Core.Models.Metadata;
-using MisaNor.Core.Providers.Metadata;
 using MisaNor.Core.CustomEventArgs;
 using Prinonor.Common.Sqlite.Database;
 

@@ -15,6 +15,7 @@ using Prinonor.Common.Sqlite.Database;
 using NodaMoney;
 using Newtonsoft.Json;
 using SQLite;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.RestWrapper.CustomerConditions
 {

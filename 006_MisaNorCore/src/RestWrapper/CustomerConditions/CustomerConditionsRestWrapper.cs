@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MisaNor.Core.Annotations;
 using MisaNor.Core.Converter;
 using SQLite;
-using Endpoint = MisaNor.Core.Annotations.Endpoint;
 using JsonConverter = Newtonsoft.Json.JsonConverterAttribute;
 using JsonProperty = Newtonsoft.Json.JsonPropertyAttribute;
 

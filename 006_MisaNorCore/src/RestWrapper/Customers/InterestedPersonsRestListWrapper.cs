@@ -9,8 +9,6 @@ using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Rest;
 using MisaNor.Core.Models.Synchronization;
-using MisaNor.Core.RestWrapper.Do;
-using MisaNor.Core.RestWrapper.Final;
 using MisaNor.Core.Services.Synchronization;
 using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite.Database;

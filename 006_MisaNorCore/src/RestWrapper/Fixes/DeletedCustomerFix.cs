@@ -73,9 +73,9 @@ namespace MisaNor.Core.RestWrapper.Fixes
 						else
 						{
 							localCustomer.HideInManagementView = true;
-							// "X" maps to MarkedForDeleting; any other non-blank flag value is
-							// treated as blocking.
-							localCustomer.IsDeleted = remoteCustomer.Customer.DeleteFlag == "X" ? CustomerDeleteFlag.MarkedForDeleting : CustomerDeleteFlag.MarkedForBlocking;
+							// "X" maps to Deleted; any other non-blank flag value (blocked) is
+							// treated as Moved, so the customer stays hidden.
+							localCustomer.IsDeleted = remoteCustomer.Customer.DeleteFlag == "X" ? CustomerDeleteFlag.Deleted : CustomerDeleteFlag.Moved;
 						}
 						await connection.UpdateItem(localCustomer);
 					}

@@ -56,8 +56,8 @@ namespace MisaNor.Core.RestWrapper.Holiday
                     cancellation.Status = HolidayRequestState.Transfered;
                 }
 
-                // insertMissing adds the row if it is no longer present locally.
-                _ = await connection.UpdateItem(cancellation, reSynchronizeOnly: false, omitExternalFlag: false, insertMissing: true);
+                // forceLocalUpdate adds the row to the cache if it is no longer present there.
+                _ = await connection.UpdateItem(cancellation, forceLocalUpdate: true);
             }
 
             return success;

@@ -2,8 +2,6 @@ using Newtonsoft.Json;
 using SQLite;
 using MisaNor.Core.Annotations;
 using MisaNor.Core.Converter;
-using Prinonor.Common.Extensions;
-using Prinonor.Common.Models;
 using MisaNor.Core.Models.Orders;
 
 namespace MisaNor.Core.RestWrapper.Orders

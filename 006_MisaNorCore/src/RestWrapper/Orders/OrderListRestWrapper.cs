@@ -8,7 +8,6 @@ using MisaNor.Core.Annotations;
 using MisaNor.Core.CustomEventArgs;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Extensions.Models.Orders;
-using MisaNor.Core.Models.Abstract;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
@@ -492,9 +491,9 @@ namespace MisaNor.Core.RestWrapper.Orders
 
             //Wenn es schon eine Rechnung gibt kann der Auftrag nicht mehr verändert werden
             var bill = await connection.GetItem<Bill>(item => item.OrderId == order.Id);
-            // An order with a bill is marked IrrelevantForSending so it is never sent back;
-            // otherwise Saved.
-            order.SyncStatus = bill == null ? SynchronizationStatus.Saved : SynchronizationStatus.IrrelevantForSending;
+            // An order with a bill is marked Ok (sent, final) so later downloads leave it alone;
+            // otherwise Pending (transferred, may still change on the server).
+            order.SyncStatus = bill == null ? SynchronizationStatus.Pending : SynchronizationStatus.Ok;
 
             return order;
         }
@@ -542,7 +541,7 @@ namespace MisaNor.Core.RestWrapper.Orders
 
             //Wenn es schon eine Rechnung gibt kann der Auftrag nicht mehr verändert werden
             var bill = await connection.GetItem<Bill>(item => item.OrderId == orderSeminar.Id);
-            orderSeminar.SyncStatus = bill == null ? SynchronizationStatus.Saved : SynchronizationStatus.IrrelevantForSending;
+            orderSeminar.SyncStatus = bill == null ? SynchronizationStatus.Pending : SynchronizationStatus.Ok;
 
             return orderSeminar;
         }

@@ -1,5 +1,4 @@
 using MisaNor.Core.Annotations;
-using MisaNor.Core.Constants;
 using MisaNor.Core.CustomEventArgs;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Reports;

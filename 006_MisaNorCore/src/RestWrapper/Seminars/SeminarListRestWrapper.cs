@@ -1,5 +1,4 @@
 using MisaNor.Core.CustomEventArgs;
-using MisaNor.Core.Enum;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Rest;
@@ -8,8 +7,6 @@ using MisaNor.Core.Services.Articles;
 using MisaNor.Core.Services.Synchronization;
 using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite.Database;
-using Prinonor.Common.Sqlite.Database.Exceptions;
-using Prinonor.Common.Sqlite.Database.Extensions;
 using MvvmCross;
 using Newtonsoft.Json;
 using SQLite;
@@ -17,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.RestWrapper.Seminars
 {

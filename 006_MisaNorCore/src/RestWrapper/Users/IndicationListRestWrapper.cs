@@ -11,6 +11,7 @@ using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite.Database;
 using Newtonsoft.Json;
 using SQLite;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.RestWrapper.Users
 {

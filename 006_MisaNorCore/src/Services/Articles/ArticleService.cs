@@ -1,11 +1,11 @@
 namespace MisaNor.Core.Services.Articles
 {
-	using System;
-	using System.Linq;
-	using System.Collections.Generic;
-	using System.Collections.ObjectModel;
-	using System.Threading;
-	using System.Threading.Tasks;
+	using global::System;
+	using global::System.Linq;
+	using global::System.Collections.Generic;
+	using global::System.Collections.ObjectModel;
+	using global::System.Threading;
+	using global::System.Threading.Tasks;
 
 	using NodaMoney;
 
@@ -17,7 +17,6 @@ namespace MisaNor.Core.Services.Articles
 	using Extensions;
 
 	using Models.Articles;
-	using Models.Articles.ArticleExtensions;
 	using Models.Orders;
 	using Models.Users;
 	using Models.Products;

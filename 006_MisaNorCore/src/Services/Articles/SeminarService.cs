@@ -1,11 +1,11 @@
 namespace MisaNor.Core.Services.Articles
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Collections.ObjectModel;
-    using System.Drawing;
-    using System.Linq;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Collections.ObjectModel;
+    using global::System.Drawing;
+    using global::System.Linq;
+    using global::System.Threading.Tasks;
     using MisaNor.Core.Extensions;
     using MisaNor.Core.Models.Articles;
     using MisaNor.Core.Models.Common;
@@ -731,7 +731,7 @@ namespace MisaNor.Core.Services.Articles
         /// All order seminars that match the filter function.
         /// </returns>
         /// <exception cref="Exception"> Any Exception. </exception>
-        public async Task<List<OrderSeminar>> GetAllOrderSeminars(System.Linq.Expressions.Expression<Func<OrderSeminar, bool>> func = null)
+        public async Task<List<OrderSeminar>> GetAllOrderSeminars(global::System.Linq.Expressions.Expression<Func<OrderSeminar, bool>> func = null)
         {
             // A null filter loads all orders; each order then gets its cart items, customer,
             // customer address and per-item seminars loaded one query at a time.

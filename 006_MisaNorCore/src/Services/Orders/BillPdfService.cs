@@ -206,7 +206,7 @@ namespace MisaNor.Core.Services.Orders
             };
             // The record is written before any PDF download, with Downloaded false, so a later run
             // can find and retry it.
-            await MainConnection.UpdateItem(newMedia, raiseEvent: false);
+            await MainConnection.UpdateItem(newMedia);
             return newMedia;
         }
 
@@ -371,7 +371,7 @@ namespace MisaNor.Core.Services.Orders
                 media.Downloaded =
                     await PdfService.DownloadPdf(url, media.PdfFileName, GlobalConstants.BillPdfFolderName, false);
 
-                await MainConnection.UpdateItem(media, raiseEvent: false);
+                await MainConnection.UpdateItem(media);
             }
             catch (PdfDownloadException e)
             {
@@ -399,7 +399,7 @@ namespace MisaNor.Core.Services.Orders
             {
                 try
                 {
-                    await MainConnection.UpdateItem(media, raiseEvent: false);
+                    await MainConnection.UpdateItem(media);
                 }
                 catch (Exception e)
                 {

@@ -11,7 +11,6 @@ using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.Wrapper.Orders.Management;
-using Prinonor.Common.Extensions;
 using Prinonor.Common.Sqlite.Services;
 using SQLite;
 using SQLitePCL;

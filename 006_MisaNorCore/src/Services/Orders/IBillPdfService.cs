@@ -13,7 +13,7 @@ namespace MisaNor.Core.Services.Orders
         /// <summary>
         /// Obsolete; GetBillMedia returns a single media per bill instead of a list.
         /// </summary>
-        [System.Obsolete("Use GetBillMedia instead!")]
+        [global::System.Obsolete("Use GetBillMedia instead!")]
         Task<List<BillMedia>> GetBillMediaeForBill(string id);
 
         /// <summary>

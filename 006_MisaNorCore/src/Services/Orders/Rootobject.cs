@@ -1,6 +1,4 @@
 using MisaNor.Core.Annotations;
-using MisaNor.Core.VersionedObject;
-using MisaNor.Core.VersionedObject.Adapters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using MisaNor.Core.Converter;

@@ -13,17 +13,17 @@ namespace MisaNor.Core.Services.Orders
     using MisaNor.Core.Services.Users;
     using MisaNor.Core.Wrapper.Orders.Detail;
     using SQLiteNetExtensionsAsync.Extensions;
-    using System;
-    using System.Collections.Generic;
-    using System.Collections.ObjectModel;
-    using System.Linq;
-    using System.Linq.Expressions;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Collections.ObjectModel;
+    using global::System.Linq;
+    using global::System.Linq.Expressions;
+    using global::System.Threading.Tasks;
     using Prinonor.Common.Debugging;
     using Prinonor.Common.Sqlite.Services;
     using MisaNor.Core.Wrapper.Seminars;
     using NodaMoney;
-    using System.Threading;
+    using global::System.Threading;
 
     public class SeminarOrderService : DatabaseAware, ISeminarOrderService
     {

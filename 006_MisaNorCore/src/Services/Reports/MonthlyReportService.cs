@@ -8,7 +8,6 @@ using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Users;
-using MisaNor.Core.Services.Resources;
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.Wrapper.Reports;
 using Prinonor;
@@ -19,15 +18,6 @@ using NodaMoney;
 
 namespace MisaNor.Core.Services.Reports
 {
-	public interface IMonthlyReportService
-	{
-		Task<MonthlyReport> SaveMonthlyReport(MonthlyReport monthlyReport);
-		Task<MonthlyReport> GetCurrentMonthlyReport(DateTime date, string userId = null);
-		Task<List<MonthlyReport>> GetAllMonthlyReports(CancellationToken cancellationToken = default(CancellationToken));
-		Task<List<MonthlyReportWrapper>> GetAllMonthlyReportsWrapper(CancellationToken cancellationToken = default(CancellationToken));
-		Task<List<MonthlyReportWrapper>> GetAllMonthlyReportsContainingKey(string key);
-		Task<MonthlyReport> GetMonthlyReportById(int monthlyReportId);
-	}
 	
 	
 	public class MonthlyReportService : DatabaseAware, IMonthlyReportService
@@ -148,7 +138,7 @@ namespace MisaNor.Core.Services.Reports
 			var monthlyReports = await GetAllMonthlyReports();
 			// The key may appear anywhere in the month's text form, ignoring case. An empty key
 			// matches every report.
-			var reports = monthlyReports.Where(mr => mr.Month.ToString().IndexOf(key, System.StringComparison.OrdinalIgnoreCase) >= 0);
+			var reports = monthlyReports.Where(mr => mr.Month.ToString().IndexOf(key, global::System.StringComparison.OrdinalIgnoreCase) >= 0);
 
 			return CreateMonthlyWrappers(reports.ToList());
 		}

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.Sqlite.Responses;
 using Prinonor.Common.Sqlite.Services;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.MessengerEvents;

@@ -10,15 +10,11 @@ using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Users;
-using MisaNor.Core.Services.Common;
-using MisaNor.Core.Services.Controls;
-using MisaNor.Core.Services.Controls.ProgressIndicator;
 using MisaNor.Core.Services.Persistence;
 using MisaNor.Core.Services.Synchronization;
 using MisaNor.Core.Services.Users;
 using Prinonor.Common;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.Services;
 using Prinonor.Common.Sqlite.Services;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross;
@@ -172,7 +168,7 @@ namespace MisaNor.Core.Services.Reports
 
             // Only the report row is written; trips, vehicles and receipts of an out-of-band
             // report are left untouched.
-            await MainConnection.UpdateItem(report, trackDeletes: false);
+            await MainConnection.UpdateItem(report);
         }
 
         /// <summary>
@@ -199,8 +195,8 @@ namespace MisaNor.Core.Services.Reports
                 Logger.Log("Sende Einzelbericht vom " + singleReport.Date.ToString() + " in Reisebericht " + report.Date.ToString());
             }
 
-            await MainConnection.UpdateItems(unattachedOutOfBandReports, trackDeletes: false);
-            await MainConnection.UpdateItems(unattachedInBandReports, trackDeletes: false);
+            await MainConnection.UpdateItems(unattachedOutOfBandReports);
+            await MainConnection.UpdateItems(unattachedInBandReports);
         }
         public async Task<TravelReport> SaveTravelReport(TravelReport report, bool close = true)
         {
@@ -261,7 +257,7 @@ namespace MisaNor.Core.Services.Reports
                         travelSegment.UserId = report.CreatingUserId;
                     }
 
-                    await MainConnection.UpdateItems(report.TravelSegments, trackDeletes: false);
+                    await MainConnection.UpdateItems(report.TravelSegments);
                 }
 
                 if (report.Cars != null)
@@ -272,7 +268,7 @@ namespace MisaNor.Core.Services.Reports
                         {
                             // A car row is loaded when only its id is set, because the Car object
                             // is written first and its id is then copied back.
-                            var cars = await MainConnection.GetTable<Car>(car => car.Id == travelReportCar.CarId, withChildren: true);
+                            var cars = await MainConnection.GetTable<Car>(car => car.Id == travelReportCar.CarId, recursive: true);
 
                             travelReportCar.Car = cars.FirstOrDefault();
                         }
@@ -281,9 +277,9 @@ namespace MisaNor.Core.Services.Reports
                         travelReportCar.UserId = report.CreatingUserId;
                         // If no Car row with this id exists, Car stays null and the next line
                         // throws, which rolls the transaction back.
-                        await MainConnection.UpdateItem(travelReportCar.Car, trackDeletes: false);
+                        await MainConnection.UpdateItem(travelReportCar.Car);
                         travelReportCar.CarId = travelReportCar.Car.Id;
-                        await MainConnection.UpdateItem(travelReportCar, trackDeletes: false);
+                        await MainConnection.UpdateItem(travelReportCar);
                     }
                 }
 
@@ -295,10 +291,10 @@ namespace MisaNor.Core.Services.Reports
                         receipt.UserId = report.CreatingUserId;
                     }
 
-                    await MainConnection.UpdateItems(report.Receipts, trackDeletes: false);
+                    await MainConnection.UpdateItems(report.Receipts);
                 }
 
-                await MainConnection.UpdateItem(report, trackDeletes: false);
+                await MainConnection.UpdateItem(report);
 
                 // The cached contact report lists are cleared so they are rebuilt with the new
                 // assignment.
@@ -615,7 +611,7 @@ namespace MisaNor.Core.Services.Reports
                 }
             }
 
-            var allReports = await MainConnection.GetTable(conditionFunc, withChildren: true);
+            var allReports = await MainConnection.GetTable(conditionFunc, recursive: true);
             List<TravelReport> reports = new List<TravelReport>();
 
             if (allReports != null)
@@ -642,7 +638,7 @@ namespace MisaNor.Core.Services.Reports
                     if(user == null)
                     {
                         var result = await MainConnection.GetTable<User>(item =>
-                                    item.DistrictId == travelReport.CreatingUserId, withChildren: true);
+                                    item.DistrictId == travelReport.CreatingUserId, recursive: true);
                         travelReport.CreatingUser  = result.FirstOrDefault();
 
                         //Adresse laden, weil info werden später noch gebraucht
@@ -713,7 +709,7 @@ namespace MisaNor.Core.Services.Reports
         {
             user = user ?? _userService.CurrentUser;
 
-            var segments = await MainConnection.GetTable<TravelSegment>(item => item.Date.Equals(date.Date), withChildren: true);
+            var segments = await MainConnection.GetTable<TravelSegment>(item => item.Date.Equals(date.Date), recursive: true);
             // A segment is returned only if the given user may read it and it belongs to exactly
             // that user.
             return segments.Where(s => _userService.UserCanReadUserData(s.UserId, user) &&
@@ -724,7 +720,7 @@ namespace MisaNor.Core.Services.Reports
         {
             user = user ?? _userService.CurrentUser;
 
-            var cars = await MainConnection.GetTable<TravelReportCar>(item => item.Date.Equals(date.Date), true, withChildren: true);
+            var cars = await MainConnection.GetTable<TravelReportCar>(item => item.Date.Equals(date.Date), true);
             return cars.Where(c => _userService.UserCanReadUserData(c.UserId, user) &&
                                    user.DistrictId == c.UserId).ToList();
         }
@@ -738,14 +734,14 @@ namespace MisaNor.Core.Services.Reports
             // by read rights.
             if (user == null)
             {
-                receipts = await MainConnection.GetTable<Receipt>(item => item.Date.Equals(date.Date), withChildren: true);
+                receipts = await MainConnection.GetTable<Receipt>(item => item.Date.Equals(date.Date), recursive: true);
             }
             else
             {
-                receipts = await MainConnection.GetTable<Receipt>(item => item.Date.Equals(date.Date) && user.DistrictId == item.UserId, withChildren: true);
+                receipts = await MainConnection.GetTable<Receipt>(item => item.Date.Equals(date.Date) && user.DistrictId == item.UserId, recursive: true);
             }
 
-            var receiptTypes = await MainConnection.GetTable<ReceiptType>(withChildren: true);
+            var receiptTypes = await MainConnection.GetTable<ReceiptType>(recursive: true);
             receipts = receipts.Where(item => _userService.UserCanReadUserData(item.UserId, user)).ToList();
 
             foreach (var receipt in receipts)
@@ -815,7 +811,7 @@ namespace MisaNor.Core.Services.Reports
             var reports = await GetAllTravelReports(onlyMyData: true);
             reports = reports.Where(item => item.SyncStatus != SynchronizationStatus.Ok).ToList();
 
-            var cars = await MainConnection.GetTable<TravelReportCar>(withChildren: true);
+            var cars = await MainConnection.GetTable<TravelReportCar>(recursive: true);
 
             var result = new List<DateTime>();
             var dict = new Dictionary<string, int>();
@@ -876,7 +872,7 @@ namespace MisaNor.Core.Services.Reports
                     
                     changedCars.Add(travelReportCar);
 
-                    await MainConnection.UpdateItem(travelReportCar, trackDeletes: false);
+                    await MainConnection.UpdateItem(travelReportCar);
                 }
 
                 if (recalculated)
@@ -888,7 +884,7 @@ namespace MisaNor.Core.Services.Reports
 
         public async Task AdjustKilometresForCar(TravelReportCar car, int difference)
         {
-            var cars = await MainConnection.GetTable<TravelReportCar>(trc => trc.CarId == car.CarId,  withChildren: true);
+            var cars = await MainConnection.GetTable<TravelReportCar>(trc => trc.CarId == car.CarId,  recursive: true);
             cars = cars.OrderBy(trc => trc.Date).ToList();
 
             var settings = await _userService.LoadSettings();
@@ -908,7 +904,7 @@ namespace MisaNor.Core.Services.Reports
                 if(carToEdit.Car == null)
                 {
                     var localCars = await MainConnection.GetTable<Car>(item =>
-                           item.Id == carToEdit.CarId, withChildren: true);
+                           item.Id == carToEdit.CarId, recursive: true);
 
                     carToEdit.Car = localCars.FirstOrDefault();
                 }
@@ -921,14 +917,14 @@ namespace MisaNor.Core.Services.Reports
 
                 carToEdit.MileageStart = carToEdit.MileageStart + difference;
                 carToEdit.MileageEnd = carToEdit.MileageEnd + difference;
-                await MainConnection.UpdateItem(carToEdit, trackDeletes: false);
+                await MainConnection.UpdateItem(carToEdit);
             }
         }
 
         public async Task<List<TravelReportCar>> GetRentedCars()
         {
-            var travelReports = await MainConnection.GetTable<TravelReportCar>(withChildren: true);
-            var cars = await MainConnection.GetTable<Car>(withChildren: true);
+            var travelReports = await MainConnection.GetTable<TravelReportCar>(recursive: true);
+            var cars = await MainConnection.GetTable<Car>(recursive: true);
 
             foreach (var report in travelReports)
             {
@@ -978,7 +974,7 @@ namespace MisaNor.Core.Services.Reports
             {
                 foreach (var travelReportCar in report.Cars.Where(tc => tc.Car == null).ToList())
                 {
-                    var cars = await MainConnection.GetTable<Car>(car => car.Id == travelReportCar.CarId, withChildren: true);
+                    var cars = await MainConnection.GetTable<Car>(car => car.Id == travelReportCar.CarId, recursive: true);
 
                     travelReportCar.Car = cars.FirstOrDefault();
                 }
@@ -1045,8 +1041,8 @@ namespace MisaNor.Core.Services.Reports
                                     " aus zu löschendem Reisebericht " + date.ToString());
             }
 
-            await MainConnection.UpdateItems(attachedOutOfBandReports, trackDeletes: false);
-            await MainConnection.UpdateItems(unattachedOutOfBandReports, trackDeletes: false);
+            await MainConnection.UpdateItems(attachedOutOfBandReports);
+            await MainConnection.UpdateItems(unattachedOutOfBandReports);
         }
 
         private async Task AdjustKilometresInSettings(TravelReportCar lastValidCar)
@@ -1088,7 +1084,7 @@ namespace MisaNor.Core.Services.Reports
                 if (car.Car == null)
                 {
                     var localCars = await MainConnection.GetTable<Car>(item =>
-                        item.Id == car.CarId, withChildren: true);
+                        item.Id == car.CarId, recursive: true);
 
                     car.Car = localCars.FirstOrDefault();
                 }
@@ -1124,7 +1120,7 @@ namespace MisaNor.Core.Services.Reports
             // or 0.
             if (car == null)
             {
-                var userMileage = await MainConnection.GetTable<Mileage>(x => x.License == license, withChildren: true);
+                var userMileage = await MainConnection.GetTable<Mileage>(x => x.License == license, recursive: true);
                 return userMileage.Count > 0 ? userMileage.First().Value : 0;
             }
 

@@ -1,111 +1,112 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Prinonor.MvvmCross.Plugins.Network;
-using MisaNor.Core.Models.Merchandise;
+using MisaNor.Core.Models.Rest;
+using MisaNor.Core.Models.Synchronization;
 using Refit;
+using System.Collections.Generic;
+using System.Net.Http;
 
 namespace MisaNor.Core.Services.Rest
 {
     /// <summary>
-    /// Refit contract for sync calls, where T is the form or response model. The parameter named
-    /// endpoint goes into the Authorization header and the one named authorization goes into
-    /// X-Requested-With, so callers must pass them in that order.
+    /// Refit contract parameterized by the payload type; the backend path is passed per call, so
+    /// one client serves every synchronizable type.
     /// </summary>
     public interface IRestSyncService<T> where T : class
     {
-        [Post("/synceasyprojectpost")]
-        Task<T> SendGetRequestWithParams([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] T item);
+        /// <summary>
+        /// The catch-all {**endpoint} keeps slashes in the endpoint unescaped, so a nested path
+        /// like "a/b" stays two segments.
+        /// </summary>
+        [Refit.Get("/{**endpoint}")]
+        Task<T> SendGetRequestWithParams(string endpoint, [Refit.Header("Authorization")] string authorization, T item);
 
-        [Headers("Content-Type: application/json; charset=UTF-8")]
-        [Get("/synceasyproject")]
-        Task<string> GetMultipartStreamAsString([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization);
+        [Refit.Get("/{**endpoint}")]
+        Task<string> GetMultipartStreamAsString(string endpoint, [Refit.Header("Authorization")] string authorization);
 
-        [Headers("Content-Type: application/json; charset=UTF-8")]
-        [Get("/synceasyproject")]
-        Task<HttpResponseMessage> GetMultipartStreamAsHeader([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization);
+        [Refit.Get("/{**endpoint}")]
+        Task<HttpResponseMessage> GetMultipartStreamAsHeader(string endpoint, [Refit.Header("Authorization")] string authorization);
+
+
+        [Refit.Get("/{**endpoint}")]
+        Task<T> SendNextPageGetRequest(string endpoint, [Refit.Header("Authorization")] string authorization);
 
         /// <summary>
-        /// The route holds a {fileName} placeholder but no parameter carries that name, so Refit
-        /// will not fill it from the arguments.
+        /// Unescaped query format keeps characters in the version value literal instead of
+        /// percent-encoding them.
         /// </summary>
-        [Get("/download/{fileName}/next")]
-        Task<T> SendNextPageGetRequest([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization);
+        [Refit.Get("/{**endpoint}")]
+        [Refit.QueryUriFormat(UriFormat.Unescaped)]
+        Task<T> SendNextPageGetRequestWithVersion(string endpoint, [Refit.Header("Authorization")] string authorization, [Refit.Query] string version);
 
         /// <summary>
-        /// The version argument fills the {version} route segment through AliasAs.
+        /// The cursor is also a catch-all segment, so an opaque next-page cursor is inserted
+        /// without escaping.
         /// </summary>
-        [Get("/download/{fileName}/{version}/next")]
-        Task<T> SendNextPageGetRequestWithVersion([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [AliasAs("version")] string version);
+        [Refit.Get("/{**endpoint}?cursor={**cursor}")]
+        Task<T> SendNextPageGetRequestWithCursor(string endpoint, [Refit.Header("Authorization")] string authorization, string cursor);
+
+        [Refit.Get("/{**endpoint}")]
+        [Refit.QueryUriFormat(UriFormat.Unescaped)]
+        Task<T> SendGetRequest(string endpoint, [Refit.Header("Authorization")] string authorization);
 
         /// <summary>
-        /// The cursor argument fills the {cursor} route segment. Pass the cursor returned by the
-        /// previous page to fetch the next one.
+        /// Without a Query attribute Refit sends moved and version as query parameters named after
+        /// the arguments.
         /// </summary>
-        [Get("/download/{fileName}/{cursor}/next")]
-        Task<T> SendNextPageGetRequestWithCursor([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [AliasAs("cursor")]string cursor);
+        [Refit.Get("/{**endpoint}")]
+        Task<T> SendGetRequestWithMovedFlag(string endpoint, [Refit.Header("Authorization")] string authorization, string moved, string version);
 
-        [Get("/synceasyproject")]
-        Task<T> SendGetRequest([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization);
+        [Refit.Post("/{**endpoint}")]
+        Task<T> SendPostRequesWithAuthorization (string endpoint, [Refit.Header("Authorization")] string authorization, [Body] T item);
+
+        [Refit.Post("/{**endpoint}")]
+        Task<HttpResponseMessage> SendPostRequestWithResult(string endpoint, [Refit.Header("Authorization")] string authorization, [Body] T item);
+
+        [Refit.Post("/{**endpoint}")]
+        Task SendPostRequest(string endpoint, [Refit.Header("Authorization")] string authorization, [Body] T item);
 
         /// <summary>
-        /// This method has two parameters marked as Body, although Refit uses a single request
-        /// body.
+        /// Both multipart calls share this boundary string; the stream goes out as the part named
+        /// "file".
         /// </summary>
-        [Post("/synceasyprojectpost")]
-        Task<T> SendGetRequestWithMovedFlag([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] string moved, [Body(BodySerializationMethod.UrlEncoded)] string version);
+        [Refit.Multipart("----MyGreatBoundary")]
+        [Refit.Post("/{**endpoint}")]
+        Task<T> SendMultipartStream(string endpoint, [Refit.Header("Authorization")] string authorization, [AttachmentName("file")] Stream stream);
 
-        [Post("/synceasyprojectpost")]
-        Task<T> SendPostRequesWithAuthorization([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] T item);
-
-        [Post("/synceasyprojectpost")]
-        Task<HttpResponseMessage> SendPostRequestWithResult([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] T item);
+        [Refit.Post("/{**endpoint}")]
+        Task<HttpResponseMessage> SendPostDictionary(string endpoint, [Refit.Header("Authorization")] string authorization, [Body] Dictionary<string, object> data);
 
         /// <summary>
-        /// Task without a result, so only a failed status code surfaces, as an exception.
+        /// Fixed route, not the endpoint parameter; the log stream is sent as the part named
+        /// "test".
         /// </summary>
-        [Headers("Content-Type: application/x-www-form-urlencoded")]
-        [Post("/synceasyprojectpost")]
-        Task SendPostRequest([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] T item);
-
-        [Headers("Content-Type:multipart/form-data")]
-        [Post("/synceasyprojectpost")]
-        Task<T> SendMultipartStream([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] Stream stream);
+        [Refit.Multipart("----MyGreatBoundary")]
+        [Refit.Post("/**applogs")]
+        Task<HttpResponseMessage> SendLogFiles([Refit.Header("Authorization")] string authorization, [AttachmentName("test")] Stream stream);
 
         /// <summary>
-        /// The dictionary values are form-encoded as the request body, and the raw response is
-        /// returned so callers can check the status themselves.
+        /// Sends raw location strings in the body and expects one RestLocation per resolved entry
+        /// back.
         /// </summary>
-        [Post("/synceasyprojectpost")]
-        Task<HttpResponseMessage> SendPostDictionary([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] System.Collections.Generic.Dictionary<string, object> data);
+        [Refit.Post("/**locations")]
+        Task<List<RestLocation>> CalculateLocations([Refit.Header("Authorization")] string authorization, [Body] List<string> locations);
+
+        [Refit.Put("/{**endpoint}")]
+        Task<T> SendPutRequesWithAuthorization(string endpoint, [Refit.Header("Authorization")] string authorization, [Body] T item);
+
+        [Refit.Put("/{**endpoint}")]
+        Task SendPutRequest(string endpoint, [Refit.Header("Authorization")] string authorization, [Body] T item);
 
         /// <summary>
-        /// The stream is sent as a multipart part named "file". This call sends no Authorization
-        /// header.
+        /// Delete routes use {endpoint} without the catch-all, so slashes inside endpoint get
+        /// escaped, unlike the other routes.
         /// </summary>
-        [Headers("Content-Type: multipart/form-data")]
-        [Post("/logs")]
-        Task<HttpResponseMessage> SendLogFiles([Header("X-Requested-With")] string authorization, [AttachmentName("file")] Stream stream);
+        [Refit.Delete("/{endpoint}")]
+        Task<T> SendDeleteRequest(string endpoint, [Refit.Header("Authorization")] string authorization);
 
-        /// <summary>
-        /// Posts the location strings and returns the locations the server computes for them.
-        /// </summary>
-        [Post("/calculate/locations")]
-        Task<System.Collections.Generic.List<MisaNor.Core.Models.Rest.RestLocation>> CalculateLocations([Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] System.Collections.Generic.List<string> locations);
-
-        [Put("/synceasyprojectpost")]
-        Task<T> SendPutRequesWithAuthorization([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] T item);
-
-        [Put("/synceasyprojectput")]
-        Task SendPutRequest([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization, [Body(BodySerializationMethod.UrlEncoded)] T item);
-
-        [Delete("/synceasyprojectpost")]
-        Task<T> SendDeleteRequest([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization);
-
-        [Delete("/synceasyprojectpost")]
-        Task SendDeleteRequestWithoutResult([Header("Authorization")] string endpoint, [Header("X-Requested-With")] string authorization);
+        [Refit.Delete("/{endpoint}")]
+        Task SendDeleteRequestWithoutResult(string endpoint, [Refit.Header("Authorization")] string authorization);
     }
 }

@@ -14,11 +14,9 @@ using MisaNor.Core.Models.Holidays;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Rest;
-using MisaNor.Core.Models.Reward;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;
-using MisaNor.Core.Models.Users.References;
 using MisaNor.Core.RestWrapper;
 using MisaNor.Core.RestWrapper.Articles;
 using MisaNor.Core.RestWrapper.BonusAgreement;
@@ -728,7 +726,7 @@ namespace MisaNor.Core.Services.Synchronization
 			{
 				sync.State = CancelSync
 					? SynchronizationState.Cancelled
-					: SynchronizationState.Successful;
+					: SynchronizationState.Finished;
 			}
 
 			await MainConnection.UpdateItem(sync);
@@ -736,7 +734,7 @@ namespace MisaNor.Core.Services.Synchronization
 			Logger.Log($"Sync hat {watch.Elapsed} gebraucht");
 			
 			_persistenceService.ClearData();
-			return sync.State == SynchronizationState.Successful ||
+			return sync.State == SynchronizationState.Finished ||
 			       sync.State == SynchronizationState.Cancelled;
 		}
 

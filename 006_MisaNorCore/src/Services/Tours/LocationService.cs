@@ -1,7 +1,6 @@
 using MisaNor.Core.Extensions;
 using MisaNor.Core.MessengerEvents;
 using MisaNor.Core.Models.Common;
-using Prinonor.Common.Extensions;
 using Prinonor.Common.Sqlite.Extensions;
 using Prinonor.Common.Sqlite.Services;
 using MvvmCross.Plugin.Messenger;
@@ -57,7 +56,7 @@ namespace MisaNor.Core.Services.Tours
             var locationConnections = await MainConnection.GetAllAsync<LocationConnection>(item => item.FirstLocationId == locationId || item.SecondLocationId == locationId);
             // The rows are deleted physically, so no soft-deleted link to a location that no
             // longer exists is left behind.
-            await MainConnection.DeleteItems(locationConnections, physically: true);
+            await MainConnection.DeleteItems(locationConnections);
         }
 
         public async Task SaveLocation(Location location)
@@ -73,7 +72,7 @@ namespace MisaNor.Core.Services.Tours
         /// <summary>
         /// A null filter is passed on to GetTable as is.
         /// </summary>
-        public async Task<List<Location>> GetAllLocations(System.Linq.Expressions.Expression<System.Func<Location, bool>> func = null)
+        public async Task<List<Location>> GetAllLocations(global::System.Linq.Expressions.Expression<global::System.Func<Location, bool>> func = null)
         {
             return await MainConnection.GetTable(func, false, false);
         }

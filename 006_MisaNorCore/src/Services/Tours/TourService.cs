@@ -111,7 +111,7 @@ namespace MisaNor.Core.Services.Tours
             exsistingTour.TourId = _currentTour.Id;
 
             // Update ohne Sync-Daten
-            await MainConnection.UpdateItem(exsistingTour, updatesSyncStatus: false);
+            await MainConnection.UpdateItem(exsistingTour);
 
             return true;
         }
@@ -549,7 +549,7 @@ namespace MisaNor.Core.Services.Tours
                 DistrictId = user.DistrictId
             };
 
-            await MainConnection.UpdateItem(newTour, updatesSyncStatus:false);
+            await MainConnection.UpdateItem(newTour);
 
             return await GetTourById(newTour.Id);
         }
@@ -580,7 +580,7 @@ namespace MisaNor.Core.Services.Tours
 
             // Runs whether or not deletion happened, so the tour row is written with the status
             // MarkForDelete set. The method returns true when at least one row was updated.
-            return await MainConnection.UpdateItem(tour, updatesSyncStatus: false) >= 1;
+            return await MainConnection.UpdateItem(tour) >= 1;
         }
 
         /// <summary>
@@ -603,8 +603,8 @@ namespace MisaNor.Core.Services.Tours
                 _synchronizationService.MarkForUpdate(allocation);
             }
 
-            await MainConnection.UpdateItems(tour.Allocations, updatesSyncStatus: false);
-            await MainConnection.UpdateItem(tour, updatesSyncStatus: false);
+            await MainConnection.UpdateItems(tour.Allocations);
+            await MainConnection.UpdateItem(tour);
         }
 
         /// <summary>
@@ -640,7 +640,7 @@ namespace MisaNor.Core.Services.Tours
                     UserId = _userService.CurrentUser.DistrictId,
                     SyncStatus = SynchronizationStatus.Inserted
                 };
-                await MainConnection.UpdateItem(newAllocation, updatesSyncStatus: false);
+                await MainConnection.UpdateItem(newAllocation);
 
                 if (customer.TourAllocation == null) customer.TourAllocation = new List<TourAllocation>();
 
@@ -651,7 +651,7 @@ namespace MisaNor.Core.Services.Tours
             // Update local current tour
             _currentTourCustomerChanged = _currentTour != null && _currentTour.Id.Equals(tour.Id);
 
-            await MainConnection.UpdateItem(customer, updatesSyncStatus: false);
+            await MainConnection.UpdateItem(customer);
             // true is passed after adding. RemoveCustomerFromTour passes false.
             await _userIndicationService.UpdateIndication(IndicationFlavor.MissingTourAllocation, customer.Id, true, customer.Name);
 
@@ -690,7 +690,7 @@ namespace MisaNor.Core.Services.Tours
                 }
 
                 // Sonst erneut updaten (Delete greift auch beim Hochladen)
-                await MainConnection.UpdateItem(allocation, updatesSyncStatus: false);
+                await MainConnection.UpdateItem(allocation);
             }
 
             _currentTourCustomerChanged = _currentTour != null && _currentTour.Id.Equals(tour.Id);
@@ -698,7 +698,7 @@ namespace MisaNor.Core.Services.Tours
             // The customer keeps the queried list, including allocations just deleted or
             // re-marked.
             customer.TourAllocation = allAllocations;
-            await MainConnection.UpdateItem(customer, updatesSyncStatus: false);
+            await MainConnection.UpdateItem(customer);
 
             // Clears the indication only when no allocation row existed for this customer and tour
             // at all.
@@ -724,11 +724,11 @@ namespace MisaNor.Core.Services.Tours
                 route.TourId = tourId;
                 if (route.Connections != null)
                 {
-                    await MainConnection.UpdateItems(route.Connections, updatesSyncStatus: false);
+                    await MainConnection.UpdateItems(route.Connections);
                 }
             }
 
-            await MainConnection.UpdateItems(routes, updatesSyncStatus: false);
+            await MainConnection.UpdateItems(routes);
         }
         public async Task SaveRoutesForTravelReport(int? travelReport, List<Route> routes)
         {
@@ -737,11 +737,11 @@ namespace MisaNor.Core.Services.Tours
                 route.TravelReportId = travelReport;
                 if (route.Connections != null)
                 {
-                    await MainConnection.UpdateItems(route.Connections, updatesSyncStatus: false);
+                    await MainConnection.UpdateItems(route.Connections);
                 }
             }
 
-            await MainConnection.UpdateItems(routes, updatesSyncStatus: false);
+            await MainConnection.UpdateItems(routes);
         }
 
         /// <summary>
@@ -849,8 +849,8 @@ namespace MisaNor.Core.Services.Tours
 
             _synchronizationService.MarkForUpdate(tour);
 
-            await this.MainConnection.UpdateItem(tour, updatesSyncStatus: false);
-            await this.MainConnection.UpdateItems(tour.Allocations, updatesSyncStatus: false);
+            await this.MainConnection.UpdateItem(tour);
+            await this.MainConnection.UpdateItems(tour.Allocations);
         }
         #region PrivateMembers
 
@@ -868,7 +868,7 @@ namespace MisaNor.Core.Services.Tours
             // status stay for synchronisation.
             var tourAllocations = await MainConnection.GetAllAsync<TourAllocation>(item => item.CustomerId == customer.Id && item.SyncStatus == SynchronizationStatus.Inserted);
 
-            await MainConnection.DeleteItems(tourAllocations, hardDelete: true);
+            await MainConnection.DeleteItems(tourAllocations);
         }
 
         private List<Customer> FilterCustomerById(List<Customer> dirtyCustomers)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MisaNor.Core.CustomEventArgs;
 using MisaNor.Core.Models.Users;
-using MisaNor.Core.Orm.CacheAll;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 

@@ -471,7 +471,7 @@ namespace MisaNor.Core.Services.Users
 
                 var lastSync = syncs.LastOrDefault();
 
-                this.LastSyncState = lastSync?.State ?? SynchronizationState.NoStateAvailable;
+                this.LastSyncState = lastSync?.State ?? SynchronizationState.Unknown;
             }
             catch (Exception)
             {
@@ -948,7 +948,7 @@ namespace MisaNor.Core.Services.Users
                 District = user.DistrictId,
                 AutomaticLogin = true,
                 AutomaticReportCreation = false,
-                DataSyncViewMode = GlobalConstants.SystemType == SystemType.TestSystem ? DataSyncViewModes.Extended : DataSyncViewModes.Compact,
+                DataSyncViewMode = GlobalConstants.SystemType == SystemType.TestSystem ? DataSyncViewModes.Extended : DataSyncViewModes.Simple,
                 LastVersionCheck = "Noch nicht abgerufen",
                 RouteOption = RouteOption.Highway,
                 CustomerNumber = "0",

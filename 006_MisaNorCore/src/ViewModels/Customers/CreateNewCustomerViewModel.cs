@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
-using MisaNor.Core.Models.Globalization;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;

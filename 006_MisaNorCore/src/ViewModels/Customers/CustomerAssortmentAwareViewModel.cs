@@ -3,7 +3,6 @@ using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Navigation;
 using Prinonor.MvvmCross.Plugins.Popup;
-using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 

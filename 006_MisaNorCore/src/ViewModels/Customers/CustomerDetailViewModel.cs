@@ -15,7 +15,6 @@ using MisaNor.Core.Commands.Articles;
 using MisaNor.Core.Commands.Customers;
 using MisaNor.Core.Commands.CustomerConditions;
 using MisaNor.Core.Commands.Orders;
-using MisaNor.Core.Enumerations;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Extensions.Models.Customers;
 using MisaNor.Core.Models.Customers;
@@ -32,6 +31,7 @@ using MisaNor.Core.ViewModels.Statistics;
 using MisaNor.Core.ViewModels.Tours;
 using MisaNor.Core.Wrapper.Customers;
 using Prinonor.Common.MvvmCross;
+using Command = MisaNor.Core.Commands.Command;
 
 namespace MisaNor.Core.ViewModels.Customers
 {

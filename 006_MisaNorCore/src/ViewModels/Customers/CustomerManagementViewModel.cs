@@ -24,7 +24,6 @@ using MisaNor.Core.ViewModels.Orders;
 using MisaNor.Core.ViewModels.Tours;
 using MisaNor.Core.Wrapper.Customers;
 using Prinonor.MvvmCross.Plugins.Popup;
-using Prinonor.MvvmCross.Plugins.Popup.PopupOptions;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Prinonor.Common.Debugging;

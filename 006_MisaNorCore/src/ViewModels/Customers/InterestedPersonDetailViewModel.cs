@@ -5,8 +5,6 @@ using System.Windows.Input;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Reports;
-using MisaNor.Core.Parameters;
-using MisaNor.Core.Resources;
 using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Reports;
 using MisaNor.Core.Services.Synchronization;

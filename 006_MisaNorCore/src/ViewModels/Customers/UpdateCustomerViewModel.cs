@@ -1,5 +1,4 @@
 using MisaNor.Core.Commands.Pdf;
-using MisaNor.Core.Constants;
 using MisaNor.Core.Models.BonusAgreements;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;

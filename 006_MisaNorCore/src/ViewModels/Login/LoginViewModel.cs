@@ -9,7 +9,6 @@ using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Holidays;
 using MisaNor.Core.ViewModels.Navigation;
-using MisaNor.Core.ViewModels.Routes;
 using MisaNor.Core.ViewModels.Synchronization;
 using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite.Services;

@@ -17,8 +17,6 @@ using MisaNor.Core.Commands.CustomerConditions;
 using MisaNor.Core.ViewModels.Customers;
 using MvvmCross.Navigation;
 using MisaNor.Core.ViewModels.Orders;
-using MisaNor.Core.ViewModels.Travel;
-using MisaNor.Core.Constants;
 using MisaNor.Core.ViewModels.CustomerConditions;
 using Prinonor.Common.MvvmCross;
 

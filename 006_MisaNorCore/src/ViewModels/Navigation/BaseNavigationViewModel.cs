@@ -88,7 +88,7 @@ namespace MisaNor.Core.ViewModels.Navigation
             }
         }
 
-        public bool DataHasChanged
+        public virtual bool DataHasChanged
         {
             // Reports a change only while the screen is editable, so a read-only screen never
             // triggers the discard prompt even if the flag was set.

@@ -7,7 +7,6 @@ using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Orders;
 using MisaNor.Core.Services.Reports;
 using MisaNor.Core.Services.Users;
-using MisaNor.Core.Statics;
 using MisaNor.Core.ViewModels.Navigation;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross.Navigation;

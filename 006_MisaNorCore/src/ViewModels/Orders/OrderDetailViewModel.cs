@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Filter;
-using MisaNor.Core.Messenger;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Services.Customers;

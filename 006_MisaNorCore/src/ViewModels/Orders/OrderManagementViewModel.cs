@@ -6,7 +6,6 @@ using MisaNor.Core.Models.Users;
 using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Orders;
 using MisaNor.Core.Services.Users;
-using MisaNor.Core.Utility.Bundle;
 using MisaNor.Core.ViewModels.Navigation;
 using MisaNor.Core.Wrapper.Orders.Detail;
 using MisaNor.Core.Wrapper.Orders.Management;

@@ -8,7 +8,6 @@ using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross.Commands;
 using System.Threading.Tasks;
 using MisaNor.Core.Services.Products;
-using MisaNor.Core.Utility.CustomEventArgs;
 using MisaNor.Core.Wrapper.Orders.Detail;
 using MvvmCross.Base;
 using MvvmCross.Navigation;

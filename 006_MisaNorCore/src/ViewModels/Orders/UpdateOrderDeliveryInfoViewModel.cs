@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using MisaNor.Core.Common;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Reports;

@@ -6,13 +6,11 @@ using MisaNor.Core.Models.Materials;
 using MisaNor.Core.ViewModels.Customers;
 using MvvmCross.Commands;
 using Prinonor.Common.Debugging;
-using MisaNor.Core.Constants;
 using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Orders;
 using MisaNor.Core.Services.Materials;
 using MisaNor.Core.Services.Articles;
 using MisaNor.Core.Services.Users;
-using MisaNor.Core.Helpers;
 using Prinonor.MvvmCross.Plugins.Popup;
 using Prinonor.Common.Sqlite;
 using MvvmCross.IoC;
@@ -21,12 +19,7 @@ using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Users;
 using MvvmCross.Navigation;
 using MisaNor.Core.Models.Customers;
-using MisaNor.Core.Services.Contacts;
-using MisaNor.Core.Cache.Models;
-using MisaNor.Core.Services.Orders.Commands;
-using MisaNor.Core.ViewModels.Quotations;
 using MisaNor.Core.Services;
-using MisaNor.Core.Models.Orders.Handlings;
 using MisaNor.Core.Models.Synchronization;
 using Prinonor.Common;
 using MvvmCross.ViewModels;
@@ -287,7 +280,7 @@ namespace MisaNor.Core.ViewModels.Orders
             else
             {
                 // If the order type can no longer be edited, the type is toggled to the other
-                // value, Order or Storage. That assignment runs this method again with _inital
+                // value, OrderWithVisit or OrderWithoutVisit. That assignment runs this method again with _inital
                 // false, and _orderTypeResetted stops a second popup and a further toggle.
                 if (await _orderService.CheckIfOrderTypeCanBeEdited(CurrentOrder))
                 {
@@ -301,7 +294,7 @@ namespace MisaNor.Core.ViewModels.Orders
                     {
                         _popupCreator.ShowSimplePopup(new PopupOptions("Achtung", "Der zugehörige Auftrag ist bereits abgeschlossen. Der Auftragstyp kann nicht mehr bearbeitet werden."));
                         _orderTypeResetted = true;
-                        CurrentOrderType = CurrentOrderType != OrderType.Order ? OrderType.Order : OrderType.Storage;
+                        CurrentOrderType = CurrentOrderType != OrderType.OrderWithVisit ? OrderType.OrderWithVisit : OrderType.OrderWithoutVisit;
                     }
                 }
                 RaisePropertyChanged(() => CurrentOrderType);

@@ -1,6 +1,5 @@
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Services.Reports;
-using MisaNor.Core.ViewModels.Shared;
 using MisaNor.Core.Wrapper.Reports;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,6 @@ using MisaNor.Core.Services.Orders;
 using MisaNor.Core.Services.Reports;
 using MisaNor.Core.Services.Synchronization;
 using MisaNor.Core.Services.Users;
-using MisaNor.Core.ViewModels.Common;
 using MisaNor.Core.ViewModels.Navigation;
 using MisaNor.Core.Wrapper.Customers;
 using Prinonor.Common.Debugging;
@@ -26,6 +25,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Command = MisaNor.Core.Commands.Command;
 
 namespace MisaNor.Core.ViewModels.Reports
 {
@@ -445,7 +445,7 @@ namespace MisaNor.Core.ViewModels.Reports
                     _prevDate = Date;
                     // Reports already synced are read-only. Only Inserted or Updated reports may
                     // be deleted, so any other status blocks deletion.
-                    IsEditable = _report.SyncStatus != SynchronizationStatus.Synced;
+                    IsEditable = _report.SyncStatus != SynchronizationStatus.Ok;
                     CanDeleteReport = _report.SyncStatus == SynchronizationStatus.Inserted ||
                                       _report.SyncStatus == SynchronizationStatus.Updated;
                 }

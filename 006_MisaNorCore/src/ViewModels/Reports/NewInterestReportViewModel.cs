@@ -9,7 +9,6 @@ using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Core.ViewModels.Navigation;
 using MisaNor.Core.ViewModels.Users;
-using Prinonor.MvvmCross.Plugins.NetworkConnection.Interface;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;

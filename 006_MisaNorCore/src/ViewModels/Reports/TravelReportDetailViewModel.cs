@@ -559,7 +559,7 @@ namespace MisaNor.Core.ViewModels.Reports
                 // Editing is allowed only when all of these hold: the report is not yet
                 // synchronised, it is not marked deleted, and it was created under the current
                 // user's DistrictId. This overrides the earlier id-based value.
-                IsEditable = TravelReport != null && TravelReport.SyncStatus != Models.Synchronization.SynchronizationStatus.Synchronized && !_synchronizationService.CheckIfDeleted(TravelReport) && TravelReport.CreatingUserId.Equals(UserService.CurrentUser.DistrictId);
+                IsEditable = TravelReport != null && TravelReport.SyncStatus != Models.Synchronization.SynchronizationStatus.Ok && !_synchronizationService.CheckIfDeleted(TravelReport) && TravelReport.CreatingUserId.Equals(UserService.CurrentUser.DistrictId);
                 InitSegments();
                 await InitCars();
                 InitReceipts();

@@ -194,7 +194,7 @@ namespace MisaNor.Core.ViewModels.Reports
             ShowThirdPageBtnEnabled = true;
             // New reports can only be added by the creator and only while the report is not yet
             // synchronized; the property also hides this in sales manager mode.
-            CanAddNewReport = TravelReport.SyncStatus != SynchronizationStatus.Synchronized &&
+            CanAddNewReport = TravelReport.SyncStatus != SynchronizationStatus.Ok &&
                               TravelReport.CreatingUserId == UserService.CurrentUser.DistrictId;
             watch.Stop();
             watch.Log();

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Filter;
-using MisaNor.Core.Helper;
-using MisaNor.Core.Helper.Money;
 using MisaNor.Core.Models;
 using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.Orders;

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
 using MisaNor.Core.Extensions;
-using MisaNor.Core.Misc;
 using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.Services.Orders;

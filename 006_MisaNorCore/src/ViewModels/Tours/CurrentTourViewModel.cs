@@ -1,4 +1,3 @@
-using MisaNor.Core.Misc;
 using MisaNor.Core.Services.Orders;
 using MisaNor.Core.Services.Tours;
 using MisaNor.Core.Services.Users;

@@ -1,5 +1,4 @@
 using Prinonor.Common.Debugging;
-using Prinonor.Common.Debugging.EventClasses;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Filter;

@@ -1,6 +1,5 @@
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Navigation;
-using MisaNor.Core.Wrapper.Manual;
 using MisaNor.Core.Wrapper.Users;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross.Navigation;

@@ -1,9 +1,7 @@
 using MisaNor.Core.Filter;
 using MisaNor.Core.Models.Articles;
-using MisaNor.Core.Models.Conditions;
 using MisaNor.Core.Models.CustomerConditions;
 using MisaNor.Core.Models.Customers;
-using MisaNor.Core.OperationResults;
 using MisaNor.Core.Services.Synchronization;
 using Prinonor.Common.Debugging;
 using MvvmCross;

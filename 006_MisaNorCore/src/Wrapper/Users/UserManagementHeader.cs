@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Users;
-using MisaNor.Core.ViewModels.Shared;
 using Prinonor.Common;
 using Prinonor.Common.MvvmCross;
 using MvvmCross;

@@ -1,4 +1,3 @@
-using MisaNor.Core.ViewModels.Shared;
 using Prinonor.Common;
 using MvvmCross.ViewModels;
 

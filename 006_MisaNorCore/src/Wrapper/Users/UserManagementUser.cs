@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.ViewModels.Customers;
-using MisaNor.Core.ViewModels.Shared;
 using MisaNor.Core.ViewModels.Users;
 using Prinonor.Common;
 using MvvmCross;

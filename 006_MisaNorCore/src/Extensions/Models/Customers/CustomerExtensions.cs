@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Users;
-using Prinonor.Common.Sqlite.Connection;
 using Prinonor.Common.Sqlite.Database;
 
 namespace MisaNor.Core.Extensions.Models.Customers

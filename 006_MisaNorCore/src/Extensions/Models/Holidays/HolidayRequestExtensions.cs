@@ -24,21 +24,21 @@ namespace MisaNor.Core.Extensions.Models.Holidays
             }
             
             // With onlyOpenRequest the request state is ignored and only ownership decides: own
-            // district gives HolidayRequest, others GeneralHolidayRequest.
+            // district gives PendingHolidayRequest, others HasToDecideHolidayRequest.
             if (onlyOpenRequest)
             {
-                return user.DistrictId == request.UserId ? IndicationFlavor.HolidayRequest : IndicationFlavor.GeneralHolidayRequest;
+                return user.DistrictId == request.UserId ? IndicationFlavor.PendingHolidayRequest : IndicationFlavor.HasToDecideHolidayRequest;
             }
             
             switch (request.RequestState)
             {
-                case HolidayRequestState.Draft:
-                case HolidayRequestState.Pending:
+                case HolidayRequestState.NotTransfered:
+                case HolidayRequestState.Transfered:
                 case HolidayRequestState.Undecided:
-                    return user.DistrictId == request.UserId ? IndicationFlavor.HolidayRequest : IndicationFlavor.GeneralHolidayRequest;
+                    return user.DistrictId == request.UserId ? IndicationFlavor.PendingHolidayRequest : IndicationFlavor.HasToDecideHolidayRequest;
                 case HolidayRequestState.Accepted:
                 case HolidayRequestState.Rejected:
-                case HolidayRequestState.Canceled:
+                case HolidayRequestState.Cancelled:
                     return IndicationFlavor.DecidedHolidayRequest;
                 // Any state not listed gives no indicator.
                 default:

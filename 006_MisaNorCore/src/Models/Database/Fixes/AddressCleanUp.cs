@@ -14,6 +14,7 @@ using Prinonor.Common.Sqlite.Utils;
 using MvvmCross;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
 
 namespace MisaNor.Core.Models.Database.Fixes
 {

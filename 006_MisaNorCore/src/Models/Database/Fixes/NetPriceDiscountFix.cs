@@ -9,7 +9,6 @@ using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Services.Database;
 using MisaNor.Core.Services.Synchronization;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.Sqlite.Attributes;
 using Prinonor.Common.Sqlite.Database;
 using MvvmCross;
 

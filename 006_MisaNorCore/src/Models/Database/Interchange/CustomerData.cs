@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MisaNor.Core.Models.Customers;
-using MisaNor.Core.Models.Gps;
 
 namespace MisaNor.Core.Models.Database.Interchange
 {

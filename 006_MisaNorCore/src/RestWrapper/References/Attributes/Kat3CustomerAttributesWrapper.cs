@@ -1,5 +1,4 @@
 using MisaNor.Core.Annotations;
-using MisaNor.Core.Attributes;
 using SQLite;
 using Newtonsoft.Json;
 using MisaNor.Core.Models.Customers;

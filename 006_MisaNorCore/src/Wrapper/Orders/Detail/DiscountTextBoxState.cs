@@ -1,6 +1,4 @@
 using MisaNor.Core.Models.Orders;
-using MisaNor.Core.Models.Pricing;
-using MisaNor.Core.Orm.CacheAll;
 
 namespace MisaNor.Core.Wrapper.Orders.Detail
 {

@@ -1,299 +1,257 @@
-using MisaNor.Core.Extensions;
-using MisaNor.Core.Messages;
-using MisaNor.Core.Models.Orders;
-using MisaNor.Core.Strings;
-using MisaNor.Core.ViewModels.Orders;
-using MvvmCross;
-using MvvmCross.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using NodaMoney;
-using Refit;
 
 namespace MisaNor.Core.Wrapper.Orders.Detail
 {
-    public partial class OrderListSectionSummary : OrderListTemplate
+    /// <summary>
+    /// Running totals for one section: articles push deltas through the Recalc methods instead of
+    /// the sum being rebuilt from the children.
+    /// </summary>
+    public class OrderListSectionSummary : OrderListTemplate,
+        ICloseable, IVisibility
     {
-		#region Fields
+        private Money _grossPrice;
+        private int _amountFeeBased;
+        private int _amountFree;
+        private Money _total;
+        private DiscountTextBoxState _percentalState;
+        private bool _showChangePercentalDiscount;
+        private List<OrderListArticle> _children;
 
-        private OrderListSectionHeader _sectionHeader;
-		private Money _sectionTotal;
-		private Money _originalSectionTotal;
-		//Percentage discount of section
-		private Money _discount;
-		//Sum of articles' total (for percentual discount calculation)
-		private Money _articleTotal;
-		//Original _totalArticleValue needed for correct summary calculation when amountInput TextBox is empty
-		private Money _origArticleValue;
-        //Free text section = true
-		private bool _freeText;
-		private bool _displayPrineroText;
-
-		#endregion
-
-		#region Property
-
-		public MisaNor.Core.Wrapper.Orders.Detail.OrderListSectionHeader SectionHeader
-        {
-            get { return _sectionHeader; }
-            set
-            {
-                _sectionHeader = value;
-                RaisePropertyChanged(() => SectionHeader);
-            }
-        }
-
-        /// <summary>
-        /// Gross
-        /// </summary>
-        public Money SectionTotal
+        public string Section { get; set; }
+        public string Name { get; set; }
+        public Money GrossPrice
         {
             get
             {
-                return _sectionTotal;
+                return _grossPrice;
+            }
+
+            set
+            {
+                _grossPrice = value;
+                RaisePropertyChanged(() => GrossPrice);
+            }
+        }
+        public int AmountFeeBased
+        {
+            get
+            {
+                return _amountFeeBased;
+            }
+
+            set
+            {
+                _amountFeeBased = value;
+                RaisePropertyChanged(() => AmountFeeBased);
+            }
+        }
+        public int AmountFree
+        {
+            get
+            {
+                return _amountFree;
+            }
+
+            set
+            {
+                _amountFree = value;
+                RaisePropertyChanged(() => AmountFree);
+            }
+        }
+        public Money Total
+        {
+            get
+            {
+                return _total;
             }
             set
             {
-                _sectionTotal = value;
-                RaisePropertyChanged(() => SectionTotal);
-                RaisePropertyChanged(() => SectionValueVisible);
+                _total = value;
+                RaisePropertyChanged(() => Total);
             }
         }
-
-        public bool SectionValueVisible
+        public decimal PercentalDiscount
         {
-            get { return SectionTotal != null && SectionTotal.Amount > 0; }
-            set { }
-        }
+            get
+            {
+                // Getting this value also locks the discount box when there is nothing to average,
+                // so reading it has a side effect.
+                if (_children == null)
+                {
+                    PercentalState = DiscountTextBoxState.Locked;
+                    return decimal.Zero;
+                }
 
-		/// <summary>
-		/// Sum of articles' total (for percentual discount calculation)
-		/// </summary>
-		public Money ArticleTotal
-		{
-			get
-			{
-				return _articleTotal;
-			}
-			set
-			{
-				_articleTotal = value;
-				RaisePropertyChanged(() => ArticleTotal);
-			}
-		}
+                var sum = decimal.Zero;
+                // Only articles that accept a percentage discount are averaged; e.g. discounts 10
+                // and 20 on two enabled items give 15.
+                var list = _children.Where(item => item.PercentalDiscountEnabled).ToList();
+                var count = list.Count;
+                if (count == 0)
+                {
+                    PercentalState = DiscountTextBoxState.Locked;
+                    return decimal.Zero;
+                }
 
-		/// <summary>
-		/// Percentage discount of section
-		/// </summary>
-		public Money Discount
-		{
-			get
-			{
-				return _discount;
-			}
-			set
-			{
-				if (_discount == value) return;
-				_discount = value;
-				SectionTotal = OriginalSectionTotal * (1 - (_discount.Amount * 0.01M));
-				_origArticleValue = ArticleTotal;
-				RaisePropertyChanged(() => Discount);
+                foreach (var item in list)
+                {
+                    sum += item.PercentalDiscount;
+                }
+
+                // Plain mean, not weighted by amount or price, so a single-participant line counts
+                // as much as a large one.
+                var result = sum / count;
+
+                return result;
             }
         }
-
-		/// <summary>
-		/// Only gets raised if the total values will be changed
-		/// </summary>
-		public Money OriginalSectionTotal
-		{
-			get { return _originalSectionTotal; }
-			set { _originalSectionTotal = value; }
-		}
-
-		/// <summary>
-		/// Free text section = true
-		/// </summary>
-		public bool FreeText
-		{
-			get
-			{
-				return _freeText;
-			}
-			set
-			{
-				_freeText = value;
-				RaisePropertyChanged(() => FreeText);
-			}
-		}
-
-		/// <summary>
-		/// Is notice needed
-		/// </summary>
-		public bool IsPrineroText
-		{
-			get { 
-				return DisplayPrineroText || PrineroText; 
-			}
-		}
-
-		/// <summary>
-		/// If in shopping cart = false
-		/// </summary>
-		public bool DisplayPrineroText
-		{
-			get { return _displayPrineroText; }
-			set
-			{
-				_displayPrineroText = value;
-				RaisePropertyChanged(() => DisplayPrineroText);
-				RaisePropertyChanged(() => IsPrineroText);
-			}
-		}
-
-		/// <summary>
-		/// Section has prinero red articles
-		/// </summary>
-		public bool PrineroText { get; set; }
-
-		public bool ShowFee { get; set; }
-        public string StockValue { get; set; }
-		public bool StockValueVisible => !ShowFee && !FreeText;
-
-		public ShoppingCartType CartType { get; set; }
-
-		#endregion
-
-		public OrderListSectionSummary()
+        public DiscountTextBoxState PercentalState
         {
+            get
+            {
+                return _percentalState;
+            }
+            set
+            {
+                _percentalState = value;
+                RaisePropertyChanged(() => PercentalState);
+            }
+        }
+        public bool PercentalChangeable
+        {
+            get
+            {
+                return _children != null && _children.Any(i => i.PercentalDiscountEnabled);
+            }
+        }
+        public bool ShowChangePercentalDiscount
+        {
+            get
+            {
+                // The stored flag is ANDed with PercentalChangeable, so a true flag never shows
+                // the control when no child accepts a discount.
+                return _showChangePercentalDiscount && PercentalChangeable;
+            }
+            set
+            {
+                _showChangePercentalDiscount = value;
+                RaisePropertyChanged(() => ShowChangePercentalDiscount);
+            }
+        }
+        public OrderListSectionHeader SectionHeader { get; set; }
+
+        public bool IsVisible
+        {
+            get
+            {
+                // Visible only when the section header is both visible and open; with no section
+                // header the summary stays hidden.
+                return SectionHeader != null && SectionHeader.IsVisible &&
+                    SectionHeader.IsOpen;
+            }
+            set
+            {
+
+            }
+        }
+        public bool IsOpen { get; set; }
+        public bool ShowPrineroRed { get; set; }
+
+        public OrderListSectionSummary(string section, string name, Money total, OrderListSectionHeader sectionHeader = null)
+        {
+            Section = section;
+            Name = name;
+            Total = total;
+            SectionHeader = sectionHeader;
+            ShowPrineroRed = false;
+            _children = new List<OrderListArticle>();
+            // Starts as Calculated; reading PercentalDiscount may switch it to Locked when no
+            // enabled child exists.
+            PercentalState = DiscountTextBoxState.Calculated;
         }
 
-		/// <summary>
-		/// passed in Section-level absolute discount not applied ConditionalDiscount = null
-		/// </summary>
-		/// <param name="relevantTotal"></param>
-		/// <param name="changedTotalValue"></param>
-		public void RecalcTotal(Money relevantTotal, Money changedTotalValue)
-		{
-			//SectionTotal related recalcs
-			SectionTotal += changedTotalValue - relevantTotal;
-
-			RecalcDiscount();
-		}
-
-		/// <summary>
-		/// recalc after amount inc/decrement save
-		/// </summary>
-		/// <param name="relevantAmount"></param>
-		/// <param name="changedAmount"></param>
-		public void RecalcAmountFeeBased(int relevantAmount, int changedAmount)
-		{
-			// Delta update. The caller must pass the amount that was previously included.
-			_totalFeeBasedAmount += changedAmount - relevantAmount;
-			RaisePropertyChanged(() => FeeBasedAmount);
-		}
-
-		/// <summary>
-		/// recalc after free input save
-		/// </summary>
-		/// <param name="relevantAmount"></param>
-		/// <param name="changedAmount"></param>
-		public void RecalcAmountFree(int relevantAmount, int changedAmount)
-		{
-			_totalFreeAmount += changedAmount - relevantAmount;
-			RaisePropertyChanged(() => FreeAmount);
-		}
-
-		/// <summary>
-		/// Recalcs the discounnt of an section (2C +3)
-		/// </summary>
-		public void RecalcDiscount()
-		{
-			//ArticleTotal recalcs
-			ArticleTotal = OriginalPrice();
-
-
-			// When the article total falls under a positive section discount, the percentage is
-			// re-derived so the section total stays fixed. If the article total rises, the
-			// discount is dropped unless it is 100.
-			if (((_origArticleValue > ArticleTotal && _origArticleValue.Amount > 0) || ArticleTotal.Amount == 0) && Discount.Amount > 0)
-			{
-				// For example, an article total of 200 and a section total of 150 give a discount
-				// of 25.
-				if (SectionTotal.Amount > 0) Discount = 100 - 100 / (ArticleTotal / SectionTotal);
-				else Discount = 0;
-			}
-			else if ((_origArticleValue < ArticleTotal && _origArticleValue.Amount > 0) || (ArticleTotal.Amount > 0 && _origArticleValue.Amount == 0))
-			{
-				if (SectionTotal.Amount > 0 && Discount.Amount != 100) Discount = 0;
-			}
-			else if (Discount.Amount == 0)
-			{
-				SectionTotal = ArticleTotal;
-				//Percental discount calcs
-				if ((SectionHeader as OrderListSectionHeader).Articles[0] as OrderListArticle != null)
-				{
-					OrderListArticle article = (SectionHeader as OrderListSectionHeader).Articles[0] as OrderListArticle;
-					if (!article.IsPercentalCalculated)
-					{
-						SectionTotal = SectionTotal * (100 - article.PercentalDiscount) / 100;
-					}
-				}
-			}
-			// Becomes the base that Discount's setter scales, so it must be updated after every
-			// recalculation.
-			OriginalSectionTotal = SectionTotal;
-		}
-
-		/// <summary>
-		/// Modified article total, because we use NetPrice and not listprice.
-		/// </summary>
-		/// <returns></returns>
-		protected Money OriginalPrice()
-		{
-			Money orig = Money.Euro(0);
-
-			OrderListSectionHeader section = SectionHeader as OrderListSectionHeader;	
-
-			// Works on a running sum: a percentage reduces everything summed so far, not only this
-			// article's share.
-			foreach(OrderListArticle article in section.Articles)
-			{
-				if (article.NetPrice.Amount > 0)
-				{
-					orig += article.AmountFeeBased * article.NetPrice;
-				}
-				else
-				{
-					orig += article.AmountFeeBased * article.GrossPrice;
-					if (article.PercentalDiscount > 0)
-					{
-						orig = orig - (orig * article.PercentalDiscount / 100);
-					}
-				}
-			}
-
-			return orig; // Originalpreis für Rabattberechnung auf Sectionebene
-		}
-
-		/// <summary>
-		/// Recalcs the Sections Total price if the amount or article changes
-		/// </summary>
-		public void RecalcPrice()
-		{
-			ArticleTotal = OriginalPrice();
-			SectionTotal = ArticleTotal;
-            // Setting Discount to zero rescales from OriginalSectionTotal. That only happens when
-            // the discount actually changes, because the setter ignores equal values.
-            Discount = Money.Euro(0);
-            RaisePropertyChanged(() => SectionTotal);
-
+        public OrderListSectionSummary()
+        {
+            Total = Money.Euro(0);
+            ShowPrineroRed = false;
+            IsOpen = false;
+            _children = new List<OrderListArticle>();
+            PercentalState = DiscountTextBoxState.Calculated;
         }
 
+        public void AddChild(OrderListArticle article)
+        {
+            // Guards against a null list even though both constructors create one.
+            if (_children == null) _children = new List<OrderListArticle>();
 
+            _children.Add(article);
+        }
+
+        public void RemoveChild(OrderListArticle article)
+        {
+            if (_children == null) return;
+
+            _children.Remove(article);
+        }
+
+        /// <summary>
+        /// Updates the total by subtracting the value of <paramref name="oldValue"/> and add the value of <paramref name="newValue"/>
+        /// </summary>
+        /// <param name="oldValue">The <see cref="Money"/> which is going to be removed</param>
+        /// <param name="newValue">The <see cref="Money"/> which is going to be added</param>
+        public void RecalcTotal(Money oldValue, Money newValue)
+        {
+            // The caller must pass the exact value it previously contributed, otherwise the
+            // running total drifts.
+            Total = Total - oldValue + newValue;
+        }
+
+        public void AddToTotal(Money value)
+        {
+            // Adds without a matching subtraction; use RecalcTotal when replacing an earlier
+            // contribution.
+            Total += value;
+        }
+
+        public void RecalcAmountFeeBased(int oldValue, int newValue)
+        {
+            // Delta update like RecalcTotal: e.g. 5 - 2 + 3 = 6 when one line goes from 2 to 3.
+            AmountFeeBased = AmountFeeBased - oldValue + newValue;
+        }
+
+        public void RecalcAmountFree(int oldValue, int newValue)
+        {
+            AmountFree = AmountFree - oldValue + newValue;
+        }
 
         public void PercentalDiscountManuallyChanged()
         {
-            // Free-text sections keep their section discount.
-            if (!FreeText && !_showFree)
-                Discount = 0M;
+            PercentalState = DiscountTextBoxState.Calculated;
+            RaisePropertyChanged(() => PercentalDiscount);
+        }
+
+        public void ChangeAllPercentalDiscounts(decimal value)
+        {
+            // Nothing is changed when no child accepts a percentage discount.
+            if (!PercentalChangeable || _children == null) return;
+
+            var list = _children.Where(item => item.PercentalDiscountEnabled).ToList();
+            // Rounded to two decimals once so every child receives the identical value.
+            value = Math.Round(value, 2);
+
+            foreach (var item in list)
+            {
+                item.SetPercentalDiscountManually(value, false);
+            }
+
+            // Marked Manually after the loop, distinguishing a bulk set from the per-item average
+            // shown in Calculated state.
+            PercentalState = DiscountTextBoxState.Manually;
+            RaisePropertyChanged(() => PercentalDiscount);
         }
     }
+
 }

@@ -1,4 +1,3 @@
-using MisaNor.Core.ViewModels.Orders.Management;
 
 namespace MisaNor.Core.Wrapper.Orders.Management
 {

@@ -152,10 +152,10 @@ namespace MisaNor.Core.Wrapper.Orders.Management
                 // state is only current after this getter has run.
                 NetTotalState =
                     ShoppingCartItem.NetTotal.Amount > decimal.Zero
-                        ? DiscountTextBoxState.Discount
-                        : DiscountTextBoxState.Standard;
+                        ? DiscountTextBoxState.Calculated
+                        : DiscountTextBoxState.Enabled;
 
-                return NetTotalState == DiscountTextBoxState.Discount
+                return NetTotalState == DiscountTextBoxState.Calculated
                     ? ShoppingCartItem.NetTotal
                     : standardValue;
             }

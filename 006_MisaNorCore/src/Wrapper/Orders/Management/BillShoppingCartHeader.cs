@@ -1,5 +1,4 @@
 using MisaNor.Core.Extensions;
-using MisaNor.Core.ViewModels.Orders.Management;
 using System;
 
 namespace MisaNor.Core.Wrapper.Orders.Management

@@ -8,12 +8,12 @@ using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Core.ViewModels.Orders;
-using MisaNor.Core.ViewModels.Orders.Management;
 using Prinonor.Common.MvvmCross;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
 using NodaMoney;
+using Command = MisaNor.Core.Commands.Command;
 
 namespace MisaNor.Core.Wrapper.Orders.Management
 {

@@ -1,5 +1,4 @@
 using MisaNor.Core.Extensions;
-using MisaNor.Core.ViewModels.Orders.Management;
 using MvvmCross.ViewModels;
 using NodaMoney;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MisaNor.Core.Extensions;
-using MisaNor.Core.ViewModels.Reports.Management;
 
 namespace MisaNor.Core.Wrapper.Reports.Management
 {
