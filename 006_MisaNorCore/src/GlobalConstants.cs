@@ -38,10 +38,17 @@ namespace MisaNor.Core
         /// The base, update, installer and middleware URLs below must all point to the same
         /// environment as SystemType; switching environment means changing all five together.
         /// </summary>
-        public static readonly string BaseUrl = TestSystemUrl;
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable(BackendUrlVariable) ?? TestSystemUrl;
+
+        /// <summary>
+        /// When this environment variable is set, BaseUrl and UpdateUrl point at the backend it
+        /// names (for instance a stand-in on this machine) instead of the constants.
+        /// </summary>
+        public const string BackendUrlVariable = "MISANOR_BACKEND_URL";
 
         public static readonly SystemType SystemType = SystemType.TestSystem;
-        public static readonly string UpdateUrl = TestUpdateUrl;
+        public static readonly string UpdateUrl = Environment.GetEnvironmentVariable(BackendUrlVariable) is string backendUrl
+            ? backendUrl.TrimEnd('/') + "/app/updates/" : TestUpdateUrl;
         public static readonly string InstallerUrl = TestInstallerUri;
         public static readonly string KwmWareUrl = TestKwmWareUrl;
         public static readonly Severity LogVerbosity = Severity.Warning;

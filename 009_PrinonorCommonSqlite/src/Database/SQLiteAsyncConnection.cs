@@ -7,18 +7,11 @@ using SQLite;
 namespace Prinonor.Common.Sqlite.Database
 {
     /// <summary>
-    /// sqlite-net's asynchronous connection with a few shortcuts.
+    /// sqlite-net's asynchronous connection with a few shortcuts. sqlite-net loads the native
+    /// SQLite library (its SourceGear.sqlite3 dependency) by itself before the first connection.
     /// </summary>
     public class SQLiteAsyncConnection : SQLite.SQLiteAsyncConnection
     {
-        /// <summary>
-        /// Loads the native SQLite library once, before the first connection is made.
-        /// </summary>
-        static SQLiteAsyncConnection()
-        {
-            SQLitePCL.Batteries_V2.Init();
-        }
-
         public SQLiteAsyncConnection(string databasePath) : base(databasePath)
         {
         }
@@ -33,7 +26,7 @@ namespace Prinonor.Common.Sqlite.Database
         }
 
         /// <summary>
-        /// The table mapping of a model type, without waiting for the connection's lock.
+        /// The table mapping of a model type, read synchronously.
         /// </summary>
         public TableMapping GetMapping(Type type)
         {

@@ -27,8 +27,6 @@ namespace MisaNor.Core.Commands.Reports
             // Throws when either the wrapper or its report is null, before any navigation happens.
             Prinonor.Common.SimpleContracts.RequiresNotNull(report, nameof(report));
 
-            var travelReportId = _travelReport?.Id?.ToString();
-            var singleReportId = report.Id.ToString();
 
             if(report is CustomerContactReport)
             {
@@ -45,9 +43,11 @@ namespace MisaNor.Core.Commands.Reports
             }
             if (report is InterestReport)
             {
-                // The interest report screen takes its ids as strings, and a missing travel report
-                // id stays null here rather than -1.
-                ShowViewModel<NewInterestReportViewModel, (string, string)>((travelReportId, singleReportId));
+                NavigateTo<NewInterestReportViewModel, NewInterestReportViewModel.Parameter>(new NewInterestReportViewModel.Parameter()
+                {
+                    ReportId = _travelReport?.Id ?? -1,
+                    SingleReportId = report.Id ?? -1
+                });
             }
             if(report is InternalContactReport)
             {

@@ -16,7 +16,7 @@ namespace MisaNor.Core.Commands.Users
     /// customer notices are parked in fields until the user presses a popup button. Because of
     /// that, this instance has to stay alive while the popup is open.
     /// </summary>
-    public class ShowViewForIndicationCommand : Common.MvvmCross.Command<IndicationWrapper>
+    public class ShowViewForIndicationCommand : Prinonor.Common.MvvmCross.Command<IndicationWrapper>
     {
         protected readonly IPopupCreator PopupCreator;
         private readonly BaseNavigationViewModel _viewModel;
@@ -87,7 +87,7 @@ namespace MisaNor.Core.Commands.Users
                         // title falls back to the reference, then to empty text.
                         var message = indication.UserMessage ?? indication.Message;
                         var title = indication.ObjectTitle ?? indication.ObjectReference ?? string.Empty;
-                        PopupCreator.ShowSimplePopup(new PopupOptions(title, message, OK: "OK", OnButtonClicked: () =>
+                        PopupCreator.ShowSimplePopup(new PopupOptions(title, message, yesButtonText: "OK", yesButtonDelegate: () =>
                         {
                             _viewModel.IsMandatoryLoading = false;
                         }), false);
@@ -149,7 +149,7 @@ namespace MisaNor.Core.Commands.Users
                         }
                         else
                         {
-                            await indicationService.UpdateIndication(indication.Flavor, indication.ObjectReference);
+                            await indicationService.UpdateIndication(indication.Flavor, indication.ObjectReference, resolved);
                         }
                     }
                     break;

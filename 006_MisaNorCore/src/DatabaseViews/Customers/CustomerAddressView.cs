@@ -34,8 +34,7 @@ namespace MisaNor.Core.DatabaseViews.Customers
         {
             await EnsureExists(connection);
             int resultCount = await ViewMethods.GetViewContentCount(connection, Types);
-            Count = resultCount;
-            var results = await ViewMethods.GetViewContent(connection, Types,GetType(),ResolveStmt,ItemLoadedCommand,count:Count,descriptionMessage:"Kunden werden geladen",cancellationToken:cancellationToken);
+            var results = await ViewMethods.GetViewContent(connection, Types,GetType(),ResolveStmt,ItemLoadedCommand,maxSteps: resultCount, message:"Kunden werden geladen",cancellationToken:cancellationToken);
             var customers = results.Select(item => item[0] as Customer).ToList();
             return customers;
         }

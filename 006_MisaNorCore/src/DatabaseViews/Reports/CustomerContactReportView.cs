@@ -66,7 +66,7 @@ namespace MisaNor.Core.DatabaseViews.Reports
             // filters are applied later, so it counts unfiltered rows.
             var maxSteps = await ViewMethods.GetViewContentCount(connection, Types);
             var resultList = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand,
-                0, maxSteps, L10N.T(L10NDatabase.CustomerContactReportsAreLoaded), cancellationToken);
+                0, maxSteps, "Kundenkontaktberichte werden geladen", cancellationToken);
             // Only the report is returned; order, address and location are reached through its
             // properties.
             return resultList.Select(item => item[0] as CustomerContactReport).ToList();

@@ -66,9 +66,8 @@ namespace MisaNor.Core.DatabaseViews.Reports
             await EnsureExists(connection);
             
             int resultCount = await ViewMethods.GetViewContentCount(connection, Types);
-            Count = resultCount;
             
-            var results = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand, count:Count,descriptionMessage: "Interessentenberichte werden geladen" , cancellationToken:cancellationToken);
+            var results = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand, maxSteps: resultCount, message: "Interessentenberichte werden geladen" , cancellationToken:cancellationToken);
             // The first element of each resolved row is the report. The other objects are reached
             // through its Customer and InterestedPerson properties.
             var interestReports = results.Select(item => item[0] as InterestReport).ToList();

@@ -53,9 +53,8 @@ namespace MisaNor.Core.DatabaseViews.Reports
             await EnsureExists(connection);
 
             int resultCount = await ViewMethods.GetViewContentCount(connection, Types);
-            Count = resultCount;
             
-            var results = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand, count:Count,descriptionMessage: "Interne Kontaktberichte werden geladen", cancellationToken:cancellationToken);
+            var results = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand, maxSteps: resultCount, message: "Interne Kontaktberichte werden geladen", cancellationToken:cancellationToken);
             var interestReports = results.Select(item => item[0] as InternalContactReport).ToList();
             
             return interestReports;

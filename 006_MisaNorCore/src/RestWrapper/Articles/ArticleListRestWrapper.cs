@@ -96,7 +96,7 @@ namespace MisaNor.Core.RestWrapper.Articles
                     var localArticle = await connection.GetItem<Article>(item => item.Id == articleWrapper.Id);
                     // Local rows with pending changes are left untouched so an import cannot
                     // overwrite unsent edits.
-                    if (localArticle != null && localArticle.SyncStatus != SynchronizationStatus.Ok)
+                    if (localArticle != null && localArticle.SyncStatus != Models.Synchronization.SynchronizationStatus.Ok)
                     {
                         Logger.Log($"Artikel mit Id={localArticle.Id} hat SyncState={localArticle.SyncStatus}. Wird ignoriert");
                         continue;

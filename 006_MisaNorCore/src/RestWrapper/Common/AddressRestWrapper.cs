@@ -183,7 +183,7 @@ namespace MisaNor.Core.RestWrapper.Common
             {
                 return address;
             }
-            if (!_ignoreSyncState && localCustomer.SyncStatus != SynchronizationStatus.Ok)
+            if (!_ignoreSyncState && localCustomer.SyncStatus != Models.Synchronization.SynchronizationStatus.Ok)
             {
                     Logger.Warning($"customer [{localCustomer.Id}] has sync state = {localCustomer.SyncStatus}");
                     return null;
@@ -195,7 +195,7 @@ namespace MisaNor.Core.RestWrapper.Common
 
             address = await BaseAddressRestWrapper.ChangeAddress(localCustomer.AddressId, address, connection);
 
-            if (!_ignoreSyncState && address.SyncStatus != SynchronizationStatus.Ok)
+            if (!_ignoreSyncState && address.SyncStatus != Models.Synchronization.SynchronizationStatus.Ok)
             {
                 Logger.Warning($"address [{address.Id}] has sync state = {address.SyncStatus}");
                 return null;

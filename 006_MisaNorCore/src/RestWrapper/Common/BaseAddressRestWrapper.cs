@@ -55,7 +55,7 @@ namespace MisaNor.Core.RestWrapper.Common
             return newAddress;
         }
 
-        public static Location SetStreetAndNumber(Location location)
+        public static Location SetStreetAndNumber(this Location location)
         {
             try
             {

@@ -3,6 +3,7 @@ using MisaNor.Core.CustomEventArgs;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Extensions.Models.Common;
 using MisaNor.Core.Extensions.Models.Customers;
+using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Rest;
 using MisaNor.Core.Models.Synchronization;

@@ -115,7 +115,7 @@ namespace MisaNor.Core.RestWrapper.Tours
 					// stored either way; a failed tour keeps its old status and is picked up again
 					// on the next run.
 					await connection.UpdateItem (tour, false).ConfigureAwait (false);
-					synchronizationService.SendProgressNotification<SeminarListRestWrapper> (new SynchronizationEventArgs ("Seminarbestellungen", ++subStep, maxSubSteps, isSuccessful: true));
+					synchronizationService.SendProgressNotification<SeminarListRestWrapper> (new SynchronizationEventArgs ("Seminarbestellungen", ++subStep, maxSubSteps, isSubStep: true));
 				}
 			}
 

@@ -67,7 +67,7 @@ namespace MisaNor.Core.Services.Articles
             }
             // Sent before the Wi-Fi check so listeners see the download phase start even if it
             // returns false.
-            synchronizationService?.SendProgressNotification<ArticleMedia>(new SynchronizationEventArgs("Download",0,1, isCritical:true));
+            synchronizationService?.SendProgressNotification<ArticleMedia>(new SynchronizationEventArgs("Download",0,1, severity: Severity.Critical));
 
             int step = 0;
             // Don't delete media which will be downloaded
@@ -97,7 +97,7 @@ namespace MisaNor.Core.Services.Articles
             {
                 try
                 {
-                    synchronizationService?.SendProgressNotification<ArticleMedia>(new SynchronizationEventArgs("Download",++step,maxSteps, isCritical:true));
+                    synchronizationService?.SendProgressNotification<ArticleMedia>(new SynchronizationEventArgs("Download",++step,maxSteps, severity: Severity.Critical));
                     var url = new Uri(downloadMedia.Url);
                     // Connectivity can drop mid-loop; returning here leaves the queue uncleared,
                     // so the next call starts again from the first item, including those already
@@ -133,7 +133,7 @@ namespace MisaNor.Core.Services.Articles
                 try
 
                 {
-                    synchronizationService?.SendProgressNotification<ArticleMedia>(new SynchronizationEventArgs("Löschung",++step,maxSteps,isCritical:true));
+                    synchronizationService?.SendProgressNotification<ArticleMedia>(new SynchronizationEventArgs("Löschung",++step,maxSteps, severity: Severity.Critical));
                     await DeleteFile(deleteMedia);
                 }
                 catch(Exception e)

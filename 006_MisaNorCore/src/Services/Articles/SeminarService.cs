@@ -155,7 +155,7 @@ namespace MisaNor.Core.Services.Articles
             }
             else
             {
-                $"address == null".Log(Severity.Error);
+                Logger.Log($"address == null", Severity.Error);
                 // A missing address is logged and printed as a placeholder text so the document
                 // can still be produced.
                 table.AddChild(1, 1, new PdfTreeText("Konnte nicht ermittelt werden") { FontSize = tableFontSize });
@@ -200,7 +200,7 @@ namespace MisaNor.Core.Services.Articles
             // instead of producing a document without seminars.
             if (seminar.ShoppingCartItemSeminar == null || !seminar.ShoppingCartItemSeminar.Any())
             {
-                "seminar.ShoppingCartItemSeminar == null. Items werden nachgeladen".Log(Severity.Warning);
+                Logger.Log("seminar.ShoppingCartItemSeminar == null. Items werden nachgeladen", Severity.Warning);
                 seminar.ShoppingCartItemSeminar = await
                     this.MainConnection.GetTable<ShoppingCartItemSeminar>(item => item.OrderId == seminar.Id);
 
@@ -592,7 +592,7 @@ namespace MisaNor.Core.Services.Articles
                 {
                     // Failures are logged and rethrown, so one failing seminar aborts the whole
                     // list.
-                    e.ToString().Log(Severity.Info);
+                    Logger.Log(e.ToString(), Severity.Info);
                     throw;
                 }
             }

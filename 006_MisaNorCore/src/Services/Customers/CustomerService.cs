@@ -1238,7 +1238,7 @@ namespace MisaNor.Core.Services.Customers
                 }
                 else
                 {
-                    ConditionEntry<ICustomerTreeMember> customerGroup = new ConditionEntry<ICustomerTreeMember>(title, group.Key, localGroup);
+                    ConditionEntry<ICustomerTreeMember> customerGroup = new ConditionEntry<ICustomerTreeMember>(title, group.Key, localGroup, null);
                     res.Add(customerGroup);
                 }
             }
@@ -1271,7 +1271,7 @@ namespace MisaNor.Core.Services.Customers
             
 
             // The header for all customers comes first and collects each group as a child.
-            StatisticHeader<ICustomerTreeMember> allHeader = new StatisticHeader<ICustomerTreeMember>("Alle Kunden", null);
+            StatisticHeader<ICustomerTreeMember> allHeader = new StatisticHeader<ICustomerTreeMember>("Alle Kunden", null, null);
             res.Add(allHeader);
             foreach (var group in grouped)
             {

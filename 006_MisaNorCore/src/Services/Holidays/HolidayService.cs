@@ -267,7 +267,7 @@ namespace MisaNor.Core.Services.Holidays
             var requests = await MainConnection.GetTable<HolidayRequest>();
 
             requests = requests
-                 .Where(item => UserService.UserCanReadUserData(item.UserId, user: user))
+                 .Where(item => UserService.UserCanReadUserData(item.UserId, wantsToRead: user))
                  .ToList();
             for (var i = 0; requests != null && i < requests.Count; i++)
             {

@@ -15,6 +15,7 @@ using Prinonor.Common.Debugging;
 using Prinonor.Common.Sqlite;
 using Prinonor.Common.Sqlite.Services;
 using NodaMoney;
+using SQLiteNetExtensionsAsync.Extensions;
 
 namespace MisaNor.Core.Services.Reports
 {

@@ -19,6 +19,7 @@ using Prinonor.Common.Sqlite.Services;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross;
 using SQLite;
+using SQLiteNetExtensionsAsync.Extensions;
 
 namespace MisaNor.Core.Services.Reports
 {

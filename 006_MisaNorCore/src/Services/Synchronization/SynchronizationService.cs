@@ -436,7 +436,7 @@ namespace MisaNor.Core.Services.Synchronization
 					await SetUnknownCustomerAsDeleted();
 					setting.ResetCustomers = false;
 					await Mvx.IoCProvider.Resolve<IUserService>().SaveSettings(setting);
-					await service.SendPutRequest($"index.php/usersettings/customers_resettet", accessToken);
+					await service.SendPutRequest($"index.php/usersettings/customers_resettet", accessToken, setting);
 				}
 				
 				// GetCheckableTables
@@ -519,7 +519,7 @@ namespace MisaNor.Core.Services.Synchronization
 						.DownloadAllBills(PdfDownloadProgressCommand);
 				}
 				//Import erfolgreich
-				await service.SendPutRequest($"index.php/usersettings/import_done", accessToken);
+				await service.SendPutRequest($"index.php/usersettings/import_done", accessToken, setting);
 			} catch (Exception ex)
 			{
 				Debug.WriteLine(ex.Message);

@@ -294,7 +294,7 @@ namespace MisaNor.Core.Services.Tours
             }
 
             watch.Stop();
-            watch.Log(method: nameof(GetTourCustomers));
+            watch.Log(caller: nameof(GetTourCustomers));
 
             return result;
         }
@@ -447,7 +447,7 @@ namespace MisaNor.Core.Services.Tours
             }
 
             totalWatch.Stop();
-            totalWatch.Log(method: nameof(GetCustomerTourTemplates));
+            totalWatch.Log(caller: nameof(GetCustomerTourTemplates));
 
             return result;
         } 
@@ -656,7 +656,7 @@ namespace MisaNor.Core.Services.Tours
             await _userIndicationService.UpdateIndication(IndicationFlavor.MissingTourAllocation, customer.Id, true, customer.Name);
 
             watch.Stop();
-            watch.Log(method: nameof(AddCustomerToTour));
+            watch.Log(caller: nameof(AddCustomerToTour));
 
             return addNewAllocation;
         }
@@ -708,7 +708,7 @@ namespace MisaNor.Core.Services.Tours
             }
 
             watch.Stop();
-            watch.Log(method: nameof(RemoveCustomerFromTour));
+            watch.Log(caller: nameof(RemoveCustomerFromTour));
 
             return changes;
         }

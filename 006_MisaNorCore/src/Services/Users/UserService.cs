@@ -1052,7 +1052,7 @@ namespace MisaNor.Core.Services.Users
                 try
                 {
                     requestCount++;
-                    settings = await _synchronizationService.SendRequest<UserSettings>("usersettings", _accessToken);
+                    settings = await _synchronizationService.SendRequest<UserSettings>("usersettings", _accessToken, null, null, true);
                     retry = false;
                 }
                 catch (Exception e)

@@ -449,7 +449,7 @@ namespace MisaNor.Core.ViewModels.Articles
             }
             else
             {
-                PopupCreator.ShowSimplePopup(new PopupOptions(message: "Zu diesem Artikel liegen keine Daten vor.", title: "Vorsicht"), ignoreQueue: false);
+                PopupCreator.ShowSimplePopup(new PopupOptions(message: "Zu diesem Artikel liegen keine Daten vor.", title: "Vorsicht"), shouldDismissPrevious: false);
             }
             // Raised again here because the note is also true when the article could not be loaded
             // and InitView was skipped.

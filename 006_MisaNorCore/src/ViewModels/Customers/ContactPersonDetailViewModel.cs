@@ -101,7 +101,7 @@ namespace MisaNor.Core.ViewModels.Customers
         {
             var contactPersonsToDelete = new List<Models.Customers.ContactPerson>{ContactPerson};
             await _contactPersonService.DeleteContactPersons(contactPersonsToDelete);
-            GoBackCommand.Execute();
+            GoBackCommand.Execute(null);
         }
 
         public class ContactPersonIdParameter

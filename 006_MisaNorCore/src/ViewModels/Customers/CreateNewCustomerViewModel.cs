@@ -112,10 +112,10 @@ namespace MisaNor.Core.ViewModels.Customers
                 Title = "Warenempfänger erstellen";
 
                 var originCustomer = await CustomerService.GetCustomerAssortmentByCustomerId(_config.CustomerId);
-                customer.Address = originCustomer.MainCustomer.Address.Copy();
+                customer.Address = originCustomer.MainCustomer.Address.Copy<Address>();
                 // The location is copied separately and the ids are cleared, so the new customer
                 // gets its own address and location records instead of pointing at the origin's.
-                customer.Address.Location = originCustomer.MainCustomer.Address.Location.Copy();
+                customer.Address.Location = originCustomer.MainCustomer.Address.Location.Copy<Location>();
 
 
                 customer.Address.Id = null;

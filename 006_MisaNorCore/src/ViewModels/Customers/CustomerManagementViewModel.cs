@@ -840,7 +840,7 @@ namespace MisaNor.Core.ViewModels.Customers
             base.DoGoBackCommand();
         }
 
-        void CustomerServiceOnCustomerLoaded(object sender, Core.CustomEventArgs.SynchronizationEventArgs synchronizationEventArgs)
+        void CustomerServiceOnCustomerLoaded(object sender, MisaNor.Core.CustomEventArgs.SynchronizationEventArgs synchronizationEventArgs)
         {
             SubLoadingMessage = $"{synchronizationEventArgs.Progress} %";
         }

@@ -188,7 +188,7 @@ namespace MisaNor.Core.ViewModels.Customers
         {
             // The result is true only when mandatory values pass and at least one change was
             // found; with no changes there is nothing to ask a reason for.
-            Changes = CustomerService.ValidateChanges(Customer.MainCustomer, MainCustomer, onlyBonus: false);
+            Changes = CustomerService.ValidateChanges(Customer.MainCustomer, MainCustomer);
             ChangeReasons = await CustomerService.GetAllCustomerReasons<CustomerChangeReason>();
             return ValidateMandatoryValues(false) && Changes is not null && Changes.Any();
         }
@@ -216,7 +216,7 @@ namespace MisaNor.Core.ViewModels.Customers
                     Customer.MainCustomer.OptionalChangeReasonText = optionalReasonText;
                 }
 
-                await CustomerService.UpdateCustomer(Customer.MainCustomer, onlyBonus: false);
+                await CustomerService.UpdateCustomer(Customer.MainCustomer);
                 success = true;
                 SendClearCache();
             }
@@ -241,7 +241,7 @@ namespace MisaNor.Core.ViewModels.Customers
             var bonus = BonusAgreementRequest.CreateNewRequest(
                 Customer.MainCustomer.Id,
                 Customer.MainCustomer.BonusSumValue.Value,
-                Customer.MainCustomer.BonusPercentage.Value,
+                (decimal)Customer.MainCustomer.BonusPercentage.Value,
                 filename);
             
             await BonusAgreementService.UpdateBonusAgreement(bonus);

@@ -308,7 +308,7 @@ namespace MisaNor.Core.ViewModels.Holidays
                 .HasToSign(hasToSign)
                 .WithTitle(Title)
                 .WithPdfViewType(PdfViewType.Vacation)
-                .WithBackButton()
+                .WithBackButton(true)
                 .Execute(path);
         }
 

@@ -196,7 +196,7 @@ namespace MisaNor.Core.ViewModels.Holidays
                 .HasToSign(true)
                 .WithTitle(Title)
                 .WithPdfViewType(PdfViewType.Vacation)
-                .WithBackButton()
+                .WithBackButton(true)
                 .Execute(path);
         }
 

@@ -123,7 +123,7 @@ namespace MisaNor.Core.ViewModels.Orders
             IsMandatoryLoading = true;
             // An order that does not match the requested type comes back as null and is reported
             // as not found.
-            var order = await bkf.GetOrderByType<Order>(NaviagtionParameter.OrderId);
+            var order = await _orderService.GetOrderByType<Order>(NaviagtionParameter.OrderId);
             if (order == null)
             {
                 OrderExists = false;
@@ -138,7 +138,7 @@ namespace MisaNor.Core.ViewModels.Orders
             // it is empty before then.
             _orderId = NaviagtionParameter.OrderId;
 
-            var description = await bkf.GetOrderTypeDescription(order, "");
+            var description = await _orderService.GetOrderTypeDescription(order, "");
             Title = string.IsNullOrWhiteSpace(description) ? $"Auftrag: {order.Id}" : $"{description}: {order.Id}";
 
             var customerName = order.Customer != null ? order.Customer.Name : "Kunde konnte nicht gefunden werden";

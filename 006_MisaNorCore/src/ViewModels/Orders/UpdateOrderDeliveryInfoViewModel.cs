@@ -89,7 +89,7 @@ namespace MisaNor.Core.ViewModels.Orders
             // The editing session from the earlier steps is the source of truth, so its unsaved
             // order and change flag replace the stored copy.
             if (string.IsNullOrWhiteSpace(orderId)) return;
-            Order = await _orderService.GetOrderByType(orderId);
+            Order = await _orderService.GetOrderByType<Models.Orders.Order>(orderId);
             var updatingOrder = _orderService.GetUpdatingOrder(orderId);
             if (updatingOrder != null)
             {

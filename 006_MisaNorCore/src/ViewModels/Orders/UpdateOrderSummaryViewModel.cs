@@ -68,8 +68,8 @@ namespace MisaNor.Core.ViewModels.Orders
             var singleReportId = NavigationParameter.SingleReportId;
             if (string.IsNullOrWhiteSpace(orderId)) return;
             IsLoading = true;
-            Order order = await _orderService.GetOrderByType(orderId);
-            var updatingOrder = _orderService.GetUpdatingOrder(orderId);
+            Order order = await OrderService.GetOrderByType<Order>(orderId);
+            var updatingOrder = OrderService.GetUpdatingOrder(orderId);
             if (updatingOrder != null)
             {
                 if (orderId == updatingOrder.Order.Id)
@@ -95,12 +95,12 @@ namespace MisaNor.Core.ViewModels.Orders
             RaisePropertyChanged(() => Title);
             // The template list is built from the session order, so unsaved item edits from step
             // one are shown here.
-            var shoppingCart = await _orderService.GenerateOrderTemplateList(order, true);
+            var shoppingCart = await OrderService.GenerateOrderTemplateList(order, true);
             TotalPrice = order.TotalPrice;
             await InitializeMaterialGroups(shoppingCart);
             Init(order.CustomerId, reportId, singleReportId);
             
-            var description = await _orderService.GetOrderTypeDescription(order);
+            var description = await OrderService.GetOrderTypeDescription(order);
             Title = string.IsNullOrWhiteSpace(description)
                 ? "Auftrag: " + order.Id
                 : description + ": " + order.Id;

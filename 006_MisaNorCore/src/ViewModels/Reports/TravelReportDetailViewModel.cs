@@ -1168,7 +1168,7 @@ namespace MisaNor.Core.ViewModels.Reports
             // The service keeps a copy rather than the live object, so later edits on this screen
             // do not change the pending report until it is saved again. The next screen gets Id
             // -1, which points it at this pending copy.
-            _travelReportService.PendingReport = TravelReport.Copy();
+            _travelReportService.PendingReport = TravelReport.Copy<TravelReport>();
             return true;
         }
 

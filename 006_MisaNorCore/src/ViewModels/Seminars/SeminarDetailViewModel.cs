@@ -46,7 +46,7 @@ namespace MisaNor.Core.ViewModels.Seminars
             // and a fallback text.
             var customerName = _order.Customer != null ? _order.Customer.Name : "Kunde konnte nicht gefunden werden";
 
-            var description = await SeminarOrderService.GetOrderTypeDescription(_order);
+            var description = await OrderService.GetOrderTypeDescription(_order);
 
             // With no type description the generic "Auftrag" prefix is used instead, e.g.
             // "Auftrag: 4711".

@@ -839,7 +839,7 @@ namespace MisaNor.Core.ViewModels.Statistics
             StatisticWrapper<ICustomerTreeMember> effectiveChosenCustomer =
                 MainCustomer == null
                     ? SelectedCustomer
-                    : new StatisticEntry<ICustomerTreeMember>(MainCustomer.Name, MainCustomer.Id, MainCustomer);
+                    : new StatisticEntry<ICustomerTreeMember>(MainCustomer.Name, MainCustomer.Id, MainCustomer, null);
             _salesStatisticsService.SaveSelectedValuesAsPending(SelectedProduct, effectiveChosenCustomer);
             NavigateTo<StatisticsDetailViewModel, StatisticsDetailViewModel.Parameter>(new StatisticsDetailViewModel.Parameter
             {
