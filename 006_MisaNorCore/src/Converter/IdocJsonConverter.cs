@@ -621,10 +621,9 @@ namespace MisaNor.Core.Converter
         {
 
             JProperty property = value as JProperty;
-            // Matches on the property name, or on any substring of its path. A short name can
-            // therefore match a longer key or ancestor that contains it. The search is depth-first
-            // and returns the first hit.
-            if (property != null && (property.Name == attr || property.Path.Contains(attr)) )
+            // Matches on the property name only, so a short name such as KATR1 does not match a
+            // longer key such as KATR10. The search is depth-first and returns the first hit.
+            if (property != null && property.Name == attr)
                 return property;
 
             if (value == null)

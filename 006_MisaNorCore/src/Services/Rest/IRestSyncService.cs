@@ -100,13 +100,13 @@ namespace MisaNor.Core.Services.Rest
         Task SendPutRequest(string endpoint, [Refit.Header("Authorization")] string authorization, [Body] T item);
 
         /// <summary>
-        /// Delete routes use {endpoint} without the catch-all, so slashes inside endpoint get
-        /// escaped, unlike the other routes.
+        /// Delete routes use the catch-all {**endpoint} like the other routes, so slashes inside
+        /// endpoint stay path separators.
         /// </summary>
-        [Refit.Delete("/{endpoint}")]
+        [Refit.Delete("/{**endpoint}")]
         Task<T> SendDeleteRequest(string endpoint, [Refit.Header("Authorization")] string authorization);
 
-        [Refit.Delete("/{endpoint}")]
+        [Refit.Delete("/{**endpoint}")]
         Task SendDeleteRequestWithoutResult(string endpoint, [Refit.Header("Authorization")] string authorization);
     }
 }

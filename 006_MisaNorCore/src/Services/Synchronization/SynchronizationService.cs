@@ -1305,7 +1305,7 @@ namespace MisaNor.Core.Services.Synchronization
 				string token = await userService.GetAccessToken();
 				if (!endpoint.Contains(GlobalConstants.IndexName))
 				{
-					if (endpoint.Contains('/'))
+					if (endpoint.StartsWith("/"))
 						endpoint = GlobalConstants.IndexName + endpoint;
 					else
 						endpoint = GlobalConstants.IndexName + "/" + endpoint;

@@ -446,7 +446,7 @@ namespace MisaNor.Core.Services.Users
         }
 
         /// <summary>
-        /// A null state (query failed) and NoStateAvailable both count as failed, so only Finished
+        /// A null state (query failed) and Unknown both count as failed, so only Finished
         /// passes.
         /// </summary>
         private async Task<bool> LastSyncFailed()
