@@ -85,7 +85,7 @@ namespace MisaNor.UWP
         /// <returns>App</returns>
         protected override IMvxApplication CreateApp(IMvxIoCProvider iocProvider)
         {
-            return new SalesApp();
+            return new Core.App();
         }
 
         /// <summary>

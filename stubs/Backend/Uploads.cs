@@ -53,6 +53,10 @@ namespace MisaNor.Backend
         /// </summary>
         private static Delegate Handle(Func<HttpContext, Task<IResult>> handler) => handler;
 
+        /// <summary>
+        /// A copy without the app's local fields and without nulls: the app's reader cannot take
+        /// a null where it expects an IDoc-read object (a user's personalCustomer, for example).
+        /// </summary>
         private static JsonObject Clean(JsonObject body)
         {
             JsonObject clean = (JsonObject)body.DeepClone();
@@ -61,8 +65,30 @@ namespace MisaNor.Backend
                 clean.Remove(field);
             }
 
+            DropNulls(clean);
             return clean;
         }
+
+        private static void DropNulls(JsonNode node)
+        {
+            if (node is JsonObject item)
+            {
+                foreach (string key in item.Where(pair => pair.Value == null).Select(pair => pair.Key).ToList())
+                {
+                    item.Remove(key);
+                }
+            }
+
+            foreach (JsonNode child in node is JsonObject owner ? owner.Select(pair => pair.Value) : node is JsonArray array ? array : Enumerable.Empty<JsonNode>())
+            {
+                DropNulls(child);
+            }
+        }
+
+        /// <summary>
+        /// The held user named by the app's user object (by district), else the caller.
+        /// </summary>
+        private static JsonNode UserOf(HttpContext ctx, JsonNode named) => (Data.User(Store.Str(named, "district")) ?? Me(ctx).User).DeepClone();
 
         private static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture);
 
@@ -164,6 +190,7 @@ namespace MisaNor.Backend
                 JsonObject unitPrice = Data.Lists["customerconditions"].Items.Select(item => item.Body).LastOrDefault(item =>
                     Store.Str(item, "IDOC.E1KOMG.KSCHL") == "PR00" && Store.Str(item, "IDOC.E1KOMG.MATNR") == material);
                 decimal price = Dec(position["MENGE"]) * Dec(Store.Get(unitPrice, "IDOC.E1KOMG.E1KONH.E1KONP.KBETR"));
+                position["PSTYV"] ??= "TAN";
                 JsonArray conditions = List(position, "E1EDP05");
                 if (Segment(conditions.OfType<JsonObject>(), "KSCHL", "PR00") == null)
                 {
@@ -172,7 +199,7 @@ namespace MisaNor.Backend
 
                 JsonObject fixedNet = Segment(conditions.OfType<JsonObject>(), "KSCHL", "ZNET");
                 JsonObject discount = Segment(conditions.OfType<JsonObject>(), "KSCHL", "ZSP1");
-                bool free = Store.Str(position, "PSTYV") is string kind && kind != "TAN";
+                bool free = Store.Str(position, "PSTYV") != "TAN";
                 gross += price;
                 net += free ? 0 : fixedNet?["BETRG"] != null ? Dec(fixedNet["BETRG"]) : price * (1 + Dec(discount?["KPERC"]) / 100);
             }
@@ -474,10 +501,7 @@ namespace MisaNor.Backend
                 request["status"] = "undecided";
                 request["submitted_at"] = Now();
                 request["decided_by"] = null;
-                if (!(request["employee"] is JsonObject))
-                {
-                    request["employee"] = Me(ctx).User.DeepClone();
-                }
+                request["employee"] = UserOf(ctx, request["employee"]);
 
                 Data.Add(Data.Lists["vacations"], request);
                 return Json(request.DeepClone(), 201);
@@ -532,7 +556,7 @@ namespace MisaNor.Backend
 
                 target["status"] = status;
                 target["decider_note"] = Store.Str(body, "decider_note");
-                target["decided_by"] = body["decided_by"] is JsonObject decider ? decider.DeepClone() : Me(ctx).User.DeepClone();
+                target["decided_by"] = UserOf(ctx, body["decided_by"]);
                 Data.Add(Data.Lists["vacations"], held.Body, held);
                 return Json(target.DeepClone());
             }

@@ -22,12 +22,12 @@ namespace MvvmCross.IoC
         }
 
         /// <summary>
-        /// The public, non-abstract, non-generic classes of the assembly that have a public constructor.
+        /// The non-abstract, non-generic classes of the assembly (internal ones too) that have a public constructor.
         /// </summary>
         public static IEnumerable<Type> CreatableTypes(this Assembly assembly)
         {
             return assembly.GetTypes()
-                .Where(t => t.IsClass && t.IsVisible && !t.IsAbstract && !t.ContainsGenericParameters)
+                .Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters)
                 .Where(t => t.GetConstructors().Length > 0);
         }
 
