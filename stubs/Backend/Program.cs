@@ -240,7 +240,7 @@ namespace MisaNor.Backend
             });
 
             app.MapPost("/index.php/applogs/{**kind}", async (HttpContext ctx, string kind) => Json(await Receive(ctx, "applogs/" + (kind ?? "app")), 201));
-            app.MapPost("/index.php/bonusagreements", async (HttpContext ctx) => Json(await Receive(ctx, "bonusagreements"), 201));
+            app.MapPost("/index.php/bonusagreements", Handle(async ctx => Json(await Receive(ctx, "bonusagreements"), 201)));
 
             app.MapGet("/index.php/deletedcustomers", (HttpContext ctx) =>
             {
