@@ -44,11 +44,17 @@ namespace MisaNor.Host
     public class HostSetup
     {
         private readonly IApplicationConfiguration _appConfig;
+        private readonly INetworkConnection _networkConnection;
 
-        public HostSetup(string dataFolder)
+        /// <summary>
+        /// The network connection is this machine's unless another is given (a device that is
+        /// offline, for instance).
+        /// </summary>
+        public HostSetup(string dataFolder, INetworkConnection networkConnection = null)
         {
             DataFolder = Path.GetFullPath(dataFolder);
             _appConfig = new HostConfiguration(DataFolder);
+            _networkConnection = networkConnection ?? new HostNetworkConnection();
         }
 
         /// <summary>
@@ -129,7 +135,7 @@ namespace MisaNor.Host
             PopupCreator = new ConsolePopupCreator();
             ioc.RegisterSingleton<IPopupCreator>(PopupCreator);
 
-            var networkConnection = new HostNetworkConnection();
+            var networkConnection = _networkConnection;
             ioc.RegisterSingleton<INetworkConnection>(networkConnection);
 
             var deviceInfo = new HostDeviceInfoProvider();

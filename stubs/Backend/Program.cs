@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
@@ -129,11 +128,13 @@ namespace MisaNor.Backend
 
         private static IResult Json(JsonNode node, int status = 200) => Results.Text(node?.ToJsonString(JsonOptions) ?? "null", "application/json; charset=utf-8", Encoding.UTF8, status);
 
-        private static async Task<JsonObject> Body(HttpRequest request)
+        private static async Task<JsonObject> Body(HttpRequest request) => await Read(request) as JsonObject;
+
+        private static async Task<JsonNode> Read(HttpRequest request)
         {
             try
             {
-                return await JsonNode.ParseAsync(request.Body) as JsonObject;
+                return await JsonNode.ParseAsync(request.Body);
             }
             catch (JsonException)
             {
@@ -224,7 +225,7 @@ namespace MisaNor.Backend
             });
             app.MapPost("/index.php/locations", async (HttpContext ctx) =>
             {
-                JsonArray addresses = await JsonNode.ParseAsync(ctx.Request.Body) as JsonArray;
+                JsonArray addresses = await Read(ctx.Request) as JsonArray;
                 lock (Data.Gate)
                 {
                     return Json(new JsonArray((addresses ?? new JsonArray()).Select(address => FindLocation((string)address)?.DeepClone()).ToArray()));

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace MisaNor.Backend
@@ -135,7 +136,8 @@ namespace MisaNor.Backend
         }
 
         /// <summary>
-        /// Items are handed out over the network as copies, so this store stays the only owner.
+        /// Versions and cursors are sent as 16 digits, so the app's MAX over its text column is the
+        /// newest one.
         /// </summary>
         public static string Pad(long version) => version.ToString("D16");
 
@@ -243,7 +245,8 @@ namespace MisaNor.Backend
         /// </summary>
         public void Count(string id, string counter)
         {
-            JsonObject owner = Lists["users"].Items.Select(user => user.Body).FirstOrDefault(user => id != null && id.StartsWith((string)user["district"], StringComparison.OrdinalIgnoreCase));
+            JsonObject owner = Lists["users"].Items.Select(user => user.Body).OrderByDescending(user => ((string)user["district"]).Length)
+                .FirstOrDefault(user => id != null && id.StartsWith((string)user["district"], StringComparison.OrdinalIgnoreCase));
             if (owner == null)
             {
                 return;
@@ -267,7 +270,7 @@ namespace MisaNor.Backend
         private JsonNode Load(string file)
         {
             string path = Path.Combine(DataDir, file);
-            return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) : null;
+            return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }) : null;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace MisaNor.Backend
         /// <summary>
         /// Fields the app serializes along with its own models that the backend does not keep.
         /// </summary>
-        private static readonly string[] LocalFields = { "syncStatus", "syncError", "pageNumber", "totalNumber", "numPages", "resultCount", "pageCount", "totalPages", "resultPages", "nextPage", "prevPage" };
+        private static readonly string[] LocalFields = { "syncStatus", "syncError", "page_number", "total_number", "num_pages", "result_count", "page_count", "total_pages", "result_pages", "next_page", "previous_page" };
 
         private static void MapUploads(WebApplication app)
         {
@@ -154,7 +154,7 @@ namespace MisaNor.Backend
                     return Error(409, "order_number_already_exists", $"Die Auftragsnummer {number} ist bereits vergeben.", "E1EDK02.BELNR");
                 }
 
-                JsonObject order = new JsonObject { ["IDOC"] = Complete((JsonObject)idoc.DeepClone()) };
+                JsonObject order = new JsonObject { ["IDOC"] = Complete(Clean(idoc)) };
                 Data.Add(Data.Lists["orders"], order);
                 Data.Count(number, "temp_order_number");
                 return Json(order.DeepClone(), 201);
@@ -216,6 +216,7 @@ namespace MisaNor.Backend
         {
             JsonObject body = await Body(ctx.Request);
             JsonObject customer = body?["customer"] as JsonObject ?? body;
+            customer = customer == null ? null : Clean(customer);
             string number = Store.Str(customer, "customer_number") ?? Store.Str(customer, "IDOC.E1KNA1M.KUNNR");
             string type = Store.Str(customer, "change_type");
             if (number == null || (type != "insert" && type != "update" && type != "delete"))

@@ -21,7 +21,8 @@ namespace MisaNor.Core.Annotations
         /// <summary>
         /// isCollection, flatten, fromParentIdoc, byPassWrapper and excludeFromParsing only occur
         /// on nested objects and lists, so each of them also marks the property as embedded.
-        /// excludeFromParsing additionally skips the property when reading.
+        /// excludeFromParsing leaves the property without a path node of its own: its fields are
+        /// read from and written into the parent's node.
         /// </summary>
         public IdocPropertyAttribute(string idoc = null, bool embeded = false, Type forType = null,
             string timeFormat = null, string format = null, string alternateTimeFormat = null,
@@ -37,7 +38,7 @@ namespace MisaNor.Core.Annotations
             Format = format;
             _alternateTimeFormat = alternateTimeFormat;
             ParseFormat = parseFormat;
-            GetIgnore = getIgnore || excludeFromParsing;
+            GetIgnore = getIgnore;
             ForceBuildTreePath = forceBuildTreePath;
             IsKey = isKey;
             BubbleUpWhenNotFound = bubbleUpWhenNotFound;

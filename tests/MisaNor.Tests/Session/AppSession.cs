@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using MisaNor.Core.ViewModels.Dashboard;
+using MisaNor.Core.ViewModels.Login;
+using MisaNor.Core.ViewModels.Synchronization;
+using MisaNor.Host;
+using MvvmCross.ViewModels;
+using Prinonor.Common.Sqlite.Services;
+using Prinonor.MvvmCross.Plugins.NetworkConnection;
+using Xunit;
+
+namespace MisaNor.Tests.Session
+{
+    /// <summary>
+    /// The program as the host joins it, driven the way its views drive it: start, log in through
+    /// the login screen, open the Dashboard's tiles, synchronise through the sync screen.
+    /// </summary>
+    public sealed class AppSession : IDisposable
+    {
+        public const string Rep = "V11";
+        public const string RepPassword = "vertrieb101";
+        public const string Manager = "V10";
+        public const string ManagerPassword = "leitung100";
+
+        /// <summary>
+        /// The views start much of the program's work in async void methods (commands, Init) that
+        /// nobody awaits. Run under this context, such a method counts as pending until it has
+        /// finished, and an exception it throws is kept instead of ending the process.
+        /// </summary>
+        private sealed class PendingWork : SynchronizationContext
+        {
+            private int _pending;
+
+            public ConcurrentQueue<Exception> Errors { get; } = new ConcurrentQueue<Exception>();
+
+            public bool Idle => Volatile.Read(ref _pending) == 0;
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref _pending);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref _pending);
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    SetSynchronizationContext(this);
+                    try
+                    {
+                        callback(state);
+                    }
+                    catch (Exception e)
+                    {
+                        Errors.Enqueue(e);
+                    }
+                });
+            }
+        }
+
+        private readonly bool _ownsFolder;
+        private readonly PendingWork _work;
+
+        private AppSession(HostSetup setup, bool ownsFolder, PendingWork work)
+        {
+            Setup = setup;
+            _ownsFolder = ownsFolder;
+            _work = work;
+        }
+
+        public HostSetup Setup { get; }
+
+        public IMvxViewModel Shown => Setup.NavigationService.CurrentViewModel;
+
+        public T Resolve<T>() where T : class => Setup.IoCProvider.Resolve<T>();
+
+        /// <summary>
+        /// Starts the program on a data folder (a new one unless given) with the backend stand-in
+        /// running; the login screen is shown.
+        /// </summary>
+        public static async Task<AppSession> Start(string dataFolder = null, INetworkConnection network = null)
+        {
+            BackendStandIn.EnsureStarted();
+            var folder = dataFolder ?? Path.Combine(Path.GetTempPath(), "misanor-test-" + Guid.NewGuid().ToString("N"));
+            var work = new PendingWork();
+            SynchronizationContext.SetSynchronizationContext(work);
+            var setup = new HostSetup(folder, network);
+            setup.Initialize();
+            await setup.StartAsync();
+            var session = new AppSession(setup, dataFolder == null, work);
+            await session.Settle();
+            return session;
+        }
+
+        /// <summary>
+        /// Starts the program, logs in and, unless told otherwise, runs a first synchronisation.
+        /// </summary>
+        public static async Task<AppSession> LoggedIn(string user = Rep, string password = RepPassword, bool synchronise = true)
+        {
+            var session = await Start();
+            Assert.IsType<DashboardViewModel>(await session.LogIn(user, password));
+            if (synchronise) Assert.True(await session.Synchronise());
+            return session;
+        }
+
+        /// <summary>
+        /// Types the user name and password into the login screen and presses the button; returns
+        /// what is shown once the login has finished.
+        /// </summary>
+        public async Task<IMvxViewModel> LogIn(string user, string password)
+        {
+            var login = Assert.IsType<LoginViewModel>(Shown);
+            login.UserName = user;
+            login.Password = password;
+            await Do(() => login.LoginCommand.Execute(null));
+            return Shown;
+        }
+
+        /// <summary>
+        /// Opens a Dashboard tile by its name, as the Dashboard's button does.
+        /// </summary>
+        public async Task<IMvxViewModel> Open(string tile)
+        {
+            var dashboard = Assert.IsType<DashboardViewModel>(Shown);
+            var item = dashboard.NavigationItems.Single(navigationItem => navigationItem.Name == tile);
+            await Do(() => dashboard.SwitchToViewCommand.Execute(item));
+            return Shown;
+        }
+
+        /// <summary>
+        /// The Datenabgleich tile: the sync screen, its start button, then what the screen does
+        /// when the sync has run; back to the Dashboard afterwards.
+        /// </summary>
+        public async Task<bool> Synchronise()
+        {
+            var sync = Assert.IsType<SynchronizationViewModel>(await Open("Datenabgleich"));
+            await Do(async () =>
+            {
+                await sync.StartSync();
+                await sync.FinishSync();
+            });
+            await Do(() => Setup.NavigationService.Close(sync));
+            return sync.SyncSuccess;
+        }
+
+        /// <summary>
+        /// Does what a view does (press a button, set a field) and waits until the work it started
+        /// has finished, as a person waits for the screen.
+        /// </summary>
+        public Task Do(Action action) => Do(() =>
+        {
+            action();
+            return Task.CompletedTask;
+        });
+
+        public async Task Do(Func<Task> action)
+        {
+            SynchronizationContext.SetSynchronizationContext(_work);
+            await action();
+            await Settle();
+        }
+
+        /// <summary>
+        /// Waits until the pending work has finished; fails with what that work threw.
+        /// </summary>
+        public async Task Settle()
+        {
+            await Until(() => _work.Idle);
+            if (!_work.Errors.IsEmpty) throw new AggregateException(_work.Errors);
+        }
+
+        public static async Task Until(Func<bool> condition, int seconds = 120)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out");
+                await Task.Delay(20);
+            }
+        }
+
+        public void Dispose()
+        {
+            Resolve<IDatabaseConnectionService>().CloseConnection();
+            if (_ownsFolder) Directory.Delete(Setup.DataFolder, true);
+        }
+    }
+}
