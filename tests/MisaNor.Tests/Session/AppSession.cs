@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Login;
+using MisaNor.Core.ViewModels.Navigation;
 using MisaNor.Core.ViewModels.Synchronization;
 using MisaNor.Host;
 using MvvmCross.ViewModels;
@@ -65,11 +66,27 @@ namespace MisaNor.Tests.Session
         private readonly bool _ownsFolder;
         private readonly PendingWork _work;
 
+        private IMvxViewModel _visible;
+
         private AppSession(HostSetup setup, bool ownsFolder, PendingWork work)
         {
             Setup = setup;
             _ownsFolder = ownsFolder;
             _work = work;
+            setup.NavigationService.AfterNavigate += (sender, args) => PageShown();
+            setup.NavigationService.AfterClose += (sender, args) => PageShown();
+            PageShown();
+        }
+
+        /// <summary>
+        /// What the views' base page does when another page comes to the front.
+        /// </summary>
+        private void PageShown()
+        {
+            if (Shown == _visible) return;
+            (_visible as BaseNavigationViewModel)?.BecameInvisible();
+            _visible = Shown;
+            (_visible as BaseNavigationViewModel)?.BecameVisible();
         }
 
         public HostSetup Setup { get; }

@@ -28,11 +28,10 @@ namespace MisaNor.Tests.Session
         [Fact]
         public async Task OnlineLoginStoresTheUserAndOfflineLoginChecksThePassword()
         {
-            string folder;
-            using (var session = await AppSession.LoggedIn(synchronise: false))
+            var folder = Path.Combine(Path.GetTempPath(), "misanor-login-" + Guid.NewGuid().ToString("N"));
+            using (var session = await AppSession.Start(folder))
             {
-                folder = session.Setup.DataFolder;
-                var dashboard = Assert.IsType<DashboardViewModel>(session.Shown);
+                var dashboard = Assert.IsType<DashboardViewModel>(await session.LogIn(AppSession.Rep, AppSession.RepPassword));
                 var users = session.Resolve<IUserService>();
                 Assert.Equal(AppSession.Rep, users.CurrentUser.DistrictId);
                 Assert.True(File.Exists(Path.Combine(folder, AppSession.Rep + ".db")));

@@ -1,0 +1,38 @@
+using System.Linq;
+using System.Threading.Tasks;
+using MisaNor.Core.Models.Articles;
+using MisaNor.Core.Models.Customers;
+using MisaNor.Core.Models.Orders;
+using MisaNor.Core.Models.Rest;
+using MisaNor.Core.Models.Tours;
+using MisaNor.Core.Models.Users;
+using MisaNor.Core.ViewModels.Dashboard;
+using Prinonor.Common.Sqlite.Services;
+using Xunit;
+
+namespace MisaNor.Tests.Session
+{
+    /// <summary>
+    /// Job 3, Datenabgleich: download everything, upload what changed.
+    /// </summary>
+    [Collection("Host")]
+    public class SynchronisationTests
+    {
+        [Fact]
+        public async Task FirstSynchronisationFillsTheDatabaseAndUnlocksTheDashboard()
+        {
+            using var session = await AppSession.LoggedIn();
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+
+            Assert.Equal(new[] { "0000100001", "0000100002" }, (await db.Table<Customer>().ToListAsync()).Select(c => c.Id).OrderBy(id => id).Take(2));
+            Assert.NotEmpty(await db.Table<Article>().ToListAsync());
+            Assert.NotEmpty(await db.Table<Order>().ToListAsync());
+            Assert.NotEmpty(await db.Table<Bill>().ToListAsync());
+            Assert.NotEmpty(await db.Table<Tour>().ToListAsync());
+            Assert.Equal(3, await db.Table<User>().CountAsync());
+            var last = (await db.Table<Synchronization>().ToListAsync()).Last();
+            Assert.Equal(SynchronizationState.Finished, last.State);
+            Assert.False(Assert.IsType<DashboardViewModel>(session.Shown).ViewsLocked);
+        }
+    }
+}
