@@ -34,7 +34,17 @@ namespace MisaNor.Tests.Session
             listener.Stop();
             Url = $"http://127.0.0.1:{port}";
             Environment.SetEnvironmentVariable(GlobalConstants.BackendUrlVariable, Url);
+            if (Trace)
+            {
+                Prinonor.Common.Debugging.Logger.ReceivedLogMessage += (message, severity, caller, line, path) =>
+                    Console.WriteLine($"[{severity}] {caller}: {message}");
+            }
         }
+
+        /// <summary>
+        /// MISANOR_TEST_TRACE=1 writes the program's log and the stand-in's requests to the console.
+        /// </summary>
+        private static bool Trace => Environment.GetEnvironmentVariable("MISANOR_TEST_TRACE") == "1";
 
         public static void EnsureStarted()
         {
@@ -53,8 +63,8 @@ namespace MisaNor.Tests.Session
                 info.ArgumentList.Add("--urls");
                 info.ArgumentList.Add(Url);
                 _process = Process.Start(info);
-                _process.OutputDataReceived += (sender, args) => { };
-                _process.ErrorDataReceived += (sender, args) => { };
+                _process.OutputDataReceived += (sender, args) => { if (Trace) Console.WriteLine("[backend] " + args.Data); };
+                _process.ErrorDataReceived += (sender, args) => { if (Trace) Console.WriteLine("[backend] " + args.Data); };
                 _process.BeginOutputReadLine();
                 _process.BeginErrorReadLine();
                 AppDomain.CurrentDomain.ProcessExit += (sender, args) => _process.Kill(true);
@@ -76,9 +86,10 @@ namespace MisaNor.Tests.Session
         }
 
         /// <summary>
-        /// What the stand-in now holds: a download as another client would make it.
+        /// What the stand-in now holds under a list's root key, all pages of it, downloaded as
+        /// another client would.
         /// </summary>
-        public static async Task<JObject> Get(string user, string password, string path)
+        public static async Task<JArray> Get(string user, string password, string path, string rootKey)
         {
             EnsureStarted();
             using var client = new HttpClient { BaseAddress = new Uri(Url) };
@@ -86,7 +97,14 @@ namespace MisaNor.Tests.Session
                 new StringContent(new JObject { ["username"] = user, ["password"] = password }.ToString(), System.Text.Encoding.UTF8, "application/json"));
             var token = JObject.Parse(await login.Content.ReadAsStringAsync())["accesstoken"].ToString();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Accesstoken", $"token=\"{token}\"");
-            return JObject.Parse(await client.GetStringAsync("/index.php/" + path));
+            var items = new JArray();
+            for (var next = "/index.php/" + path; !string.IsNullOrEmpty(next);)
+            {
+                var page = JObject.Parse(await client.GetStringAsync(next));
+                foreach (var item in page[rootKey]) items.Add(item);
+                next = (string)page["next_page"];
+            }
+            return items;
         }
     }
 }

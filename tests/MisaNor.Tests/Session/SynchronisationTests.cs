@@ -6,6 +6,10 @@ using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Rest;
 using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;
+using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.Services.Customers;
+using MisaNor.Core.Services.Tours;
+using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Dashboard;
 using Prinonor.Common.Sqlite.Services;
 using Xunit;
@@ -33,6 +37,25 @@ namespace MisaNor.Tests.Session
             var last = (await db.Table<Synchronization>().ToListAsync()).Last();
             Assert.Equal(SynchronizationState.Finished, last.State);
             Assert.False(Assert.IsType<DashboardViewModel>(session.Shown).ViewsLocked);
+        }
+
+        [Fact]
+        public async Task LocalChangesAreSentAndComeBack()
+        {
+            using var session = await AppSession.LoggedIn();
+            var users = session.Resolve<IUserService>();
+            var tours = session.Resolve<ITourService>();
+            var tour = await tours.CreateNewTour("T-SYNC", "Tour aus dem Test", users.CurrentUser);
+            var customer = (await session.Resolve<ICustomerService>().GetCustomerById("0000100001"));
+            Assert.True(await tours.AddCustomerToTour(tour, customer));
+
+            Assert.True(await session.Synchronise());
+
+            var held = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "tours", "tours");
+            Assert.Contains(held, t => (string)t["tour_identifier"] == "T-SYNC" && t["customer_numbers"].Any(c => (string)c["customer_number"] == "0000100001"));
+            var local = await tours.GetTourByIdentifier("T-SYNC");
+            Assert.Equal(SynchronizationStatus.Ok, local.SyncStatus);
+            Assert.NotNull(local.ExternalId);
         }
     }
 }
