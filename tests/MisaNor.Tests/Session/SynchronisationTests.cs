@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Models.Articles;
+using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Rest;
@@ -46,13 +47,23 @@ namespace MisaNor.Tests.Session
             var users = session.Resolve<IUserService>();
             var tours = session.Resolve<ITourService>();
             var tour = await tours.CreateNewTour("T-SYNC", "Tour aus dem Test", users.CurrentUser);
-            var customer = (await session.Resolve<ICustomerService>().GetCustomerById("0000100001"));
-            Assert.True(await tours.AddCustomerToTour(tour, customer));
+            var customers = session.Resolve<ICustomerService>();
+            Assert.True(await tours.AddCustomerToTour(tour, await customers.GetCustomerById("0000100001")));
+            var newId = await customers.CreateTmpCustomerId();
+            await customers.InsertCustomer(new Customer
+            {
+                Id = newId,
+                TmpId = newId,
+                Address = new Address { Name1 = "Neukunde", Name2 = "aus dem Test", Location = new Location { Street = "Teststraße 1", PostalCode = "20095", City = "Hamburg", CountryCode = "DE" } }
+            });
 
             Assert.True(await session.Synchronise());
 
             var held = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "tours", "tours");
             Assert.Contains(held, t => (string)t["tour_identifier"] == "T-SYNC" && t["customer_numbers"].Any(c => (string)c["customer_number"] == "0000100001"));
+            var changes = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "customerchanges", "customer_changes");
+            Assert.Contains(changes, change => change.ToString().Contains("Neukunde"));
+            Assert.Equal(SynchronizationStatus.Pending, (await customers.GetCustomerById(newId)).SyncStatus);
             var local = await tours.GetTourByIdentifier("T-SYNC");
             Assert.Equal(SynchronizationStatus.Ok, local.SyncStatus);
             Assert.NotNull(local.ExternalId);
