@@ -1,17 +1,21 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
+using MisaNor.Core.Models.Holidays;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Rest;
 using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Services.Customers;
+using MisaNor.Core.Services.Holidays;
 using MisaNor.Core.Services.Tours;
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Dashboard;
+using MisaNor.Core.Wrapper.Holidays;
 using Prinonor.Common.Sqlite.Services;
 using Xunit;
 
@@ -57,7 +61,19 @@ namespace MisaNor.Tests.Session
                 Address = new Address { Name1 = "Neukunde", Name2 = "aus dem Test", Location = new Location { Street = "Teststraße 1", PostalCode = "20095", City = "Hamburg", CountryCode = "DE" } }
             });
 
+            var holidays = session.Resolve<IHolidayService>();
+            var request = HolidayRequest.CreateNewRequest(users.CurrentUser);
+            var day = DateTime.Today.AddDays(40);
+            request.KindElements.Add(new HolidayKindElement(HolidayTypes.Normal) { Start = day, End = day });
+            Assert.True(holidays.CreateHolidayRequest(new HolidayRequestWrapper(request) { Start = day, End = day }));
+            await holidays.UpdatePendingRequest();
+
             Assert.True(await session.Synchronise());
+
+            var vacations = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "vacations", "vacations");
+            var sent = (await holidays.GetAllHolidayRequests()).Single(r => r.Id == request.Id);
+            Assert.NotEqual(0, sent.ExternalId);
+            Assert.Contains(vacations, vacation => (int)vacation["id"] == sent.ExternalId);
 
             var held = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "tours", "tours");
             Assert.Contains(held, t => (string)t["tour_identifier"] == "T-SYNC" && t["customer_numbers"].Any(c => (string)c["customer_number"] == "0000100001"));

@@ -61,9 +61,10 @@ namespace MisaNor.Core.RestWrapper.Holiday
         public override async Task<bool> SendItems(SQLiteAsyncConnection connection, ISynchronizationService synchronizationService, int step, int maxSteps)
         {
             // Both lists are loaded before anything is sent, so requests that are marked Ok during
-            // the loop do not change the sub step count.
-            var inserted = await connection.GetTable<HolidayRequest>(item => item.SyncStatus == SynchronizationStatus.Inserted).ConfigureAwait(false);
-            var updated = await connection.GetTable<HolidayRequest>(item => item.SyncStatus == SynchronizationStatus.Updated).ConfigureAwait(false);
+            // the loop do not change the sub step count. They are loaded with their periods, which
+            // the request carries to the backend.
+            var inserted = await connection.GetTable<HolidayRequest>(item => item.SyncStatus == SynchronizationStatus.Inserted, true).ConfigureAwait(false);
+            var updated = await connection.GetTable<HolidayRequest>(item => item.SyncStatus == SynchronizationStatus.Updated, true).ConfigureAwait(false);
 
             var maxSubSteps = inserted.Count + updated.Count;
             var subStep = 0;
