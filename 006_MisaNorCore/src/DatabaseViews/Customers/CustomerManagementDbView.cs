@@ -187,13 +187,13 @@ namespace MisaNor.Core.DatabaseViews.Customers
 
             var billingAddress = new Address
             {
-                Id = SQLite3.ColumnInt(stmt, 21),
-                Name1 = SQLite3.ColumnText16(stmt, 22),
-                Name2 = SQLite3.ColumnText16(stmt, 23),
-                Name3 = SQLite3.ColumnText16(stmt, 24),
-                Name4 = SQLite3.ColumnText16(stmt, 25),
-                Phone = SQLite3.ColumnText16(stmt, 26),
-                EMail = SQLite3.ColumnText16(stmt, 27)
+                Id = SQLite3.ColumnInt(stmt, 23),
+                Name1 = SQLite3.ColumnText16(stmt, 24),
+                Name2 = SQLite3.ColumnText16(stmt, 25),
+                Name3 = SQLite3.ColumnText16(stmt, 26),
+                Name4 = SQLite3.ColumnText16(stmt, 27),
+                Phone = SQLite3.ColumnText16(stmt, 21),
+                EMail = SQLite3.ColumnText16(stmt, 22)
             };
 
             var location = new Location

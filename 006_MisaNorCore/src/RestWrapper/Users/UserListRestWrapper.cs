@@ -26,7 +26,8 @@ namespace MisaNor.Core.RestWrapper.Users
 
         /// <summary>
         /// A known user (same DistrictId) only takes the fields the server sends, so its local
-        /// address, car, region and allocations stay; an unknown user is added as received.
+        /// address, car, region and allocations stay; an unknown user is added as received. The
+        /// user's district is kept too.
         /// </summary>
         public override async Task<bool> Migrate(SQLiteAsyncConnection connection, ISynchronizationService synchronizationService, int pageNumber = -1)
         {
@@ -57,6 +58,8 @@ namespace MisaNor.Core.RestWrapper.Users
                     }
 
                     await connection.UpdateItem(localUser ?? user);
+                    // Each user is a sales district; the customers and tours name it by this id.
+                    await connection.UpdateItem(new District { Id = user.DistrictId });
 
                     synchronizationService.SendProgressNotification<UserListRestWrapper>(new SynchronizationEventArgs("Benutzer", ++step, Users.Count, true));
                 }

@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Tests.Session;
+using Prinonor.Common.Sqlite.Services;
+using Xunit;
+using SQLiteAsyncConnection = Prinonor.Common.Sqlite.Database.SQLiteAsyncConnection;
+
+namespace MisaNor.Tests.Customers
+{
+    /// <summary>
+    /// The steps the customer screens share: the customer overview, a customer's detail page.
+    /// </summary>
+    internal static class CustomerSteps
+    {
+        public const string Haarmonie = "0000100001";
+        public const string Schnittpunkt = "0000100002";
+
+        public static SQLiteAsyncConnection Db(this AppSession session) =>
+            session.Resolve<IDatabaseConnectionService>().MainConnection;
+
+        /// <summary>
+        /// The Kundenübersicht tile, then a click on the customer's row.
+        /// </summary>
+        public static async Task<CustomerDetailViewModel> OpenCustomer(this AppSession session, string id)
+        {
+            var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
+            var row = overview.Customers.Single(wrapper => wrapper.Customer.Id == id);
+            await session.Do(() => overview.OnCustomerDetailViewClickCommand.Execute(row));
+            return await session.Ready<CustomerDetailViewModel>(detail => detail.MainCustomer != null && !detail.Initializing);
+        }
+
+        /// <summary>
+        /// Many screens are opened by a plain command that does not wait for the navigation, so
+        /// the new screen's Initialize runs on unwatched; this waits until the screen is shown and
+        /// ready.
+        /// </summary>
+        public static async Task<T> Ready<T>(this AppSession session, Func<T, bool> ready) where T : class
+        {
+            await AppSession.Until(() => session.Shown is T shown && ready(shown));
+            await session.Settle();
+            return (T)session.Shown;
+        }
+    }
+}
