@@ -35,8 +35,10 @@ namespace Prinonor.Common.Sqlite.Services
 
             Logger.Log($"Opening database {path}", _configuration.LogSeverity);
             var connection = new SQLiteAsyncConnectionExt(path);
-            // Opens the file now, so that a path that cannot be opened fails here.
-            connection.GetConnection();
+            // Opens the file now, so that a path that cannot be opened fails here. Double-quoted
+            // text is read as a string where no column has that name (SQLITE_DBCONFIG_DQS_DML), as
+            // by the SQLite the program was written for; the SQLite here has it switched off.
+            SQLitePCL.raw.sqlite3_db_config(connection.GetConnection().Handle, 1013, 1, out _);
             _connections[MainLabel] = connection;
 
             return connection;

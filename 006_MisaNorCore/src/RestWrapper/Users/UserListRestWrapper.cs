@@ -55,7 +55,12 @@ namespace MisaNor.Core.RestWrapper.Users
                         localUser.PersonalCustomerId = user.PersonalCustomerId;
                         localUser.SalesManagerId = user.SalesManagerId;
                     }
-
+                    else if (user.Car != null)
+                    {
+                        // The received car is stored first, so that the new user can point to it.
+                        await connection.UpdateItem(user.Car);
+                        user.CarId = user.Car.Id;
+                    }
                     await connection.UpdateItem(localUser ?? user);
 
                     synchronizationService.SendProgressNotification<UserListRestWrapper>(new SynchronizationEventArgs("Benutzer", ++step, Users.Count, true));

@@ -272,10 +272,10 @@ namespace MisaNor.Core.Services.Holidays
             for (var i = 0; requests != null && i < requests.Count; i++)
             {
                 var holidayRequest = requests[i];
-                if ((holidayRequest.KindElements != null
-                    && !holidayRequest.KindElements.Any()))
+                if ((holidayRequest.KindElements == null
+                    || !holidayRequest.KindElements.Any()))
                 {
-                    await MainConnection.GetChildrenAsync(holidayRequest.KindElements);
+                    await MainConnection.GetChildrenAsync(holidayRequest);
                 }
             }
 

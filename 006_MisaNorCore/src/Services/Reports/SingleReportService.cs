@@ -1060,7 +1060,7 @@ namespace MisaNor.Core.Services.Reports
                       $"LEFT JOIN orders o ON +cr.OrderId=o.SubmissionNumber OR +cr.OrderId=o.Id " +
                       $"LEFT JOIN addresses a ON cr.AddressId=a.Id " +
                       $"LEFT JOIN locations l ON a.LocationId=l.Id " +
-                      $"WHERE cr.Date between '{@from.ToString("yyyy-MM-ddTHH\\:mm\\:ss.fffffffzzz")}' AND '{to.ToString("yyyy-MM-ddTHH\\:mm\\:ss.fffffffzzz")}'";
+                      $"WHERE cr.Date >= {from.Ticks} AND cr.Date <= {to.Ticks}";
             if (user != null)
             {
                 sql += " AND cr.UserId = ?";
@@ -1084,7 +1084,7 @@ namespace MisaNor.Core.Services.Reports
                         Annotation = SQLite3.ColumnText16(stmt, ++index),
                         RouteAnnotation = SQLite3.ColumnText16(stmt, ++index),
                         Notes = SQLite3.ColumnText16(stmt, ++index),
-                        Date = Convert.ToDateTime(SQLite3.ColumnText16(stmt, ++index))
+                        Date = new DateTime(SQLite3.ColumnInt64(stmt, ++index), DateTimeKind.Utc)
                     };
 
                     var order = new Order

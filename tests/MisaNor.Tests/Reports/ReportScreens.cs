@@ -1,0 +1,78 @@
+using System;
+using System.Threading.Tasks;
+using MisaNor.Core.ViewModels.Dashboard;
+using MisaNor.Core.ViewModels.Navigation;
+using MisaNor.Core.ViewModels.Reports;
+using MisaNor.Tests.Session;
+using Prinonor.Common.Sqlite.Database;
+using Prinonor.Common.Sqlite.Services;
+using Xunit;
+
+namespace MisaNor.Tests.Reports
+{
+    /// <summary>
+    /// How the report and holiday screens are reached, as their views reach them.
+    /// </summary>
+    internal static class ReportScreens
+    {
+        public static SQLiteAsyncConnectionExt Db(this AppSession session) => session.Resolve<IDatabaseConnectionService>().MainConnection;
+
+        /// <summary>
+        /// The screen that a command opened without awaiting its start: it raises its mandatory
+        /// loading flag at once and lowers it when its Initialize has run.
+        /// </summary>
+        public static async Task<T> Opened<T>(this AppSession session) where T : BaseNavigationViewModel
+        {
+            var shown = Assert.IsType<T>(session.Shown);
+            await AppSession.Until(() => !shown.IsMandatoryLoading);
+            await session.Settle();
+            return shown;
+        }
+
+        /// <summary>
+        /// The Kontaktberichte tile: the Dashboard view's date/type dialog closed with its defaults
+        /// (from 1 January three years back until now, all types), then the list loaded as its view
+        /// asks once shown.
+        /// </summary>
+        public static async Task<ContactReportManagementViewModel> OpenContactReports(this AppSession session)
+        {
+            var dashboard = Assert.IsType<DashboardViewModel>(session.Shown);
+            var to = DateTime.UtcNow;
+            await session.Do(() => dashboard.DoSwitchToContactReportsManagementView(new DateTime(to.AddYears(-3).Year, 1, 1), to, true, true, true));
+            var list = Assert.IsType<ContactReportManagementViewModel>(session.Shown);
+            list.ViewInitialized();
+            await AppSession.Until(() => !list.IsLoading);
+            await session.Settle();
+            return list;
+        }
+
+        /// <summary>
+        /// The Reiseberichte tile (unless shown) and its "new" button: the detail view answers the screen's date
+        /// request with its date picker, the date given here; a warning is confirmed. The report
+        /// is made by work that the warning's button starts without awaiting; it lowers the loading
+        /// flag, raised since the screen opened, when done.
+        /// </summary>
+        public static async Task<TravelReportDetailViewModel> NewDayReport(this AppSession session, DateTime date)
+        {
+            var list = session.Shown as TravelReportManagementViewModel
+                       ?? Assert.IsType<TravelReportManagementViewModel>(await session.Open("Reiseberichte"));
+            var asked = false;
+            session.Setup.NavigationService.AfterNavigate += (sender, args) =>
+            {
+                if (args.ViewModel is TravelReportDetailViewModel detail) detail.DateIsInValid += (s, e) => asked = true;
+            };
+            await session.Do(() => list.OnNewSingleReportViewClickCommand.Execute(null));
+            await AppSession.Until(() => asked);
+            var report = Assert.IsType<TravelReportDetailViewModel>(session.Shown);
+            var popups = session.Setup.PopupCreator.Shown.Count;
+            await session.Do(() => report.CreateAndSetTravelReport(date));
+            if (session.Setup.PopupCreator.Shown.Count > popups)
+            {
+                await session.Do(() => session.Setup.PopupCreator.Last.YesButtonDelegate());
+            }
+            await AppSession.Until(() => !report.IsLoading);
+            await session.Settle();
+            return report;
+        }
+    }
+}
