@@ -56,7 +56,12 @@ namespace MisaNor.Core.RestWrapper.Users
                         localUser.PersonalCustomerId = user.PersonalCustomerId;
                         localUser.SalesManagerId = user.SalesManagerId;
                     }
-
+                    else if (user.Car != null)
+                    {
+                        // The received car is stored first, so that the new user can point to it.
+                        await connection.UpdateItem(user.Car);
+                        user.CarId = user.Car.Id;
+                    }
                     await connection.UpdateItem(localUser ?? user);
                     // Each user is a sales district; the customers and tours name it by this id.
                     await connection.UpdateItem(new District { Id = user.DistrictId });
