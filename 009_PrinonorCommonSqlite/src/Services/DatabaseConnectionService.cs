@@ -37,6 +37,9 @@ namespace Prinonor.Common.Sqlite.Services
             var connection = new SQLiteAsyncConnectionExt(path);
             // Opens the file now, so that a path that cannot be opened fails here.
             connection.GetConnection();
+            // The app's SQL writes text values in double quotes (CustomerId in ("…")), which the
+            // UWP's SQLite read as strings; the SQLite here does so only when told.
+            SQLitePCL.raw.sqlite3_db_config(connection.GetConnection().Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DML, 1, out _);
             _connections[MainLabel] = connection;
 
             return connection;

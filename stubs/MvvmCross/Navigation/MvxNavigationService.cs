@@ -151,7 +151,18 @@ namespace MvvmCross.Navigation
             covered?.ViewDisappeared();
             viewModel.ViewAppeared();
             AfterNavigate?.Invoke(this, new MvxNavigateEventArgs(viewModel));
-            await initialize;
+            // Counted on the caller's context like an async void method, so that a caller who
+            // does not await the navigation (LoginViewModel) still sees Initialize as pending work.
+            SynchronizationContext context = SynchronizationContext.Current;
+            context?.OperationStarted();
+            try
+            {
+                await initialize;
+            }
+            finally
+            {
+                context?.OperationCompleted();
+            }
         }
     }
 }

@@ -578,9 +578,9 @@ namespace MisaNor.Core.Services.Tours
                 }
             }
 
-            // Runs whether or not deletion happened, so the tour row is written with the status
+            // A tour deleted above is not written again; any other is written with the status
             // MarkForDelete set. The method returns true when at least one row was updated.
-            return await MainConnection.UpdateItem(tour) >= 1;
+            return delete || await MainConnection.UpdateItem(tour) >= 1;
         }
 
         /// <summary>

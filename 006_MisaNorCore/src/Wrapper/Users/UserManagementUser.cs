@@ -5,6 +5,7 @@ using MisaNor.Core.ViewModels.Users;
 using Prinonor.Common;
 using MvvmCross;
 using MvvmCross.Commands;
+using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
 
@@ -64,14 +65,10 @@ namespace MisaNor.Core.Wrapper.Users
 
         private void ShowUserDetail()
         {
-            var viewDispatcher = Mvx.IoCProvider.Resolve<IMvxViewDispatcher>();
-            // The profile view's "userId" parameter is filled from DistrictId, the same key passed
-            // to the base class.
-            viewDispatcher?.ShowViewModel(new MvxViewModelRequest(typeof(UserProfileViewModel),
-                new MvxBundle(new Dictionary<string, string>
-                {
-                    { "userId", User.DistrictId }
-                }), null));
+            // The profile takes the user through its navigation parameter (Prepare), not through
+            // a bundle; its UserId is the DistrictId, the same key passed to the base class.
+            Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<UserProfileViewModel, UserProfileViewModel.Parameter>(
+                new UserProfileViewModel.Parameter { UserId = User.DistrictId });
         }
 
         /// <summary>
