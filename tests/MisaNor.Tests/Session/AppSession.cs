@@ -28,13 +28,38 @@ namespace MisaNor.Tests.Session
         public const string ManagerPassword = "leitung100";
 
         /// <summary>
-        /// The views start much of the program's work in async void methods (commands, Init) that
-        /// nobody awaits. Run under this context, such a method counts as pending until it has
-        /// finished, and an exception it throws is kept instead of ending the process.
+        /// The UI thread of the program: one thread runs what is posted to it, one thing at a time,
+        /// as the platform's dispatcher does. The views start much of the program's work in async
+        /// void methods (commands, Init) that nobody awaits; run here, such a method counts as
+        /// pending until it has finished, and an exception it throws is kept instead of ending the
+        /// process.
         /// </summary>
         private sealed class PendingWork : SynchronizationContext
         {
+            private readonly BlockingCollection<(SendOrPostCallback Callback, object State)> _queue =
+                new BlockingCollection<(SendOrPostCallback, object)>();
+
             private int _pending;
+
+            public PendingWork()
+            {
+                var thread = new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (var (callback, state) in _queue.GetConsumingEnumerable())
+                    {
+                        try
+                        {
+                            callback(state);
+                        }
+                        catch (Exception e)
+                        {
+                            Errors.Enqueue(e);
+                        }
+                    }
+                }) { IsBackground = true, Name = "UI" };
+                thread.Start();
+            }
 
             public ConcurrentQueue<Exception> Errors { get; } = new ConcurrentQueue<Exception>();
 
@@ -46,20 +71,27 @@ namespace MisaNor.Tests.Session
 
             public override void OperationCompleted() => Interlocked.Decrement(ref _pending);
 
-            public override void Post(SendOrPostCallback callback, object state)
+            public override void Post(SendOrPostCallback callback, object state) => _queue.Add((callback, state));
+
+            /// <summary>
+            /// Runs the action on this thread and completes when it has.
+            /// </summary>
+            public Task Run(Func<Task> action)
             {
-                ThreadPool.QueueUserWorkItem(_ =>
+                var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                Post(async _ =>
                 {
-                    SetSynchronizationContext(this);
                     try
                     {
-                        callback(state);
+                        await action();
+                        done.SetResult(true);
                     }
                     catch (Exception e)
                     {
-                        Errors.Enqueue(e);
+                        done.SetException(e);
                     }
-                });
+                }, null);
+                return done.Task;
             }
         }
 
@@ -104,10 +136,12 @@ namespace MisaNor.Tests.Session
             BackendStandIn.EnsureStarted();
             var folder = dataFolder ?? Path.Combine(Path.GetTempPath(), "misanor-test-" + Guid.NewGuid().ToString("N"));
             var work = new PendingWork();
-            SynchronizationContext.SetSynchronizationContext(work);
             var setup = new HostSetup(folder, network);
-            setup.Initialize();
-            await setup.StartAsync();
+            await work.Run(async () =>
+            {
+                setup.Initialize();
+                await setup.StartAsync();
+            });
             var session = new AppSession(setup, dataFolder == null, work);
             await session.Settle();
             return session;
@@ -176,8 +210,7 @@ namespace MisaNor.Tests.Session
 
         public async Task Do(Func<Task> action)
         {
-            SynchronizationContext.SetSynchronizationContext(_work);
-            await action();
+            await _work.Run(action);
             await Settle();
         }
 
