@@ -27,7 +27,7 @@ namespace MisaNor.Core.RestWrapper.Users
         /// <summary>
         /// A known user (same DistrictId) only takes the fields the server sends, so its local
         /// address, car, region and allocations stay; an unknown user is added as received. The
-        /// user's district is kept too.
+        /// user's district and region are kept too.
         /// </summary>
         public override async Task<bool> Migrate(SQLiteAsyncConnection connection, ISynchronizationService synchronizationService, int pageNumber = -1)
         {
@@ -58,8 +58,10 @@ namespace MisaNor.Core.RestWrapper.Users
                     }
 
                     await connection.UpdateItem(localUser ?? user);
-                    // Each user is a sales district; the customers and tours name it by this id.
+                    // Each user is a sales district in a region; customers, tours and new customers
+                    // name them by id.
                     await connection.UpdateItem(new District { Id = user.DistrictId });
+                    if (user.Region != null) await connection.UpdateItem(user.Region);
 
                     synchronizationService.SendProgressNotification<UserListRestWrapper>(new SynchronizationEventArgs("Benutzer", ++step, Users.Count, true));
                 }

@@ -1,0 +1,91 @@
+using System.Linq;
+using System.Threading.Tasks;
+using MisaNor.Core.Models.Customers;
+using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.Models.Tours;
+using MisaNor.Core.Models.Users;
+using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Tests.Session;
+using Xunit;
+
+namespace MisaNor.Tests.Customers
+{
+    /// <summary>
+    /// Jobs 11 and 12: a new customer, a different consignee, a change to a customer.
+    /// </summary>
+    [Collection("Host")]
+    public class CustomerEditTests
+    {
+        [Fact]
+        public async Task NewCustomerIsCheckedThenStoredUnderATemporaryNumberAndJoinsTheChosenTour()
+        {
+            using var session = await AppSession.LoggedIn();
+            var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
+            await session.Do(() => overview.OnCreateCustomerViewClickCommand.Execute(null));
+            var create = await session.Ready<CreateNewCustomerViewModel>(vm => vm.Tours != null);
+            var customer = create.Customer.MainCustomer;
+            create.SetCustomerGroup(0);
+            customer.Address.Location.Street = "Große Bergstraße";
+            customer.Address.Location.PostalCode = "22767";
+            customer.Address.Location.City = "Hamburg";
+
+            // the code's own checks: an invalid e-mail address, then the missing name
+            customer.Address.EMail = "lockenwerk(at)example";
+            Assert.False(await Save(session, create));
+            Assert.Equal("Die E-Mail-Adresse ist nicht gültig.", session.Setup.PopupCreator.Last.Message);
+            customer.Address.EMail = "info@lockenwerk.example";
+            await session.Do(() => create.AddNewsletterAttribute("01"));
+            Assert.False(await Save(session, create));
+            Assert.Equal("Mindestens ein Pflichtfeld wurde nicht ausgefüllt.", session.Setup.PopupCreator.Last.Message);
+
+            customer.Address.Name1 = "Lockenwerk";
+            create.Tours.Single(wrapper => wrapper.Tour.TourIdentifier == "MO").IsSelected = true;
+            Assert.True(await Save(session, create));
+            await session.Do(() => create.CloseView());
+
+            var db = session.Db();
+            var stored = await db.Table<Customer>().ToListAsync();
+            var created = Assert.Single(stored, c => c.SyncStatus == SynchronizationStatus.Inserted);
+            // the district and the next number of the user's range
+            Assert.Matches("^V11[0-9]{7}$", created.Id);
+            Assert.Equal(created.Id, created.TmpId);
+            var allocation = await db.Table<TourAllocation>().Where(a => a.CustomerId == created.Id).FirstAsync();
+            Assert.Equal((1, SynchronizationStatus.Inserted), (allocation.TourId, allocation.SyncStatus));
+            // no status attribute yet: a reminder on the Dashboard
+            var reminders = await db.Table<Indication>().Where(i => i.ObjectReference == created.Id).ToListAsync();
+            Assert.Equal(IndicationFlavor.MissingCustomerState, Assert.Single(reminders).Flavor);
+            Assert.IsType<CustomerManagementViewModel>(session.Shown);
+        }
+
+        [Fact]
+        public async Task DifferentConsigneeStartsFromTheCustomersAddressAndBecomesItsConsignee()
+        {
+            using var session = await AppSession.LoggedIn();
+            var detail = await session.OpenCustomer(CustomerSteps.Haarmonie);
+            await session.Do(() => detail.AddDifferentConsigneeCommand.Execute(null));
+            var create = await session.Ready<CreateNewCustomerViewModel>(vm => vm.Tours != null);
+            Assert.Equal("Warenempfänger erstellen", create.Title);
+            Assert.False(create.ShowAddToTourControl);
+            var consignee = create.Customer.MainCustomer;
+            Assert.Equal(("Hamburg", "01"), (consignee.Address.Location.City, consignee.GroupId));
+
+            consignee.Address.Name1 = "Salon Haarmonie Lager";
+            Assert.True(await Save(session, create));
+
+            var db = session.Db();
+            var stored = await db.Table<Customer>().Where(c => c.Id == consignee.Id).FirstAsync();
+            Assert.Equal((SynchronizationStatus.Inserted, true), (stored.SyncStatus, stored.HideInManagementView));
+            var roles = await db.Table<CustomerPartnerroleAssignment>().Where(a => a.CustomerId == CustomerSteps.Haarmonie).ToListAsync();
+            Assert.Equal(consignee.Id, roles.Single(a => a.Role == CustomerPartnerrole.Consignee).AssignedCustomerId);
+            var haarmonie = await db.Table<Customer>().Where(c => c.Id == CustomerSteps.Haarmonie).FirstAsync();
+            Assert.Equal(SynchronizationStatus.Updated, haarmonie.SyncStatus);
+        }
+
+        private static async Task<bool> Save(AppSession session, CreateNewCustomerViewModel create)
+        {
+            var saved = false;
+            await session.Do(async () => saved = await create.SaveCustomer());
+            return saved;
+        }
+    }
+}
