@@ -81,6 +81,42 @@ namespace MisaNor.Tests.Customers
             Assert.Equal(SynchronizationStatus.Updated, haarmonie.SyncStatus);
         }
 
+        [Fact]
+        public async Task ChangeOfAddressAsksForAReasonAndIsStoredWithTheAttributesForTheNextSynchronisation()
+        {
+            using var session = await CustomerSteps.LoggedIn();
+            var detail = await session.OpenCustomer(CustomerSteps.Haarmonie);
+            // the purchaser's section header
+            await session.Do(() => detail.ShowUpdateCustomerViewCommand(detail.MainCustomer.Id));
+            var update = await session.Ready<UpdateCustomerViewModel>(vm => !vm.Initializing && vm.Customer != null);
+            var customer = update.Customer.MainCustomer;
+            customer.Address.Location.PostalCode = "22765";
+            customer.Address.Location.City = "Hamburg-Altona";
+            // the attributes dialog: Kundenstatus "ruhend"
+            var ruhend = update.AttributeValues.Single(v => v.AttributeName.Name == "Kundenstatus" && v.Description == "ruhend");
+            await session.Do(() => update.AddCustomerAttribute(new CustomerAttribute { AttributeName = ruhend.AttributeName, AttributeNameId = ruhend.AttributeName.Id, Value = ruhend.Value }));
+
+            // the save button: the reason dialog lists what changed and offers the change reasons
+            var ask = false;
+            await session.Do(async () => ask = await update.ShowReasonDialog());
+            Assert.True(ask);
+            Assert.Equal(new[] { "Stadt", "PLZ" }, update.Changes);
+            var reason = update.ChangeReasons.OfType<CustomerChangeReason>().First().Reason;
+            var saved = false;
+            await session.Do(async () => saved = await update.DoUpdateCustomer(reason, null));
+            Assert.True(saved);
+            await session.Do(() => update.UserSaved());
+
+            var db = session.Db();
+            var stored = await db.Table<Customer>().Where(c => c.Id == CustomerSteps.Haarmonie).FirstAsync();
+            Assert.Equal((SynchronizationStatus.Updated, "Umzug"), (stored.SyncStatus, stored.ChangeReason));
+            var location = await db.Table<MisaNor.Core.Models.Common.Location>().Where(l => l.City == "Hamburg-Altona").ToListAsync();
+            Assert.Equal("22765", Assert.Single(location).PostalCode);
+            var status = await db.Table<CustomerAttribute>().Where(a => a.CustomerId == CustomerSteps.Haarmonie && a.AttributeNameId == 7).ToListAsync();
+            Assert.Equal("02", Assert.Single(status).Value);
+            Assert.Same(detail, session.Shown);
+        }
+
         private static async Task<bool> Save(AppSession session, CreateNewCustomerViewModel create)
         {
             var saved = false;

@@ -17,6 +17,21 @@ namespace MisaNor.Tests.Customers
         public const string Haarmonie = "0000100001";
         public const string Schnittpunkt = "0000100002";
 
+        /// <summary>
+        /// A logged-in, synchronised session whose screens get what their views give them when
+        /// navigated to: the update view listens to its view model's end of loading, which the
+        /// view model raises without a null check.
+        /// </summary>
+        public static async Task<AppSession> LoggedIn()
+        {
+            var session = await AppSession.LoggedIn();
+            session.Setup.NavigationService.AfterNavigate += (sender, args) =>
+            {
+                if (args.ViewModel is UpdateCustomerViewModel update) update.FireViewReactionAfterInit += (s, e) => { };
+            };
+            return session;
+        }
+
         public static SQLiteAsyncConnection Db(this AppSession session) =>
             session.Resolve<IDatabaseConnectionService>().MainConnection;
 
