@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Customers;
@@ -46,6 +47,16 @@ namespace MisaNor.Core.ViewModels.Customers
 			NavigationParameter = parameter;
 		}
 
+		/// <summary>
+		/// A navigation with a parameter brings the id here rather than in the bundle for Init.
+		/// </summary>
+		public override async Task Initialize()
+		{
+			await base.Initialize();
+			if (NavigationParameter.InterestedPersonId != null)
+				Init(NavigationParameter.InterestedPersonId);
+		}
+
 		public InterestedPerson InterestedPerson
 		{
 			get { return _interestedPerson; }
@@ -74,9 +85,12 @@ namespace MisaNor.Core.ViewModels.Customers
 		/// <summary>
 		/// This is async void, so callers cannot await it. Reports are fetched before the null
 		/// check, so a missing person still costs one report query before the screen closes.
+		/// Without an id (a navigation with a parameter) Initialize loads the person instead.
 		/// </summary>
 		public async void Init(string interestedPersonId)
 		{
+			if (interestedPersonId == null)
+				return;
 			_personId = interestedPersonId;
 			InterestedPerson = await this._interestedPersonService.GetInterestedPersonById(interestedPersonId);
 			InterestReports = (await _singleReportService.GetInterestReportsForInterestedPerson(interestedPersonId))
@@ -276,7 +290,7 @@ namespace MisaNor.Core.ViewModels.Customers
 
 		public class Parameter
 		{
-			public int InterestedPersonId { get; internal set; }
+			public string InterestedPersonId { get; internal set; }
 		}
 	}
 }

@@ -415,10 +415,8 @@ namespace MisaNor.Core.ViewModels.Customers
             // Kept so the list can scroll back to this position when it is reloaded after
             // returning from the detail screen.
             _scrollOffset = scrollOffset;
-            // The parse result is discarded. A non-numeric or empty id navigates with id 0.
-            _ = int.TryParse(interestedPersonId, out var interestedPersonIdInt);
 
-            NavigateTo<InterestedPersonDetailViewModel, InterestedPersonDetailViewModel.Parameter>(new InterestedPersonDetailViewModel.Parameter { InterestedPersonId = interestedPersonIdInt });
+            NavigateTo<InterestedPersonDetailViewModel, InterestedPersonDetailViewModel.Parameter>(new InterestedPersonDetailViewModel.Parameter { InterestedPersonId = interestedPersonId });
         }
 
         protected override void SaveStateToBundle(IMvxBundle bundle)

@@ -256,7 +256,7 @@ namespace MisaNor.Core.ViewModels.Reports
                     Customers.InterestedPersonDetailViewModel.Parameter>(
                     new Customers.InterestedPersonDetailViewModel.Parameter
                     {
-                        InterestedPersonId = int.Parse(customerId)
+                        InterestedPersonId = customerId
                     });
             }
         }

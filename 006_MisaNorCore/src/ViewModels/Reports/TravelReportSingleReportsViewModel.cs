@@ -331,7 +331,7 @@ namespace MisaNor.Core.ViewModels.Reports
             {
                 NavigateTo<InterestedPersonDetailViewModel, InterestedPersonDetailViewModel.Parameter>(new InterestedPersonDetailViewModel.Parameter
                 {
-                    InterestedPersonId = int.Parse(customerId)
+                    InterestedPersonId = customerId
                 });
             }
         }
