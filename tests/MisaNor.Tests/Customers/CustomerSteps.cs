@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Tests.Session;
 using Prinonor.Common.Sqlite.Services;
@@ -44,6 +46,24 @@ namespace MisaNor.Tests.Customers
             var row = overview.Customers.Single(wrapper => wrapper.Customer.Id == id);
             await session.Do(() => overview.OnCustomerDetailViewClickCommand.Execute(row));
             return await session.Ready<CustomerDetailViewModel>(detail => detail.MainCustomer != null && !detail.Initializing);
+        }
+
+        /// <summary>
+        /// A selection on a conditions screen reloads the discounts on a task of its own; this
+        /// waits until that reload has ended, as a person waits for the loading ring.
+        /// </summary>
+        public static async Task Reloaded(this AppSession session, BaseConditionsViewModel screen, Action select)
+        {
+            var reloaded = new TaskCompletionSource();
+            PropertyChangedEventHandler ended = (sender, args) =>
+            {
+                if (args.PropertyName == nameof(screen.ConditionsLoading) && !screen.ConditionsLoading) reloaded.TrySetResult();
+            };
+            screen.PropertyChanged += ended;
+            await session.Do(select);
+            await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            screen.PropertyChanged -= ended;
+            await session.Settle();
         }
 
         /// <summary>

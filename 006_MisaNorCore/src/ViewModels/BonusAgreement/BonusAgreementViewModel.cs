@@ -10,6 +10,7 @@ using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace MisaNor.Core.ViewModels.BonusAgreement
 {
@@ -108,7 +109,16 @@ namespace MisaNor.Core.ViewModels.BonusAgreement
             NavigationParameter = parameter;
         }
 
-        public async void Init(string customerId = null)
+        /// <summary>
+        /// The customer comes with the navigation parameter, so the list is loaded from here.
+        /// </summary>
+        public override async Task Initialize()
+        {
+            await base.Initialize();
+            Init(NavigationParameter?.CustomerId);
+        }
+
+        private async void Init(string customerId = null)
         {
             BonusAgreements = await BonusAgreementService.GetBonusAgreementAsTemplate(customerId);
             // Each item gets a reference back to this view model. If the service returns null,

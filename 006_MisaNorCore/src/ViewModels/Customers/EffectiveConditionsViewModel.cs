@@ -144,7 +144,7 @@ namespace MisaNor.Core.ViewModels.Customers
 			}
 
 			IsLoading = true;
-			var customers = await _customerService.GetCustomerOrderedByGroup();
+			var customers = await _customerService.GetCustomerOrderedByGroup(includeCustomers: true);
 			var customer = customers.FirstOrDefault(item => item.Id == _config.IndividualsId);
 
 			var productGroups = await _productService.GetProductWrappers();

@@ -1,0 +1,126 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using MisaNor.Core.Models.CustomerConditions;
+using MisaNor.Core.Models.Customers;
+using MisaNor.Core.Models.Products;
+using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.ViewModels.CustomerConditions;
+using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Core.Wrapper.Conditions;
+using MisaNor.Tests.Session;
+using Xunit;
+
+namespace MisaNor.Tests.Customers
+{
+    /// <summary>
+    /// Jobs 15 and 16: customer-group and customer conditions, effective conditions.
+    /// </summary>
+    [Collection("Host")]
+    public class ConditionTests
+    {
+        [Fact]
+        public async Task GroupConditionsShowTheGroupsDiscountsAndAreSearched()
+        {
+            using var session = await CustomerSteps.LoggedIn();
+            var screen = Assert.IsType<CustomerGroupConditionsViewModel>(await session.Open("Kundenkonditionen"));
+            await AppSession.Until(() => !screen.IsLoading && screen.PercentalDiscounts != null);
+            var friseur = Assert.Single(screen.CustomerGroups);
+            Assert.Equal("Friseur", friseur.Title);
+
+            await session.Reloaded(screen, () => screen.CustomerItemClicked(friseur));
+            var discount = Assert.Single(screen.PercentalDiscounts);
+            Assert.Equal(("Salon Haarmonie Inh. Anja Berg > Pflege", "5", "Barrabatt", false), (discount.BreadCrump, discount.SingleValue, discount.Type, discount.IsEditable));
+            Assert.Equal("8.5", Assert.Single(screen.NetPriceDiscounts).SingleValue);
+            await session.Do(() => screen.ChangeConditionCommand.Execute("nettopreis"));
+            Assert.False(screen.ShowPercentalDiscounts);
+
+            await session.Do(() => screen.FilterCommand.Execute("Schnittpunkt"));
+            Assert.Empty(screen.PercentalDiscounts);
+            await session.Do(() => screen.FilterCommand.Execute("Haarmonie"));
+            Assert.Single(screen.PercentalDiscounts);
+        }
+
+        [Fact]
+        public async Task CustomerDiscountIsAddedChangedAndDeletedForTheNextSynchronisation()
+        {
+            using var session = await CustomerSteps.LoggedIn();
+            var screen = await OpenConditions(session);
+            var schulung = screen.Products.Single(p => p.Id == "90");
+            await session.Reloaded(screen, () => screen.ProductItemClicked(schulung));
+            await AppSession.Until(() => screen.PercentalDiscountAddable);
+
+            // the add dialog: a new discount of 3 % from today on
+            var added = new DiscountWrapper(new PercentalDiscount
+            {
+                IndividualsId = CustomerSteps.Haarmonie,
+                IndividualsKind = CustomerTreeMemberKind.Customer,
+                ProductLocatorValue = "90",
+                ValidFrom = DateTime.Now.Date,
+                ValidUntil = DateTime.MaxValue.Date,
+                SyncStatus = SynchronizationStatus.Inserted
+            }) { IsEditable = true, SingleValue = "3" };
+            added.UpdateTiers();
+            await session.Do(() => screen.ShowWarningAndUpdateDiscount(added));
+            var shown = Assert.Single(screen.PercentalDiscounts);
+            Assert.Equal(("Salon Haarmonie Inh. Anja Berg > Schulung", "3"), (shown.BreadCrump, shown.SingleValue));
+
+            // the edit dialog on the row: 4 %
+            shown.SingleValue = "4";
+            shown.UpdateTiers();
+            await session.Do(() => screen.AddOrUpdateDiscount(shown));
+            var db = session.Db();
+            var stored = await db.Table<PercentalDiscount>().Where(d => d.ProductLocatorValue == "90").FirstAsync();
+            Assert.Matches("^V11[0-9]{7}$", stored.ConditionNumber);
+            Assert.Equal(SynchronizationStatus.Inserted, stored.SyncStatus);
+            var tier = await db.Table<PercentalDiscountTier>().Where(t => t.DiscountId == stored.ConditionNumber).FirstAsync();
+            Assert.Equal(4m, tier.Discount);
+
+            // "Löschen" on the synchronised 5 % of Pflege
+            var pflege = screen.Products.Single(p => p.Id == "1001");
+            await session.Reloaded(screen, () => screen.ProductItemClicked(pflege));
+            var synced = Assert.Single(screen.PercentalDiscounts);
+            await session.Do(() => screen.WarnAndDeleteDiscount(synced));
+            var confirm = session.Setup.PopupCreator.Last;
+            Assert.Equal("Ja, Rabatt löschen", confirm.YesButtonText);
+            await session.Do(() => confirm.YesButtonDelegate());
+            var deleted = await db.Table<PercentalDiscount>().Where(d => d.ProductLocatorValue == "1001").FirstAsync();
+            Assert.Equal((SynchronizationStatus.DeleteAfterOk, true), (deleted.SyncStatus, deleted.Deleted));
+            Assert.Empty(screen.PercentalDiscounts);
+        }
+
+        [Fact]
+        public async Task EffectiveConditionIsTheOneValidOnTheChosenDate()
+        {
+            using var session = await CustomerSteps.LoggedIn();
+            var screen = await OpenConditions(session);
+            var pflege = screen.Products.Single(p => p.Id == "1001");
+            await session.Reloaded(screen, () => screen.ProductItemClicked(pflege));
+            await session.Do(() => screen.OnEffectiveConditionsViewClickCommand.Execute(null));
+
+            var effective = await session.Ready<EffectiveConditionsViewModel>(vm => !vm.IsLoading);
+            Assert.Equal("Salon Haarmonie Inh. Anja Berg > Pflege", effective.SubTitle);
+            Assert.True(effective.ShowEffectiveDiscount);
+            Assert.Equal(5m, Assert.Single(effective.EffectiveDiscount.Tiers).ParsedValue);
+
+            // the discount runs until the end of 2027
+            await session.Do(() => effective.SelectedDate = new DateTime(2028, 1, 3));
+            Assert.False(effective.ShowEffectiveDiscount);
+        }
+
+        /// <summary>
+        /// The customer overview's "Kundenkonditionen" on Salon Haarmonie, then the Haarpflege
+        /// section opened.
+        /// </summary>
+        private static async Task<CustomerConditionsViewModel> OpenConditions(AppSession session)
+        {
+            var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
+            var row = overview.Customers.Single(wrapper => wrapper.Customer.Id == CustomerSteps.Haarmonie);
+            await session.Do(() => overview.OnCustomerConditionsViewClickCommand.Execute(row.Customer));
+            var screen = await session.Ready<CustomerConditionsViewModel>(vm => !vm.IsLoading && vm.PercentalDiscounts != null);
+            Assert.Equal("0000100001: Salon Haarmonie Inh. Anja Berg", screen.SubTitle);
+            await session.Do(() => screen.ToggleOpenCloseProduct((ConditionHeader<IProductTreeMember>)screen.Products.Single(p => p.Id == "10")));
+            return screen;
+        }
+    }
+}
