@@ -117,6 +117,43 @@ namespace MisaNor.Tests.Customers
             Assert.Same(detail, session.Shown);
         }
 
+        /// <summary>
+        /// Job 17, and the bonus part of job 12 as far as the code goes without pdftron: a new bonus
+        /// percentage and sum make the save build the agreement (the PDF is the platform's), which
+        /// the customer's bonus agreement overview then lists under its year.
+        /// </summary>
+        [Fact]
+        public async Task NewBonusMakesAnAgreementThatTheCustomersOverviewLists()
+        {
+            using var session = await CustomerSteps.LoggedIn();
+            var detail = await session.OpenCustomer(CustomerSteps.Schnittpunkt);
+            await session.Do(() => detail.ShowUpdateCustomerViewCommand(detail.MainCustomer.Id));
+            var update = await session.Ready<UpdateCustomerViewModel>(vm => !vm.Initializing && vm.Customer != null);
+            update.Customer.MainCustomer.BonusPercentage = 3;
+            update.Customer.MainCustomer.BonusSumValue = 150m;
+
+            // the save button without address changes: no reason asked, then the agreement
+            var ask = true;
+            await session.Do(async () => ask = await update.ShowReasonDialog());
+            Assert.False(ask);
+            await session.Do(async () => Assert.True(await update.DoUpdateCustomer(null, null)));
+            await session.Do(() => update.UserSaved());
+            Assert.True(MisaNor.Core.GlobalConstants.DoUpdateBonusAgreement);
+            await session.Do(() => update.DoUpdateBonusAgreement());
+            var pdf = Assert.IsType<MisaNor.Core.ViewModels.Pdf.PdfViewModel>(session.Shown);
+            await session.Do(() => session.Setup.NavigationService.Close(pdf));
+
+            Assert.Same(detail, session.Shown);
+            await session.Do(() => detail.ShowBonusagreementOverview.Execute(null));
+            var overview = await session.Ready<MisaNor.Core.ViewModels.BonusAgreement.BonusAgreementViewModel>(vm => vm.BonusAgreementsTemplate != null);
+            var year = Assert.IsType<MisaNor.Core.Wrapper.BonusAgreement.BonusAgreementHeader>(Assert.Single(overview.BonusAgreementsTemplate));
+            // a click on the year opens it
+            year.IsOpen = true;
+            await session.Do(() => overview.FilterData());
+            var entry = Assert.IsType<MisaNor.Core.Wrapper.BonusAgreement.BonusAgreementEntry>(overview.BonusAgreementsTemplate[1]);
+            Assert.Equal((CustomerSteps.Schnittpunkt, 150m, 3m, true), (entry.BonusAgreement.CustomerId, entry.BonusAgreement.AnnualSales, entry.BonusAgreement.Percentage, entry.BonusAgreement.IsCurrent));
+        }
+
         private static async Task<bool> Save(AppSession session, CreateNewCustomerViewModel create)
         {
             var saved = false;
