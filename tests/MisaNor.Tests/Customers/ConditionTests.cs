@@ -29,16 +29,16 @@ namespace MisaNor.Tests.Customers
             Assert.Equal("Friseur", friseur.Title);
 
             await session.Reloaded(screen, () => screen.CustomerItemClicked(friseur));
-            var discount = Assert.Single(screen.PercentalDiscounts);
-            Assert.Equal(("Salon Haarmonie Inh. Anja Berg > Pflege", "5", "Barrabatt", false), (discount.BreadCrump, discount.SingleValue, discount.Type, discount.IsEditable));
-            Assert.Equal("8.5", Assert.Single(screen.NetPriceDiscounts).SingleValue);
+            var discount = screen.PercentalDiscounts.Single(d => d.BreadCrump == "Salon Haarmonie Inh. Anja Berg > Pflege");
+            Assert.Equal(("5", "Barrabatt", false), (discount.SingleValue, discount.Type, discount.IsEditable));
+            Assert.Contains(screen.NetPriceDiscounts, d => d.BreadCrump == "Coiffeur Alpenglanz Inh. Max Huber > Color Spülung 200 ml" && d.SingleValue == "8.5");
             await session.Do(() => screen.ChangeConditionCommand.Execute("nettopreis"));
             Assert.False(screen.ShowPercentalDiscounts);
 
             await session.Do(() => screen.FilterCommand.Execute("Schnittpunkt"));
             Assert.Empty(screen.PercentalDiscounts);
             await session.Do(() => screen.FilterCommand.Execute("Haarmonie"));
-            Assert.Single(screen.PercentalDiscounts);
+            Assert.Contains(discount, screen.PercentalDiscounts);
         }
 
         [Fact]

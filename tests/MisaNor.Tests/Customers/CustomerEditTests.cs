@@ -1,17 +1,23 @@
 using System.Linq;
 using System.Threading.Tasks;
+using MisaNor.Core;
+using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;
+using MisaNor.Core.ViewModels.BonusAgreement;
 using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Core.ViewModels.Pdf;
+using MisaNor.Core.Wrapper.BonusAgreement;
 using MisaNor.Tests.Session;
 using Xunit;
 
 namespace MisaNor.Tests.Customers
 {
     /// <summary>
-    /// Jobs 11 and 12: a new customer, a different consignee, a change to a customer.
+    /// Jobs 11, 12 and 17: a new customer, a different consignee, a change to a customer, its
+    /// bonus agreements.
     /// </summary>
     [Collection("Host")]
     public class CustomerEditTests
@@ -110,7 +116,7 @@ namespace MisaNor.Tests.Customers
             var db = session.Db();
             var stored = await db.Table<Customer>().Where(c => c.Id == CustomerSteps.Haarmonie).FirstAsync();
             Assert.Equal((SynchronizationStatus.Updated, "Umzug"), (stored.SyncStatus, stored.ChangeReason));
-            var location = await db.Table<MisaNor.Core.Models.Common.Location>().Where(l => l.City == "Hamburg-Altona").ToListAsync();
+            var location = await db.Table<Location>().Where(l => l.City == "Hamburg-Altona").ToListAsync();
             Assert.Equal("22765", Assert.Single(location).PostalCode);
             var status = await db.Table<CustomerAttribute>().Where(a => a.CustomerId == CustomerSteps.Haarmonie && a.AttributeNameId == 7).ToListAsync();
             Assert.Equal("02", Assert.Single(status).Value);
@@ -138,19 +144,19 @@ namespace MisaNor.Tests.Customers
             Assert.False(ask);
             await session.Do(async () => Assert.True(await update.DoUpdateCustomer(null, null)));
             await session.Do(() => update.UserSaved());
-            Assert.True(MisaNor.Core.GlobalConstants.DoUpdateBonusAgreement);
+            Assert.True(GlobalConstants.DoUpdateBonusAgreement);
             await session.Do(() => update.DoUpdateBonusAgreement());
-            var pdf = Assert.IsType<MisaNor.Core.ViewModels.Pdf.PdfViewModel>(session.Shown);
+            var pdf = Assert.IsType<PdfViewModel>(session.Shown);
             await session.Do(() => session.Setup.NavigationService.Close(pdf));
 
             Assert.Same(detail, session.Shown);
             await session.Do(() => detail.ShowBonusagreementOverview.Execute(null));
-            var overview = await session.Ready<MisaNor.Core.ViewModels.BonusAgreement.BonusAgreementViewModel>(vm => vm.BonusAgreementsTemplate != null);
-            var year = Assert.IsType<MisaNor.Core.Wrapper.BonusAgreement.BonusAgreementHeader>(Assert.Single(overview.BonusAgreementsTemplate));
+            var overview = await session.Ready<BonusAgreementViewModel>(vm => vm.BonusAgreementsTemplate != null);
+            var year = Assert.IsType<BonusAgreementHeader>(Assert.Single(overview.BonusAgreementsTemplate));
             // a click on the year opens it
             year.IsOpen = true;
             await session.Do(() => overview.FilterData());
-            var entry = Assert.IsType<MisaNor.Core.Wrapper.BonusAgreement.BonusAgreementEntry>(overview.BonusAgreementsTemplate[1]);
+            var entry = Assert.IsType<BonusAgreementEntry>(overview.BonusAgreementsTemplate[1]);
             Assert.Equal((CustomerSteps.Schnittpunkt, 150m, 3m, true), (entry.BonusAgreement.CustomerId, entry.BonusAgreement.AnnualSales, entry.BonusAgreement.Percentage, entry.BonusAgreement.IsCurrent));
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Filter;
@@ -32,11 +33,11 @@ namespace MisaNor.Tests.Customers
 
             // the filter dialog: status "ruhend" ticked
             var ruhend = overview.CustomerStatusValues.Single(value => value.CustomerAttributeValue.Description == "ruhend");
-            await session.Do(() => overview.ApplyFilter(new System.Collections.Generic.List<BaseFilter<CustomerManagementWrapper>> { new CustomerStatusFilter(ruhend.CustomerAttributeValue) }));
+            await session.Do(() => overview.ApplyFilter(new List<BaseFilter<CustomerManagementWrapper>> { new CustomerStatusFilter(ruhend.CustomerAttributeValue) }));
             Assert.Equal(CustomerSteps.Schnittpunkt, Assert.Single(overview.Customers).Customer.Id);
 
             // without filter, a search for the city
-            await session.Do(() => overview.ApplyFilter(new System.Collections.Generic.List<BaseFilter<CustomerManagementWrapper>>()));
+            await session.Do(() => overview.ApplyFilter(new List<BaseFilter<CustomerManagementWrapper>>()));
             await session.Do(() => overview.FilterCommand.Execute("Hamburg"));
             Assert.Equal(CustomerSteps.Haarmonie, Assert.Single(overview.Customers).Customer.Id);
 

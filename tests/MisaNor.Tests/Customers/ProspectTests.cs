@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.ViewModels.Customers;
@@ -36,7 +37,7 @@ namespace MisaNor.Tests.Customers
 
             var stored = await session.Db().Table<InterestedPerson>().Where(p => p.Id == Neuschnitt).FirstAsync();
             Assert.Equal(SynchronizationStatus.Updated, stored.SyncStatus);
-            var storedAddress = await session.Db().Table<MisaNor.Core.Models.Common.Address>().Where(a => a.Id == stored.AddressId).FirstAsync();
+            var storedAddress = await session.Db().Table<Address>().Where(a => a.Id == stored.AddressId).FirstAsync();
             Assert.Equal("040 4901299", storedAddress.Phone);
         }
 
@@ -52,7 +53,7 @@ namespace MisaNor.Tests.Customers
 
             var list = Assert.IsType<InterestedPersonsManagementViewModel>(session.Shown);
             await session.Do(() => list.LoadInterestedPersons());
-            Assert.Empty(list.InterestedPersons);
+            Assert.DoesNotContain(list.InterestedPersons, wrapper => wrapper.Person.Id == Neuschnitt);
             var stored = await session.Db().Table<InterestedPerson>().Where(p => p.Id == Neuschnitt).FirstAsync();
             Assert.Equal(SynchronizationStatus.DeleteAfterOk, stored.SyncStatus);
         }
@@ -80,8 +81,9 @@ namespace MisaNor.Tests.Customers
         private static async Task<InterestedPersonDetailViewModel> OpenProspect(AppSession session)
         {
             var list = Assert.IsType<InterestedPersonsManagementViewModel>(await session.Open("Interessenten"));
-            var row = Assert.Single(list.InterestedPersons);
-            Assert.Equal(Neuschnitt, row.Person.Id);
+            // prospects uploaded by other runs may join the list
+            var row = list.InterestedPersons.Single(wrapper => wrapper.Person.Id == Neuschnitt);
+            Assert.DoesNotContain(list.InterestedPersons, wrapper => wrapper.Person.CreatingUserId != AppSession.Rep);
             await session.Do(() => list.ShowInterestedPerson(row.Person.Id, 0d));
             return await session.Ready<InterestedPersonDetailViewModel>(vm => vm.InterestedPerson != null && vm.Title != null);
         }
