@@ -26,8 +26,9 @@ namespace MisaNor.Tests.Customers
             using var session = await AppSession.LoggedIn();
             var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
 
-            // only the rep's own district; status and tour from the synchronised data
-            Assert.Equal(new[] { CustomerSteps.Haarmonie, CustomerSteps.Schnittpunkt }, overview.Customers.Select(c => c.Customer.Id));
+            // only the rep's own district (his two customers and his own customer number); status
+            // and tour from the synchronised data
+            Assert.Equal(new[] { CustomerSteps.Haarmonie, CustomerSteps.Schnittpunkt, "0000190011" }, overview.Customers.Select(c => c.Customer.Id));
             var haarmonie = overview.Customers[0];
             Assert.Equal(("Salon Haarmonie", "Hamburg", "aktiv", "MO"), (haarmonie.Customer.Address.Name1, haarmonie.Customer.Address.Location.City, haarmonie.CustomerState, haarmonie.CustomerTourIdentifiers));
 
@@ -45,7 +46,7 @@ namespace MisaNor.Tests.Customers
             await session.Do(() => overview.FilterCommand.Execute(""));
             await session.Do(() => overview.ClickButtonSortCommand.Execute("IsNameSelected"));
             Assert.True(overview.IsNameSelected);
-            Assert.Equal(new[] { "Salon Haarmonie Inh. Anja Berg", "Friseur Schnittpunkt" }, overview.Customers.Select(c => c.Customer.Name.Trim()));
+            Assert.Equal(new[] { "Salon Haarmonie Inh. Anja Berg", "Friseur Schnittpunkt", "Außendienst V11 MisaNor Vertrieb Nord" }, overview.Customers.Select(c => c.Customer.Name.Trim()));
         }
 
         [Fact]
