@@ -166,10 +166,10 @@ namespace MisaNor.Host
             var webRequestService = ioc.Resolve<IWebRequestService>();
             var exceptionService = ioc.Resolve<IExceptionService>();
 
-            // One stand-in plays StorePdfService, LoggingService, StoreEmailService, UploadService,
-            // FixingDatabaseService, HolidayCsvExportService and OpenWebUIService.
+            // One stand-in plays LoggingService, StoreEmailService, UploadService, FixingDatabaseService,
+            // HolidayCsvExportService, OpenWebUIService and StorePdfService, whose downloads HostPdfService does.
             var windowsOnly = new WindowsOnlyServices();
-            IPdfService pdfService = windowsOnly;
+            IPdfService pdfService = new HostPdfService(DataFolder, userService, networkConnection);
             ioc.RegisterSingleton<ILoggingService>(windowsOnly);
             ioc.RegisterSingleton<IPdfService>(pdfService);
             ioc.RegisterSingleton<IEmailService>(windowsOnly);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Navigation;
@@ -15,6 +16,21 @@ namespace MisaNor.Tests.Reports
     /// </summary>
     internal static class ReportScreens
     {
+        /// <summary>
+        /// AppSession.LoggedIn; the handlers that the views attach to their view models' events
+        /// when shown are attached where a view model raises the event unchecked.
+        /// </summary>
+        public static async Task<AppSession> Start(string user = AppSession.Rep, string password = AppSession.RepPassword)
+        {
+            var session = await AppSession.LoggedIn(user, password);
+            session.Setup.NavigationService.AfterNavigate += (sender, args) =>
+            {
+                // NewCustomerContactReportView sets its report type box when a report is loaded.
+                if (args.ViewModel is NewCustomerContactReportViewModel report) report.FireCurrentReportSet += (s, e) => { };
+            };
+            return session;
+        }
+
         public static SQLiteAsyncConnectionExt Db(this AppSession session) => session.Resolve<IDatabaseConnectionService>().MainConnection;
 
         /// <summary>
@@ -73,6 +89,21 @@ namespace MisaNor.Tests.Reports
             await AppSession.Until(() => !report.IsLoading);
             await session.Settle();
             return report;
+        }
+
+        /// <summary>
+        /// A new day report on the date, 8:00 to 16:00 with the company car's mileage unchanged,
+        /// on to its single reports (the detail's "next" button).
+        /// </summary>
+        public static async Task<TravelReportSingleReportsViewModel> SingleReportsOfNewDayReport(this AppSession session, DateTime date)
+        {
+            var detail = await session.NewDayReport(date);
+            detail.TravelSegments[0].Segment.Start = TimeSpan.FromHours(8);
+            detail.TravelSegments[0].Segment.End = TimeSpan.FromHours(16);
+            var car = detail.Cars.Single(wrapper => !wrapper.IsHeader);
+            await session.Do(() => car.EndKilometres = car.StartKilometres);
+            await session.Do(() => detail.NextViewCommand.Execute(null));
+            return Assert.IsType<TravelReportSingleReportsViewModel>(session.Shown);
         }
     }
 }

@@ -260,7 +260,7 @@ namespace MisaNor.Core.Services.Customers
                 var stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sqlReports);
                 while (SQLite3.Step(stmt) == SQLite3.Result.Row)
                 {
-                    var date = Convert.ToDateTime(SQLite3.ColumnText16(stmt, 0));
+                    var date = new DateTime(SQLite3.ColumnInt64(stmt, 0), DateTimeKind.Utc);
                     var customerId = SQLite3.ColumnText16(stmt, 1);
                     var interestedPErsonId = SQLite3.ColumnText16(stmt, 2);
                     var anzahl = SQLite3.ColumnInt(stmt, 3);
