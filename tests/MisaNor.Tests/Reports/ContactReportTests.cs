@@ -38,7 +38,7 @@ namespace MisaNor.Tests.Reports
             await session.Do(() => session.Setup.NavigationService.Close(interest));
 
             // The own visit of a synced day report shows its order and stays read-only.
-            await session.Do(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().Last()));
+            await session.OnUiThread(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().Last()));
             var visit = await session.Opened<NewCustomerContactReportViewModel>();
             Assert.Equal(("V110000001", true, false), (visit.CurrentReport.OrderId, visit.ShowOrderInformation, visit.IsEditable));
         }
@@ -48,11 +48,11 @@ namespace MisaNor.Tests.Reports
         {
             using var session = await ReportScreens.Start();
             var singles = await session.SingleReportsOfNewDayReport(Friday);
-            await session.Do(() => singles.ShowNewCustomerContactViewModel());
+            await session.OnUiThread(() => singles.ShowNewCustomerContactViewModel());
             var report = Assert.IsType<NewCustomerContactReportViewModel>(session.Shown);
             Assert.Equal("Neuer Kundenkontaktbericht", report.Title);
 
-            // The order dialog offers the chosen customer's orders.
+            // The order dialog: an order of Salon Haarmonie, whose synced visit report is dated 20.11.
             var order = await session.Db().Table<Order>().Where(o => o.CustomerId == "0000100001").FirstAsync();
             await session.Do(() => report.ChooseOrderCommand.Execute(order));
             Assert.Equal(("Salon Haarmonie", "Auftrag mit Besuch", true), (report.CurrentReport.Address.Name1, report.OrderTypeString, report.ShowOrderInformation));

@@ -92,7 +92,14 @@ namespace MisaNor.Tests.Reports
             var november = list.MonthlyReportWrappers.Single(m => m.User.DistrictId == "V11");
             Assert.Equal(("November 2026", 112, 4.50m), (november.DisplayDate, november.TotalKilometres, november.Expenditure.Amount));
 
-            await session.Do(() => list.ShowMonthlyDetailViewModel(november.MonthlyReportId));
+            // The detail starts loading without being awaited and ends by refreshing all its values.
+            var loaded = false;
+            session.Setup.NavigationService.AfterNavigate += (sender, args) =>
+            {
+                if (args.ViewModel is MonthlyReportDetailViewModel shown) shown.PropertyChanged += (s, e) => loaded |= e.PropertyName == string.Empty;
+            };
+            await session.OnUiThread(() => list.ShowMonthlyDetailViewModel(november.MonthlyReportId));
+            await AppSession.Until(() => loaded);
             var detail = Assert.IsType<MonthlyReportDetailViewModel>(session.Shown);
             Assert.Equal("Monatsbericht November 2026", detail.Title);
             Assert.Equal(112, detail.TotalBusinessKilometres);
