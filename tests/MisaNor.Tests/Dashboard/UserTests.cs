@@ -83,9 +83,9 @@ namespace MisaNor.Tests.Dashboard
 
             // the groups open on a click on their header
             var groups = Assert.IsType<UserManagementViewModel>(await session.Click("Verkäufergruppen"));
-            Assert.Equal(new[] { "Generell", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
+            Assert.Equal(new[] { "Nord", "Süd", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
             await session.Do(() => groups.ListViewItemClicked(groups.AllUsers[0]));
-            Assert.Equal(new[] { "Generell", "V10", "V11", "V12", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
+            Assert.Equal(new[] { "Nord", "V10", "V11", "Süd", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
             await session.Back();
 
             var contingents = Assert.IsType<UserContingentManagementViewModel>(await session.Click("Verkäufer-\nkontingente"));
