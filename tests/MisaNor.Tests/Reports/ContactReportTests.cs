@@ -38,7 +38,7 @@ namespace MisaNor.Tests.Reports
             await session.Do(() => session.Setup.NavigationService.Close(interest));
 
             // The own visit of a synced day report shows its order and stays read-only.
-            await session.OnUiThread(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().Last()));
+            await session.Do(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().Last()));
             var visit = await session.Opened<NewCustomerContactReportViewModel>();
             Assert.Equal(("V110000001", true, false), (visit.CurrentReport.OrderId, visit.ShowOrderInformation, visit.IsEditable));
         }
@@ -48,7 +48,7 @@ namespace MisaNor.Tests.Reports
         {
             using var session = await ReportScreens.Start();
             var singles = await session.SingleReportsOfNewDayReport(Friday);
-            await session.OnUiThread(() => singles.ShowNewCustomerContactViewModel());
+            await session.Do(() => singles.ShowNewCustomerContactViewModel());
             var report = Assert.IsType<NewCustomerContactReportViewModel>(session.Shown);
             Assert.Equal("Neuer Kundenkontaktbericht", report.Title);
 

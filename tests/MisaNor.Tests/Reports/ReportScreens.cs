@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Navigation;
@@ -18,79 +16,6 @@ namespace MisaNor.Tests.Reports
     /// </summary>
     internal static class ReportScreens
     {
-        /// <summary>
-        /// The UWP UI thread for one action of a view: the work the action starts goes on here, one
-        /// piece after another, until the action is done; what comes later goes to the session's
-        /// work. So a screen that the action opens has its view's handlers attached (on
-        /// AfterNavigate) before its Initialize goes on, as the UWP dispatcher has it.
-        /// </summary>
-        private sealed class UiThread : SynchronizationContext
-        {
-            private readonly BlockingCollection<(SendOrPostCallback, object)> _queue = new BlockingCollection<(SendOrPostCallback, object)>();
-            private readonly SynchronizationContext _work;
-            private int _pending;
-            private bool _done;
-
-            public UiThread(SynchronizationContext work) => _work = work;
-
-            public override SynchronizationContext CreateCopy() => this;
-
-            public override void OperationStarted()
-            {
-                Interlocked.Increment(ref _pending);
-                _work.OperationStarted();
-            }
-
-            public override void OperationCompleted()
-            {
-                Interlocked.Decrement(ref _pending);
-                _work.OperationCompleted();
-            }
-
-            public override void Post(SendOrPostCallback callback, object state)
-            {
-                lock (_queue)
-                {
-                    if (!_done)
-                    {
-                        _queue.Add((callback, state));
-                        return;
-                    }
-                }
-                _work.Post(callback, state);
-            }
-
-            public void Run(Func<Task> action)
-            {
-                var previous = Current;
-                SetSynchronizationContext(this);
-                var task = action();
-                while (!(task.IsCompleted && Volatile.Read(ref _pending) == 0 && _queue.Count == 0))
-                {
-                    if (_queue.TryTake(out var item, 20)) item.Item1(item.Item2);
-                }
-                lock (_queue)
-                {
-                    _done = true;
-                }
-                SetSynchronizationContext(previous);
-                task.GetAwaiter().GetResult();
-            }
-        }
-
-        /// <summary>
-        /// Does what a view does, on the UI thread (see UiThread), then waits as AppSession.Do.
-        /// </summary>
-        public static Task OnUiThread(this AppSession session, Func<Task> action) =>
-            session.Do(() => new UiThread(SynchronizationContext.Current).Run(action));
-
-        public static Task OnUiThread(this AppSession session, Action action) =>
-            session.OnUiThread(() =>
-            {
-                action();
-                return Task.CompletedTask;
-            });
-
         /// <summary>
         /// AppSession.LoggedIn; the handlers that the views attach to their view models' events
         /// when shown are attached where a view model raises the event unchecked.
@@ -152,7 +77,7 @@ namespace MisaNor.Tests.Reports
             {
                 if (args.ViewModel is TravelReportDetailViewModel detail) detail.DateIsInValid += (s, e) => asked = true;
             };
-            await session.OnUiThread(() => list.OnNewSingleReportViewClickCommand.Execute(null));
+            await session.Do(() => list.OnNewSingleReportViewClickCommand.Execute(null));
             await AppSession.Until(() => asked);
             var report = Assert.IsType<TravelReportDetailViewModel>(session.Shown);
             var popups = session.Setup.PopupCreator.Shown.Count;

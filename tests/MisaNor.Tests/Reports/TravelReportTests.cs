@@ -98,7 +98,7 @@ namespace MisaNor.Tests.Reports
             {
                 if (args.ViewModel is MonthlyReportDetailViewModel shown) shown.PropertyChanged += (s, e) => loaded |= e.PropertyName == string.Empty;
             };
-            await session.OnUiThread(() => list.ShowMonthlyDetailViewModel(november.MonthlyReportId));
+            await session.Do(() => list.ShowMonthlyDetailViewModel(november.MonthlyReportId));
             await AppSession.Until(() => loaded);
             var detail = Assert.IsType<MonthlyReportDetailViewModel>(session.Shown);
             Assert.Equal("Monatsbericht November 2026", detail.Title);
