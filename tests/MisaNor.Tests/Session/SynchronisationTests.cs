@@ -15,6 +15,8 @@ using MisaNor.Core.Services.Holidays;
 using MisaNor.Core.Services.Tours;
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Dashboard;
+using MisaNor.Core.ViewModels.Reports;
+using MisaNor.Tests.Reports;
 using MisaNor.Core.Wrapper.Holidays;
 using Prinonor.Common.Sqlite.Services;
 using Xunit;
@@ -63,12 +65,25 @@ namespace MisaNor.Tests.Session
 
             var holidays = session.Resolve<IHolidayService>();
             var request = HolidayRequest.CreateNewRequest(users.CurrentUser);
-            var day = DateTime.Today.AddDays(40);
-            request.KindElements.Add(new HolidayKindElement(HolidayTypes.Normal) { Start = day, End = day });
-            Assert.True(holidays.CreateHolidayRequest(new HolidayRequestWrapper(request) { Start = day, End = day }));
+            var holiday = DateTime.Today.AddDays(40);
+            request.KindElements.Add(new HolidayKindElement(HolidayTypes.Normal) { Start = holiday, End = holiday });
+            Assert.True(holidays.CreateHolidayRequest(new HolidayRequestWrapper(request) { Start = holiday, End = holiday }));
             await holidays.UpdatePendingRequest();
 
+            // a day report, made on its screens and left for the next synchronisation
+            var day = new DateTime(2026, 12, 10);
+            var report = await session.NewDayReport(day);
+            report.TravelSegments[0].Segment.Start = TimeSpan.FromHours(8);
+            report.TravelSegments[0].Segment.End = TimeSpan.FromHours(16);
+            await session.Do(() => report.Cars.Single(c => !c.IsHeader).EndKilometres = "48300");
+            await session.Do(() => report.NextViewCommand.Execute(null));
+            await session.Do(() => Assert.IsType<TravelReportSingleReportsViewModel>(session.Shown).SaveTravelReportCommand.Execute(null));
+            while (!(session.Shown is DashboardViewModel)) await session.Do(() => session.Setup.NavigationService.Close(session.Shown));
+
             Assert.True(await session.Synchronise());
+
+            var reports = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "dailyreports", "daily_reports");
+            Assert.Contains(reports, r => (string)r["employee"] == "V11" && (int)r["month"] == 12 && (int)r["day"] == 10 && (int)r["driven_business_kilometres"] == 90);
 
             var vacations = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "vacations", "vacations");
             var sent = (await holidays.GetAllHolidayRequests()).Single(r => r.Id == request.Id);
