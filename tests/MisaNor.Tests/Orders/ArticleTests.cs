@@ -33,7 +33,7 @@ namespace MisaNor.Tests.Orders
             Assert.Equal(new[] { "100001", "100002" }, Articles(list));
             Assert.Equal(Money.Euro(12.50m), list.ArticleTemplates.OfType<ArticleWrapper>().First().ValidGrossPrice);
 
-            var detail = await session.Step<ArticleDetailViewModel>(() => list.ArticleTemplates.OfType<ArticleWrapper>().First().ShowArticleDetailsCommand.Execute(null));
+            var detail = await session.Step<ArticleDetailViewModel>(() => list.ArticleTemplates.OfType<ArticleWrapper>().First().ShowArticleDetailsCommand.Execute(null), screen => !screen.Initializing);
             Assert.Equal(("Repair Shampoo 250 ml", 12.50m, false, true), (detail.Title, detail.ValidGrossPrice.Amount, detail.PreviousArticleExists, detail.NextArticleExists));
             await session.Do(() => detail.FavoriteArticleClickCommand.Execute(null));
             Assert.True(detail.IsFavoriteArticle);
@@ -45,7 +45,7 @@ namespace MisaNor.Tests.Orders
             Assert.Equal(("0000100001", "90000001", 6d, 71.25m), (line.CustomerId, line.ShoppingCartItem.BillId, line.ShoppingCartItem.AmountFeeBased, line.ShoppingCartItem.TotalValue));
             await session.Do(() => history.GoBackCommand.Execute(null));
 
-            var next = await session.Step<ArticleDetailViewModel>(() => detail.OnShowNextArticleViewClickCommand.Execute(null));
+            var next = await session.Step<ArticleDetailViewModel>(() => detail.OnShowNextArticleViewClickCommand.Execute(null), screen => screen != detail && !screen.Initializing);
             Assert.Equal(("Color Spülung 200 ml", true, false), (next.Title, next.PreviousArticleExists, next.IsFavoriteArticle));
             await session.Do(() => next.GoBackCommand.Execute(null));
             await session.Do(() => detail.GoBackCommand.Execute(null));

@@ -1,7 +1,11 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.ViewModels.Articles;
 using MisaNor.Core.ViewModels.Navigation;
+using MisaNor.Core.ViewModels.Orders;
+using MisaNor.Core.Wrapper.Orders.Detail;
+using MisaNor.Core.Wrapper.Orders.Management;
 using MisaNor.Tests.Session;
 using Prinonor.Common.Sqlite.Services;
 using SQLite;
@@ -17,20 +21,79 @@ namespace MisaNor.Tests.Orders
     {
         /// <summary>
         /// Does what a view does, then waits as a person waits for the screen on top to finish
-        /// loading; returns that screen.
+        /// loading (and to be ready, for screens whose loading flag comes late); returns that
+        /// screen.
         /// </summary>
-        public static async Task<T> Step<T>(this AppSession session, Action action) where T : class
+        public static async Task<T> Step<T>(this AppSession session, Action action, Func<T, bool> ready = null) where T : class
         {
             await session.Do(action);
-            await AppSession.Until(() => !(session.Shown is BaseNavigationViewModel screen) || !screen.IsLoading);
+            await AppSession.Until(() => session.Shown is T screen && (ready == null || ready(screen)) &&
+                                         (!(screen is BaseNavigationViewModel page) || !page.IsLoading && !page.IsMandatoryLoading));
             await session.Settle();
-            return Assert.IsType<T>(session.Shown);
+            return (T)session.Shown;
         }
 
         public static async Task<T> OpenTile<T>(this AppSession session, string tile) where T : class
         {
             await session.Open(tile);
             return await session.Step<T>(() => { });
+        }
+
+        /// <summary>
+        /// Tile "Auftragserfassung", the customer chosen with the header's customer button, and
+        /// one delivery unit of each listed article entered with its plus button, group by group.
+        /// </summary>
+        public static async Task<RecordOrderViewModel> RecordOrder(this AppSession session, string customerId, params string[] articleIds)
+        {
+            var record = await session.OpenTile<RecordOrderViewModel>("Auftragserfassung");
+            await session.Step<RecordOrderViewModel>(() => record.CustomerChoosenCommand.Execute(customerId));
+            foreach (var group in record.MaterialGroups)
+            {
+                await session.Step<RecordOrderViewModel>(() => record.SelectedGroup = group);
+                foreach (var article in record.ShoppingCartList.OfType<OrderListArticle>().Where(article => articleIds.Contains(article.ArticleId)))
+                {
+                    await session.Do(() => article.SetAmountFeeBasedByButton(1));
+                }
+            }
+
+            return record;
+        }
+
+        /// <summary>
+        /// Summary, delivery info and its save button; the finish button's view then takes the
+        /// order entry pages off the back stack. Returns the order's number.
+        /// </summary>
+        public static async Task<string> SaveOrder(this AppSession session, RecordOrderViewModel record)
+        {
+            var summary = await session.Step<RecordOrderSummaryViewModel>(() => record.OnRecordOrderSummaryViewClickCommand.Execute(null));
+            var delivery = await session.Step<RecordOrderDeliveryInfoViewModel>(() => summary.OnRecordOrderDeliveryInfoViewClickCommand.Execute(null));
+            await session.Step<RecordOrderSummaryViewModel>(() => delivery.OnSaveOrderClickCommand.Execute(null));
+            await session.Do(() =>
+            {
+                session.Setup.NavigationService.Close(summary);
+                session.Setup.NavigationService.Close(record);
+            });
+            return summary.OrderId;
+        }
+
+        /// <summary>
+        /// In the order overview: opens the month headers, then the day headers, as their clicks
+        /// do, and clicks the order's entry.
+        /// </summary>
+        public static async Task<T> ShowOrder<T>(this AppSession session, OrderManagementViewModel overview, string orderId) where T : class
+        {
+            foreach (var month in overview.Orders.OfType<OrderManagementHeader>().ToList())
+            {
+                await session.Do(() => { month.IsOpen = true; overview.FilterVisibility(); });
+            }
+
+            foreach (var day in overview.Orders.OfType<OrderManagementSectionHeader>().ToList())
+            {
+                await session.Do(() => { day.IsOpen = true; overview.FilterVisibility(); });
+            }
+
+            var entry = overview.Orders.OfType<OrderManagementEntry>().Single(item => item.Order.Id == orderId);
+            return await session.Step<T>(() => entry.ShowOrderDetailView(), screen => !(screen is UpdateOrderViewModel update) || update.SelectedGroup != null);
         }
 
         public static SQLiteAsyncConnection Db(this AppSession session) => session.Resolve<IDatabaseConnectionService>().MainConnection;
