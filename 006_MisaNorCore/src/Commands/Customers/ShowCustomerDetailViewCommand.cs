@@ -17,13 +17,7 @@ namespace MisaNor.Core.Commands.Customers
 
         private void ShowViewModelByCustomerId(string customerId)
         {
-            // The anonymous object's property name customerId is the key the view model reads, so
-            // it must not be renamed.
-            ShowViewModel<CustomerDetailViewModel>(
-                new
-                {
-                    customerId
-                });
+            NavigateTo<CustomerDetailViewModel, CustomerDetailViewModel.Parameter>(new CustomerDetailViewModel.Parameter { CustomerId = customerId });
         }
     }
 }

@@ -1,0 +1,43 @@
+using System.Linq;
+using System.Threading.Tasks;
+using MisaNor.Core.Models.Orders;
+using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Core.ViewModels.Orders;
+using MisaNor.Core.ViewModels.Pdf;
+using MisaNor.Core.Wrapper.Orders.Management;
+using MisaNor.Tests.Session;
+using Xunit;
+
+namespace MisaNor.Tests.Orders
+{
+    /// <summary>
+    /// Job 24: a customer's bills, reached from the customer's detail page (here through the
+    /// customer button of the order screen's header), searched, and the bill's PDF.
+    /// </summary>
+    [Collection("Host")]
+    public class BillTests
+    {
+        [Fact]
+        public async Task CustomersBillsAreListedSearchedAndOpenTheirPdf()
+        {
+            using var session = await AppSession.LoggedIn();
+            var record = await session.OpenTile<RecordOrderViewModel>("Auftragserfassung");
+            await session.Step<RecordOrderViewModel>(() => record.CustomerChoosenCommand.Execute("0000100001"));
+            var customer = await session.Step<CustomerDetailViewModel>(() => record.ShowCustomerDetailsCommand.Execute(null), detail => detail.MainCustomer != null && !detail.Initializing);
+            var bills = await session.Step<BillManagementViewModel>(() => customer.ShowBillManagementViewCommand.Execute(null));
+            var entry = Assert.Single(bills.Bills.OfType<BillEntry>());
+            Assert.Equal(("Salon Haarmonie Inh. Anja Berg", "90000001", "V110000001", 100.95m), (bills.SubTitle, entry.Bill.Id, entry.Bill.OrderId, entry.Bill.TotalAmount.Amount));
+            await session.Do(() => bills.FilterCommand.Execute("90000002"));
+            Assert.Empty(bills.Bills.OfType<BillEntry>());
+            await session.Do(() => bills.FilterCommand.Execute("V110000001"));
+            Assert.Same(entry, Assert.Single(bills.Bills.OfType<BillEntry>()));
+
+            // The synchronisation asked the stand-in for each bill's documents: 90000001 has a PDF,
+            // 90000002 has none. Downloading and showing it is the UWP's PDF service's and view's.
+            var media = (await session.Db().Table<BillMedia>().ToListAsync()).ToDictionary(item => item.BillId);
+            Assert.Equal(("90000001.pdf", false, true), (media["90000001"].PdfFileName, media["90000001"].NoPdf, media["90000002"].NoPdf));
+            var pdf = await session.Step<PdfViewModel>(() => bills.ItemClicked(entry));
+            Assert.EndsWith("90000001.pdf", pdf.NavigationParameter.Path);
+        }
+    }
+}
