@@ -60,7 +60,7 @@ namespace MisaNor.Tests.Orders
             var id = await session.SaveOrder(await session.RecordOrder("0000100001", "100001"));
             var overview = await session.OpenTile<OrderManagementViewModel>("Auftragsübersicht");
 
-            var update = await session.ShowOrder<UpdateOrderViewModel>(overview, id);
+            var update = await session.ShowOrder<UpdateOrderViewModel>(overview, id, screen => screen.SelectedGroup != null);
             var basketSection = update.ShoppingCartList.OfType<OrderListSectionHeader>().Single();
             await session.Do(() => { basketSection.IsOpen = true; update.FilterVisibility(); });
             var shampoo = Assert.Single(update.ShoppingCartList.OfType<OrderListArticle>());
@@ -80,7 +80,7 @@ namespace MisaNor.Tests.Orders
                 session.Setup.NavigationService.Close(summary);
                 session.Setup.NavigationService.Close(update);
             });
-            update = await session.ShowOrder<UpdateOrderViewModel>(overview, id);
+            update = await session.ShowOrder<UpdateOrderViewModel>(overview, id, screen => screen.SelectedGroup != null);
             await session.Do(() => update.DeleteOrderCommand.Execute(null));
             Assert.Equal($"Soll der Auftrag \"{id}\" wirklich gelöscht werden?", session.Setup.PopupCreator.Last.Message);
             await session.Do(() => session.Setup.PopupCreator.Last.YesButtonDelegate());

@@ -80,7 +80,7 @@ namespace MisaNor.Tests.Orders
         /// In the order overview: opens the month headers, then the day headers, as their clicks
         /// do, and clicks the order's entry.
         /// </summary>
-        public static async Task<T> ShowOrder<T>(this AppSession session, OrderManagementViewModel overview, string orderId) where T : class
+        public static async Task<T> ShowOrder<T>(this AppSession session, OrderManagementViewModel overview, string orderId, Func<T, bool> ready = null) where T : class
         {
             foreach (var month in overview.Orders.OfType<OrderManagementHeader>().ToList())
             {
@@ -93,7 +93,7 @@ namespace MisaNor.Tests.Orders
             }
 
             var entry = overview.Orders.OfType<OrderManagementEntry>().Single(item => item.Order.Id == orderId);
-            return await session.Step<T>(() => entry.ShowOrderDetailView(), screen => !(screen is UpdateOrderViewModel update) || update.SelectedGroup != null);
+            return await session.Step<T>(() => entry.ShowOrderDetailView(), ready);
         }
 
         public static SQLiteAsyncConnection Db(this AppSession session) => session.Resolve<IDatabaseConnectionService>().MainConnection;

@@ -128,19 +128,21 @@ namespace MisaNor.Core.Services.Orders
             }
 
             // Foreign keys come from the incoming order's Id, which is the same Id that was copied
-            // into insertOrder. They must be set before the order row is written.
+            // into insertOrder. The items are written here, as the order's write does not insert
+            // them, so they have their ids before participants and consultant-use items point
+            // back to them.
             foreach (ShoppingCartItemSeminar shoppingCartItem in insertOrder.ShoppingCartItemSeminar)
             {
                 shoppingCartItem.OrderId = order.Id;
+                await MainConnection.UpdateItem(shoppingCartItem);
             }
 
             foreach (ShoppingCartItemConsultantUse shoppingCartItemConsultantUse in insertOrder.ShoppingCartItemConsultantUse)
             {
                 shoppingCartItemConsultantUse.OrderId = order.Id;
+                await MainConnection.UpdateItem(shoppingCartItemConsultantUse);
             }
 
-            // The order is written first so that items have their ids before participants and
-            // consultant-use items point back to them.
             await MainConnection.UpdateItem(insertOrder, true);
 
             foreach (ShoppingCartItemSeminar seminar in insertOrder.ShoppingCartItemSeminar)
