@@ -26,7 +26,8 @@ namespace MisaNor.Core.RestWrapper.Users
 
         /// <summary>
         /// A known user (same DistrictId) only takes the fields the server sends, so its local
-        /// address, car, region and allocations stay; an unknown user is added as received.
+        /// address, car, region and allocations stay; an unknown user is added as received. The
+        /// user's district and region are kept too.
         /// </summary>
         public override async Task<bool> Migrate(SQLiteAsyncConnection connection, ISynchronizationService synchronizationService, int pageNumber = -1)
         {
@@ -55,8 +56,17 @@ namespace MisaNor.Core.RestWrapper.Users
                         localUser.PersonalCustomerId = user.PersonalCustomerId;
                         localUser.SalesManagerId = user.SalesManagerId;
                     }
-
+                    else if (user.Car != null)
+                    {
+                        // The received car is stored first, so that the new user can point to it.
+                        await connection.UpdateItem(user.Car);
+                        user.CarId = user.Car.Id;
+                    }
                     await connection.UpdateItem(localUser ?? user);
+                    // Each user is a sales district in a region; customers, tours and new customers
+                    // name them by id.
+                    await connection.UpdateItem(new District { Id = user.DistrictId });
+                    if (user.Region != null) await connection.UpdateItem(user.Region);
 
                     synchronizationService.SendProgressNotification<UserListRestWrapper>(new SynchronizationEventArgs("Benutzer", ++step, Users.Count, true));
                 }
