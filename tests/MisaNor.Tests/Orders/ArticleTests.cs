@@ -5,6 +5,7 @@ using MisaNor.Core.Filter;
 using MisaNor.Core.Filter.ArticleManagement;
 using MisaNor.Core.Models.Articles;
 using MisaNor.Core.ViewModels.Articles;
+using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.Wrapper.Articles;
 using MisaNor.Tests.Session;
 using NodaMoney;
@@ -44,6 +45,10 @@ namespace MisaNor.Tests.Orders
             var line = Assert.Single(history.ShoppingCartItems);
             Assert.Equal(("0000100001", "90000001", 6d, 71.25m), (line.CustomerId, line.ShoppingCartItem.BillId, line.ShoppingCartItem.AmountFeeBased, line.ShoppingCartItem.TotalValue));
             await session.Do(() => history.GoBackCommand.Execute(null));
+
+            var conditions = await session.Step<CustomerGroupConditionsViewModel>(() => detail.OnConditionsClickCommand.Execute(null), screen => !screen.ProductsLoading);
+            Assert.Equal(("100101001", "Repair"), (conditions.SelectedProduct.Id, conditions.SelectedProduct.Title));
+            await session.Do(() => conditions.GoBackCommand.Execute(null));
 
             var next = await session.Step<ArticleDetailViewModel>(() => detail.OnShowNextArticleViewClickCommand.Execute(null), screen => screen != detail && !screen.Initializing);
             Assert.Equal(("Color Spülung 200 ml", true, false), (next.Title, next.PreviousArticleExists, next.IsFavoriteArticle));

@@ -1,18 +1,18 @@
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Models.Orders;
-using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.Core.ViewModels.Pdf;
 using MisaNor.Core.Wrapper.Orders.Management;
+using MisaNor.Tests.Customers;
 using MisaNor.Tests.Session;
 using Xunit;
 
 namespace MisaNor.Tests.Orders
 {
     /// <summary>
-    /// Job 24: a customer's bills, reached from the customer's detail page (here through the
-    /// customer button of the order screen's header), searched, and the bill's PDF.
+    /// Job 24: a customer's bills, reached from the customer's detail page, searched, and the
+    /// bill's PDF.
     /// </summary>
     [Collection("Host")]
     public class BillTests
@@ -21,9 +21,7 @@ namespace MisaNor.Tests.Orders
         public async Task CustomersBillsAreListedSearchedAndOpenTheirPdf()
         {
             using var session = await AppSession.LoggedIn();
-            var record = await session.OpenTile<RecordOrderViewModel>("Auftragserfassung");
-            await session.Step<RecordOrderViewModel>(() => record.CustomerChoosenCommand.Execute("0000100001"));
-            var customer = await session.Step<CustomerDetailViewModel>(() => record.ShowCustomerDetailsCommand.Execute(null), detail => detail.MainCustomer != null && !detail.Initializing);
+            var customer = await session.OpenCustomer(CustomerSteps.Haarmonie);
             var bills = await session.Step<BillManagementViewModel>(() => customer.ShowBillManagementViewCommand.Execute(null));
             var entry = Assert.Single(bills.Bills.OfType<BillEntry>());
             Assert.Equal(("Salon Haarmonie Inh. Anja Berg", "90000001", "V110000001", 100.95m), (bills.SubTitle, entry.Bill.Id, entry.Bill.OrderId, entry.Bill.TotalAmount.Amount));

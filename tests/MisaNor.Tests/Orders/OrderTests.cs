@@ -54,6 +54,25 @@ namespace MisaNor.Tests.Orders
         }
 
         [Fact]
+        public async Task SeparateDeliveryAddressNeedsAFiveDigitPostalCode()
+        {
+            using var session = await AppSession.LoggedIn();
+            var record = await session.RecordOrder("0000100001", "100001");
+            var summary = await session.Step<RecordOrderSummaryViewModel>(() => record.OnRecordOrderSummaryViewClickCommand.Execute(null));
+            var delivery = await session.Step<RecordOrderDeliveryInfoViewModel>(() => summary.OnRecordOrderDeliveryInfoViewClickCommand.Execute(null));
+            await session.Do(() =>
+            {
+                delivery.SeperateShippingAddressSelected = true;
+                delivery.Order.SeparateShippingAddress.Location.PostalCode = "2009";
+            });
+            await session.Do(() => delivery.OnSaveOrderClickCommand.Execute(null));
+
+            Assert.Equal("Die Postleitzahl muss fünf Stellen haben.", session.Setup.PopupCreator.Last.Message);
+            Assert.Same(delivery, session.Shown);
+            Assert.Empty(await session.Db().Table<Order>().Where(item => item.SyncStatus == SynchronizationStatus.Inserted).ToListAsync());
+        }
+
+        [Fact]
         public async Task LocalOrderIsChangedThenDeletedFromTheOverview()
         {
             using var session = await AppSession.LoggedIn();

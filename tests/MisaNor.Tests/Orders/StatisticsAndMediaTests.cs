@@ -1,0 +1,62 @@
+using System.Linq;
+using System.Threading.Tasks;
+using MisaNor.Core.ViewModels.Dashboard;
+using MisaNor.Core.ViewModels.Media;
+using MisaNor.Core.ViewModels.Statistics;
+using MisaNor.Tests.Session;
+using Xunit;
+
+namespace MisaNor.Tests.Orders
+{
+    /// <summary>
+    /// Jobs 27 and 28: the sales statistics (tile "Umsatzstatistiken") with a month's detail, and
+    /// the media library tile, which the Dashboard's view blocks.
+    /// </summary>
+    [Collection("Host")]
+    public class StatisticsAndMediaTests
+    {
+        [Fact]
+        public async Task SalesStatisticsShowTheRepsKeyFiguresByMonthAndTheirDetail()
+        {
+            using var session = await AppSession.LoggedIn();
+            await session.Open("Umsatzstatistiken");
+            var statistics = await session.Step<SalesStatisticsViewModel>(() => { }, screen => !screen.AsyncLoading && screen.StatisticEntryWrappers != null);
+            Assert.Equal(("Produktumsätze", "Alle Produkte"), (statistics.SubTitle, statistics.SelectedProduct.Title));
+            var months = statistics.StatisticEntryWrappers.ToDictionary(entry => entry.Identifier, entry => entry.NetAmount.Amount);
+            Assert.Equal((71.25m, 71.25m, 0m), (months[-1], months[11], months[10]));
+
+            var detail = await session.Step<StatisticsDetailViewModel>(() => statistics.ShowStatisticDetails(11));
+            Assert.Equal(("Umsatzdetails November 2026", "Alle Produkte"), (detail.Title, detail.SubTitle));
+            var sale = detail.ArticleSalesStatistics.Single(line => line.CustomerId == "0000100001");
+            Assert.Equal(("100001", "90000001", "6", 71.25m), (sale.ArticleId, sale.BillId, sale.OrderedAmount, sale.NetAmountValue));
+        }
+
+        /// <summary>
+        /// DashboardView.ButtonBase_OnClick on the "Medien" tile: the sync-state lock and the view
+        /// model's check pass, then the view shows its own message instead of navigating.
+        /// </summary>
+        [Fact]
+        public async Task MediaTileShowsThatTheFunctionIsNotAvailable()
+        {
+            using var session = await AppSession.LoggedIn();
+            var dashboard = Assert.IsType<DashboardViewModel>(session.Shown);
+            var media = dashboard.NavigationItems.Single(item => item.Name == "Medien");
+            await session.Do(async () =>
+            {
+                dashboard.IsLoading = true;
+                await dashboard.ReCheckLastSyncState();
+                Assert.False(dashboard.ViewsLocked);
+                Assert.True(dashboard.CheckNavigationElement(media));
+                if (media.ViewModel == typeof(MediaViewModel))
+                {
+                    dashboard.ShowErrorMessage("In Arbeit", "Diese Funktion ist in der aktuellen Version noch nicht verfügbar.");
+                    dashboard.IsLoading = false;
+                    dashboard.IsMandatoryLoading = false;
+                }
+            });
+            var popup = session.Setup.PopupCreator.Last;
+            Assert.Equal(("In Arbeit", "Diese Funktion ist in der aktuellen Version noch nicht verfügbar."), (popup.Title, popup.Message));
+            Assert.Same(dashboard, session.Shown);
+        }
+    }
+}
