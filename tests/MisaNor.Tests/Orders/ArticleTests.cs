@@ -24,22 +24,43 @@ namespace MisaNor.Tests.Orders
         private static IEnumerable<string> Articles(ArticleManagementViewModel list) =>
             list.ArticleTemplates.OfType<ArticleWrapper>().Select(article => article.BaseArticle.Id);
 
-        [Fact]
-        public async Task ArticleListDetailFavouriteAndHistory()
+        /// <summary>
+        /// The article list, searched as its search box does, and a click on the first article.
+        /// </summary>
+        private static async Task<(ArticleManagementViewModel, ArticleDetailViewModel)> OpenFirstArticle(AppSession session, string search)
         {
-            using var session = await AppSession.LoggedIn();
             session.WithArticleDetailView();
             var list = await session.OpenTile<ArticleManagementViewModel>("Artikelübersicht");
-            await session.Do(() => list.FilterCommand.Execute("ml"));
+            await session.Do(() => list.FilterCommand.Execute(search));
+            var detail = await session.Step<ArticleDetailViewModel>(() => list.ArticleTemplates.OfType<ArticleWrapper>().First().ShowArticleDetailsCommand.Execute(null), screen => !screen.Initializing);
+            return (list, detail);
+        }
+
+        [Fact]
+        public async Task ArticleListIsSearchedAndFilteredToTheFavouriteMarkedInTheDetail()
+        {
+            using var session = await AppSession.LoggedIn();
+            var (list, detail) = await OpenFirstArticle(session, "ml");
             Assert.Equal(new[] { "100001", "100002" }, Articles(list));
             Assert.Equal(Money.Euro(12.50m), list.ArticleTemplates.OfType<ArticleWrapper>().First().ValidGrossPrice);
 
-            var detail = await session.Step<ArticleDetailViewModel>(() => list.ArticleTemplates.OfType<ArticleWrapper>().First().ShowArticleDetailsCommand.Execute(null), screen => !screen.Initializing);
-            Assert.Equal(("Repair Shampoo 250 ml", 12.50m, false, true), (detail.Title, detail.ValidGrossPrice.Amount, detail.PreviousArticleExists, detail.NextArticleExists));
             await session.Do(() => detail.FavoriteArticleClickCommand.Execute(null));
             Assert.True(detail.IsFavoriteArticle);
             var favourite = Assert.Single(await session.Db().Table<ArticleUserAllocation>().ToListAsync());
             Assert.Equal(("100001", AppSession.Rep), (favourite.ArticleId, favourite.UserId));
+
+            await session.Do(() => detail.GoBackCommand.Execute(null));
+            await session.Do(() => list.FilterCommand.Execute(""));
+            await session.Do(() => list.ApplyFilter(new List<BaseFilter<ArticleTemplate>> { new FavouriteArticleFilter() }));
+            Assert.Equal(new[] { "100001" }, Articles(list));
+        }
+
+        [Fact]
+        public async Task ArticleDetailLeadsToItsNeighbourConditionsAndPurchaseHistory()
+        {
+            using var session = await AppSession.LoggedIn();
+            var (_, detail) = await OpenFirstArticle(session, "ml");
+            Assert.Equal(("Repair Shampoo 250 ml", 12.50m, false, true), (detail.Title, detail.ValidGrossPrice.Amount, detail.PreviousArticleExists, detail.NextArticleExists));
 
             var history = await session.Step<ArticleHistoryViewModel>(() => detail.OnArticleHistoryViewClickCommand.Execute(null));
             var line = Assert.Single(history.ShoppingCartItems);
@@ -51,12 +72,7 @@ namespace MisaNor.Tests.Orders
             await session.Do(() => conditions.GoBackCommand.Execute(null));
 
             var next = await session.Step<ArticleDetailViewModel>(() => detail.OnShowNextArticleViewClickCommand.Execute(null), screen => screen != detail && !screen.Initializing);
-            Assert.Equal(("Color Spülung 200 ml", true, false), (next.Title, next.PreviousArticleExists, next.IsFavoriteArticle));
-            await session.Do(() => next.GoBackCommand.Execute(null));
-            await session.Do(() => detail.GoBackCommand.Execute(null));
-            await session.Do(() => list.FilterCommand.Execute(""));
-            await session.Do(() => list.ApplyFilter(new List<BaseFilter<ArticleTemplate>> { new FavouriteArticleFilter() }));
-            Assert.Equal(new[] { "100001" }, Articles(list));
+            Assert.Equal(("Color Spülung 200 ml", true, false), (next.Title, next.PreviousArticleExists, next.NextArticleExists));
         }
     }
 }

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using MisaNor.Core;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.Core.ViewModels.Pdf;
@@ -30,12 +32,13 @@ namespace MisaNor.Tests.Orders
             await session.Do(() => bills.FilterCommand.Execute("V110000001"));
             Assert.Same(entry, Assert.Single(bills.Bills.OfType<BillEntry>()));
 
-            // The synchronisation asked the stand-in for each bill's documents: 90000001 has a PDF,
-            // 90000002 has none. Downloading and showing it is the UWP's PDF service's and view's.
+            // The synchronisation asked the stand-in for each bill's documents and downloaded the
+            // PDF of 90000001; 90000002 has none. Showing it is the UWP's PDF view's.
             var media = (await session.Db().Table<BillMedia>().ToListAsync()).ToDictionary(item => item.BillId);
-            Assert.Equal(("90000001.pdf", false, true), (media["90000001"].PdfFileName, media["90000001"].NoPdf, media["90000002"].NoPdf));
+            Assert.Equal((true, true), (media["90000001"].Downloaded, media["90000002"].NoPdf));
             var pdf = await session.Step<PdfViewModel>(() => bills.ItemClicked(entry));
             Assert.EndsWith("90000001.pdf", pdf.NavigationParameter.Path);
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(session.Setup.DataFolder, GlobalConstants.BillPdfFolderName, "90000001.pdf")));
         }
     }
 }

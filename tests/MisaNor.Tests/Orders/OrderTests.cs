@@ -113,8 +113,9 @@ namespace MisaNor.Tests.Orders
         {
             using var session = await AppSession.LoggedIn();
             var overview = await session.OpenTile<OrderManagementViewModel>("Auftragsübersicht");
+            Assert.Contains("V110000001", await session.OpenOrders(overview));
             await session.Do(() => overview.ApplyFilter(new List<BaseFilter<BaseOrder>> { new OrderWithoutFilter() }));
-            Assert.Empty(overview.Orders.OfType<OrderManagementEntry>());
+            Assert.DoesNotContain(overview.Orders.OfType<OrderManagementEntry>(), entry => entry.Order.Id == "V110000001");
             await session.Do(() => overview.ApplyFilter(new List<BaseFilter<BaseOrder>>()));
 
             var detail = await session.ShowOrder<OrderDetailViewModel>(overview, "V110000001");

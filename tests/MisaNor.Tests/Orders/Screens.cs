@@ -78,9 +78,9 @@ namespace MisaNor.Tests.Orders
 
         /// <summary>
         /// In the order overview: opens the month headers, then the day headers, as their clicks
-        /// do, and clicks the order's entry.
+        /// do; returns the orders then shown.
         /// </summary>
-        public static async Task<T> ShowOrder<T>(this AppSession session, OrderManagementViewModel overview, string orderId, Func<T, bool> ready = null) where T : class
+        public static async Task<string[]> OpenOrders(this AppSession session, OrderManagementViewModel overview)
         {
             foreach (var month in overview.Orders.OfType<OrderManagementHeader>().ToList())
             {
@@ -92,6 +92,15 @@ namespace MisaNor.Tests.Orders
                 await session.Do(() => { day.IsOpen = true; overview.FilterVisibility(); });
             }
 
+            return overview.Orders.OfType<OrderManagementEntry>().Select(entry => entry.Order.Id).ToArray();
+        }
+
+        /// <summary>
+        /// A click on the order's entry in the opened overview.
+        /// </summary>
+        public static async Task<T> ShowOrder<T>(this AppSession session, OrderManagementViewModel overview, string orderId, Func<T, bool> ready = null) where T : class
+        {
+            await session.OpenOrders(overview);
             var entry = overview.Orders.OfType<OrderManagementEntry>().Single(item => item.Order.Id == orderId);
             return await session.Step<T>(() => entry.ShowOrderDetailView(), ready);
         }
