@@ -16,6 +16,7 @@ using MisaNor.Core.Services.Tours;
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Reports;
+using MisaNor.Tests.Orders;
 using MisaNor.Tests.Reports;
 using MisaNor.Core.Wrapper.Holidays;
 using Prinonor.Common.Sqlite.Services;
@@ -70,6 +71,10 @@ namespace MisaNor.Tests.Session
             Assert.True(holidays.CreateHolidayRequest(new HolidayRequestWrapper(request) { Start = holiday, End = holiday }));
             await holidays.UpdatePendingRequest();
 
+            // an order, recorded on its screens
+            var orderId = await session.SaveOrder(await session.RecordOrder("0000100002", "100001"));
+            while (!(session.Shown is DashboardViewModel)) await session.Do(() => session.Setup.NavigationService.Close(session.Shown));
+
             // a day report, made on its screens and left for the next synchronisation
             var day = new DateTime(2026, 12, 10);
             var report = await session.NewDayReport(day);
@@ -81,6 +86,11 @@ namespace MisaNor.Tests.Session
             while (!(session.Shown is DashboardViewModel)) await session.Do(() => session.Setup.NavigationService.Close(session.Shown));
 
             Assert.True(await session.Synchronise());
+
+            var orders = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "orders", "orders");
+            Assert.Contains(orders, o => o.ToString().Contains(orderId));
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+            Assert.Equal(SynchronizationStatus.Pending, (await db.Table<Order>().Where(o => o.Id == orderId).FirstAsync()).SyncStatus);
 
             var reports = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "dailyreports", "daily_reports");
             Assert.Contains(reports, r => (string)r["employee"] == "V11" && (int)r["month"] == 12 && (int)r["day"] == 10 && (int)r["driven_business_kilometres"] == 90);
