@@ -73,6 +73,7 @@ namespace MisaNor.Tests.Session
                 var until = DateTime.UtcNow.AddSeconds(30);
                 while (true)
                 {
+                    if (_process.HasExited) throw new InvalidOperationException($"The backend stand-in ended at start on {Url}.");
                     try
                     {
                         if (client.GetAsync(Url + "/app/updates/").Result.IsSuccessStatusCode) return;
