@@ -98,7 +98,7 @@ namespace MisaNor.Tests.Customers
             await session.Reloaded(screen, () => screen.ProductItemClicked(pflege));
             await session.Do(() => screen.OnEffectiveConditionsViewClickCommand.Execute(null));
 
-            var effective = await session.Ready<EffectiveConditionsViewModel>(vm => !vm.IsLoading);
+            var effective = await session.Screen<EffectiveConditionsViewModel>(vm => !vm.IsLoading);
             Assert.Equal("Salon Haarmonie Inh. Anja Berg > Pflege", effective.SubTitle);
             Assert.True(effective.ShowEffectiveDiscount);
             Assert.Equal(5m, Assert.Single(effective.EffectiveDiscount.Tiers).ParsedValue);
@@ -117,7 +117,7 @@ namespace MisaNor.Tests.Customers
             var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
             var row = overview.Customers.Single(wrapper => wrapper.Customer.Id == CustomerSteps.Haarmonie);
             await session.Do(() => overview.OnCustomerConditionsViewClickCommand.Execute(row.Customer));
-            var screen = await session.Ready<CustomerConditionsViewModel>(vm => !vm.IsLoading && vm.PercentalDiscounts != null);
+            var screen = await session.Screen<CustomerConditionsViewModel>(vm => !vm.IsLoading && vm.PercentalDiscounts != null);
             Assert.Equal("0000100001: Salon Haarmonie Inh. Anja Berg", screen.SubTitle);
             await session.Do(() => screen.ToggleOpenCloseProduct((ConditionHeader<IProductTreeMember>)screen.Products.Single(p => p.Id == "10")));
             return screen;

@@ -25,10 +25,10 @@ namespace MisaNor.Tests.Customers
 
             // a tap on the row, then the edit button
             await session.Do(() => list.ShowContactPersonDetailView($"{anja.Id}"));
-            var detail = await session.Ready<ContactPersonDetailViewModel>(vm => vm.VisitTimes != null);
+            var detail = await session.Screen<ContactPersonDetailViewModel>(vm => vm.VisitTimes != null);
             Assert.Equal("Anja Berg", detail.Title);
             await session.Do(() => detail.OnUpdateContactPersonViewClickCommand.Execute(null));
-            var edit = await session.Ready<UpdateContactPersonViewModel>(vm => vm.VisitTimes != null);
+            var edit = await session.Screen<UpdateContactPersonViewModel>(vm => vm.VisitTimes != null);
             edit.ContactPerson.Address.Phone = "040 3012349";
 
             // Monday morning from 10 to 9 is refused
@@ -57,7 +57,7 @@ namespace MisaNor.Tests.Customers
             var list = await OpenContactPersons(session);
             var anja = Assert.Single(list.ContactPersons);
             await session.Do(() => list.ShowContactPersonDetailView($"{anja.Id}"));
-            var detail = await session.Ready<ContactPersonDetailViewModel>(vm => vm.VisitTimes != null);
+            var detail = await session.Screen<ContactPersonDetailViewModel>(vm => vm.VisitTimes != null);
 
             await session.Do(() => detail.DeleteContactPersonCommand.Execute(null));
             var confirm = session.Setup.PopupCreator.Last;
@@ -71,7 +71,7 @@ namespace MisaNor.Tests.Customers
             await session.Do(() => list.GoBackCommand.Execute(null));
             var customer = Assert.IsType<CustomerDetailViewModel>(session.Shown);
             await session.Do(() => customer.OnContactPersonsViewClickCommand.Execute(null));
-            list = await session.Ready<ContactPersonsViewModel>(vm => vm.Title != null && vm.ContactPersons?.Count != 0);
+            list = await session.Screen<ContactPersonsViewModel>(vm => vm.Title != null && vm.ContactPersons?.Count != 0);
             Assert.Null(list.ContactPersons);
         }
 
@@ -79,7 +79,7 @@ namespace MisaNor.Tests.Customers
         {
             var customer = await session.OpenCustomer(CustomerSteps.Haarmonie);
             await session.Do(() => customer.OnContactPersonsViewClickCommand.Execute(null));
-            return await session.Ready<ContactPersonsViewModel>(vm => vm.Title != null && vm.ContactPersons?.Count != 0);
+            return await session.Screen<ContactPersonsViewModel>(vm => vm.Title != null && vm.ContactPersons?.Count != 0);
         }
     }
 }

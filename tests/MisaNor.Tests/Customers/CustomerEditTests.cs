@@ -28,7 +28,7 @@ namespace MisaNor.Tests.Customers
             using var session = await AppSession.LoggedIn();
             var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
             await session.Do(() => overview.OnCreateCustomerViewClickCommand.Execute(null));
-            var create = await session.Ready<CreateNewCustomerViewModel>(vm => vm.Tours != null);
+            var create = await session.Screen<CreateNewCustomerViewModel>(vm => vm.Tours != null);
             var customer = create.Customer.MainCustomer;
             create.SetCustomerGroup(0);
             customer.Address.Location.Street = "Große Bergstraße";
@@ -69,7 +69,7 @@ namespace MisaNor.Tests.Customers
             using var session = await AppSession.LoggedIn();
             var detail = await session.OpenCustomer(CustomerSteps.Haarmonie);
             await session.Do(() => detail.AddDifferentConsigneeCommand.Execute(null));
-            var create = await session.Ready<CreateNewCustomerViewModel>(vm => vm.Tours != null);
+            var create = await session.Screen<CreateNewCustomerViewModel>(vm => vm.Tours != null);
             Assert.Equal("Warenempfänger erstellen", create.Title);
             Assert.False(create.ShowAddToTourControl);
             var consignee = create.Customer.MainCustomer;
@@ -94,7 +94,7 @@ namespace MisaNor.Tests.Customers
             var detail = await session.OpenCustomer(CustomerSteps.Haarmonie);
             // the purchaser's section header
             await session.Do(() => detail.ShowUpdateCustomerViewCommand(detail.MainCustomer.Id));
-            var update = await session.Ready<UpdateCustomerViewModel>(vm => !vm.Initializing && vm.Customer != null);
+            var update = await session.Screen<UpdateCustomerViewModel>(vm => !vm.Initializing && vm.Customer != null);
             var customer = update.Customer.MainCustomer;
             customer.Address.Location.PostalCode = "22765";
             customer.Address.Location.City = "Hamburg-Altona";
@@ -134,7 +134,7 @@ namespace MisaNor.Tests.Customers
             using var session = await CustomerSteps.LoggedIn();
             var detail = await session.OpenCustomer(CustomerSteps.Schnittpunkt);
             await session.Do(() => detail.ShowUpdateCustomerViewCommand(detail.MainCustomer.Id));
-            var update = await session.Ready<UpdateCustomerViewModel>(vm => !vm.Initializing && vm.Customer != null);
+            var update = await session.Screen<UpdateCustomerViewModel>(vm => !vm.Initializing && vm.Customer != null);
             update.Customer.MainCustomer.BonusPercentage = 3;
             update.Customer.MainCustomer.BonusSumValue = 150m;
 
@@ -151,7 +151,7 @@ namespace MisaNor.Tests.Customers
 
             Assert.Same(detail, session.Shown);
             await session.Do(() => detail.ShowBonusagreementOverview.Execute(null));
-            var overview = await session.Ready<BonusAgreementViewModel>(vm => vm.BonusAgreementsTemplate != null);
+            var overview = await session.Screen<BonusAgreementViewModel>(vm => vm.BonusAgreementsTemplate != null);
             var year = Assert.IsType<BonusAgreementHeader>(Assert.Single(overview.BonusAgreementsTemplate));
             // a click on the year opens it
             year.IsOpen = true;

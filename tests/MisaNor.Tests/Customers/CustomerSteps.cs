@@ -45,7 +45,7 @@ namespace MisaNor.Tests.Customers
             var overview = Assert.IsType<CustomerManagementViewModel>(await session.Open("Kundenübersicht"));
             var row = overview.Customers.Single(wrapper => wrapper.Customer.Id == id);
             await session.Do(() => overview.OnCustomerDetailViewClickCommand.Execute(row));
-            return await session.Ready<CustomerDetailViewModel>(detail => detail.MainCustomer != null && !detail.Initializing);
+            return await session.Screen<CustomerDetailViewModel>(detail => detail.MainCustomer != null && !detail.Initializing);
         }
 
         /// <summary>
@@ -64,18 +64,6 @@ namespace MisaNor.Tests.Customers
             await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(60));
             screen.PropertyChanged -= ended;
             await session.Settle();
-        }
-
-        /// <summary>
-        /// Many screens are opened by a plain command that does not wait for the navigation, so
-        /// the new screen's Initialize runs on unwatched; this waits until the screen is shown and
-        /// ready.
-        /// </summary>
-        public static async Task<T> Ready<T>(this AppSession session, Func<T, bool> ready) where T : class
-        {
-            await AppSession.Until(() => session.Shown is T shown && ready(shown));
-            await session.Settle();
-            return (T)session.Shown;
         }
     }
 }

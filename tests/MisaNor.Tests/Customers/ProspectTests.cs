@@ -25,7 +25,7 @@ namespace MisaNor.Tests.Customers
             Assert.Equal("Interessent: Studio Neuschnitt", detail.Title);
 
             await session.Do(() => detail.OnEditInterestedPersonViewClickCommand.Execute(null));
-            var edit = await session.Ready<UpdateInterestedPersonViewModel>(vm => vm.InterestedPerson?.Id == Neuschnitt);
+            var edit = await session.Screen<UpdateInterestedPersonViewModel>(vm => vm.InterestedPerson?.Id == Neuschnitt);
             var address = edit.InterestedPerson.Address;
             address.Phone = "";
             address.EMail = "";
@@ -68,7 +68,7 @@ namespace MisaNor.Tests.Customers
             Assert.Equal("Ja, Interessenten umwandeln", confirm.YesButtonText);
             await session.Do(() => confirm.YesButtonDelegate());
 
-            var customer = await session.Ready<CustomerDetailViewModel>(vm => vm.MainCustomer != null && !vm.Initializing);
+            var customer = await session.Screen<CustomerDetailViewModel>(vm => vm.MainCustomer != null && !vm.Initializing);
             Assert.Equal(("Studio", "Hamburg", SynchronizationStatus.Inserted), (customer.MainCustomer.Address.Name1, customer.MainCustomer.Address.Location.City, customer.MainCustomer.SyncStatus));
             Assert.Matches("^V11[0-9]{7}$", customer.MainCustomer.Id);
             var stored = await session.Db().Table<InterestedPerson>().Where(p => p.Id == Neuschnitt).FirstAsync();
@@ -85,7 +85,7 @@ namespace MisaNor.Tests.Customers
             var row = list.InterestedPersons.Single(wrapper => wrapper.Person.Id == Neuschnitt);
             Assert.DoesNotContain(list.InterestedPersons, wrapper => wrapper.Person.CreatingUserId != AppSession.Rep);
             await session.Do(() => list.ShowInterestedPerson(row.Person.Id, 0d));
-            return await session.Ready<InterestedPersonDetailViewModel>(vm => vm.InterestedPerson != null && vm.Title != null);
+            return await session.Screen<InterestedPersonDetailViewModel>(vm => vm.InterestedPerson != null && vm.Title != null);
         }
     }
 }

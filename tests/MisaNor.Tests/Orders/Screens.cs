@@ -27,10 +27,7 @@ namespace MisaNor.Tests.Orders
         public static async Task<T> Step<T>(this AppSession session, Action action, Func<T, bool> ready = null) where T : class
         {
             await session.Do(action);
-            await AppSession.Until(() => session.Shown is T screen && (ready == null || ready(screen)) &&
-                                         (!(screen is BaseNavigationViewModel page) || !page.IsLoading && !page.IsMandatoryLoading));
-            await session.Settle();
-            return (T)session.Shown;
+            return await session.Screen(ready);
         }
 
         public static async Task<T> OpenTile<T>(this AppSession session, string tile) where T : class

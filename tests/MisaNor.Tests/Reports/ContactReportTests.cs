@@ -33,13 +33,13 @@ namespace MisaNor.Tests.Reports
 
             // Another rep's interest report opens read-only.
             await session.Do(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().First()));
-            var interest = await session.Opened<NewInterestReportViewModel>();
+            var interest = await session.Screen<NewInterestReportViewModel>();
             Assert.Equal(("Interessentenbericht für: Haarwerk Gruber", false), (interest.Title, interest.IsEditable));
             await session.Do(() => session.Setup.NavigationService.Close(interest));
 
             // The own visit of a synced day report shows its order and stays read-only.
             await session.Do(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().Last()));
-            var visit = await session.Opened<NewCustomerContactReportViewModel>();
+            var visit = await session.Screen<NewCustomerContactReportViewModel>();
             Assert.Equal(("V110000001", true, false), (visit.CurrentReport.OrderId, visit.ShowOrderInformation, visit.IsEditable));
         }
 
@@ -73,7 +73,7 @@ namespace MisaNor.Tests.Reports
             using var session = await ReportScreens.Start();
             var prospects = Assert.IsType<InterestedPersonsManagementViewModel>(await session.Open("Interessenten"));
             await session.Do(() => prospects.CreateInterestReportCommand.Execute(null));
-            var report = await session.Opened<NewInterestReportViewModel>();
+            var report = await session.Screen<NewInterestReportViewModel>();
             Assert.Equal("Neuer Interessentenbericht", report.Title);
 
             await session.Do(() => report.SaveInterestReportCommand.Execute(null));
@@ -96,7 +96,7 @@ namespace MisaNor.Tests.Reports
             using var session = await ReportScreens.Start();
             var singles = await session.SingleReportsOfNewDayReport(Friday);
             await session.Do(() => singles.ShowNewInternalContactReportViewModel());
-            var report = await session.Opened<NewInternalContactReportViewModel>();
+            var report = await session.Screen<NewInternalContactReportViewModel>();
             Assert.Equal(("Neuer Interner Kontaktbericht", "Außendienst V11", Friday), (report.Title, report.InternalContactReport.Address.Name1, report.Date));
 
             await session.Do(() => report.SaveReportCommand.Execute(null));

@@ -34,18 +34,6 @@ namespace MisaNor.Tests.Reports
         public static SQLiteAsyncConnectionExt Db(this AppSession session) => session.Resolve<IDatabaseConnectionService>().MainConnection;
 
         /// <summary>
-        /// The screen that a command opened without awaiting its start: it raises its mandatory
-        /// loading flag at once and lowers it when its Initialize has run.
-        /// </summary>
-        public static async Task<T> Opened<T>(this AppSession session) where T : BaseNavigationViewModel
-        {
-            var shown = Assert.IsType<T>(session.Shown);
-            await AppSession.Until(() => !shown.IsMandatoryLoading);
-            await session.Settle();
-            return shown;
-        }
-
-        /// <summary>
         /// The Kontaktberichte tile: the Dashboard view's date/type dialog closed with its defaults
         /// (from 1 January three years back until now, all types), then the list loaded as its view
         /// asks once shown.

@@ -215,6 +215,18 @@ namespace MisaNor.Tests.Session
         }
 
         /// <summary>
+        /// The screen on top once it is ready, as a person waits for it: shown, the given
+        /// condition met and its loading flags down. Some screens load in work that nobody awaits.
+        /// </summary>
+        public async Task<T> Screen<T>(Func<T, bool> ready = null) where T : class
+        {
+            await Until(() => Shown is T screen && (ready == null || ready(screen)) &&
+                              (!(screen is BaseNavigationViewModel page) || !page.IsLoading && !page.IsMandatoryLoading));
+            await Settle();
+            return (T)Shown;
+        }
+
+        /// <summary>
         /// Waits until the pending work has finished; fails with what that work threw.
         /// </summary>
         public async Task Settle()
