@@ -1,8 +1,6 @@
 using MisaNor.Core.Calendar;
 using MisaNor.Core.Calendar.Events;
 using MisaNor.Core.Calendar.Models;
-using MisaNor.UWP.Common.Utils;
-using MisaNor.UWP.Common.ViewModels;
 using System;
 using System.Threading.Tasks;
 using Windows.ApplicationModel.Core;

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Prinonor.Common.IO;
 using MvvmCross.Converters;
 using MvvmCross.Platforms.Uap.Converters;
 

@@ -1,10 +1,7 @@
 using MisaNor.UWP.Common.BasePages;
 using Windows.UI.Xaml.Navigation;
-using MisaNor.Core.Helper.Events;
-using MisaNor.Core.ViewModels.ChoiceView;
 using MisaNor.UWP.Controls.Buttons;
 using MisaNor.UWP.Controls.Orders;
-using MisaNor.UWP.Controls.Products;
 using MvvmCross.ViewModels;
 using Windows.UI.Popups;
 

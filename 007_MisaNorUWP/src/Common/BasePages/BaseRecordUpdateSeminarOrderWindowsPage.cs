@@ -1,8 +1,6 @@
 using MisaNor.Core.ViewModels.Seminars;
 using System.Linq.Expressions;
 using MisaNor.Core.Wrapper.Orders.Detail;
-using MisaNor.UWP.Common.Utils;
-using MisaNor.UWP.Input.Options;
 using Windows.System;
 using Windows.UI.Core;
 using Windows.UI.Xaml;

@@ -1,9 +1,7 @@
 using System;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.ViewModels.Customers;
-using MisaNor.UWP.Helper;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.Extensions;
 using Prinonor.Common.Sqlite;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross;

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using MisaNor.UWP.Controls.Dialog;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.Extensions;
 using Prinonor.Common.Sqlite;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;

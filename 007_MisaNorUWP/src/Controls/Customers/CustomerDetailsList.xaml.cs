@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using MisaNor.Core.Models.Notifications;
-using MisaNor.Core.Server;
 using MisaNor.Core.ViewModels.Navigation;
 using MisaNor.Core.Wrapper.Customers;
-using MisaNor.UWP.Helper.Extensions;
-using Prinonor.Common.Interfaces;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;

@@ -6,7 +6,6 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.ViewModels.Customers;
-using MisaNor.UWP.Utils;
 using Prinonor.Common.Debugging;
 
 namespace MisaNor.UWP.Controls.Dialog

@@ -2,8 +2,6 @@ using MisaNor.Core.Filter;
 using MisaNor.Core.Filter.ArticleManagement;
 using MisaNor.Core.ViewModels.Articles;
 using MisaNor.Core.Wrapper.Articles;
-using MisaNor.Core.Wrapper.Commissions;
-using MisaNor.UWP.View.Commission;
 using Prinonor.Common.Debugging;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using MisaNor.Core.Models.Customers;
-using MisaNor.Core.Models.SQLite;
 using MisaNor.UWP.Controls.Text;
 using Prinonor.Common.Debugging;
 using System;

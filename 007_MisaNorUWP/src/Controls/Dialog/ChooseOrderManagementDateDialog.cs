@@ -1,4 +1,3 @@
-using MisaNor.Core.Models.Filtering;
 using System;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;

@@ -16,7 +16,6 @@ using MisaNor.Core.Filter.OrderManagement.OrderType;
 using MisaNor.Core.Filter.OrderManagement.SpecialArticleType;
 using MisaNor.Core.Models;
 using MisaNor.Core.Models.Orders;
-using MisaNor.UWP.Properties;
 using Prinonor.Common.Debugging;
 using MvvmCross.Platforms.Uap.Core;
 using Windows.UI.Xaml.Controls.Primitives;

@@ -1,20 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using MisaNor.Core.Enum.Wrapper;
 using MisaNor.Core.Filter;
-using MisaNor.Core.Filter.Components.TextComponents;
 using MisaNor.Core.Filter.TravelReportSingleReports.ContactReportType;
 using MisaNor.Core.Filter.TravelReportSingleReports.ReportType;
 using MisaNor.Core.ViewModels.Reports;
 using MisaNor.Core.Wrapper.Reports;
-using MisaNor.UWP.Util.Converter.Enum;
 using Prinonor.Common.Debugging;
-using Prinonor.Common.MvvmCross.ViewModels;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
-using Prinonor.Common.Util.List;
 
 namespace MisaNor.UWP.Controls.Dialog
 {

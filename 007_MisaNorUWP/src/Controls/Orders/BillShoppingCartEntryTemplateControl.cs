@@ -12,7 +12,6 @@ using Windows.UI.Xaml.Navigation;
 using MisaNor.Core.Commands;
 using MisaNor.Core.Commands.Orders;
 using MisaNor.Core.Wrapper.Orders.Management;
-using MisaNor.Core.Wrapper.Orders.Toplevel;
 
 namespace MisaNor.UWP.Controls.Orders
 {

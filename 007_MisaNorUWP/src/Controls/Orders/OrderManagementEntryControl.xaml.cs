@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System;
-using MisaNor.Core.NavigationArgs.Customer;
-using MisaNor.Core.NavigationArgs.Orders.Details;
 using MisaNor.Core.Wrapper.Orders.Management;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;

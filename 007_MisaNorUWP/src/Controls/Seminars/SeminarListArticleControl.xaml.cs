@@ -5,7 +5,6 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
 using MisaNor.Core;
 using MisaNor.Core.Commands.Articles;
-using MisaNor.Core.GenericWrapper.Orders;
 using MisaNor.Core.Wrapper.Orders.Detail;
 using MvvmCross;
 

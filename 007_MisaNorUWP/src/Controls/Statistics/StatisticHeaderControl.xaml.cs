@@ -1,7 +1,6 @@
 using System;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Products;
-using MisaNor.Core.ViewModels.Screens;
 using MisaNor.Core.Wrapper.Statistics;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;

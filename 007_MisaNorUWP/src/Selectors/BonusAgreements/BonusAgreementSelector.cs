@@ -1,4 +1,3 @@
-using MisaNor.Core.Models.Bonus;
 using MisaNor.Core.Wrapper.BonusAgreement;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;

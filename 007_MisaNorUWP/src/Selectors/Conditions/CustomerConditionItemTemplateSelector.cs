@@ -1,4 +1,3 @@
-using MisaNor.Core.Models.Records.Conditions;
 using MisaNor.Core.Wrapper.Articles;
 using MisaNor.Core.Wrapper.Conditions;
 using Windows.UI.Xaml;

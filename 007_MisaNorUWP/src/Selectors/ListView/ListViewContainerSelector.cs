@@ -6,7 +6,6 @@ using MisaNor.Core.Wrapper.Articles;
 using MisaNor.Core.Wrapper.Conditions;
 using MisaNor.Core.Wrapper.Orders.Detail;
 using MisaNor.Core.Wrapper.Orders.Management;
-using MisaNor.Core.Wrapper.Products;
 using MisaNor.Core.Wrapper.Seminars;
 using MisaNor.Core.Wrapper.Tours;
 using MisaNor.Core.Wrapper.Users;

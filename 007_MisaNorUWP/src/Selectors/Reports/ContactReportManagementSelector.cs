@@ -1,5 +1,4 @@
 using MisaNor.Core.Wrapper.Reports.Management;
-using MisaNor.Core.Wrapper.Seminars.Management;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 

@@ -13,16 +13,11 @@ using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Extensions;
 using Prinonor.Common.Debugging;
-using MisaNor.Core.Services.General;
-using Prinonor.Common.Utils;
-using MisaNor.Core.Services.Settings;
-using MisaNor.Core.Models.Dialogs;
 using MisaNor.Core.Utils;
 using Windows.Storage.Streams;
 using MvvmCross;
 using MisaNor.Core.Services.Synchronization;
 using Microsoft.Extensions.Logging;
-using MisaNor.Core.Database.Requests;
 
 namespace MisaNor.UWP.Services.ArticleMedia
 {

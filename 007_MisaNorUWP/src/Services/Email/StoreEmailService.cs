@@ -1,5 +1,4 @@
 using MisaNor.Core;
-using MisaNor.Core.Constants;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Database;

@@ -9,7 +9,6 @@ using MisaNor.Core.Services;
 using MisaNor.Core.Services.Update;
 using Prinonor.Common.Sqlite.Services;
 using Prinonor.Common.Types.DeviceInfo;
-using Prinonor.Common.Types.Extensions;
 using Prinonor.MvvmCross.Plugins.Popup;
 using Windows.System;
 using Windows.UI.Xaml;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using MisaNor.Core.ResourceTable;
 using MisaNor.Core.TimePicker.Models;
 using MvvmCross.WeakSubscription;
 using Windows.UI.ViewManagement;

@@ -1,11 +1,9 @@
-using MisaNor.Core.Messages.Favorites;
 using Prinonor.Common.Debugging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MisaNor.Core.Extensions;
 using MisaNor.Core.ViewModels.Articles;
-using MisaNor.Core.ViewModels.Favorites;
 using MisaNor.UWP.Application;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Articles;
@@ -22,7 +20,6 @@ using Windows.UI.Xaml.Media.Animation;
 using Windows.UI.Xaml.Media.Imaging;
 using Windows.UI.Xaml.Navigation;
 using Prinonor.Common.MvvmCross.UWP.Controls;
-using Prinonor.MvvmCross.Plugins.Popup.Services;
 
 namespace MisaNor.UWP.Views.Articles
 {

@@ -1,9 +1,5 @@
-using MisaNor.Core.Enumeration;
 using MisaNor.Core.Models.Customers;
 using MisaNor.UWP.Controls.Orders;
-using MisaNor.UWP.Controls.Products;
-using MisaNor.UWP.Helper;
-using MisaNor.UWP.Helper.CommonEvents;
 using MvvmCross.ViewModels;
 using Windows.Data.Pdf;
 using Windows.Foundation;

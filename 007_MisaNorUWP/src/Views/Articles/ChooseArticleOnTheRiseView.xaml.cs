@@ -4,7 +4,6 @@ using Windows.UI.Xaml.Navigation;
 using MisaNor.Core.Models.Orders;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Orders;
-using MisaNor.UWP.Controls.Products;
 using MvvmCross.ViewModels;
 using Windows.UI.Popups;
 

@@ -1,7 +1,6 @@
 using MisaNor.Core.ViewModels.BonusAgreement;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.Core.Wrapper.BonusAgreement;
-using MisaNor.UWP.Controls.BonusAgreement;
 using Mad;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;

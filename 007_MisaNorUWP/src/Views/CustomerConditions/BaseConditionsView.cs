@@ -1,12 +1,9 @@
 using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Conditions;
-using MisaNor.UWP.Controls.Search;
 using Windows.UI.Xaml.Controls;
 using MisaNor.Core.Models.Products;
 using MisaNor.Core.Wrapper.Conditions;
-using MisaNor.UWP.Controls.Fps;
-using MisaNor.UWP.Controls.StatusIcons;
 
 namespace MisaNor.UWP.Views.CustomerConditions
 {

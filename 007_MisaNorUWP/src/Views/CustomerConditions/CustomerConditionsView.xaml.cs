@@ -1,12 +1,9 @@
 using System;
 using System.ComponentModel;
-using MisaNor.Core.Models.Conditions;
 using MisaNor.Core.Models.Products;
 using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.Wrapper.Conditions;
-using MisaNor.UWP.Common.PopupPages;
 using MisaNor.UWP.Controls.Conditions;
-using MisaNor.UWP.Controls.Search;
 using Prinonor.Common.Debugging;
 using Mad;
 using Windows.UI.Xaml;

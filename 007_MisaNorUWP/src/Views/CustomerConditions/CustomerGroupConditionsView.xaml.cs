@@ -4,7 +4,6 @@ using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Products;
 using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.Wrapper.Conditions;
-using MisaNor.UWP.Controls.Search;
 using Prinonor.Common.Debugging;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;

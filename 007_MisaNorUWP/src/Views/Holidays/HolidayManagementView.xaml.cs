@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices.WindowsRuntime;
-using MisaNor.Core.Services.Interfaces;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;
@@ -13,10 +12,8 @@ using Windows.UI.Xaml.Navigation;
 using MisaNor.Core.ViewModels.Holidays;
 using MisaNor.Core.Wrapper.Holidays;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.Common.Utils;
 using MisaNor.UWP.Controls.Buttons;
 using MisaNor.UWP.Controls.Dialog;
-using PrinonorCommon.MvvmCross.Common.Logging;
 
 namespace MisaNor.UWP.Views.Holidays
 {

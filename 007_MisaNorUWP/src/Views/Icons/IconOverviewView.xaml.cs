@@ -1,4 +1,3 @@
-using MisaNor.Core.ViewModels.Icons;
 using MisaNor.UWP.Common.BasePages;
 using MvvmCross.ViewModels;
 

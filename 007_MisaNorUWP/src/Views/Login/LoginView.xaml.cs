@@ -10,7 +10,6 @@ using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
 using MisaNor.Core.ViewModels.Login;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.Common.Utils;
 
 namespace MisaNor.UWP.Views.Login
 {

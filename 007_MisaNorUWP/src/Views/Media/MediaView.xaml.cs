@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MisaNor.Core.ViewModels.Media;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.PdfRenderer;
 using Prinonor.Common.MvvmCross.UWP.Controls;
 using Prinonor.Common.MvvmCross.UWP.Extensions;
 using Windows.Data.Pdf;

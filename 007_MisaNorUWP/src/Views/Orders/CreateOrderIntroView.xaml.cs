@@ -1,8 +1,6 @@
-using MisaNor.Core.Helper.Menu;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Orders;
-using MisaNor.UWP.Controls.Products;
 using Windows.UI.Popups;
 using Windows.UI.Xaml;
 using MvvmCross.ViewModels;

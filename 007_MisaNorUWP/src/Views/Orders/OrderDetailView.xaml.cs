@@ -4,8 +4,7 @@ using Windows.UI.Xaml.Navigation;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Dialog;
-using MisaNor.UWP.Helpers;
-using Prinonor.MvvmCross.Plugins.Popup.UWP;
+using Prinonor.Mvvmcross.Plugins.Popup.UWP;
 using MisaNor.Core.Wrapper.Orders.Detail;
 using Windows.UI.Xaml.Input;
 

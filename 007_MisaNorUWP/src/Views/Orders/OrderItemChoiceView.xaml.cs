@@ -1,6 +1,3 @@
-using MisaNor.Core.Enumeration;
-using MisaNor.Core.Helper.Menu;
-using MisaNor.Core.Helper.Menu.Order;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.UWP.Common.BasePages;
 using MvvmCross.ViewModels;

@@ -4,7 +4,7 @@ using Windows.UI.Xaml.Controls;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Dialog;
-using Prinonor.MvvmCross.Plugins.Popup.UWP;
+using Prinonor.Mvvmcross.Plugins.Popup.UWP;
 using MisaNor.Core.Wrapper.Orders.Management;
 using Microsoft.Extensions.Logging;
 

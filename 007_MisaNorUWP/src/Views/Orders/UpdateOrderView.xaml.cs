@@ -1,9 +1,7 @@
-using MisaNor.Core.Ioc;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.Controls.Products;
 using MisaNor.UWP.Wrapper;
 using Windows.UI;
 using Windows.UI.Xaml;

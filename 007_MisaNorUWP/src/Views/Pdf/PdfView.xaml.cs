@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MisaNor.Core.ViewModels.Pdf;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.Common.BasePages.Delegates;
 using MisaNor.UWP.Controls;
 using MisaNor.UWP.Views.Holidays;
 using MisaNor.UWP.Views.Seminars;

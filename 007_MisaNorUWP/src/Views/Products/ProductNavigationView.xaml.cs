@@ -1,10 +1,4 @@
-using MisaNor.Core.ViewModels.Products;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.Controls.Events;
-using MisaNor.UWP.Controls.Helper;
-using MisaNor.UWP.Controls.Media;
-using MisaNor.UWP.Controls.Products;
-using MisaNor.UWP.Controls.TreeView;
 using MvvmCross.ViewModels;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Media.Animation;

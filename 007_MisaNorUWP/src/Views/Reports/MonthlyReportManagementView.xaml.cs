@@ -4,7 +4,6 @@ using MvvmCross.Plugin.Messenger;
 using System;
 using System.Collections.Generic;
 using MisaNor.Core.Wrapper.Reports;
-using MisaNor.Core.Wrapper.StockLists;
 using MisaNor.UWP.Controls;
 using MisaNor.UWP.Controls.Buttons;
 using MisaNor.UWP.Controls.Dialog;

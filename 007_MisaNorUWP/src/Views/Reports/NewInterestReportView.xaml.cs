@@ -9,7 +9,6 @@ using Windows.UI.Xaml.Controls;
 using System.Linq;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Navigation;
-using MisaNor.Core.Constants;
 using MisaNor.UWP.Application;
 
 namespace MisaNor.UWP.Views.Reports

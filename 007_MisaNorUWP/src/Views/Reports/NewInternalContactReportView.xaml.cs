@@ -1,4 +1,3 @@
-using MisaNor.Core.Constants;
 using MisaNor.Core.ViewModels.Reports;
 using MisaNor.UWP.Common.BasePages;
 using System;
@@ -6,7 +5,6 @@ using System.Collections.Generic;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Navigation;
-using MisaNor.Core.Constants.Order;
 using MisaNor.UWP.Application;
 
 namespace MisaNor.UWP.Views.Reports

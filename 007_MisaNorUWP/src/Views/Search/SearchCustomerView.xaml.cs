@@ -1,10 +1,6 @@
-using MisaNor.Core.Helper.Events;
 using MisaNor.Core.Models.Customers;
-using MisaNor.Core.ViewModels.Searches;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Buttons;
-using MisaNor.UWP.Controls.Card;
-using MisaNor.UWP.Controls.Customer;
 using MvvmCross.Platforms.Uap.Core;
 using MvvmCross.ViewModels;
 using Windows.Foundation;

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using MisaNor.Core.Enumeration;
 using MisaNor.Core.Exceptions;
 using MisaNor.Core.Models.Orders;
-using MisaNor.Core.ViewModels.Products;
 using MisaNor.Core.ViewModels.Seminars;
 using MisaNor.UWP.Application;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Buttons;
 using MisaNor.UWP.Controls.Orders;
-using MisaNor.UWP.Controls.Products;
 using MisaNor.UWP.Controls.Seminars;
 using MvvmCross.ViewModels;
 using Windows.UI.Popups;

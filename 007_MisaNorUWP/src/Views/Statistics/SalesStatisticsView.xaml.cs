@@ -1,18 +1,13 @@
-using MisaNor.Core.Enumeration;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Products;
 using MisaNor.Core.ViewModels.Statistics;
 using MisaNor.Core.Wrapper.Statistics;
 using MisaNor.UWP.Common.BasePages;
-using MisaNor.UWP.Controls.Input;
-using MisaNor.UWP.Controls.Statistic;
-using MisaNor.UWP.Helper;
 using MvvmCross.ViewModels;
 using Windows.UI.Popups;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Navigation;
-using MisaNor.Core.Models.Statistics;
 
 namespace MisaNor.UWP.Views.Statistics
 {

@@ -5,7 +5,6 @@ using MisaNor.Core.Wrapper.Tours;
 using MisaNor.UWP.Common.BasePages;
 using MisaNor.UWP.Controls.Buttons;
 using MisaNor.UWP.Controls.Dialog;
-using Prinonor.MvvmCross.Plugins.Popup.Dialog;
 using Windows.UI.Core;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;

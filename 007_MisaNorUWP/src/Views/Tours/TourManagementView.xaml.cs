@@ -7,7 +7,6 @@ using Windows.Foundation;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using MisaNor.Core.Wrapper.Tours;
-using MisaNor.UWP.Common.Converter;
 using MisaNor.UWP.Controls;
 using MisaNor.UWP.Controls.Buttons;
 using Windows.UI.Xaml.Input;
@@ -18,7 +17,6 @@ using Windows.UI.Popups;
 using Windows.UI.Xaml.Navigation;
 using System.Collections.Generic;
 using Windows.ApplicationModel.DataTransfer;
-using MisaNor.UWP.Common.Events;
 using MvvmCross.IoC;
 using MvvmCross.Binding.Bindings;
 
