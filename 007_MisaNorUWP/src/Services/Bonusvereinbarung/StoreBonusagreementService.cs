@@ -1,12 +1,12 @@
 namespace MisaNor.UWP.Services.Bonusvereinbarung
 {
-    using System;
-    using System.IO;
-    using System.Net.Http;
-    using System.Net.Http.Headers;
-    using System.Runtime.InteropServices.WindowsRuntime;
-    using System.Text;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.IO;
+    using global::System.Net.Http;
+    using global::System.Net.Http.Headers;
+    using global::System.Runtime.InteropServices.WindowsRuntime;
+    using global::System.Text;
+    using global::System.Threading.Tasks;
 
     using MisaNor.Core;
     using MisaNor.Core.Extensions;
