@@ -52,6 +52,11 @@ namespace MisaNor.Core
         public static readonly string InstallerUrl = TestInstallerUri;
         public static readonly string KwmWareUrl = TestKwmWareUrl;
         public static readonly Severity LogVerbosity = Severity.Warning;
+#if DEBUG
+        public const DebugRelease DebugOrRelease = DebugRelease.Debug;
+#else
+        public const DebugRelease DebugOrRelease = DebugRelease.Release;
+#endif
         /// <summary>
         /// Identifier that marks summer sale entries.
         /// </summary>

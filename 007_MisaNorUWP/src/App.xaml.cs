@@ -49,7 +49,7 @@ namespace MisaNor.UWP
 
             // Hooked before base.OnLaunched starts the core app, so failures during its startup
             // reach the handler.
-            Application.Current.UnhandledException += ExceptionHandler;
+            Windows.UI.Xaml.Application.Current.UnhandledException += ExceptionHandler;
 
             base.OnLaunched(args);
         }

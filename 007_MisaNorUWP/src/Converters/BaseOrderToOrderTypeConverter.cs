@@ -18,12 +18,12 @@ namespace MisaNor.UWP.Converters
             if (order != null)
                 switch (order.OrderType)
                 {
-                    case OrderType.OrderCase:
+                    case OrderType.OrderWithVisit:
                         return "Auftrag mit Besuch";
-                    case OrderType.Team:
+                    case OrderType.OrderWithoutVisit:
                         return "Auftrag ohne Besuch";
-                    case OrderType.InfoMaterial:
-                        // Info material orders get no label at all.
+                    case OrderType.Unknown:
+                        // Orders of unknown type get no label at all.
                         return "";
                     default:
                         // An OrderType with no case throws rather than reaching the unknown label.

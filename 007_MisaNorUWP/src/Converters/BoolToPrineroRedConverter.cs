@@ -22,7 +22,7 @@ namespace MisaNor.UWP.Converters
                 value = !value;
             }
             // The resource must exist and hold a Color, or the lookup or cast throws.
-            Color color = (Color) Application.Current.Resources["PrineroRedBase"];
+            Color color = (Color) Windows.UI.Xaml.Application.Current.Resources["PrineroRedBase"];
             return value ? new SolidColorBrush(color) : new SolidColorBrush(Colors.Black);
         }
     }

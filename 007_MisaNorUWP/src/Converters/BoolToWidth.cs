@@ -23,7 +23,7 @@ namespace MisaNor.UWP.Converters
             if (!string.IsNullOrWhiteSpace(key))
             {
                 // The named resource must exist and be boxed as a double, or this throws.
-                width = (double) Application.Current.Resources[key];
+                width = (double) Windows.UI.Xaml.Application.Current.Resources[key];
             }
 
             return open ? width : 0;

@@ -28,7 +28,7 @@ namespace MisaNor.UWP.Converters
                 result += ", Individual-Versteuerung";
             }
 
-            if (!value.IsPrivateCar && value.Insurance == CarInsuranceType.Lump)
+            if (!value.IsPrivateCar && value.Insurance == CarInsuranceType.Blanket)
             {
                 result += ", Pauschal-Versteuerung";
             }

@@ -25,15 +25,15 @@ namespace MisaNor.UWP.Converters
 
             switch (value.Value)
             {
-                case CustomerState.NoAction:
+                case CustomerState.Unkown:
                     return new SolidColorBrush(Colors.White);
-                case CustomerState.Open:
+                case CustomerState.A:
                     return new SolidColorBrush(Colors.Blue);
-                case CustomerState.Success:
+                case CustomerState.B:
                     return new SolidColorBrush(Colors.Green);
-                case CustomerState.Cancel:
+                case CustomerState.Bplus:
                     return new SolidColorBrush(Colors.Orange);
-                case CustomerState.Closed:
+                case CustomerState.C:
                     return new SolidColorBrush(Colors.Red);
 
                 default:

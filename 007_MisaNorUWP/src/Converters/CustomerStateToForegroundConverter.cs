@@ -24,12 +24,12 @@ namespace MisaNor.UWP.Converters
 
             switch (value.Value)
             {
-                case CustomerState.NoAction:
+                case CustomerState.Unkown:
                     return new SolidColorBrush(Colors.Black);
-                case CustomerState.Open:
-                case CustomerState.Success:
-                case CustomerState.Cancel:
-                case CustomerState.Closed:
+                case CustomerState.A:
+                case CustomerState.B:
+                case CustomerState.Bplus:
+                case CustomerState.C:
                 default:
                     return new SolidColorBrush(Colors.White);
             }

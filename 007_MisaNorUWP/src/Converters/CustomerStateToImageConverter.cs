@@ -20,12 +20,12 @@ namespace MisaNor.UWP.Converters
             string finalString = string.Empty;
             switch (value.Value)
             {
-                case CustomerState.NoAction: finalString = "white"; break;
-                case CustomerState.Open: finalString = "blue"; break;
-                case CustomerState.Success: finalString = "green"; break;
-                // Cancel uses the yellow pin while the colour converter uses orange.
-                case CustomerState.Cancel: finalString = "yellow"; break;
-                case CustomerState.Closed: finalString = "red"; break;
+                case CustomerState.Unkown: finalString = "white"; break;
+                case CustomerState.A: finalString = "blue"; break;
+                case CustomerState.B: finalString = "green"; break;
+                // Bplus uses the yellow pin while the colour converter uses orange.
+                case CustomerState.Bplus: finalString = "yellow"; break;
+                case CustomerState.C: finalString = "red"; break;
 
                 default: return null;
             }

@@ -13,8 +13,8 @@ namespace MisaNor.UWP.Converters
     }
 
     /// <summary>
-    /// Opaque status colours: white unknown, light green synced, yellow in progress, orange-red
-    /// failed, light grey for any other value.
+    /// Opaque status colours: light green synced, yellow sent and in progress, light grey for any
+    /// other value.
     /// </summary>
     public class CustomerSyncStateToColorConverter : MvxValueConverter<SynchronizationStatus, Brush>
     {
@@ -22,14 +22,10 @@ namespace MisaNor.UWP.Converters
         {
             switch (value)
             {
-                case SynchronizationStatus.Unknown:
-                    return new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
-                case SynchronizationStatus.Synchronized:
+                case SynchronizationStatus.Ok:
                     return new SolidColorBrush(Color.FromArgb(255, 108, 255, 120));
-                case SynchronizationStatus.InProgress:
+                case SynchronizationStatus.Pending:
                     return new SolidColorBrush(Color.FromArgb(255, 255, 222, 63));
-                case SynchronizationStatus.SynchronizationFailed:
-                    return new SolidColorBrush(Color.FromArgb(255, 255, 89, 41));
                 default:
                     return new SolidColorBrush(Color.FromArgb(255, 200, 200, 200));
             }

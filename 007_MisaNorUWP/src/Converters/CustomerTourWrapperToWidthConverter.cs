@@ -20,8 +20,8 @@ namespace MisaNor.UWP.Converters
         {
             // Both width resources must exist as doubles; a null wrapper throws before the result
             // is chosen.
-            var normalWidth = (double)Application.Current.Resources["TMColumnTourWidth"];
-            var compressedWidth = (double)Application.Current.Resources["TMColumnTourIconWidth"];
+            var normalWidth = (double)Windows.UI.Xaml.Application.Current.Resources["TMColumnTourWidth"];
+            var compressedWidth = (double)Windows.UI.Xaml.Application.Current.Resources["TMColumnTourIconWidth"];
 
             return value.HasOtherTour ? compressedWidth : normalWidth;
         }

@@ -10,14 +10,14 @@ namespace MisaNor.UWP.Converters
     }
 
     /// <summary>
-    /// Header for the discount column: absolute discounts are net prices in euro, every other kind
+    /// Header for the discount column: net-price discounts are in euro, every other kind
     /// is a cash discount in percent.
     /// </summary>
     public class DiscountKindToHeaderConverter : MvxValueConverter<Core.Models.CustomerConditions.DiscountKind, string>
     {
         protected override string Convert(Core.Models.CustomerConditions.DiscountKind value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value == Core.Models.CustomerConditions.DiscountKind.Absolute ? "€ Nettopreis" : "% Barrabatt";
+            return value == Core.Models.CustomerConditions.DiscountKind.NetPrice ? "€ Nettopreis" : "% Barrabatt";
         }
     }
 }

@@ -23,20 +23,19 @@ namespace MisaNor.UWP.Converters
         {
             switch (value)
             {
-                case DiscountTextBoxState.Standard:
+                case DiscountTextBoxState.Enabled:
                     return new SolidColorBrush(Colors.Black);
 
-                case DiscountTextBoxState.LocalDiscountSet:
+                case DiscountTextBoxState.Manually:
                     return new SolidColorBrush(Colors.Black);
 
-                // Auto-corrected values above tolerance are greyed to mark them as changed by the
-                // system.
-                case DiscountTextBoxState.AboveToleranceAutoCorrection:
+                // Calculated values are greyed to mark them as set by the system.
+                case DiscountTextBoxState.Calculated:
                         return new SolidColorBrush(Colors.Gray);
 
-                case DiscountTextBoxState.BelowDiscountSet:
-                    // Below-discount warnings use the app red; the resource must hold a Color.
-                    Color red = (Color)Application.Current.Resources["PrineroRedBase"];
+                case DiscountTextBoxState.Locked:
+                    // Locked fields use the app red; the resource must hold a Color.
+                    Color red = (Color)Windows.UI.Xaml.Application.Current.Resources["PrineroRedBase"];
                     return new SolidColorBrush(red);
 
                 default:

@@ -21,10 +21,10 @@ namespace MisaNor.UWP.Converters
             switch (state)
             {
                 case FreeType.None:             return string.Empty;
-                case FreeType.NaturalRebate:    return "NR";
+                case FreeType.FreeGood:         return "NR";
                 case FreeType.Sample:           return "MU";
-                case FreeType.SampleInternal:   return "MI";
-                case FreeType.Contingency:      return "KO";
+                case FreeType.SampleIntern:     return "MI";
+                case FreeType.Contingent:       return "KO";
                 case FreeType.Replacement:      return "ER";
                 default:                        throw new ArgumentOutOfRangeException("FreeTypeToStringConverter::Convert::Unkown Type-" + state);
             }
@@ -40,7 +40,7 @@ namespace MisaNor.UWP.Converters
             {
                 case "NR":
                 case "NATURAL RABATT":
-                    return FreeType.NaturalRebate;
+                    return FreeType.FreeGood;
 
                 case "MU":
                 case "MUSTER":
@@ -48,11 +48,11 @@ namespace MisaNor.UWP.Converters
 
                 case "MI":
                 case "MUSTER INNENDIENST":
-                    return FreeType.SampleInternal;
+                    return FreeType.SampleIntern;
 
                 case "KO":
                 case "KONTINGENT":
-                    return FreeType.Contingency;
+                    return FreeType.Contingent;
 
                 case "ER":
                 case "ERSATZ":

@@ -13,7 +13,7 @@ namespace MisaNor.UWP.Converters
     }
 
     /// <summary>
-    /// Holiday request text colour: green when approved, red when refused, black for all pending
+    /// Holiday request text colour: green when accepted, red when rejected, black for all undecided
     /// and other states.
     /// </summary>
     public class HolidayRequestStateToColorConverter : MvxValueConverter<HolidayRequestState, SolidColorBrush>
@@ -22,16 +22,14 @@ namespace MisaNor.UWP.Converters
         {
             switch (value)
             {
-                case HolidayRequestState.Pending:
-                case HolidayRequestState.ApprovalPending:
-                case HolidayRequestState.CancelationApprovalPending:
-                case HolidayRequestState.CancelationResent:
+                case HolidayRequestState.Undecided:
+                case HolidayRequestState.Transfered:
                     return new SolidColorBrush(Colors.Black);
 
-                case HolidayRequestState.Approved:
+                case HolidayRequestState.Accepted:
                     return new SolidColorBrush(Colors.DarkGreen);
 
-                case HolidayRequestState.Refused:
+                case HolidayRequestState.Rejected:
                     return new SolidColorBrush(Colors.DarkRed);
 
                 default:

@@ -15,7 +15,7 @@ namespace MisaNor.UWP.Converters
             switch (value)
             {
                 case "green":
-                    // Same green as Synced in OrderStateToColorBrushConverter, so the legend
+                    // Same green as Ok in OrderStateToColorBrushConverter, so the legend
                     // matches the order list.
                     return new SolidColorBrush(Color.FromArgb(255, 108, 255, 120));
                 case "yellow":

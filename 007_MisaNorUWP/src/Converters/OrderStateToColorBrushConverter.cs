@@ -20,20 +20,22 @@ namespace MisaNor.UWP.Converters
             else
                 switch (value.SyncStatus)
                 {
-                    // Blue for NotSynced here, while SyncStateToColorConverter uses orange-red for
+                    // Blue for unsent changes here, while SyncStateToColorConverter uses orange-red for
                     // the same state.
-                    case SynchronizationStatus.NotSynced:
+                    case SynchronizationStatus.Inserted:
+                    case SynchronizationStatus.Updated:
                         mBrush = new SolidColorBrush(Color.FromArgb(255, 0, 0, 255));
                         break;
-                    case SynchronizationStatus.Synced:
+                    case SynchronizationStatus.Ok:
                         mBrush = new SolidColorBrush(Color.FromArgb(255, 108, 255, 120));
                         break;
-                    // Completed shares the Synced green, so the two states cannot be told apart by
+                    // Pending shares the Ok green, so the two states cannot be told apart by
                     // colour.
-                    case SynchronizationStatus.Completed:
+                    case SynchronizationStatus.Pending:
                         mBrush = new SolidColorBrush(Color.FromArgb(255, 108, 255, 120));
                         break;
-                    case SynchronizationStatus.ToBeRemoved:
+                    case SynchronizationStatus.DeleteAfterOk:
+                    case SynchronizationStatus.DeleteAfterUpdate:
                         mBrush = new SolidColorBrush(Color.FromArgb(255, 255, 222, 63));
                         break;
                     // A sync status added later must get a case here, or binding that order

@@ -15,11 +15,11 @@ namespace MisaNor.UWP.Converters
         {
             switch (state)
             {
-                case OrderType.OrderCase:
+                case OrderType.OrderWithVisit:
                     return "Auftrag mit Besuch";
-                case OrderType.Team:
+                case OrderType.OrderWithoutVisit:
                     return "Auftrag ohne Besuch";
-                case OrderType.InfoMaterial:
+                case OrderType.Unknown:
                     return "";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(state));
@@ -34,12 +34,12 @@ namespace MisaNor.UWP.Converters
             switch (value.ToLower())
             {
                 case "auftrag mit besuch":
-                    return OrderType.OrderCase;
+                    return OrderType.OrderWithVisit;
                 case "auftrag ohne besuch":
-                    return OrderType.Team;
-                // The empty label maps back to InfoMaterial, mirroring Convert.
+                    return OrderType.OrderWithoutVisit;
+                // The empty label maps back to Unknown, mirroring Convert.
                 case "":
-                    return OrderType.InfoMaterial;
+                    return OrderType.Unknown;
                 default:
                     throw new ArgumentOutOfRangeException("state");
             }

@@ -14,16 +14,16 @@ namespace MisaNor.UWP.Converters
         {
             switch (value)
             {
-                case SynchronizationStatus.NotSynced:
+                case SynchronizationStatus.Inserted:
                     return new SolidColorBrush(Color.FromArgb(255, 255, 89, 41));
-                case SynchronizationStatus.Synced:
+                case SynchronizationStatus.Ok:
                     return new SolidColorBrush(Color.FromArgb(255, 108, 255, 120));
-                case SynchronizationStatus.Completed:
+                case SynchronizationStatus.Pending:
                     return new SolidColorBrush(Color.FromArgb(255, 255, 222, 63));
-                case SynchronizationStatus.ToBeRemoved:
+                case SynchronizationStatus.DeleteAfterOk:
                     return new SolidColorBrush(Color.FromArgb(255, 200, 200, 200));
                 default:
-                    // An unknown status falls back to the NotSynced colour instead of throwing.
+                    // An unknown status falls back to the Inserted colour instead of throwing.
                     return new SolidColorBrush(Color.FromArgb(255, 255, 89, 41));
             }
         }

@@ -9,15 +9,15 @@ namespace MisaNor.UWP.Converters
     {
         protected override string Convert(SynchronizationStatus value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value == SynchronizationStatus.Synced)
+            if (value == SynchronizationStatus.Ok)
             {
                 return "/Assets/syncstate/ellipse_1-3.png";
             }
-            else if (value == SynchronizationStatus.NotSynced)
+            else if (value == SynchronizationStatus.Inserted)
             {
                 return "/Assets/syncstate/ellipse_2-3.png";
             }
-            // Completed and ToBeRemoved get no image.
+            // Updated, Pending and the delete states get no image.
             return "";
         }
     }

@@ -20,18 +20,18 @@ namespace MisaNor.UWP.Converters
             { 
                 switch (value.SyncStatus)
                 {
-                    case SynchronizationStatus.NotSynced:
+                    case SynchronizationStatus.Inserted:
                         return new SolidColorBrush(Color.FromArgb(255, 255, 89, 41));
-                    case SynchronizationStatus.Synced:
+                    case SynchronizationStatus.Ok:
                         return new SolidColorBrush(Color.FromArgb(255, 108, 255, 120));
-                    case SynchronizationStatus.Completed:
+                    case SynchronizationStatus.Pending:
                         return new SolidColorBrush(Color.FromArgb(255, 255, 222, 63));
-                    case SynchronizationStatus.ToBeRemoved:
+                    case SynchronizationStatus.DeleteAfterOk:
                         return new SolidColorBrush(Color.FromArgb(255, 200, 200, 200));
                 }
             }
 
-            // Reached only by a status with no case, which gets the NotSynced colour.
+            // Reached only by a status with no case, which gets the Inserted colour.
             return new SolidColorBrush(Color.FromArgb(255, 255, 89, 41));
         }
     }

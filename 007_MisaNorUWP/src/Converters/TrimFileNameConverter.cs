@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Prinonor.Common.IO;
 using MvvmCross.Converters;
 using MvvmCross.Platforms.Uap.Converters;
 

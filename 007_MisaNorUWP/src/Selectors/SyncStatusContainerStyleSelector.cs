@@ -22,26 +22,24 @@ namespace MisaNor.UWP.Selectors
 
             if (synchronizable != null)
             {
-                // Deleted and ErrorClientPending get the deleted style; every other known status,
-                // including ErrorServerPending, gets the standard article style.
+                // Both delete states get the deleted style; every other known status, including
+                // Pending, gets the standard article style.
                 switch (synchronizable.SyncStatus)
                 {
-                    case Core.Models.Synchronization.SynchronizationStatus.Unmodified:
+                    case Core.Models.Synchronization.SynchronizationStatus.Ok:
                         styleName = "ShoppingCartContainerStyleArticle";
                         break;
-                    case Core.Models.Synchronization.SynchronizationStatus.Modified:
+                    case Core.Models.Synchronization.SynchronizationStatus.Updated:
                         styleName = "ShoppingCartContainerStyleArticle";
                         break;
-                    case Core.Models.Synchronization.SynchronizationStatus.New:
+                    case Core.Models.Synchronization.SynchronizationStatus.Inserted:
                         styleName = "ShoppingCartContainerStyleArticle";
                         break;
-                    case Core.Models.Synchronization.SynchronizationStatus.Deleted:
+                    case Core.Models.Synchronization.SynchronizationStatus.DeleteAfterOk:
+                    case Core.Models.Synchronization.SynchronizationStatus.DeleteAfterUpdate:
                         styleName = "SyncDeletedListViewItemStyle";
                         break;
-                    case Core.Models.Synchronization.SynchronizationStatus.ErrorClientPending:
-                        styleName = "SyncDeletedListViewItemStyle";
-                        break;
-                    case Core.Models.Synchronization.SynchronizationStatus.ErrorServerPending:
+                    case Core.Models.Synchronization.SynchronizationStatus.Pending:
                         styleName = "ShoppingCartContainerStyleArticle";
                         break;
                     default:
@@ -58,7 +56,7 @@ namespace MisaNor.UWP.Selectors
 
             // TryGetValue does not throw on a missing key; the cast below then returns null and
             // the container keeps its default style.
-            Application.Current.Resources.TryGetValue(styleName, out stylePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(styleName, out stylePointer);
 
             return stylePointer as Style;
         }

@@ -466,15 +466,13 @@ namespace MisaNor.UWP.Services
 
         /// <summary>
         /// Dispatches on Type. The width parameter is passed only to text, so a table cell's
-        /// computed width controls wrapping. Undefined and Column entries draw nothing.
+        /// computed width controls wrapping. Column entries draw nothing: HandleTable draws their content.
         /// </summary>
         void HandleTreeMember(IPdfTreeMember pdfTreeMember, PDFDoc doc, ElementBuilder builder, ElementWriter writer,
             Page page, double width = -1)
         {
             switch (pdfTreeMember.Type)
             {
-                case PdfEntryType.Undefined:
-                    break;
                 case PdfEntryType.Plain:
                     HandlePlain(pdfTreeMember as PdfTreePlain, doc, builder, writer, page);
                     break;
@@ -488,11 +486,6 @@ namespace MisaNor.UWP.Services
                     HandleTable(pdfTreeMember as PdfTreeTable, doc, builder, writer, page);
                     break;
                 case PdfEntryType.Column:
-                    break;
-                case PdfEntryType.TableChild:
-                    // The cell content is rendered without the cell width, so inside this branch
-                    // text wraps against the page width.
-                    HandleTreeMember((pdfTreeMember as PdfTreeColumn).Content, doc, builder, writer, page);
                     break;
                 case PdfEntryType.Image:
                     HandleImage(pdfTreeMember as PdfTreeImage, doc, builder, writer, page);

@@ -278,7 +278,7 @@ namespace MisaNor.UWP.Controls.Tours
 
         public void InitData()
         {
-            var mapServiceToken = Application.Current.Resources["MapControlKey"] as string;
+            var mapServiceToken = Windows.UI.Xaml.Application.Current.Resources["MapControlKey"] as string;
             if (string.IsNullOrWhiteSpace(mapServiceToken))
             {
                 throw new ArgumentException("MapControlKey == null");
@@ -756,7 +756,7 @@ namespace MisaNor.UWP.Controls.Tours
                 return;
             }
 
-            Application.Current.Resources.TryGetValue("PrineroRedBase", out var objColor);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue("PrineroRedBase", out var objColor);
             // The fallback colour is used when the resource is missing or is not a Color.
             var color = objColor as Color? ?? Color.FromArgb(255, 200, 50, 40);
 

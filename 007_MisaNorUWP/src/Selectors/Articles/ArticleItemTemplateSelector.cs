@@ -26,7 +26,7 @@ namespace MisaNor.UWP.Selectors.Articles
             }
 
             // A resource that is missing or not a DataTemplate yields null.
-            Application.Current.Resources.TryGetValue(templateName, out resourcePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out resourcePointer);
 
             return resourcePointer as DataTemplate;
         }

@@ -27,7 +27,7 @@ namespace MisaNor.UWP.Selectors.BonusAgreements
             }
 
             // A missing or mistyped resource returns null.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
             
             return templatePointer as DataTemplate;
         }

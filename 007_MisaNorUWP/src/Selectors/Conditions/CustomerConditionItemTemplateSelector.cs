@@ -34,7 +34,7 @@ namespace MisaNor.UWP.Selectors.Conditions
 
             // The lookup result is cast to DataTemplate, so a missing key or a non-template
             // resource gives null.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
 
             return templatePointer as DataTemplate;
         }

@@ -29,7 +29,7 @@ namespace MisaNor.UWP.Selectors.Customers
                     : "ChooseCustomerUnlockedStyle";
             }
 
-            Application.Current.Resources.TryGetValue(targetStyle, out sytlePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(targetStyle, out sytlePointer);
 
             return sytlePointer as Style;
         }

@@ -60,7 +60,7 @@ namespace MisaNor.UWP.Selectors.ListView
                 styleName = "ShoppingCartContainerStyleSummary";
             }
 
-            Application.Current.Resources.TryGetValue(styleName, out stylePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(styleName, out stylePointer);
 
             return stylePointer as Windows.UI.Xaml.Style;
         }

@@ -30,7 +30,7 @@ namespace MisaNor.UWP.Selectors.Orders
 
             // The lookup result is cast to DataTemplate, so a missing key or another resource type
             // returns null.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
 
             return templatePointer as DataTemplate;
         }
@@ -60,7 +60,7 @@ namespace MisaNor.UWP.Selectors.Orders
             }
 
             // Missing or mistyped resources return null.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
 
             return templatePointer as DataTemplate;
         }

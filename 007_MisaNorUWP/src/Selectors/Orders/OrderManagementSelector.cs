@@ -41,7 +41,7 @@ namespace MisaNor.UWP.Selectors.Orders
 
             // An unmatched item keeps the initial name; a lookup miss or non-template resource
             // returns null.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
 
             return templatePointer as DataTemplate;
         }

@@ -50,7 +50,7 @@ namespace MisaNor.UWP.Selectors.Orders
 
             // The result is null when the key is missing or names something other than a
             // DataTemplate.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
 
             return templatePointer as DataTemplate;
         }

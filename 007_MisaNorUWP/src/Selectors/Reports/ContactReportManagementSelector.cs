@@ -16,7 +16,7 @@ namespace MisaNor.UWP.Selectors.Reports
             object resourcePointer = null;
             
             // A missing resource or one of another type yields null.
-            Application.Current.Resources.TryGetValue(appResourceKey, out resourcePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(appResourceKey, out resourcePointer);
 
             return resourcePointer as DataTemplate;
         }

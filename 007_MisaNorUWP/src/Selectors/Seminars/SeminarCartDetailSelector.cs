@@ -30,7 +30,7 @@ namespace MisaNor.UWP.Selectors.Seminars
                 templateName = "ConsultantUseSummaryDetailTemplate";
             }
 
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
             
             return templatePointer as DataTemplate;
         }

@@ -36,7 +36,7 @@ namespace MisaNor.UWP.Selectors.Statistics
 
             // The variable is named as a style, but the resource is read as a DataTemplate, so the
             // key must name a template.
-            Application.Current.Resources.TryGetValue(styleName, out stylePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(styleName, out stylePointer);
 
             return stylePointer as DataTemplate;
         }

@@ -27,7 +27,7 @@ namespace MisaNor.UWP.Selectors.Tours
             }
 
             // A resource that is missing or is not a DataTemplate returns null.
-            Application.Current.Resources.TryGetValue(templateName, out resourcePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out resourcePointer);
 
             return resourcePointer as DataTemplate;
         }

@@ -35,7 +35,7 @@ namespace MisaNor.UWP.Selectors.Users
 
             // An item matching no branch keeps the initial name and returns whatever that lookup
             // yields as a DataTemplate.
-            Application.Current.Resources.TryGetValue(templateName, out templatePointer);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(templateName, out templatePointer);
             
             return templatePointer as DataTemplate;
         }

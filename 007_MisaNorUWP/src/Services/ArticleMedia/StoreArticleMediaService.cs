@@ -178,8 +178,8 @@ namespace MisaNor.UWP.Services.ArticleMedia
             string foldername;
             switch (type)
             {
-                case ArticleMediaType.Image:
-                case ArticleMediaType.Imagegallery:
+                case ArticleMediaType.SmallImage:
+                case ArticleMediaType.LargeImage:
                     foldername = GlobalConstants.ResourcesImagesFolderName;
                     break;
                 case ArticleMediaType.Video:
@@ -282,7 +282,7 @@ namespace MisaNor.UWP.Services.ArticleMedia
         {
             var filename = StringBuilder.CleanUrlFromSpecialCharacters(request.Url);
 
-            if (request.MediaType == ArticleMediaType.Image || request.MediaType == ArticleMediaType.Imagegallery)
+            if (request.MediaType == ArticleMediaType.SmallImage || request.MediaType == ArticleMediaType.LargeImage)
             {
                 return $"{filename}.jpg";
             }

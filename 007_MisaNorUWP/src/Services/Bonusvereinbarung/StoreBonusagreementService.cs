@@ -102,7 +102,7 @@ namespace MisaNor.UWP.Services.Bonusvereinbarung
                 // the agreement pending.
                 if (success)
                 {
-                    request.SyncStatus = SynchronizationStatus.None;
+                    request.SyncStatus = SynchronizationStatus.Ok;
                     request.PdfUploaded = success;
 
                     await this.MainConnection.UpdateItem(request);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Windows.Storage;
@@ -26,7 +27,7 @@ namespace MisaNor.UWP.Services.Database
 
                 return points;
             }
-            catch (System.Exception ex)
+            catch (global::System.Exception ex)
             {
                 Logger.Error(ex.Message);
                 Logger.Error(ex.StackTrace);
@@ -41,7 +42,7 @@ namespace MisaNor.UWP.Services.Database
         private async Task<IDictionary<object, object>> FixFor147()
         {
             var prices = new Dictionary<object, object>();
-            var file = await StorageFile.GetFileFromApplicationUriAsync(new System.Uri("ms-appx:///Content/Netto.csv"));
+            var file = await StorageFile.GetFileFromApplicationUriAsync(new global::System.Uri("ms-appx:///Content/Netto.csv"));
             bool firstData = true;
             var discountPoints = new List<NetPriceDiscount>();
             string currentNetId = string.Empty;
@@ -86,13 +87,13 @@ namespace MisaNor.UWP.Services.Database
 
                         // Dates are parsed with the device culture, so the file's date format has
                         // to match the tablet's regional settings.
-                        var start = System.DateTime.Parse(startDate, System.Globalization.CultureInfo.CurrentCulture);
-                        var end = System.DateTime.Parse(endDate, System.Globalization.CultureInfo.CurrentCulture);
+                        var start = global::System.DateTime.Parse(startDate, global::System.Globalization.CultureInfo.CurrentCulture);
+                        var end = global::System.DateTime.Parse(endDate, global::System.Globalization.CultureInfo.CurrentCulture);
 
                         var discountPoint = new NetPriceDiscount(start, end)
                         {
                             IndividualsId = currentNetId,
-                            IndividualsKind = Core.Models.Customers.CustomerTreeMemberKind.Net,
+                            IndividualsKind = Core.Models.Customers.CustomerTreeMemberKind.Customer,
                             ArticleId = articleId
                         };
 

@@ -38,7 +38,7 @@ namespace MisaNor.UWP.Services.Email
             var customer = await _customerService.GetCustomerById(customerId);
 
             var currentUser = _userService.CurrentUser;
-            var currentYear = await _userService.GetActualYear(ActYearType.Display);
+            var currentYear = await _userService.GetActualYear(ActYearType.Bonus);
 
             // The display year fills both the letter and the subject, so the two always name the
             // same year.

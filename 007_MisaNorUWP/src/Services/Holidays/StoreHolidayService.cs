@@ -113,7 +113,7 @@ namespace MisaNor.UWP.Services.Holidays
 			// Only requests already synchronized with a server id can be uploaded, since the
 			// upload path is built from ExternalId.
 			var requests = await MainConnection.GetTable<HolidayRequest>(item => !item.PdfUploaded
-				&& item.SyncStatus == Core.Models.Synchronization.SynchronizationStatus.Synchronized && item.ExternalId > 0, false);
+				&& item.SyncStatus == Core.Models.Synchronization.SynchronizationStatus.Ok && item.ExternalId > 0, false);
 			var index = 0;
 			foreach (var request in requests)
 			{
@@ -125,7 +125,7 @@ namespace MisaNor.UWP.Services.Holidays
 
 		public override async Task CheckNonDownloadedPdfs()
 		{
-			var requests = await MainConnection.GetTable<HolidayRequest>(item => item.SyncStatus == Core.Models.Synchronization.SynchronizationStatus.Synchronized && item.ExternalId > 0, false);
+			var requests = await MainConnection.GetTable<HolidayRequest>(item => item.SyncStatus == Core.Models.Synchronization.SynchronizationStatus.Ok && item.ExternalId > 0, false);
 			var index = 0;
 			foreach (var request in requests)
 			{
@@ -273,7 +273,7 @@ namespace MisaNor.UWP.Services.Holidays
 			}
 			// The request is saved even when the upload failed; PdfUploaded stays false, so
 			// CheckNonSendedPdfs tries it again.
-			request.SyncStatus = Core.Models.Synchronization.SynchronizationStatus.Synchronized;
+			request.SyncStatus = Core.Models.Synchronization.SynchronizationStatus.Ok;
 			request.Id = request.Id;
 			request.PdfUploaded = success;
 			await MainConnection.UpdateItem(request);

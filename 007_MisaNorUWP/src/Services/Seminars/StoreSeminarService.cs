@@ -1,3 +1,4 @@
+using System;
 using MisaNor.Core;
 using MisaNor.Core.Services;
 using MisaNor.Core.Services.Articles;
@@ -125,7 +126,7 @@ namespace MisaNor.UWP.Services.Seminars
             if (file == null)
             {
                 var filename = GetFilename(order, type);
-                throw new System.IO.FileNotFoundException($"File[{filename}] not found");
+                throw new global::System.IO.FileNotFoundException($"File[{filename}] not found");
             }
 
             // The read stream is disposed when the upload finishes, whether it succeeds or fails.
@@ -135,7 +136,7 @@ namespace MisaNor.UWP.Services.Seminars
                 {
                     await restService.SendMultipartStream(endpoint, accessToken, stream);
                 }
-                catch (System.Exception exception)
+                catch (global::System.Exception exception)
                 {
                     Logger.Error(exception.Message, member: nameof(SendPdf));
                     Logger.Error(exception.StackTrace, member: nameof(SendPdf));

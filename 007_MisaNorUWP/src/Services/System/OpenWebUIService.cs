@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using MisaNor.Core;
 using MisaNor.Core.Models.WebInterface;
@@ -14,11 +15,11 @@ namespace MisaNor.UWP.Services.System
 
             switch(location)
             {
-                case WebUILocation.VacationRequests:
+                case WebUILocation.Vacation:
                     pagename = "vacationRequests";
                     break;
 
-                case WebUILocation.QueuedOrders:
+                case WebUILocation.Orders:
                     pagename = "queuedOrders";
                     break;
 

@@ -1,3 +1,4 @@
+using System;
 using MisaNor.Core.Services.System;
 using System.IO;
 using System.Threading.Tasks;

@@ -89,7 +89,7 @@ namespace MisaNor.UWP.Views.Customers
             // through the purchaser section.
             if (!ViewModel.ArePurchaserAndConsigneeSame && ViewModel.IsCustomerEditable)
             {
-                Application.Current.Resources.TryGetValue("HubSectionControlTemplateWithEditButton", out object value);
+                Windows.UI.Xaml.Application.Current.Resources.TryGetValue("HubSectionControlTemplateWithEditButton", out object value);
 
                 var template = value as ControlTemplate;
                 ConsigneeHub.Template = template;

@@ -110,7 +110,7 @@ namespace MisaNor.UWP.Views.Tours
 
             // TryGetValue leaves the result null when the key is missing, and the callers' "as"
             // casts then assign null to the list's style or template.
-            Application.Current.Resources.TryGetValue(xKey, out returnObject);
+            Windows.UI.Xaml.Application.Current.Resources.TryGetValue(xKey, out returnObject);
 
             return returnObject;
         }

@@ -106,7 +106,7 @@ namespace MisaNor.UWP.Views.Tours
         {
             object template = null;
             var temp =
-                Application.Current.Resources.TryGetValue(xKey, out template);
+                Windows.UI.Xaml.Application.Current.Resources.TryGetValue(xKey, out template);
 
             return template;
         }
