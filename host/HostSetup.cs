@@ -167,7 +167,7 @@ namespace MisaNor.Host
             var exceptionService = ioc.Resolve<IExceptionService>();
 
             // One stand-in plays LoggingService, StoreEmailService, UploadService, FixingDatabaseService,
-            // HolidayCsvExportService, OpenWebUIService and StorePdfService, whose downloads HostPdfService does.
+            // HolidayCsvExportService and OpenWebUIService; HostPdfService plays StorePdfService.
             var windowsOnly = new WindowsOnlyServices();
             IPdfService pdfService = new HostPdfService(DataFolder, userService, networkConnection);
             ioc.RegisterSingleton<ILoggingService>(windowsOnly);

@@ -1,6 +1,8 @@
-// The platform's stand-in for the downloads of 007 StorePdfService: a backend PDF is fetched with the access token and
-// saved as <data>/<folders>/<filename> with System.IO instead of under the app's local folder. Making and showing PDFs
-// is pdftron's and stays with WindowsOnlyServices.
+// The platform's stand-in for 007 StorePdfService: a backend PDF is fetched with the access token and saved as
+// <data>/<folders>/<filename> with System.IO instead of under the app's local folder, and deleted from there. Making a
+// PDF is pdftron's rendering and is not rebuilt: CreatePdf writes a placeholder where StorePdfService writes the PDF
+// (<data>/<folders>/<root.Filename>, for bonus agreements <data>/Documents/<folders>/… for the Documents library),
+// holding the texts of the tree one per line, and returns its path. Showing and signing PDFs stays with the views.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +11,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using MisaNor.Core.Exceptions;
+using MisaNor.Core.Models.PdfTree;
 using MisaNor.Core.Services;
 using MisaNor.Core.Services.Users;
 using Prinonor.Common.Debugging;
@@ -30,6 +33,62 @@ namespace MisaNor.Host.Services
             _dataFolder = dataFolder;
             _userService = userService;
             _networkConnection = networkConnection;
+        }
+
+        public new Task<string> CreatePdf(PdfTreeRoot root, string foldername)
+        {
+            return CreatePdf(root, new List<string> { foldername });
+        }
+
+        public new Task<string> CreatePdf(PdfTreeRoot root, List<string> folders)
+        {
+            return WritePlaceholder(root, new[] { _dataFolder }.Concat(folders));
+        }
+
+        public new Task<string> CreatePdfForBonusAgreement(PdfTreeRoot root, List<string> folders)
+        {
+            return WritePlaceholder(root, new[] { _dataFolder, "Documents" }.Concat(folders));
+        }
+
+        /// <summary>
+        /// An existing file is opened and written over, as OpenIfExists there; the path is returned.
+        /// </summary>
+        private static async Task<string> WritePlaceholder(PdfTreeRoot root, IEnumerable<string> folders)
+        {
+            var folder = Path.Combine(folders.ToArray());
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, root.Filename);
+            await File.WriteAllLinesAsync(file, Texts(root));
+            return file;
+        }
+
+        private static IEnumerable<string> Texts(IPdfTreeMember member) => member switch
+        {
+            PdfTreeText text => new[] { text.Text },
+            PdfTreeRoot root => root.Children.SelectMany(Texts),
+            PdfTreeTable table => Enumerable.Range(0, table.Rows).SelectMany(row => Enumerable.Range(0, table.Columns).SelectMany(col => Texts(table.GetChild(row, col)))),
+            PdfTreeColumn column => Texts(column.Content),
+            _ => Enumerable.Empty<string>()
+        };
+
+        public new Task<bool> DeletePdf(string filename, string folder)
+        {
+            return DeletePdf(filename, new List<string> { folder });
+        }
+
+        /// <summary>
+        /// As on UWP: true only when the file existed and was deleted.
+        /// </summary>
+        public new Task<bool> DeletePdf(string filename, List<string> folders)
+        {
+            var file = Path.Combine(new[] { _dataFolder }.Concat(folders).Append(filename).ToArray());
+            if (!File.Exists(file))
+            {
+                return Task.FromResult(false);
+            }
+
+            File.Delete(file);
+            return Task.FromResult(true);
         }
 
         public new Task<bool> DownloadPdf(string endpoint, string filename, string folder, bool throwsHttpException = false)

@@ -1,7 +1,7 @@
-// The platform's stand-in for what only Windows does here: 007 StorePdfService (pdftron), StoreEmailService (e-mail
-// compose), OpenWebUIService (browser), HolidayCsvExportService (file picker), LoggingService (log zips/uploads),
-// UploadService and FixingDatabaseService (reads the absent ms-appx resource Content/Netto.csv). Each call is written
-// to the console and does nothing else; results are neutral (false, null, empty).
+// The platform's stand-in for what only Windows does here: 007 StorePdfService (pdftron; HostPdfService replaces its
+// calls), StoreEmailService (e-mail compose), OpenWebUIService (browser), HolidayCsvExportService (file picker),
+// LoggingService (log zips/uploads), UploadService and FixingDatabaseService (reads the absent ms-appx resource
+// Content/Netto.csv). Each call is written to the console and does nothing else; results are neutral (false, null, empty).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

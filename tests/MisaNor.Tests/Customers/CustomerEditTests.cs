@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core;
+using MisaNor.Core.Models.BonusAgreements;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Synchronization;
@@ -8,6 +10,7 @@ using MisaNor.Core.Models.Tours;
 using MisaNor.Core.Models.Users;
 using MisaNor.Core.ViewModels.BonusAgreement;
 using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Pdf;
 using MisaNor.Core.Wrapper.BonusAgreement;
 using MisaNor.Tests.Session;
@@ -124,12 +127,12 @@ namespace MisaNor.Tests.Customers
         }
 
         /// <summary>
-        /// Job 17, and the bonus part of job 12 as far as the code goes without pdftron: a new bonus
-        /// percentage and sum make the save build the agreement (the PDF is the platform's), which
-        /// the customer's bonus agreement overview then lists under its year.
+        /// Job 17 and the bonus part of job 12: a new bonus percentage and sum make the save build
+        /// the agreement and its PDF to sign, which the customer's bonus agreement overview then
+        /// lists under its year and opens; the next synchronisation uploads it.
         /// </summary>
         [Fact]
-        public async Task NewBonusMakesAnAgreementThatTheCustomersOverviewLists()
+        public async Task NewBonusMakesAnAgreementThatTheCustomersOverviewListsAndTheSyncUploads()
         {
             using var session = await CustomerSteps.LoggedIn();
             var detail = await session.OpenCustomer(CustomerSteps.Schnittpunkt);
@@ -147,7 +150,15 @@ namespace MisaNor.Tests.Customers
             Assert.True(GlobalConstants.DoUpdateBonusAgreement);
             await session.Do(() => update.DoUpdateBonusAgreement());
             var pdf = Assert.IsType<PdfViewModel>(session.Shown);
-            await session.Do(() => session.Setup.NavigationService.Close(pdf));
+            Assert.Equal((PdfViewType.BonusAgreement, true), (pdf.PdfViewType, pdf.HasToSign));
+            Assert.True(File.Exists(pdf.Filepath));
+            // pdftron's signature tool, then the save button
+            pdf.Signed = true;
+            await session.Do(async () =>
+            {
+                Assert.True(await pdf.CanSavePdf());
+                pdf.PdfSaved();
+            });
 
             Assert.Same(detail, session.Shown);
             await session.Do(() => detail.ShowBonusagreementOverview.Execute(null));
@@ -158,6 +169,14 @@ namespace MisaNor.Tests.Customers
             await session.Do(() => overview.FilterData());
             var entry = Assert.IsType<BonusAgreementEntry>(overview.BonusAgreementsTemplate[1]);
             Assert.Equal((CustomerSteps.Schnittpunkt, 150m, 3m, true), (entry.BonusAgreement.CustomerId, entry.BonusAgreement.AnnualSales, entry.BonusAgreement.Percentage, entry.BonusAgreement.IsCurrent));
+            // the entry's PDF button opens its file
+            await session.Do(() => overview.ShowPdf(entry.BonusAgreement));
+            Assert.EndsWith(entry.BonusAgreement.Filename, Assert.IsType<PdfViewModel>(session.Shown).Filepath);
+
+            while (!(session.Shown is DashboardViewModel)) await session.Do(() => session.Setup.NavigationService.Close(session.Shown));
+            Assert.True(await session.Synchronise());
+            var sent = await session.Db().Table<BonusAgreementRequest>().Where(b => b.Filename == entry.BonusAgreement.Filename).FirstAsync();
+            Assert.Equal((SynchronizationStatus.Ok, true), (sent.SyncStatus, sent.PdfUploaded));
         }
 
         private static async Task<bool> Save(AppSession session, CreateNewCustomerViewModel create)

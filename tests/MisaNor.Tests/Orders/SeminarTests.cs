@@ -14,8 +14,8 @@ using Xunit;
 namespace MisaNor.Tests.Orders
 {
     /// <summary>
-    /// Jobs 25 and 26: booking a seminar (tile "Seminare"), changing and deleting the booking while
-    /// it is local, and its read-only detail once sent. The seminar receipts are pdftron's.
+    /// Jobs 25 and 26: booking a seminar (tile "Seminare") with its receipt, changing and deleting
+    /// the booking while it is local, and its read-only detail once sent.
     /// </summary>
     [Collection("Host")]
     public class SeminarTests
@@ -88,6 +88,8 @@ namespace MisaNor.Tests.Orders
             var booking = await BookSeminar(session, 1);
             NameParticipants(booking);
             var id = await FinishSeminar(session, booking);
+            var receipt = Path.Combine(session.Setup.DataFolder, GlobalConstants.SeminarFolderName, $"{AppSession.Rep}_{id}_seminar.pdf");
+            Assert.True(File.Exists(receipt));
             var overview = await session.OpenTile<OrderManagementViewModel>("Auftragsübersicht");
 
             var update = await session.ShowOrder<UpdateSeminarViewModel>(overview, id, screen => screen.CustomerId != null && screen.ShoppingCartList != null);
@@ -106,10 +108,7 @@ namespace MisaNor.Tests.Orders
                 foreach (var screen in session.Setup.NavigationService.Stack.Skip(3).Reverse()) session.Setup.NavigationService.Close(screen);
             });
             update = await session.ShowOrder<UpdateSeminarViewModel>(overview, id, screen => screen.CustomerId != null && screen.ShoppingCartList != null);
-            // Deleting also deletes the booking's receipt, which pdftron would have written here.
-            var receipt = Path.Combine(session.Setup.DataFolder, GlobalConstants.SeminarFolderName, $"{AppSession.Rep}_{id}_seminar.pdf");
-            Directory.CreateDirectory(Path.GetDirectoryName(receipt));
-            File.WriteAllText(receipt, "%PDF");
+            // Deleting also deletes the booking's receipt.
             await session.Do(() => update.DeleteOrderCommand.Execute(null));
             await session.Do(() => session.Setup.PopupCreator.Last.YesButtonDelegate());
             await AppSession.Until(() => session.Shown == overview);

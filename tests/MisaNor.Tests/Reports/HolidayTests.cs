@@ -1,10 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Models.Common;
 using MisaNor.Core.Models.Holidays;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Services.Holidays;
+using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Holidays;
 using MisaNor.Core.ViewModels.Pdf;
 using MisaNor.Tests.Session;
@@ -62,7 +64,7 @@ namespace MisaNor.Tests.Reports
         }
 
         [Fact]
-        public async Task NewRequestIsValidatedAndGoesToSigning()
+        public async Task NewRequestIsValidatedSignedAndSentWithItsPdf()
         {
             using var session = await ReportScreens.Start();
             var list = await OpenPlanning(session);
@@ -82,11 +84,28 @@ namespace MisaNor.Tests.Reports
 
             await session.Do(() => section.End = new DateTime(2027, 2, 19));
             await session.Do(() => request.SaveRequestCommand.Execute(null));
-            // The request waits for the signed PDF (pdftron's, so its path stays empty here).
-            Assert.IsType<PdfViewModel>(session.Shown);
-            var pending = session.Resolve<IHolidayService>().PendingRequest;
+            // The request waits for its PDF to be signed.
+            var pdf = Assert.IsType<PdfViewModel>(session.Shown);
+            Assert.Equal((PdfViewType.Vacation, true), (pdf.PdfViewType, pdf.HasToSign));
+            var holidays = session.Resolve<IHolidayService>();
+            var pending = holidays.PendingRequest;
             Assert.Equal((AppSession.Rep, HolidayRequestState.NotTransfered, SynchronizationStatus.Inserted, 5), (pending.UserId, pending.RequestState, pending.SyncStatus, pending.TotalDays));
             Assert.Equal((new DateTime(2027, 2, 15), new DateTime(2027, 2, 19)), (pending.Start, pending.End));
+
+            // pdftron's signature tool, then the save button: the request is stored, and sent with its PDF.
+            pdf.Signed = true;
+            await session.Do(async () =>
+            {
+                Assert.True(await pdf.CanSavePdf());
+                pdf.PdfSaved();
+            });
+            Assert.Equal(SynchronizationStatus.Inserted, (await session.Db().Table<HolidayRequest>().Where(r => r.Id == pending.Id).FirstAsync()).SyncStatus);
+            while (!(session.Shown is DashboardViewModel)) await session.Do(() => session.Setup.NavigationService.Close(session.Shown));
+            Assert.True(await session.Synchronise());
+            var sent = await session.Db().Table<HolidayRequest>().Where(r => r.Id == pending.Id).FirstAsync();
+            Assert.Equal((SynchronizationStatus.Ok, true), (sent.SyncStatus, sent.PdfUploaded));
+            var local = await File.ReadAllBytesAsync(await holidays.GetHolidayPdfPath(sent));
+            Assert.Equal(local, await BackendStandIn.GetFile(AppSession.Rep, AppSession.RepPassword, $"vacations/{sent.ExternalId}/pdf"));
         }
 
         [Fact]

@@ -92,12 +92,7 @@ namespace MisaNor.Tests.Session
         /// </summary>
         public static async Task<JArray> Get(string user, string password, string path, string rootKey)
         {
-            EnsureStarted();
-            using var client = new HttpClient { BaseAddress = new Uri(Url) };
-            var login = await client.PostAsync("/index.php/auth/login",
-                new StringContent(new JObject { ["username"] = user, ["password"] = password }.ToString(), System.Text.Encoding.UTF8, "application/json"));
-            var token = JObject.Parse(await login.Content.ReadAsStringAsync())["accesstoken"].ToString();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Accesstoken", $"token=\"{token}\"");
+            using var client = await LoggedIn(user, password);
             var items = new JArray();
             for (var next = "/index.php/" + path; !string.IsNullOrEmpty(next);)
             {
@@ -106,6 +101,26 @@ namespace MisaNor.Tests.Session
                 next = (string)page["next_page"];
             }
             return items;
+        }
+
+        /// <summary>
+        /// A file the stand-in serves (a PDF), downloaded as another client would.
+        /// </summary>
+        public static async Task<byte[]> GetFile(string user, string password, string path)
+        {
+            using var client = await LoggedIn(user, password);
+            return await client.GetByteArrayAsync("/index.php/" + path);
+        }
+
+        private static async Task<HttpClient> LoggedIn(string user, string password)
+        {
+            EnsureStarted();
+            var client = new HttpClient { BaseAddress = new Uri(Url) };
+            var login = await client.PostAsync("/index.php/auth/login",
+                new StringContent(new JObject { ["username"] = user, ["password"] = password }.ToString(), System.Text.Encoding.UTF8, "application/json"));
+            var token = JObject.Parse(await login.Content.ReadAsStringAsync())["accesstoken"].ToString();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Accesstoken", $"token=\"{token}\"");
+            return client;
         }
     }
 }
