@@ -301,7 +301,7 @@ namespace MisaNor.UWP
             storeCalendarComponent.ItemsPerSummary = 3;
             storeCalendarComponent.FillWithEmptyElements = true;
             storeCalendarComponent.LazyLoading = true;
-            storeCalendarComponent.DockedOptions = Core.Calendar.Models.DockedOptions.Left | Core.Calendar.Models.DockedOptions.Right;
+            storeCalendarComponent.DockedOptions = Core.Calendar.Models.DockedOptions.DockedLeft | Core.Calendar.Models.DockedOptions.DockedRight;
 
             Mvx.IoCProvider.RegisterSingleton<ICalendarComponent>(storeCalendarComponent);
         }
@@ -320,7 +320,7 @@ namespace MisaNor.UWP
             storeTimePickerComponent.Colors.OkBtnBackgroundColor = alacinaBaseColor;
             storeTimePickerComponent.Colors.OkBtnTextColor = System.Drawing.Color.FromArgb(255, 255, 255);
             storeTimePickerComponent.ShowSeconds = false;
-            storeTimePickerComponent.DockedOptions = Core.TimePicker.Models.DockedOptions.Top | Core.TimePicker.Models.DockedOptions.Bottom;
+            storeTimePickerComponent.DockedOptions = Core.TimePicker.Models.DockedOptions.DockedTop | Core.TimePicker.Models.DockedOptions.DockedBottom;
 
             Mvx.IoCProvider.RegisterSingleton<ITimePicker>(storeTimePickerComponent);
         }

@@ -25,7 +25,7 @@ namespace MisaNor.UWP.Calendar
         {
             // Docked top or bottom stacks the picker vertically; left, right or any other option
             // lays it out horizontally.
-            Orientation = DockedOptions == DockedOptions.Bottom || DockedOptions == DockedOptions.Top ? Orientation.Vertical : Orientation.Horizontal;
+            Orientation = DockedOptions == DockedOptions.DockedBottom || DockedOptions == DockedOptions.DockedTop ? Orientation.Vertical : Orientation.Horizontal;
 
             // Closes any open pop-up first so only one is ever tracked in _popup.
             if (_popup != null) CloseCalendar();

@@ -514,16 +514,16 @@ namespace MisaNor.UWP.Controls
             // changes the banner's visibility.
             switch (vm.LastSyncState)
             {
-                case SynchronizationState.Partial:
+                case SynchronizationState.Processing:
                     IncompleteUserDataText.Text = "Der letzte Datenabgleich wurde unerwartet beendet. Bitte führen Sie einen Datenabgleich aus.";
                     break;
-                case SynchronizationState.Error:
+                case SynchronizationState.Failed:
                     IncompleteUserDataText.Text = "Der letzte Datenabgleich wurde mit einem Fehler beendet. Bitte führen Sie einen Datenabgleich aus.";
                     break;
-                case SynchronizationState.Interrupted:
+                case SynchronizationState.Cancelled:
                     IncompleteUserDataText.Text = "Der letzte Datenabgleich wurde abgebrochen. Es ist möglich, dass die Daten nicht vollständig geladen wurden.";
                     break;
-                case SynchronizationState.Initial:
+                case SynchronizationState.Unknown:
                     IncompleteUserDataText.Text = "Es liegen unvollständige Daten vor. Bitte führen Sie einen Datenabgleich aus.";
                     break;
             }

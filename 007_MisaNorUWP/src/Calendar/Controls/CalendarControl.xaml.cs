@@ -231,28 +231,28 @@ namespace MisaNor.UWP.Calendar.Controls
         {
             switch (this.StoreCalendarComponent.DockedOptions)
             {
-                case DockedOptions.Full:
+                case DockedOptions.Fullscreen:
                     ContentWrapper.Height = Window.Current.Bounds.Height;
                     ContentWrapper.VerticalAlignment = VerticalAlignment.Top;
                     ContentStackPanel.Height = Window.Current.Bounds.Height;
                     ContentStackPanel.VerticalAlignment = VerticalAlignment.Stretch;
                     break;
-                case DockedOptions.Top:
+                case DockedOptions.DockedTop:
                     ContentWrapper.VerticalAlignment = VerticalAlignment.Top;
                     ContentStackPanel.Height = Window.Current.Bounds.Height / 2;
                     ContentStackPanel.VerticalAlignment = VerticalAlignment.Stretch;
                     break;
-                case DockedOptions.Bottom:
+                case DockedOptions.DockedBottom:
                     ContentWrapper.VerticalAlignment = VerticalAlignment.Bottom;
                     ContentStackPanel.Height = Window.Current.Bounds.Height / 2;
                     ContentStackPanel.VerticalAlignment = VerticalAlignment.Stretch;
                     break;
-                case DockedOptions.CenterTop:
+                case DockedOptions.DockedCenter:
                     ContentWrapper.VerticalAlignment = VerticalAlignment.Center;
                     ContentStackPanel.Height = Window.Current.Bounds.Height / 2;
                     ContentStackPanel.VerticalAlignment = VerticalAlignment.Stretch;
                     break;
-                case DockedOptions.Left:
+                case DockedOptions.DockedLeft:
                     ContentWrapper.VerticalAlignment = VerticalAlignment.Stretch;
                     ContentWrapper.HorizontalAlignment = HorizontalAlignment.Left;
                     ContentStackPanel.VerticalAlignment = VerticalAlignment.Center;
@@ -262,7 +262,7 @@ namespace MisaNor.UWP.Calendar.Controls
                     // content.
                     ContentStackPanel.Height = Window.Current.Bounds.Height / 1.5;
                     break;
-                case DockedOptions.Right:
+                case DockedOptions.DockedRight:
                     ContentWrapper.VerticalAlignment = VerticalAlignment.Stretch;
                     ContentWrapper.HorizontalAlignment = HorizontalAlignment.Right;
                     ContentStackPanel.VerticalAlignment = VerticalAlignment.Center;

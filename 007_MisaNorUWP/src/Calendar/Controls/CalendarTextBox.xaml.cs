@@ -187,7 +187,7 @@ public sealed partial class CalendarTextBox
     /// </summary>
     public DockedOptions DockedOptions
     {
-        // DockedOptions.None is the default and means the resolved calendar component's docking is
+        // DockedOptions.Unknown is the default and means the resolved calendar component's docking is
         // used instead.
         get => (DockedOptions) GetValue(DockedOptionsProperty);
         set => SetValue(DockedOptionsProperty, value);
@@ -198,7 +198,7 @@ public sealed partial class CalendarTextBox
     /// </summary>
     public static readonly DependencyProperty DockedOptionsProperty =
         DependencyProperty.Register("DockedOptions", typeof(DockedOptions), typeof(CalendarTextBox),
-            new PropertyMetadata(DockedOptions.None));
+            new PropertyMetadata(DockedOptions.Unknown));
 
 
     /// <summary>
@@ -514,7 +514,7 @@ public sealed partial class CalendarTextBox
             IncludeHolidays = IncludeHolidays,
             IncludeWeekends = IncludeWeekends,
             CloseWhenValueChanges = CloseWhenValueChanges,
-            DockedOptions = DockedOptions != DockedOptions.None ? DockedOptions : ccp.DockedOptions,
+            DockedOptions = DockedOptions != DockedOptions.Unknown ? DockedOptions : ccp.DockedOptions,
             ItemsPerSummary = ItemsPerSummary > 0 ? ItemsPerSummary : ccp.ItemsPerSummary,
             LivingMonths = LivingMonths > 0 ? LivingMonths : ccp.LivingMonths,
             Culture = Culture ?? ccp.Culture,

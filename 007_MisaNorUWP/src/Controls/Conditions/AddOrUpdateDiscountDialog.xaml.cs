@@ -65,7 +65,7 @@ namespace MisaNor.UWP.Controls.Conditions
 				               ProductLocatorValue = product.Id,
 				               ValidFrom = DateTime.Now.Date,
 				               ValidUntil = DateTime.MaxValue.Date,
-				               SyncStatus = SynchronizationStatus.Created
+				               SyncStatus = SynchronizationStatus.Inserted
 			               };
 
 			Discount = new DiscountWrapper(discount)

@@ -38,17 +38,17 @@ namespace MisaNor.UWP.Controls.Orders
         }
 
         /// <summary>
-        /// The item's x:Name picks the type, ignoring case, so "KO" gives Rehab. Any other name
+        /// The item's x:Name picks the type, ignoring case, so "KO" gives Contingent. Any other name
         /// throws.
         /// </summary>
         private FreeType StringToFreeType(string value)
         {
             var returnValue = value.ToLower() switch
             {
-                "nr" => FreeType.NoFreeType,
-                "mu" => FreeType.Bedside,
-                "mi" => FreeType.Mitnahme,
-                "ko" => FreeType.Rehab,
+                "nr" => FreeType.FreeGood,
+                "mu" => FreeType.Sample,
+                "mi" => FreeType.SampleIntern,
+                "ko" => FreeType.Contingent,
                 "er" => FreeType.Replacement,
                 _ => throw new ArgumentOutOfRangeException($"FreeTypeComboBoxControl->StringToFreeType::Unknown Type {value}")
             };

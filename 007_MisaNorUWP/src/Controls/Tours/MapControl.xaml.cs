@@ -121,7 +121,7 @@ namespace MisaNor.UWP.Controls.Tours
         public static readonly DependencyProperty RouteOptionProperty = DependencyProperty.Register(
             nameof(RouteOption),
             typeof(RouteOption), typeof(MapControl),
-            new PropertyMetadata(RouteOption.Car));
+            new PropertyMetadata(RouteOption.Highway));
 
         public RouteOption RouteOption
         {
@@ -851,7 +851,7 @@ namespace MisaNor.UWP.Controls.Tours
             }
 
             var avoidRoutes =
-                RouteOption == RouteOption.Bike
+                RouteOption == RouteOption.AvoidHighway
                     ? MapRouteRestrictions.Highways
                     : MapRouteRestrictions.None;
 

@@ -67,16 +67,16 @@ namespace MisaNor.UWP.TimePicker.Controls
 
             switch (StoreTimePickerComponent.DockedOptions)
             {
-                // Custom leaves the size and alignment from the XAML or the caller untouched.
-                case DockedOptions.Custom:
+                // Unknown leaves the size and alignment from the XAML or the caller untouched.
+                case DockedOptions.Unknown:
                     break;
 
-                case DockedOptions.Full:
+                case DockedOptions.Fullscreen:
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = height;
                     break;
 
-                case DockedOptions.BottomFull:
+                case DockedOptions.DockedBottom:
 
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = 380;
@@ -87,7 +87,7 @@ namespace MisaNor.UWP.TimePicker.Controls
 
                     break;
 
-                case DockedOptions.BottomCenter:
+                case DockedOptions.DockedCenter:
 
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = 380;
@@ -98,7 +98,7 @@ namespace MisaNor.UWP.TimePicker.Controls
 
                     break;
 
-                case DockedOptions.CenterLeft:
+                case DockedOptions.DockedLeft:
 
                     ContentWrapper.Width = 450;
                     ContentWrapper.Height = height;
@@ -108,7 +108,7 @@ namespace MisaNor.UWP.TimePicker.Controls
                     Buttons.VerticalAlignment = VerticalAlignment.Bottom;
                     break;
 
-                case DockedOptions.CenterRight:
+                case DockedOptions.DockedRight:
 
                     ContentWrapper.Width = 450;
                     ContentWrapper.Height = height;
@@ -118,7 +118,7 @@ namespace MisaNor.UWP.TimePicker.Controls
                     Buttons.VerticalAlignment = VerticalAlignment.Bottom;
                     break;
 
-                case DockedOptions.TopFull:
+                case DockedOptions.DockedTop:
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = 380;
                     ContentWrapper.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -127,7 +127,7 @@ namespace MisaNor.UWP.TimePicker.Controls
                     Buttons.VerticalAlignment = VerticalAlignment.Bottom;
                     break;
 
-                case DockedOptions.SpecificLocation:
+                case DockedOptions.DockedAtItem:
 
                     ContentWrapper.Width = 450;
                     ContentWrapper.Height = 380;

@@ -242,7 +242,7 @@ namespace MisaNor.UWP.TimePicker.Controls
         #region Docked Options
         public static readonly DependencyProperty DockedOptionsProperty = DependencyProperty.Register(
             nameof(DockedOptions), typeof(DockedOptions), typeof(TimePickerTextBox),
-            new PropertyMetadata(DockedOptions.Default, DockedOptionsChanged));
+            new PropertyMetadata(DockedOptions.Unknown, DockedOptionsChanged));
 
         public DockedOptions DockedOptions
         {
@@ -257,7 +257,7 @@ namespace MisaNor.UWP.TimePicker.Controls
 
             // Default counts as "not set", so going back to Default never resets the picker's
             // docking.
-            if (element == null || value == DockedOptions.Default || element._timePicker == null) return;
+            if (element == null || value == DockedOptions.Unknown || element._timePicker == null) return;
 
             element._timePicker.DockedOptions = value;
         }

@@ -157,7 +157,7 @@ namespace MisaNor.UWP.Views.Customers
                 {
                     // A delete reason is asked for only when the customer is not yet synchronized;
                     // for a synchronized customer the command runs with an empty reason.
-                    if (customer.SyncStatus != SynchronizationStatus.Synchronized)
+                    if (customer.SyncStatus != SynchronizationStatus.Ok)
                     {
 
                         var customerService = Mvx.IoCProvider.Resolve<ICustomerService>();

@@ -46,12 +46,12 @@ namespace MisaNor.UWP.Views.Orders
 
         private void AmB_OnClick(object sender, RoutedEventArgs e)
         {
-            ViewModel.CurrentOrderType = OrderType.AmB;
+            ViewModel.CurrentOrderType = OrderType.OrderWithVisit;
         }
 
         private void AoB_OnClick(object sender, RoutedEventArgs e)
         {
-            ViewModel.CurrentOrderType = OrderType.AoB;
+            ViewModel.CurrentOrderType = OrderType.OrderWithoutVisit;
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace MisaNor.UWP.Views.Orders
         /// The flyout's two items only set the order type; any follow-up on the change is left to
         /// the view model.
         /// </summary>
-        private void AmB_OnClick(object sender, RoutedEventArgs e) { ViewModel.CurrentOrderType = OrderType.AccountManager; }
+        private void AmB_OnClick(object sender, RoutedEventArgs e) { ViewModel.CurrentOrderType = OrderType.OrderWithVisit; }
 
-        private void AoB_OnClick(object sender, RoutedEventArgs e) { ViewModel.CurrentOrderType = OrderType.Adhoc;}
+        private void AoB_OnClick(object sender, RoutedEventArgs e) { ViewModel.CurrentOrderType = OrderType.OrderWithoutVisit;}
     }
 }

@@ -65,7 +65,7 @@ namespace MisaNor.UWP.Views.Reports
                 try
                 {
                     // A missing report falls back to index 0, "visit without order".
-                    if(ViewModel.CurrentReport != null && ViewModel.CurrentReport.CustomerContactReportType == CustomerContactReportType.VisitCustomerNotFound)
+                    if(ViewModel.CurrentReport != null && ViewModel.CurrentReport.CustomerContactReportType == CustomerContactReportType.CustomerNotFound)
                     {
 						comboBox.SelectedIndex = 1;
                     }
@@ -142,7 +142,7 @@ namespace MisaNor.UWP.Views.Reports
                 else if(value != null && value.Equals(VisitCustomerNotFound))
                 {
 					if (ViewModel.CurrentReport != null)
-						ViewModel.CurrentReport.CustomerContactReportType = CustomerContactReportType.VisitCustomerNotFound;
+						ViewModel.CurrentReport.CustomerContactReportType = CustomerContactReportType.CustomerNotFound;
 				}
             }
         }

@@ -144,8 +144,8 @@ namespace MisaNor.UWP.Views.Tours
                 }
                 else if (textBlock.FindName("BPlusCustomerTextBlock") == tapped)
                 {
-                    AdjustEllipse(BPlusCustomerEllipse, Colors.Orange, CustomerState.BPlus);
-                    ViewModel.FilterCustomersByState(CustomerState.BPlus);
+                    AdjustEllipse(BPlusCustomerEllipse, Colors.Orange, CustomerState.Bplus);
+                    ViewModel.FilterCustomersByState(CustomerState.Bplus);
                 }
                 else if (textBlock.FindName("CCustomerTextBlock") == tapped)
                 {
@@ -154,8 +154,8 @@ namespace MisaNor.UWP.Views.Tours
                 }
                 else if (textBlock.FindName("NoStateTextBlock") == tapped)
                 {
-                    AdjustEllipse(NoStateEllipse, Colors.White, CustomerState.None);
-                    ViewModel.FilterCustomersByState(CustomerState.None);
+                    AdjustEllipse(NoStateEllipse, Colors.White, CustomerState.Unkown);
+                    ViewModel.FilterCustomersByState(CustomerState.Unkown);
                 }
             }
 
@@ -173,8 +173,8 @@ namespace MisaNor.UWP.Views.Tours
                 }
                 else if (ellipse.FindName("BPlusCustomerEllipse") == tapped)
                 {
-                    AdjustEllipse(BPlusCustomerEllipse, Colors.Orange, CustomerState.BPlus);
-                    ViewModel.FilterCustomersByState(CustomerState.BPlus);
+                    AdjustEllipse(BPlusCustomerEllipse, Colors.Orange, CustomerState.Bplus);
+                    ViewModel.FilterCustomersByState(CustomerState.Bplus);
                 }
                 else if (ellipse.FindName("CCustomerEllipse") == tapped)
                 {
@@ -183,8 +183,8 @@ namespace MisaNor.UWP.Views.Tours
                 }
                 else if (ellipse.FindName("NoStateEllipse") == tapped)
                 {
-                    AdjustEllipse(NoStateEllipse, Colors.White, CustomerState.None);
-                    ViewModel.FilterCustomersByState(CustomerState.None);
+                    AdjustEllipse(NoStateEllipse, Colors.White, CustomerState.Unkown);
+                    ViewModel.FilterCustomersByState(CustomerState.Unkown);
                 }
             }
         }
