@@ -105,7 +105,7 @@ namespace MisaNor.Tests.Dashboard
         /// <summary>
         /// A click on a customer row (TourManagementView.CustomerListView_ItemClick).
         /// </summary>
-        private static void Tick(TourManagementViewModel tours, string id)
+        internal static void Tick(TourManagementViewModel tours, string id)
         {
             var customer = Customer(tours, id);
             Assert.True(tours.TourIsEditable);

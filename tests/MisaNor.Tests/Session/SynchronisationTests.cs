@@ -16,6 +16,8 @@ using MisaNor.Core.Services.Tours;
 using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Reports;
+using MisaNor.Core.ViewModels.Tours;
+using MisaNor.Tests.Dashboard;
 using MisaNor.Tests.Orders;
 using MisaNor.Tests.Reports;
 using MisaNor.Core.Wrapper.Holidays;
@@ -108,6 +110,21 @@ namespace MisaNor.Tests.Session
             var local = await tours.GetTourByIdentifier("T-SYNC");
             Assert.Equal(SynchronizationStatus.Ok, local.SyncStatus);
             Assert.NotNull(local.ExternalId);
+
+            // the tour emptied and deleted on the tour management: deleted at the next
+            // synchronisation, not sent again
+            var management = Assert.IsType<TourManagementViewModel>(await session.Click("Tourenverwaltung"));
+            var known = management.Tours.Single(wrapper => wrapper.Tour.TourIdentifier == "T-SYNC");
+            await session.Do(() => management.SelectedTour = known);
+            await session.Do(() => TourTests.Tick(management, "0000100001"));
+            await session.Do(() => management.SaveAllocationsCommand.Execute(null));
+            await session.Do(() => management.TourDeleteClicked(known));
+            await session.Yes();
+            await session.Back();
+            Assert.True(await session.Synchronise());
+            held = await BackendStandIn.Get(AppSession.Rep, AppSession.RepPassword, "tours", "tours");
+            Assert.NotNull((string)held.Single(t => (int)t["id"] == local.ExternalId)["deleted_at"]);
+            Assert.Null(await tours.GetTourByIdentifier("T-SYNC"));
         }
     }
 }

@@ -42,8 +42,8 @@ namespace MisaNor.Core.RestWrapper.Tours
 				int index = toursToSend.FindIndex (tour => tour.Id == allocation1.TourId);
 				// A changed assignment whose tour is not itself changed still makes the whole tour
 				// be sent, because the server receives a tour's assignments only as part of the
-				// tour.
-				if (index < 0)
+				// tour. A tour marked for deletion is only deleted.
+				if (index < 0 && !toursToDelete.Any (tour => tour.Id == allocation1.TourId))
 				{
 					List<Tour> tours = await connection.GetTable<Tour> (tour => tour.Id == allocation1.TourId).ConfigureAwait (false);
 					Tour tourToAdd = tours.FirstOrDefault ();
