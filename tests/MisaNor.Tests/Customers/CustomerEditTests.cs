@@ -55,6 +55,9 @@ namespace MisaNor.Tests.Customers
             // the district and the next number of the user's range
             Assert.Matches("^V11[0-9]{7}$", created.Id);
             Assert.Equal(created.Id, created.TmpId);
+            // the newsletter attribute, added before the customer had its number, is stored under it
+            var attribute = Assert.Single(await db.Table<CustomerAttribute>().Where(a => a.CustomerId == created.Id).ToListAsync());
+            Assert.Equal((6, "01"), (attribute.AttributeNameId, attribute.Value));
             var allocation = await db.Table<TourAllocation>().Where(a => a.CustomerId == created.Id).FirstAsync();
             Assert.Equal((1, SynchronizationStatus.Inserted), (allocation.TourId, allocation.SyncStatus));
             // no status attribute yet: a reminder on the Dashboard

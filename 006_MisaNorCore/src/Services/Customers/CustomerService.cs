@@ -832,6 +832,8 @@ namespace MisaNor.Core.Services.Customers
 
             foreach (var attribute in customer.Attributes)
             {
+                // Attributes added before the customer had its id are written under it here.
+                attribute.CustomerId = customer.Id;
                 await MainConnection.UpdateItem(attribute);
             }
         }
