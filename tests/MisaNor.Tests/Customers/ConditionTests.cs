@@ -76,6 +76,13 @@ namespace MisaNor.Tests.Customers
             var tier = await db.Table<PercentalDiscountTier>().Where(t => t.DiscountId == stored.ConditionNumber).FirstAsync();
             Assert.Equal(4m, tier.Discount);
 
+            // "Löschen" on it before any synchronisation: it goes with its tiers
+            await session.Do(() => screen.WarnAndDeleteDiscount(Assert.Single(screen.PercentalDiscounts)));
+            await session.Do(() => session.Setup.PopupCreator.Last.YesButtonDelegate());
+            Assert.Equal(0, await db.Table<PercentalDiscount>().Where(d => d.ProductLocatorValue == "90").CountAsync());
+            Assert.Equal(0, await db.Table<PercentalDiscountTier>().Where(t => t.DiscountId == stored.ConditionNumber).CountAsync());
+            Assert.Empty(screen.PercentalDiscounts);
+
             // "Löschen" on the synchronised 5 % of Pflege
             var pflege = screen.Products.Single(p => p.Id == "1001");
             await session.Reloaded(screen, () => screen.ProductItemClicked(pflege));

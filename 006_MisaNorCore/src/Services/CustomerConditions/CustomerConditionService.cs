@@ -878,8 +878,9 @@ namespace MisaNor.Core.Services.CustomerConditions
         }
 
         /// <summary>
-        /// Only percental and net price discounts are handled, anything else returns false. The row
-        /// is kept and flagged Deleted, and marked for delete sync, so loaders filter it out.
+        /// Only percental and net price discounts are handled, anything else returns false. A row
+        /// that was never synchronised is deleted with its tiers; any other row is kept and flagged
+        /// Deleted, and marked for delete sync, so loaders filter it out.
         /// </summary>
         public async Task<bool> DeleteDiscount<T>(T discount) where T : class
         {
@@ -890,12 +891,25 @@ namespace MisaNor.Core.Services.CustomerConditions
             }
 
             var success = true;
-            _synchronizationService.MarkForDelete((ISynchronizable)discount);
+            var delete = _synchronizationService.MarkForDelete((ISynchronizable)discount);
             ((IDiscount)discount).Deleted = true;
 
             try
             {
-                await MainConnection.UpdateItem(discount, false, false, true, false);
+                if (delete && discount is PercentalDiscount percental)
+                {
+                    await MainConnection.DeleteItem(percental);
+                    await RemoveAllPercentalTiersOfDiscount(percental.ConditionNumber);
+                }
+                else if (delete && discount is NetPriceDiscount netPrice)
+                {
+                    await MainConnection.DeleteItem(netPrice);
+                    await RemoveAllNetPriceTiersOfDiscount(netPrice.ConditionNumber);
+                }
+                else
+                {
+                    await MainConnection.UpdateItem(discount, false, false, true, false);
+                }
             }
             catch (Exception e)
             {
