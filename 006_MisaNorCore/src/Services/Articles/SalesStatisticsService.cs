@@ -52,67 +52,73 @@ namespace MisaNor.Core.Services.Articles
                 return 0;
             }
 
-            // The where string itself is the cache key: a persisted result with the same clause
-            // that is not dirty is returned without querying, so equal filters must produce
-            // identical strings to share a cache entry.
-            var persist = await MainConnection.GetItem<SalesStatisticsPersistence>(item => item.Id == where, false, true, cancellationToken);
-
-            // A dirty or missing entry falls through to a fresh SUM query whose result is then
-            // stored under the same key.
-            if (persist != null && !persist.IsDirty)
+            // Every way out after the wait, a cancelled load too, releases the semaphore,
+            // otherwise all later callers block forever.
+            try
             {
-                // Every early return after the wait must release the semaphore, otherwise all
-                // later callers block forever.
-                _semaphoreSlim.Release();
-                return persist.Result;
+                // The where string itself is the cache key: a persisted result with the same clause
+                // that is not dirty is returned without querying, so equal filters must produce
+                // identical strings to share a cache entry.
+                var persist = await MainConnection.GetItem<SalesStatisticsPersistence>(item => item.Id == where, false, true, cancellationToken);
+
+                // A dirty or missing entry falls through to a fresh SUM query whose result is then
+                // stored under the same key.
+                if (persist != null && !persist.IsDirty)
+                {
+                    return persist.Result;
+                }
+
+
+                var watch = Stopwatch.StartNew();
+                var res = await Task.Run(() =>
+                                    {
+                                        double ret = default(double);
+                                        try
+                                        {
+                                            var map = SynchronousMainConnection.GetMapping(typeof(ArticleSalesStatistic), CreateFlags.None);
+                                            // SUM over no matching rows returns a single NULL row,
+                                            // which ColumnDouble reads as 0, so an empty selection
+                                            // totals 0.
+                                            string stmt = "SELECT SUM(NetAmountValue) AS \"NetAmountValue\" FROM " + map.TableName;
+                                            if (!string.IsNullOrWhiteSpace(where))
+                                            {
+                                                stmt += " where " + where;
+                                            }
+
+                                            var preparedStmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, stmt);
+
+                                            // The aggregate yields one row; the loop adds it once, so
+                                            // ret equals the SUM.
+                                            while (SQLite3.Step(preparedStmt) == SQLite3.Result.Row)
+                                            {
+                                                ret += SQLite3.ColumnDouble(preparedStmt, 0);
+                                            }
+                                            SQLite3.Finalize(preparedStmt);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            throw e;
+                                        }
+                                        return ret;
+                                    }
+                                , cancellationToken: cancellationToken);
+                Logger.Info($"persist from {start} to {end} with res={res}");
+                // The result is stored with the period bounds so the next call with the same clause
+                // can reuse it.
+                await MainConnection.UpdateItem(new SalesStatisticsPersistence(where, res, start, end));
+                watch.Stop();
+                watch.Log(where);
+                return res;
             }
-
-
-            var watch = Stopwatch.StartNew();
-            var res = await Task.Run(() =>
-                                {
-                                    double ret = default(double);
-                                    try
-                                    {
-                                        var map = SynchronousMainConnection.GetMapping(typeof(ArticleSalesStatistic), CreateFlags.None);
-                                        // SUM over no matching rows returns a single NULL row,
-                                        // which ColumnDouble reads as 0, so an empty selection
-                                        // totals 0.
-                                        string stmt = "SELECT SUM(NetAmountValue) AS \"NetAmountValue\" FROM " + map.TableName;
-                                        if (!string.IsNullOrWhiteSpace(where))
-                                        {
-                                            stmt += " where " + where;
-                                        }
-
-                                        var preparedStmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, stmt);
-
-                                        // The aggregate yields one row; the loop adds it once, so
-                                        // ret equals the SUM.
-                                        while (SQLite3.Step(preparedStmt) == SQLite3.Result.Row)
-                                        {
-                                            ret += SQLite3.ColumnDouble(preparedStmt, 0);
-                                        }
-                                        SQLite3.Finalize(preparedStmt);
-                                    }
-                                    catch (Exception e)
-                                    {
-                                        throw e;
-                                    }
-                                    return ret;
-                                }
-                            , cancellationToken: cancellationToken);
-            Logger.Info($"persist from {start} to {end} with res={res}");
-            // The result is stored with the period bounds so the next call with the same clause
-            // can reuse it.
-            await MainConnection.UpdateItem(new SalesStatisticsPersistence(where, res, start, end));
-            watch.Stop();
-            watch.Log(where);
-            _semaphoreSlim.Release();
-            return res;
+            finally
+            {
+                _semaphoreSlim.Release();
+            }
         }
 
         // Achtung, diese Methode darf nur mit einem Where-Parameter aufgerufen werden!!!!
-        public Task<List<ArticleSalesStatistic>> GetAllSalesStatistics (string where)
+        // The values are bound in order to the where's ? parameters.
+        public Task<List<ArticleSalesStatistic>> GetAllSalesStatistics (string where, List<string> values = null)
         {
             return Task.Run(() =>
                        {
@@ -130,6 +136,7 @@ namespace MisaNor.Core.Services.Articles
                            stmt += " where " + where;
 
                            var preparedStmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, stmt);
+                           for (int i = 0; values != null && i < values.Count; i++) SQLite3.BindText(preparedStmt, i + 1, values[i], -1, new IntPtr(-1));
                            int amountRows = 0;
                            while (SQLite3.Step(preparedStmt) == SQLite3.Result.Row)
                            {
@@ -143,6 +150,7 @@ namespace MisaNor.Core.Services.Articles
                            // column order; indexes 13 and 15 are not read.
                            stmt = "select * from article_sales_statistic where " + where;
                            preparedStmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, stmt);
+                           for (int i = 0; values != null && i < values.Count; i++) SQLite3.BindText(preparedStmt, i + 1, values[i], -1, new IntPtr(-1));
 
                            int recCounter = 0;
                            while (SQLite3.Step(preparedStmt) == SQLite3.Result.Row)
@@ -202,17 +210,19 @@ namespace MisaNor.Core.Services.Articles
                                 var result = new List<DateValuePair>();
                                 try
                                 {
-                                    var map = SynchronousMainConnection.GetMapping(typeof(ArticleSalesStatistic), CreateFlags.None);
-                                    try
-                                    {
-                                        await _semaphoreSlim.WaitAsync(cancellationToken);
-                                    }
-                                    catch (OperationCanceledException)
-                                    {
-                                        Logger.Info("cancelled");
-                                        return new List<DateValuePair>();
-                                    }
+                                    await _semaphoreSlim.WaitAsync(cancellationToken);
+                                }
+                                catch (OperationCanceledException)
+                                {
+                                    Logger.Info("cancelled");
+                                    return new List<DateValuePair>();
+                                }
 
+                                // Every way out after the wait, a cancelled load too, releases
+                                // the semaphore.
+                                try
+                                {
+                                    var map = SynchronousMainConnection.GetMapping(typeof(ArticleSalesStatistic), CreateFlags.None);
                                     string stmt = "select NetAmountValue, BillingDate from " + map.TableName;
                                     if (!string.IsNullOrWhiteSpace(customerIds))
                                     {
@@ -232,15 +242,16 @@ namespace MisaNor.Core.Services.Articles
                                     }
 
                                     SQLite3.Finalize(preparedStmt);
-                                    // The release only happens on success; an exception before
-                                    // this line leaves the semaphore held.
-                                    _semaphoreSlim.Release();
                                 }
                                 catch (Exception e)
                                 {
                                     Logger.Log(e.Message);
                                     Logger.Log(e.StackTrace);
                                     throw e;
+                                }
+                                finally
+                                {
+                                    _semaphoreSlim.Release();
                                 }
 
                                 return result;
@@ -556,10 +567,13 @@ namespace MisaNor.Core.Services.Articles
 
         public async Task<List<ArticleSalesStatistic>> GetSalesStatisticsForPendingValues(int identifier)
         {
-            // The district customer list is not added here, only the pending customer and product
-            // selection.
             var artCusWhere = GetWhereStmtForCustomerTreeMember(_pendingCustomerTreeMember);
             artCusWhere = artCusWhere.CombineWithAnd(GetWhereStmtForProductTreeMember(_pendingProductTreeMember));
+            // The district's customers are added as in GetSalesStatisticsForTreeMember, so the
+            // detail lists the rows that make up the figure.
+            string districtId = _userService.GetCorrectUser(null, false).DistrictId;
+            List<string> customerIds = (await _customerService.GetCustomerIds(districtId, false, true)).Select(id => id.Trim('"')).ToList();
+            artCusWhere = artCusWhere.CombineWithAnd("CustomerId in (" + string.Join(",", customerIds.Select(id => "?")) + ")");
 
             int actYear = await _userService.GetActualYear(ActYearType.Statistics);
             // Identifiers follow the entries built in GetSalesStatisticsForTreeMember: -1 for the
@@ -612,7 +626,7 @@ namespace MisaNor.Core.Services.Articles
 
             // The pending selection is cleared only after the records are loaded, so an exception
             // above leaves it set.
-            var allStats = await GetAllSalesStatistics(artCusWhere);
+            var allStats = await GetAllSalesStatistics(artCusWhere, customerIds);
             _pendingCustomerTreeMember = null;
             _pendingProductTreeMember = null;
 

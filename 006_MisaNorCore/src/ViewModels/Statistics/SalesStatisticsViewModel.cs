@@ -415,7 +415,7 @@ namespace MisaNor.Core.ViewModels.Statistics
             // When the screen is opened for a customer, that customer is loaded and the product
             // section, the second entry, is shown. Otherwise the first section, the area view, is
             // shown.
-            if (_selectedCustomerId != null)
+            if (!string.IsNullOrWhiteSpace(_selectedCustomerId))
             {
                 await LoadCustomer(_selectedCustomerId);
                 SelectedSection = MaterialSectionWrappers.ElementAt(1);
