@@ -101,12 +101,17 @@ namespace MisaNor.Core.Filter
         }
 
         /// <summary>
-        /// Blank filter without filterAll returns the visibility-filtered base and leaves
-        /// ActiveSearchString as it was. With filterAll, searchInAll decides whether hidden items
+        /// Blank filter without filterAll returns the visibility-filtered base, and the blank text
+        /// becomes the active search. With filterAll, searchInAll decides whether hidden items
         /// are returned too.
         /// </summary>
         public ObservableCollection<T> Search(string filter, Func<T, bool> searchFunction, bool searchInAll = false, bool filterAll  = false)
         {
+            // Must be set before the predicate runs, because the FilterBy methods read
+            // ActiveSearchString or _activeSearchString rather than taking the text as a
+            // parameter; a blank text too, so a later Filter() does not bring an old search back.
+            ActiveSearchString = filter;
+
             if (string.IsNullOrWhiteSpace(filter) && !filterAll)
                 return FilterVisibility(_unfilteredItems);
 
@@ -120,11 +125,6 @@ namespace MisaNor.Core.Filter
                 Logger.Log($"Filter [{filter}] kann auf [{typeof(T).FullName}] nicht angewendet werden. UnfilteredItems == null.", Severity.Exception);
                 return filteredItems;
             }
-
-            // Must be set before the predicate runs, because the FilterBy methods read
-            // ActiveSearchString or _activeSearchString rather than taking the text as a
-            // parameter.
-            ActiveSearchString = filter;
 
             // With no predicate, every item is made visible again and the stored collection itself
             // is returned, not a copy.

@@ -86,6 +86,12 @@ namespace MisaNor.Tests.Dashboard
             Assert.Equal(new[] { "Nord", "Süd", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
             await session.Do(() => groups.ListViewItemClicked(groups.AllUsers[0]));
             Assert.Equal(new[] { "Nord", "V10", "V11", "Süd", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
+            // a search, cleared again, then the district column sorted: the cleared search stays cleared
+            await session.Do(() => groups.FilterCommand.Execute("V12"));
+            await session.Do(() => groups.FilterCommand.Execute(""));
+            await session.Do(() => groups.ClickDistrictCommand.Execute(null));
+            await session.Do(() => groups.ClickDistrictCommand.Execute(null));
+            Assert.Equal(new[] { "Nord", "V11", "V10", "Süd" }, groups.AllUsers.Select(DashboardClicks.Row));
             await session.Back();
 
             var contingents = Assert.IsType<UserContingentManagementViewModel>(await session.Click("Verkäufer-\nkontingente"));
