@@ -1,6 +1,5 @@
 using System.Linq;
 using MisaNor.Core.TimePicker.Models.Time;
-using Windows.Foundation;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 
@@ -10,7 +9,7 @@ namespace MisaNor.UWP.TimePicker.Controls;
 /// The items panel of TimesList: stacks the time items from top to bottom and reports the item
 /// that is scrolled to as the selected one.
 /// </summary>
-public class LoopItemsPanel : Panel
+public class LoopItemsPanel : StackPanel
 {
     public event SelectedItemSettedHandler SelectedItemSetted;
 
@@ -29,29 +28,6 @@ public class LoopItemsPanel : Panel
         var element = Children.OfType<FrameworkElement>().FirstOrDefault(c => Equals(c.DataContext, item));
         element?.StartBringIntoView();
         SelectedItemSetted?.Invoke(this, new SelectedItemSetted { Item = item });
-    }
-
-    protected override Size MeasureOverride(Size availableSize)
-    {
-        double width = 0, height = 0;
-        foreach (var child in Children)
-        {
-            child.Measure(new Size(availableSize.Width, double.PositiveInfinity));
-            width = System.Math.Max(width, child.DesiredSize.Width);
-            height += child.DesiredSize.Height;
-        }
-        return new Size(width, height);
-    }
-
-    protected override Size ArrangeOverride(Size finalSize)
-    {
-        double top = 0;
-        foreach (var child in Children)
-        {
-            child.Arrange(new Rect(0, top, finalSize.Width, child.DesiredSize.Height));
-            top += child.DesiredSize.Height;
-        }
-        return finalSize;
     }
 }
 
