@@ -14,8 +14,8 @@ using Xunit;
 namespace MisaNor.Tests.Orders
 {
     /// <summary>
-    /// Jobs 27 and 28: the sales statistics (tile "Umsatzstatistiken") with a month's detail, and
-    /// the media library tile, which the Dashboard's view blocks.
+    /// Jobs 27 and 28: the sales statistics (tile "Umsatzstatistiken") with a month's and a
+    /// quarter's detail, and the media library tile, which the Dashboard's view blocks.
     /// </summary>
     [Collection("Host")]
     public class StatisticsAndMediaTests
@@ -54,6 +54,11 @@ namespace MisaNor.Tests.Orders
             // only the district's rows, which make up the figure
             var sale = Assert.Single(detail.ArticleSalesStatistics);
             Assert.Equal(("0000100001", "100001", "90000001", "6", 71.25m), (sale.CustomerId, sale.ArticleId, sale.BillId, sale.OrderedAmount, sale.NetAmountValue));
+
+            // a quarter's detail: only the selection's rows, which add up to the quarter's figure
+            var quarter = await session.Step<StatisticsDetailViewModel>(() => statistics.ShowStatisticDetails(16), screen => screen != detail);
+            Assert.Equal(new[] { "0000100001" }, quarter.ArticleSalesStatistics.Select(row => row.CustomerId).Distinct());
+            Assert.Equal(months[16], quarter.ArticleSalesStatistics.Sum(row => row.NetAmountValue));
         }
 
         /// <summary>

@@ -598,26 +598,26 @@ namespace MisaNor.Core.Services.Articles
                     artCusWhere = artCusWhere.CombineWithAnd(GetWhereStmtForMonth(identifier, actYear));
                     break;
                 case 13: //Q1
-                    // The quarter months are joined with OR onto the selection filter, so operator
-                    // precedence in the combined clause decides how the filter applies.
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(1, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(2, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(3, actYear));
+                    // The quarter's three months are joined with OR in brackets, and then onto the
+                    // selection filter with AND.
+                    artCusWhere = artCusWhere.CombineWithAnd("(" + GetWhereStmtForMonth(1, actYear)
+                        .CombineWithOr(GetWhereStmtForMonth(2, actYear))
+                        .CombineWithOr(GetWhereStmtForMonth(3, actYear)) + ")");
                     break;
                 case 14: //Q2
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(4, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(5, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(6, actYear));
+                    artCusWhere = artCusWhere.CombineWithAnd("(" + GetWhereStmtForMonth(4, actYear)
+                        .CombineWithOr(GetWhereStmtForMonth(5, actYear))
+                        .CombineWithOr(GetWhereStmtForMonth(6, actYear)) + ")");
                     break;
                 case 15: //Q3
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(7, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(8, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(9, actYear));
+                    artCusWhere = artCusWhere.CombineWithAnd("(" + GetWhereStmtForMonth(7, actYear)
+                        .CombineWithOr(GetWhereStmtForMonth(8, actYear))
+                        .CombineWithOr(GetWhereStmtForMonth(9, actYear)) + ")");
                     break;
                 case 16: //Q4
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(10, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(11, actYear));
-                    artCusWhere = artCusWhere.CombineWithOr(GetWhereStmtForMonth(12, actYear));
+                    artCusWhere = artCusWhere.CombineWithAnd("(" + GetWhereStmtForMonth(10, actYear)
+                        .CombineWithOr(GetWhereStmtForMonth(11, actYear))
+                        .CombineWithOr(GetWhereStmtForMonth(12, actYear)) + ")");
                     break;
                 default:
                     // Any other identifier is rejected before any query runs.
