@@ -103,7 +103,7 @@ namespace Prinonor.Common.MvvmCross.Collections
                     IList<string> stringValues = new List<string>();
                     foreach (var obj in enumerable)
                     {
-                        stringValues.Add(ValueToString(elementType, obj));
+                        stringValues.Add(obj == null ? null : ValueToString(elementType, obj));
                     }
 
                     return string.Join(ArrayValueSeparator, stringValues);
