@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Prinonor.MvvmCross.Plugins.Popup;
+using Windows.Foundation;
 using Windows.UI.Popups;
 
 namespace Prinonor.Mvvmcross.Plugins.Popup.UWP
 {
     public class PopupCreator : IPopupCreator
     {
+        private IAsyncOperation<IUICommand> currentShowOperation;
         public async void ShowSimplePopup(PopupOptions popupOptions, bool shouldDismissPrevious = false)
         {
             MessageDialog messageDialog = new MessageDialog(popupOptions.Message, popupOptions.Title);
@@ -39,7 +41,26 @@ namespace Prinonor.Mvvmcross.Plugins.Popup.UWP
 
             // The caller regains control at this await. Button callbacks run later, once a button
             // is pressed.
-            await messageDialog.ShowAsync();
+            if (shouldDismissPrevious && currentShowOperation != null)
+            {
+                currentShowOperation.Cancel();
+            }
+            IAsyncOperation<IUICommand> showOperation = messageDialog.ShowAsync();
+            currentShowOperation = showOperation;
+            try
+            {
+                await showOperation;
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            finally
+            {
+                if (currentShowOperation == showOperation)
+                {
+                    currentShowOperation = null;
+                }
+            }
         }
 
         public void ShowListPopup(PopupOptions popupOptions, List<string> address, ReceiveAddressDelegate callback)
