@@ -25,6 +25,7 @@ namespace Prinonor.Common.Net.Http
         }
 
         private HttpClient _client;
+        private HttpMessageHandler _clientHandler;
 
         public HttpClient Client
         {
@@ -33,6 +34,7 @@ namespace Prinonor.Common.Net.Http
                 if (_client == null)
                 {
                     _client = CreateClient();
+                    _clientHandler = _messageHandler;
                 }
                 return _client;
             }
@@ -134,14 +136,18 @@ namespace Prinonor.Common.Net.Http
                 return;
 
             _client.CancelPendingRequests();
-            _client.Dispose();
+            if (_clientHandler != _messageHandler)
+                _client.Dispose();
             _client = null;
         }
 
 
         public void Dispose()
         {
+            var client = _client;
             RejectCurrentClient();
+            if (client != null)
+                client.Dispose();
         }
     }
 }
