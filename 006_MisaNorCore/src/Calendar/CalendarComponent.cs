@@ -408,7 +408,7 @@ namespace MisaNor.Core.Calendar
         /// </summary>
         public virtual void CloseCalendar()
         {
-            _cancelTokenSource.Cancel();
+            _cancelTokenSource?.Cancel();
             Months = null;
             InvalidDates = null;
             ValidDates = null;
