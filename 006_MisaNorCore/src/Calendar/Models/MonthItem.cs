@@ -112,7 +112,7 @@ namespace MisaNor.Core.Calendar.Models
 				}
 				else
 				{
-					isSelectable = iteratedDate.Date.CompareTo(_summary.Component.MinDate) >= 0 &&
+					isSelectable = iteratedDate.Date.CompareTo(_summary.Component.MinDate.Date) >= 0 &&
 					               iteratedDate.Date.CompareTo(_summary.Component.MaxDate) <= 0;
 
 					if (isSelectable && isValidDays)
