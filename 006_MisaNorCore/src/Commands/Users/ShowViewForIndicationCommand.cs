@@ -83,6 +83,7 @@ namespace MisaNor.Core.Commands.Users
                     // button.
                     if (!indication.Aggregate)
                     {
+                        removeLoading = false;
                         // Falls back to the raw message when there is no user-facing text. The
                         // title falls back to the reference, then to empty text.
                         var message = indication.UserMessage ?? indication.Message;
@@ -92,9 +93,8 @@ namespace MisaNor.Core.Commands.Users
                             _viewModel.IsMandatoryLoading = false;
                         }), false);
                     }
-                    // The flag is left set here even when no popup is shown. Only the popup's OK
-                    // button resets it.
-                    removeLoading = false;
+                    // When a popup is shown, only its OK button resets the flag. Otherwise it is
+                    // reset at the end.
                     indicationWrapper.ShowCloseButton = true;
                     break;
                 case IndicationFlavor.MissingCustomerState:
@@ -124,9 +124,9 @@ namespace MisaNor.Core.Commands.Users
                 case IndicationFlavor.PendingHolidayRequest:
                 case IndicationFlavor.DecidedHolidayRequest:
                     // On the live system these notices do nothing beyond being marked as opened,
-                    // and the method stops here.
+                    // and the rest of this case is skipped.
                     if (GlobalConstants.SystemType == Application.SystemType.LiveSystem)
-                        return;
+                        break;
 
                     if (indication.Aggregate)
                     {
