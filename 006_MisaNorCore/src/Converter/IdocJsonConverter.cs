@@ -37,6 +37,7 @@ namespace MisaNor.Core.Converter
         private Type _masterObjType = null;
         private bool _nullStringIsEmpty = false;
         private bool _stringToUppercase = false;
+        private IdocPropertyAttribute _embededListProperty = null;
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
@@ -414,6 +415,7 @@ namespace MisaNor.Core.Converter
                         // The declared ForType is passed down as the parent type, so nested
                         // attributes can tell which owner they are read for.
                         Type prType = idocProperty.ForType ?? type;
+                        _embededListProperty = idocProperty;
                         result = HandleEmbededProperty(result, parsedJObject, prop, prType);
                     }
                     else if (!string.IsNullOrWhiteSpace(idocProperty.Path))
@@ -459,8 +461,7 @@ namespace MisaNor.Core.Converter
 
         private object HandleList(JObject parsedJObject, PropertyInfo propertyInfo, Type itemType, Type listType)
         {
-            IdocPropertyAttribute idocPropertyAttr =
-                propertyInfo.GetCustomAttribute<IdocPropertyAttribute>();
+            IdocPropertyAttribute idocPropertyAttr = _embededListProperty;
             if (idocPropertyAttr == null) return null;
             object handleResult = HandlePathProperty(null, idocPropertyAttr,
                 parsedJObject, propertyInfo, itemType, listType);
