@@ -152,6 +152,8 @@ namespace MisaNor.Core.Database
 
             // Creators were collected newest first, so iterating backwards applies them oldest
             // first; the loop stops at the first failure.
+            try
+            {
             for (var i = maxSteps - 1; success && i >= 0; i--)
             {
                 var elem = creators[i];
@@ -166,6 +168,12 @@ namespace MisaNor.Core.Database
                 {
                     ("Migrate für SchemaCreator=" + elem.GetType().FullName + " nicht erfolgreich!").ForAll();
                 }
+            }
+            }
+            catch
+            {
+                await Connection.Rollback();
+                throw;
             }
 
             // All creators share one transaction: either every step is committed or everything is
