@@ -18,9 +18,9 @@ namespace MisaNor.Core.Database.Schemes
             var success = true;
             try
             {
-                // Each view is rebuilt only when EffectiveTables contains it, so a run that
+                // Each view is rebuilt when EffectiveTables is unset or contains it, so a run that
                 // narrows the effective set skips the views left out.
-                if (EffectiveTables.Contains(typeof(CustomerAddressView)))
+                if (EffectiveTables == null || EffectiveTables.Contains(typeof(CustomerAddressView)))
                 {
                     // The view is built with a null argument because here it is used only to
                     // recreate its definition.
@@ -28,19 +28,19 @@ namespace MisaNor.Core.Database.Schemes
                     await view.RecreateView(connection);
                 }
                 
-                if (EffectiveTables.Contains(typeof(CustomerGroupView)))
+                if (EffectiveTables == null || EffectiveTables.Contains(typeof(CustomerGroupView)))
                 {
                     var view = new CustomerGroupView(null);
                     await view.RecreateView(connection);
                 }
                 
-                if (EffectiveTables.Contains(typeof(CustomerManagementDbView)))
+                if (EffectiveTables == null || EffectiveTables.Contains(typeof(CustomerManagementDbView)))
                 {
                     var view = new CustomerManagementDbView(null);
                     await view.RecreateView(connection);
                 }
                 
-                if (EffectiveTables.Contains(typeof(CustomerAttributesView)))
+                if (EffectiveTables == null || EffectiveTables.Contains(typeof(CustomerAttributesView)))
                 {
                     var view = new CustomerAttributesView(null);
                     await view.RecreateView(connection);
