@@ -105,33 +105,33 @@ namespace MisaNor.Core.Database.Schemes
 
             /* recreate views */
             var customerAddressView = new CustomerAddressView(null);
-            await customerAddressView.RecreateView(connection);
+            success = await customerAddressView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var customerAttributesView = new CustomerAttributesView(null);
-            await customerAttributesView.RecreateView(connection);
+            success = await customerAttributesView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var customerGroupView = new CustomerGroupView(null);
-            await customerGroupView.RecreateView(connection);
+            success = await customerGroupView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var customerManamgementDbView = new CustomerManagementDbView(null);
-            await customerManamgementDbView.RecreateView(connection);
+            success = await customerManamgementDbView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var customerShippingView = new CustomerShippingView(null);
-            await customerShippingView.RecreateView(connection);
+            success = await customerShippingView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var customerTourAllocationView = new CustomerTourAllocationView(null);
-            await customerTourAllocationView.RecreateView(connection);
+            success = await customerTourAllocationView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             // The report views take more constructor arguments, all null here, since only the view
             // definition is recreated.
             var customerContactReportView = new CustomerContactReportView(null, null, null);
-            await customerContactReportView.RecreateView(connection);
+            success = await customerContactReportView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var interestPersonReportView = new InterestPersonReportView(null, null, null);
-            await interestPersonReportView.RecreateView(connection);
+            success = await interestPersonReportView.RecreateView(connection) && success;
             SendEvent(step++, maxSteps, success);
             var internalContactReportView = new InternalContactReportView(null, null);
-            await internalContactReportView.RecreateView(connection);
+            success = await internalContactReportView.RecreateView(connection) && success;
             // The last event uses step without incrementing so the reported progress ends at
             // maxSteps.
             SendEvent(step, maxSteps, success);
