@@ -22,7 +22,7 @@ namespace MisaNor.Core.Database.Schemes
                 if (EffectiveTables.Contains(typeof(CustomerContactReportView)))
                 {
                     var view = new CustomerContactReportView(null, null, null);
-                    await view.RecreateView(connection);
+                    success = await view.RecreateView(connection);
                 }
             }
             catch (Exception e)
