@@ -204,11 +204,11 @@ namespace MisaNor.Core.DatabaseViews
             }
             else if (propertyType == typeof(float) || propertyType == typeof(float?))
             {
-                value = SQLite3.ColumnDouble(stmt, column);
+                value = (float)SQLite3.ColumnDouble(stmt, column);
             }
             else if (propertyType == typeof(decimal) || propertyType == typeof(decimal?))
             {
-                value = SQLite3.ColumnDouble(stmt, column);
+                value = (decimal)SQLite3.ColumnDouble(stmt, column);
             }
             else if (propertyType == typeof(DateTime) || propertyType == typeof(DateTime?))
             {
