@@ -105,7 +105,16 @@ namespace MisaNor.Core.Extensions
 						Stacktrace = e.StackTrace,
 						Type = e.GetType().Name
 					};
-					await exceptionService.HandleException(exception);
+					try
+					{
+						await exceptionService.HandleException(exception);
+					}
+					catch
+					{
+						OpenTransactions = 0;
+						_semaphoreSlim.Release();
+						throw;
+					}
 				}
 			}
 
@@ -168,13 +177,13 @@ namespace MisaNor.Core.Extensions
 		{
 			await _semaphoreSlim.WaitAsync();
 
-			// Decremented before the check: a Commit with nothing open drives the count to -1 and
-			// throws, and the count then stays at -1 until AbortTransaction or a failed Begin
-			// resets it.
+			// Decremented before the check: a Commit with nothing open resets the count to 0 and
+			// throws.
 			OpenTransactions--;
 
 			if (OpenTransactions < 0)
 			{
+				OpenTransactions = 0;
 				_semaphoreSlim.Release();
 				throw new InvalidOperationException($"Commit::_openTransactions={OpenTransactions}: Keine Verbindung offen");
 			}
@@ -204,11 +213,12 @@ namespace MisaNor.Core.Extensions
 		{
 			await _semaphoreSlim.WaitAsync();
 
-			// Same counting rule as Commit: a Rollback with nothing open throws and leaves the
-			// count at -1.
+			// Same counting rule as Commit: a Rollback with nothing open resets the count to 0
+			// and throws.
 			OpenTransactions--;
 			if (OpenTransactions < 0)
 			{
+				OpenTransactions = 0;
 				_semaphoreSlim.Release();
 				throw new InvalidOperationException($"Rollback::_openTransactions={OpenTransactions}: Keine Verbindung offen");
 			}
@@ -650,14 +660,14 @@ namespace MisaNor.Core.Extensions
 			}
 			catch (Exception e)
 			{
-				res = null;
+				res = function == default ? null : new List<T>();
 				Logger.Log($"Model={typeof(T).FullName}", Severity.Error);
 				Logger.Log(e.Message, Severity.Error);
 				Logger.Log(e.StackTrace, Severity.Error);
 			}
 
-			// If the filtered or recursive load threw, the whole table is read without filter or
-			// children; an error from that read is not caught.
+			// If the unfiltered load threw, the whole table is read without children; a filtered
+			// load that threw yields an empty list. An error from that read is not caught.
 			res ??= await conn.Table<T>().ToListAsync();
 
 			return res;
