@@ -21,9 +21,8 @@ namespace MisaNor.Core.Extensions
                 return text;
 
             var result = string.Format(culture, "{0:N}", @decimal);
-            // Splitting on ',' drops the formatted decimals only in cultures where ',' is the
-            // decimal separator.
-            var splitted = result.Split(',');
+            // Splitting on the culture's decimal separator drops the formatted decimals.
+            var splitted = result.Split(new[] { culture.NumberFormat.NumberDecimalSeparator }, StringSplitOptions.None);
             result = splitted[0];
 
             if (allowDecimal && text.Contains(","))
