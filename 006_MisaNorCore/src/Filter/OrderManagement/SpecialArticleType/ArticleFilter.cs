@@ -28,7 +28,7 @@ namespace MisaNor.Core.Filter.OrderManagement.SpecialArticleType
     }
 
     /// <summary>
-    /// The list overload keeps everything that is not an OrderSeminar.
+    /// The list overload keeps only OrderSeminar items.
     /// </summary>
     public class SeminarFilter : BaseFilter<BaseOrder>
     {
@@ -36,7 +36,7 @@ namespace MisaNor.Core.Filter.OrderManagement.SpecialArticleType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var articleList = orderlist.Where(item => !(item is OrderSeminar)).ToList();
+            var articleList = orderlist.Where(item => item is OrderSeminar).ToList();
 
             return articleList;
         }
