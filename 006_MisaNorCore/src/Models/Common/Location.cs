@@ -184,7 +184,8 @@ namespace MisaNor.Core.Models.Common
                 && string.Equals(City, location.City)
                 && string.Equals(PoBox, location.PoBox)
                 && string.Equals(PoboxPostalCode, location.PoboxPostalCode)
-                && string.Equals(CountryCode, location.CountryCode);
+                && string.Equals(CountryCode, location.CountryCode)
+                && string.Equals(Number, location.Number);
         }
     }
 }
