@@ -66,7 +66,7 @@ namespace MisaNor.Core.Models.CustomerConditions
             var filteredTiers = new List<NetPriceDiscountTier>();
             // Keeps one tier per MinItemCount; the first row of each group wins, so duplicate
             // thresholds collapse to a single price.
-            var grouped = allTiers.GroupBy(item => item.MinItemCount);
+            var grouped = allTiers.GroupBy(item => item.MinItemCount).OrderBy(group => group.Key);
             foreach (var group in grouped)
             {
                 if (cancellationToken.IsCancellationRequested)
