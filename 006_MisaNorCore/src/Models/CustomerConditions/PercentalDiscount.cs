@@ -152,7 +152,7 @@ namespace MisaNor.Core.Models.CustomerConditions
         }
 
         /// <summary>
-        /// Expects Tiers ordered by ascending minimum total; the last tier whose minimum is not
+        /// Walks Tiers in ascending order of minimum total; the last tier whose minimum is not
         /// above total wins. Example: tiers 0→2, 500→5, 1000→8 with total 700 give 5. A null
         /// minimum never compares greater, so such a tier always matches. Returns null on
         /// cancellation, null Tiers or no matching tier.
@@ -162,7 +162,7 @@ namespace MisaNor.Core.Models.CustomerConditions
             if (discount.Tiers == null) return null;
 
             decimal? lastDiscount = null;
-            foreach (var tier in discount.Tiers)
+            foreach (var tier in discount.Tiers.OrderBy(item => item.MinSummedPriceValue))
             {
                 if (cancellationToken.IsCancellationRequested)
                 {
