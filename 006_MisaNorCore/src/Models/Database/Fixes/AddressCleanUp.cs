@@ -280,10 +280,16 @@ namespace MisaNor.Core.Models.Database.Fixes
                     continue; //something went wrong
                 }
 
-                // Null keys are excluded because they can never match a quoted id.
-                var sql = "SELECT " + addressName + " FROM " + map.TableName + " WHERE " + addressName + " is not null";
+                var addressNames = type.GetProperties()
+                    .Where(p => p.GetCustomAttributes<ForeignKeyAttribute>().Any(a => a.ForeignType == typeof(Address)))
+                    .Select(p => p.Name).ToList();
+                foreach (var keyName in addressNames)
+                {
+                    // Null keys are excluded because they can never match a quoted id.
+                    var sql = "SELECT " + keyName + " FROM " + map.TableName + " WHERE " + keyName + " is not null";
 
-                addressIds = await GetAddressIds(sql, connectionWithLock, addressIds);
+                    addressIds = await GetAddressIds(sql, connectionWithLock, addressIds);
+                }
             }
 
             // Skipping on empty avoids building an empty IN () list.
