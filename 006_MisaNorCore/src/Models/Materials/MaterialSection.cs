@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MisaNor.Core.Models.Tree;
@@ -42,6 +43,8 @@ namespace MisaNor.Core.Models.Materials
                 // A 3-character group code is rejected here, because RequiresCorrectLocator
                 // accepts it but the length check does not.
                 MaterialLocator.RequiresLocator(value, MaterialTreeMemberKind.Section);
+                if (value.Length != 2)
+                    throw new ArgumentException("A section id must be exactly 2 characters.", nameof(value));
                 _id = value;
             }
         }
