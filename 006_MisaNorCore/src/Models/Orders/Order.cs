@@ -27,9 +27,8 @@ namespace MisaNor.Core.Models.Orders
             get => _dateOfDelivery.Date;
             set
             {
-                // ToLocalTime is applied even to Local or Unspecified values, unlike the other
-                // date setters; an Unspecified value is treated as UTC and may move by a day.
-                _dateOfDelivery = value.ToLocalTime().Date;
+                // ToLocalTime is applied only to UTC values, like the other date setters.
+                _dateOfDelivery = ((value.Kind == DateTimeKind.Utc) ? value.ToLocalTime() : value).Date;
                 OnPropertyChanged(nameof(DateOfDelivery));
             }
         }
