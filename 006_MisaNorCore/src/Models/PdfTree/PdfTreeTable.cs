@@ -84,7 +84,7 @@ namespace MisaNor.Core.Models.PdfTree
             if (row > Rows)
                 throw new ArgumentException(string.Format("Row={0}; MaxRows={1}", row, Rows));
 
-            var pdfRow = _rows[row];
+            var pdfRow = _rows[row] ?? new PdfTreeRow(Columns, _rowHeight) { Parent = this };
             for (int col = 0; col < Columns; col++)
             {
                 blockedWidth += pdfRow.ColWidth(col);
@@ -102,7 +102,7 @@ namespace MisaNor.Core.Models.PdfTree
             if (row > Rows)
                 throw new ArgumentException(string.Format("Row={0}; MaxRows={1}", row, Rows));
 
-            var pdfRow = _rows[row];
+            var pdfRow = _rows[row] ?? new PdfTreeRow(Columns, _rowHeight) { Parent = this };
             for (int col = 0; col < Columns; col++)
             {
                 double width = pdfRow.ColWidth(col);
