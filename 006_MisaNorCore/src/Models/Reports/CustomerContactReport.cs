@@ -21,7 +21,7 @@ namespace MisaNor.Core.Models.Reports
                 case "Besuch mit Auftrag":
                     return CustomerContactReportType.VisitWithOrder;
                 case "Auftrag ohne Besuch":
-                    return CustomerContactReportType.VisitWithoutOrder;
+                    return CustomerContactReportType.VisitWithOrder;
                 case "Besuch, nicht angetroffen":
                     return CustomerContactReportType.CustomerNotFound;
                 case "Besuch ohne Auftrag":
