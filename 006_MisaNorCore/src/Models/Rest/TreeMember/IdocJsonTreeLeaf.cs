@@ -133,10 +133,10 @@ namespace MisaNor.Core.Models.Rest.TreeMember
 				overrideTokenType = JsonToken.String;
 				overrideValue = string.Empty;
 			}
-			// Upper-casing uses the raw Value.ToString(), so it replaces a formatted date, time or
-			// converter value.
-			if (StringToUppercase && Value != null && overrideTokenType == JsonToken.String) // Wenn String, alles in Großbuchstaben
-				overrideValue = Value.ToString().ToUpper();
+			// Upper-casing uses the value as formatted or converted above, so a formatted date,
+			// time or converter value is kept.
+			if (StringToUppercase && overrideValue != null && overrideTokenType == JsonToken.String) // Wenn String, alles in Großbuchstaben
+				overrideValue = overrideValue.ToString().ToUpper();
 			// Truncation counts characters, not digits. For Float, "123.456" with MaxLength 5
 			// becomes 123.4. For Integer, only string values are shortened.
 			if (MaxLength > 0)
