@@ -67,16 +67,15 @@ namespace MisaNor.Core.Models.Tours
 		}
 
 		/// <summary>
-		/// The hash uses SyncStatus and SyncError rather than Id, so it changes when those change.
-		/// Keep allocations out of hash sets and dictionary keys while their sync state is being
+		/// The hash uses Id, matching Equals.
+		/// Keep allocations out of hash sets and dictionary keys while their Id is being
 		/// modified.
 		/// </summary>
 		public override int GetHashCode()
 		{
 			unchecked
 			{
-				var hashCode = (int)SyncStatus;
-				hashCode = (hashCode * 397) ^ (SyncError != null ? SyncError.GetHashCode() : 0);
+				var hashCode = Id.GetHashCode();
 				return hashCode;
 			}
 		}
