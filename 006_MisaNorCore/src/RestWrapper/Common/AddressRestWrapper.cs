@@ -124,6 +124,10 @@ namespace MisaNor.Core.RestWrapper.Common
                         // Phone and fax handling need the Id that HandleCustomerAddress assigns,
                         // so this call must come first.
                         address = await HandleCustomerAddress(address, addressWrapper.ObjectId, connection);
+                        if (address == null)
+                        {
+                            continue;
+                        }
                         address = await HandlePhonenumbers(addressWrapper, address, connection);
                         address = await HandleFaxnumbers(addressWrapper, address, connection);
 
@@ -246,6 +250,11 @@ namespace MisaNor.Core.RestWrapper.Common
             await connection.DeleteItems<PhoneUseAllocation>(item => item.AddressId == address.Id && item.CommType == CommTypeFax);
 
             FaxAddressAllocation.RemoveAll(item => item.AddressId == address.Id);
+            PhoneUseAllocation.RemoveAll(item => item.AddressId == address.Id && item.CommType == CommTypeFax);
+            PhoneUseAllocation.AddRange(wrapper.PhoneUsages
+                .Select((item, position) => new { item, position })
+                .Where(entry => entry.item?.CommType == CommTypeFax)
+                .Select(entry => new PhoneUseAllocation(address, entry.item, entry.position)));
 
             var index = 0;
             // Index gives each allocation its position in the incoming list, for example 0, 1, 2
