@@ -28,9 +28,9 @@ namespace MisaNor.Core.RestWrapper.Common
         /// separate segment groups under the same IDoc.
         /// </summary>
         [IdocProperty("IDOC.E1ADR3MAS.E1BPAD3VL", true)] public Address Address { get; set; }
-        [IdocProperty("IDOC.E1ADR2MAS.E1BPADTEL", true)] public List<RestAddress3TelWrapper> TelWrappers { get; set; }
-        [IdocProperty("IDOC.E1ADR2MAS.E1BPADFAX", true)] public List<RestAddress3FaxWrapper> FaxWrappers { get; set; }
-        [IdocProperty("IDOC.E1ADR2MAS.E1BPADSMTP", true)] public List<RestAddress3MailWrapper> MailWrappers { get; set; }
+        [IdocProperty("IDOC.E1ADR3MAS.E1BPADTEL", true)] public List<RestAddress3TelWrapper> TelWrappers { get; set; }
+        [IdocProperty("IDOC.E1ADR3MAS.E1BPADFAX", true)] public List<RestAddress3FaxWrapper> FaxWrappers { get; set; }
+        [IdocProperty("IDOC.E1ADR3MAS.E1BPADSMTP", true)] public List<RestAddress3MailWrapper> MailWrappers { get; set; }
     }
 
     /// <summary>
