@@ -281,9 +281,14 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
             // Customer number takes precedence over customer group. Example: key "4711AB" with
             // customer "4711" gives index 0, length 4, position 4, and locator "AB".
             var replacement = wrapper.CustomerNumber ?? wrapper.CustomerGroup;
+            if (replacement == null)
+            {
+                Logger.Log($"DOCNUM={wrapper.DocNum}: weder Kundennummer noch Kundengruppe vorhanden", Severity.Warning);
+                return;
+            }
             var index = key.IndexOf(replacement, StringComparison.CurrentCulture);
             var length = replacement?.Length ?? 0;
-            var position = index + length;
+            var position = index >= 0 ? index + length : 0;
             var locatorValue = position > 0 ? key.Substring(position) : key;
 
             if (string.IsNullOrWhiteSpace(locatorValue))
@@ -401,13 +406,15 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
            {
                var localTiers = await connection.GetTable<PercentalDiscountTier>(item => item.DiscountId == localDiscount.ConditionNumber);
                await connection.DeleteItems(localTiers, false, false);
-               _percentalDiscountTiers.RemoveAll(item => item.DiscountId == localDiscount.ConditionNumber);
-               _percentalDiscounts.RemoveAll(item => item.ConditionNumber == localDiscount.ConditionNumber);
            }
+           _percentalDiscountTiers.RemoveAll(item => item.DiscountId == percentalDiscount.ConditionNumber);
+           _percentalDiscounts.RemoveAll(item => item.ConditionNumber == percentalDiscount.ConditionNumber);
 
             if(DeleteCondition(wrapper))
             {
                 Logger.Log($"DOCNUM={wrapper.DocNum} hat Lösch-Flag. Wird gelöscht, wenn lokal vorhanden");
+                if (localDiscount != null)
+                    await connection.DeleteItem(localDiscount);
                 return;
             }
             // The discount row itself is written by UpdateItems in Migrate. Its tiers are queued
@@ -534,9 +541,9 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
               netDiscount.DocNum = GetHigherDocNum(netDiscount.DocNum, localNetDiscount.DocNum);
               var netPriceTiers = await connection.GetTable<NetPriceDiscountTier>(item => item.DiscountId == netDiscount.ConditionNumber);
               await connection.DeleteItems(netPriceTiers, false, true);
-              _netDiscounts.RemoveAll(item => item.ConditionNumber == localNetDiscount.ConditionNumber);
-              _netDiscountTiers.RemoveAll(item => item.DiscountId == localNetDiscount.ConditionNumber);
           }
+          _netDiscounts.RemoveAll(item => item.ConditionNumber == netDiscount.ConditionNumber);
+          _netDiscountTiers.RemoveAll(item => item.DiscountId == netDiscount.ConditionNumber);
 
           // On a deletion flag the local header is deleted directly after its tiers.
           if (DeleteCondition(wrapper))
