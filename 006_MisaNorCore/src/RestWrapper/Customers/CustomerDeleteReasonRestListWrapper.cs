@@ -47,9 +47,17 @@ namespace MisaNor.Core.RestWrapper.Customers
 		    await connection.BeginTransaction();
 
 		    // An empty list still opens and commits a transaction.
-		    await connection.UpdateItems(Reasons);
+		    try
+		    {
+			    await connection.UpdateItems(Reasons);
 
-		    await connection.Commit();
+			    await connection.Commit();
+		    }
+		    catch
+		    {
+			    await connection.Rollback();
+			    throw;
+		    }
 
 		    // The measured time covers only the transaction, from its start through the commit.
 		    totalWatch.Stop();
