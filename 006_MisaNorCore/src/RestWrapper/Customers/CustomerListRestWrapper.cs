@@ -362,7 +362,19 @@ namespace MisaNor.Core.RestWrapper.Customers
             foreach (var newCustomer in customers)
             {
                 var endpoint = $"/customerchanges";
-                var customerWrapper = await GetCustomerRestWrapper(type, newCustomer, connection);
+                CustomerRestWrapper customerWrapper;
+                try
+                {
+                    customerWrapper = await GetCustomerRestWrapper(type, newCustomer, connection);
+                }
+                catch (Exception e)
+                {
+                    success = false;
+                    Logger.Log(e.Message, Severity.Error);
+                    Logger.Log(e.StackTrace, Severity.Error);
+                    synchronizationService.SendProgressNotification<CustomerListRestWrapper>(new SynchronizationEventArgs(message, ++subStep, maxSubSteps));
+                    continue;
+                }
                 // The payload is serialised before sending, so it can be logged if the send fails.
                 var json = JsonConvert.SerializeObject(customerWrapper);
                 try
@@ -690,12 +702,13 @@ namespace MisaNor.Core.RestWrapper.Customers
             }
             await connection.UpdateItems(tourAllocations);
 
-            // Only the status of this record is changed here. It is not written by this method.
+            // The customer number and status of this record are changed and written here.
             var extendedCustomerInfo = await connection.GetItem<ExtendedCustomerInfo>(item => item.CustomerNumber == localCustomer.Id);
             if (extendedCustomerInfo != null)
             {
                 extendedCustomerInfo.CustomerNumber = customerRestWrapper.Id;
                 extendedCustomerInfo.SyncStatus = SynchronizationStatus.Updated;
+                await connection.UpdateItem(extendedCustomerInfo);
             }
 
             await connection.DeleteItem(localCustomer);
