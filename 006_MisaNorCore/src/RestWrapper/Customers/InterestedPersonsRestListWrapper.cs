@@ -89,18 +89,20 @@ namespace MisaNor.Core.RestWrapper.Customers
 
             foreach (var interestedPerson in this.Wrappers)
             {
+                InterestedPerson localInterestedPerson = null;
+                var localDeleted = false;
+
                 try
                 {
-                    // When a cancel is requested, the method returns at once, before the bulk
-                    // save. So nothing from this page is saved, but local copies already deleted
-                    // in earlier iterations stay deleted.
+                    // When a cancel is requested, the loop stops at once. The records already
+                    // handled in earlier iterations are still written by the bulk save below.
                     if (SynchronizationService.CancelSync)
                     {
                         Logger.Log("CancelSync == true; Migrate wird abgebrochen");
-                        return success;
+                        break;
                     }
 
-                    var localInterestedPerson =
+                    localInterestedPerson =
                         await connection.GetItem<InterestedPerson>(item => item.Id == interestedPerson.Id);
 
                     // A prospect with a delete marker is only logged. It is still stored like any
@@ -116,6 +118,8 @@ namespace MisaNor.Core.RestWrapper.Customers
                     if (localInterestedPerson != null)
                     {
                         await localInterestedPerson.LoadAddress(localInterestedPerson.AddressId, connection);
+
+                        localDeleted = true;
 
                         if (localInterestedPerson.Address != null)
                         {
@@ -150,6 +154,27 @@ namespace MisaNor.Core.RestWrapper.Customers
                     success = false;
                     Logger.Log(e.Message, Severity.Error);
                     Logger.Log(e.StackTrace, Severity.Error);
+
+                    if (localDeleted)
+                    {
+                        try
+                        {
+                            if (localInterestedPerson.Address != null)
+                            {
+                                if (localInterestedPerson.Address.Location != null)
+                                    await connection.UpdateItem(localInterestedPerson.Address.Location, false, false, true);
+
+                                await connection.UpdateItem(localInterestedPerson.Address, false, false, true);
+                            }
+
+                            newInterestedPersons.Add(localInterestedPerson);
+                        }
+                        catch (Exception restoreException)
+                        {
+                            Logger.Log(restoreException.Message, Severity.Error);
+                        }
+                    }
+
                     continue;
                 }
             }
