@@ -78,14 +78,14 @@ namespace MisaNor.Core.RestWrapper.Holiday
 
             foreach (var item in inserted)
             {
-                // success is overwritten per item, so the result reflects only the last item sent;
+                // success stays false once any item fails, while every item is still sent;
                 // an empty set returns true.
-                success = await HandleAndSendCancellation(connection, item, subStep++, maxSubStep, synchronizationService);
+                success = await HandleAndSendCancellation(connection, item, subStep++, maxSubStep, synchronizationService) && success;
             }
 
             foreach (var item in updated)
             {
-                success = await HandleAndSendCancellation(connection, item, subStep++, maxSubStep, synchronizationService);
+                success = await HandleAndSendCancellation(connection, item, subStep++, maxSubStep, synchronizationService) && success;
             }
 
             return success;
