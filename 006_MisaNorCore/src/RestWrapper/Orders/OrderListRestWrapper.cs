@@ -86,9 +86,9 @@ namespace MisaNor.Core.RestWrapper.Orders
                         return success;
                     }
 
-                    // Success reflects only the last order, as each iteration overwrites it; an
-                    // earlier failure is lost when a later order succeeds.
-                    success = await HandleSendOrder(order, connection, synchronizationService);
+                    // Success stays false once any order has failed, even if later orders succeed.
+                    if (!await HandleSendOrder(order, connection, synchronizationService))
+                        success = false;
                 }
                 catch (Exception e)
                 {
@@ -363,8 +363,9 @@ namespace MisaNor.Core.RestWrapper.Orders
                     if (SynchronizationService.CancelSync)
                     {
                         Logger.Log("CancelSync == true; Migrate wird abgebrochen");
-                        // Cancel commits what was done so far; orders collected in the lists but
-                        // not yet written by UpdateItems are not saved.
+                        // Cancel writes the orders collected so far and commits what was done.
+                        await connection.UpdateItems(orders);
+                        await connection.UpdateItems(ordersSeminar);
                         await connection.Commit();
                         return success;
                     }
@@ -778,8 +779,8 @@ namespace MisaNor.Core.RestWrapper.Orders
             await connection.DeleteItems(localTexts);
 
             order.Texts = new List<OrderTextAllocation>();
-            // Only one existing allocation is reused; its Id is given to every new allocation, so
-            // with several lines they share that Id.
+            // Only one existing allocation is reused; its Id is given to the first new allocation
+            // only, the others get their own Id.
             var localText = localTexts.FirstOrDefault(item => item.CustomerTextSectionId == textWrapper.Id);
             var section = localSections.FirstOrDefault() ?? new CustomerTextSection {Id = textWrapper.Id};
 
@@ -808,7 +809,7 @@ namespace MisaNor.Core.RestWrapper.Orders
                     
                     var allocation = new OrderTextAllocation
                     {
-                        Id = localText?.Id,
+                        Id = orderNumber == 1 ? localText?.Id : null,
                         OrderId = order.Id,
                         Order = order,
                         CustomerTextSectionId = textWrapper.Id,
@@ -1027,8 +1028,8 @@ namespace MisaNor.Core.RestWrapper.Orders
             order.CreatingUser = await connection.GetItem<User>(item => item.DistrictId == order.CreatingUserId);
             var personId = string.Empty;
 
-            // Throws if a creating user Id is set but no matching user is stored.
-            if (order.CreatingUserId != null) personId = order.CreatingUser.PersonId;
+            // An empty person Id is sent if no matching user is stored.
+            if (order.CreatingUserId != null) personId = order.CreatingUser?.PersonId ?? string.Empty;
 
             if (Mvx.IoCProvider.TryResolve(out ICustomerService service))
                 customer = await service.GetCustomerAssortmentByCustomerId(order.CustomerId);
