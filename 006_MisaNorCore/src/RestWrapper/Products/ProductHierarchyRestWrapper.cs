@@ -133,18 +133,27 @@ namespace MisaNor.Core.RestWrapper.Products
                     Logger.Log(e.Message, Severity.Error);
                     Logger.Log(e.StackTrace, Severity.Error);
                     // The exception is rethrown, so the rollback branch below is never reached
-                    // from here and the transaction stays open.
+                    // from here; the transaction is rolled back first.
+                    await connection.Rollback();
                     throw e;
                 }
             }
 
             if (success)
             {
-                // Writes go from the leaves up to the sections, all before the single Commit.
-                await connection.UpdateItems<Product>(products, false, false);
-                await connection.UpdateItems(subGroups, false, false);
-                await connection.UpdateItems(groups, false, false);
-                await connection.UpdateItems(ProductSections, false, false);
+                try
+                {
+                    // Writes go from the leaves up to the sections, all before the single Commit.
+                    await connection.UpdateItems<Product>(products, false, false);
+                    await connection.UpdateItems(subGroups, false, false);
+                    await connection.UpdateItems(groups, false, false);
+                    await connection.UpdateItems(ProductSections, false, false);
+                }
+                catch
+                {
+                    await connection.Rollback();
+                    throw;
+                }
                 await connection.Commit();
             }
             else
