@@ -86,14 +86,14 @@ namespace MisaNor.Core.RestWrapper.Products
             new SynchronizationEventArgs("Produkte", ++step, GetActResultCount(), true));
 
           localItem.Ean = prodcutRestWrapper.Ean;
-          localItem.Longteaser = prodcutRestWrapper.Languages.LanguageContainer.Teaser;
-          localItem.Subline = prodcutRestWrapper.Languages.LanguageContainer.Subline;
-          localItem.Body = prodcutRestWrapper.Languages.LanguageContainer.Body;
-          localItem.Ingredients = prodcutRestWrapper.Languages.LanguageContainer.Ingredients;
-          localItem.Usage = prodcutRestWrapper.Languages.LanguageContainer.Usage;
-          localItem.Inci = prodcutRestWrapper.Languages.LanguageContainer.Inci;
-          localItem.Intro = prodcutRestWrapper.Languages.LanguageContainer.Intro;
-          localItem.PackagingText = prodcutRestWrapper.Languages.LanguageContainer.PackagingText;
+          localItem.Longteaser = prodcutRestWrapper.Languages?.LanguageContainer?.Teaser;
+          localItem.Subline = prodcutRestWrapper.Languages?.LanguageContainer?.Subline;
+          localItem.Body = prodcutRestWrapper.Languages?.LanguageContainer?.Body;
+          localItem.Ingredients = prodcutRestWrapper.Languages?.LanguageContainer?.Ingredients;
+          localItem.Usage = prodcutRestWrapper.Languages?.LanguageContainer?.Usage;
+          localItem.Inci = prodcutRestWrapper.Languages?.LanguageContainer?.Inci;
+          localItem.Intro = prodcutRestWrapper.Languages?.LanguageContainer?.Intro;
+          localItem.PackagingText = prodcutRestWrapper.Languages?.LanguageContainer?.PackagingText;
 
           await connection.UpdateItem(localItem);
 
@@ -293,11 +293,11 @@ namespace MisaNor.Core.RestWrapper.Products
     {
       if (download)
       {
-        _articleMediaService.AddToDownloadMedia(media);
+        ArticleMediaService?.AddToDownloadMedia(media);
       }
       else
       {
-        _articleMediaService.AddToDeleteMedia(media);
+        ArticleMediaService?.AddToDeleteMedia(media);
       }
     }
   }
