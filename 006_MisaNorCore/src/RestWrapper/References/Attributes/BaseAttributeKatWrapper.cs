@@ -40,7 +40,7 @@ namespace MisaNor.Core.RestWrapper.References.Attributes
 
             // Old values of this kind are deleted first, so values the server no longer sends
             // disappear once the transaction commits.
-            await connection.DeleteItems<CustomerAttribute>(item => item.AttributeNameId == AttributeNameId);
+            await connection.DeleteItems<CustomerAttributeValue>(item => item.AttributeNameId == AttributeNameId);
 
             // A failing item is only logged; the loop goes on, and success stays false, so the
             // rollback at the end also restores the deleted values.
@@ -50,9 +50,10 @@ namespace MisaNor.Core.RestWrapper.References.Attributes
                     if (SynchronizationService.CancelSync)
                     {
                         Logger.Log($"CancelSync == true; Migrate wird abgebrochen", Severity.Trace);
-                        // Cancelling returns without Commit or Rollback, so the transaction opened
-                        // above is left open.
-                        return success;
+                        // Cancelling rolls back the transaction opened above, so the deleted values
+                        // are restored.
+                        await connection.Rollback();
+                        return false;
                     }
 
                     // Copies the received value into Value and stamps the kind, so the rows can be
