@@ -54,9 +54,9 @@ namespace MisaNor.Core.RestWrapper.References
                     if (SynchronizationService.CancelSync)
                     {
                         Logger.Log("CancelSync == true; Migrate wird abgebrochen");
-                        // A cancel midway commits the deletion plus the entries written so far,
-                        // leaving a partial table.
-                        await connection.Commit();
+                        // A cancel midway rolls back the deletion and the entries written so far,
+                        // keeping the previous table.
+                        await connection.Rollback();
                         return success;
                     }
                     synchronizationService.SendProgressNotification<PaymentCondition>(new SynchronizationEventArgs("Zahlungsbedingung", step++, total, true, Severity.Debug));
