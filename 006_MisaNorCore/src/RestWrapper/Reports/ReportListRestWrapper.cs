@@ -155,8 +155,8 @@ namespace MisaNor.Core.RestWrapper.Reports
             if (travelReportRestWrapper.OutOfBands)
                 return;
 
-            var date = travelReportRestWrapper.Date.Date.ToUniversalTime();
-            // The cars for the day are replaced: every local car row for this user and UTC day is
+            var date = travelReportRestWrapper.Date.Date;
+            // The cars for the day are replaced: every local car row for this user and day is
             // deleted, then the server's list is written. A null Cars list therefore clears the
             // day.
             var localTravelCars = await connection.GetTable<TravelReportCar>(item => (item.Date == date && item.UserId == travelReportRestWrapper.CreatingUserId), false);
@@ -174,9 +174,9 @@ namespace MisaNor.Core.RestWrapper.Reports
                 // The license plate from the server is checked first. If it is not found locally,
                 // the user's assigned car is the fallback.
                 var localCar = await connection.GetItem<Car>(item => (item.LicensePlate != null && item.LicensePlate == travelReportCar.LicenseFromMw), false);
-                // This throws a NullReferenceException when no User has DistrictId equal to
-                // CreatingUserId. The exception rolls back the whole report.
-                var userCar = await connection.GetItem<Car>(item => item.Id == user.CarId, false);
+                // When no User has DistrictId equal to CreatingUserId, there is no assigned car
+                // to fall back on.
+                var userCar = user == null ? null : await connection.GetItem<Car>(item => item.Id == user.CarId, false);
                 localCar = localCar ?? userCar;
 
                 // The fallback car counts only when its plate matches. If it does not match, a new
@@ -193,8 +193,8 @@ namespace MisaNor.Core.RestWrapper.Reports
                     };
                     await connection.UpdateItem(travelReportCar.Car);
                     travelReportCar.CarId = travelReportCar.Car.Id;
-                    // The stored Date here is the unconverted day, whereas the lookup above
-                    // compares against the UTC-converted value.
+                    // The stored Date here is the unconverted day, the same value the lookup
+                    // above compares against.
                     travelReportCar.Date = travelReportRestWrapper.Date.Date;
                     travelReportCar.User = user;
                     travelReportCar.UserId = user?.DistrictId;
@@ -465,14 +465,23 @@ namespace MisaNor.Core.RestWrapper.Reports
             catch (ApiException e)
             {
                 success = false;
-                // The error body is expected to be a BackendErrorResponse. If it is not,
-                // deserialization can fail or return null, and that exception escapes this method.
-                var error = JsonConvert.DeserializeObject<BackendErrorResponse>(e.Content);
+                // The error body is expected to be a BackendErrorResponse. If it is not, the
+                // exception message is recorded instead.
+                BackendErrorResponse error = null;
+                try
+                {
+                    if (!string.IsNullOrWhiteSpace(e.Content))
+                        error = JsonConvert.DeserializeObject<BackendErrorResponse>(e.Content);
+                }
+                catch (JsonException)
+                {
+                    error = null;
+                }
 
-                report.SyncError = error.ErrorCode;
-                Logger.Log("ErrorMessage=" + error.ErrorMessage, Severity.Error);
-                Logger.Log("ErrorCode=" + error.ErrorCode, Severity.Error);
-                if (error.ErrorFields != null)
+                report.SyncError = error?.ErrorCode ?? e.Message;
+                Logger.Log("ErrorMessage=" + (error?.ErrorMessage ?? e.Message), Severity.Error);
+                Logger.Log("ErrorCode=" + error?.ErrorCode, Severity.Error);
+                if (error?.ErrorFields != null)
                 {
                     foreach (var errorField in error.ErrorFields)
                     {
