@@ -122,13 +122,16 @@ namespace MisaNor.Core.Services.Articles
 			List<NetPriceDuration> netPrices = await MainConnection.GetTable<NetPriceDuration>();
             List<GrossPriceDuration> grossPrices = await MainConnection.GetTable<GrossPriceDuration>();
             List<RecommendedRetailPriceDuration> recommendedPrices = await MainConnection.GetTable<RecommendedRetailPriceDuration>();
+            User favouriteUser = _userService.CurrentMinorUser ?? _userService.CurrentUser;
+            List<ArticleUserAllocation> favouriteAllocations = await MainConnection.GetTable<ArticleUserAllocation>(item => item.UserId == favouriteUser.DistrictId);
 
             foreach (Article article in articles)
 			{
 				article.MaterialGroup = materialGroups.FirstOrDefault(item => item.Id == article.MaterialGroupId);
-                // This overwrites the date-dependent sales state chosen in GetAllArticles with the
-                // raw SalesStateId, so a future-dated state shows here already.
-                article.SalesState = salesStates.FirstOrDefault(item => item.Id == article.SalesStateId);
+                // The date-dependent sales state chosen in GetAllArticles is kept while the
+                // SalesStateDate still lies in the future.
+                if (!article.SalesStateDate.IsValid() || DateTime.Now.Date.CompareTo(article.SalesStateDate.Date) >= 0)
+                    article.SalesState = salesStates.FirstOrDefault(item => item.Id == article.SalesStateId);
             }
 
             foreach (Article nonProducedArticle in nonProducedArticles)
@@ -154,8 +157,7 @@ namespace MisaNor.Core.Services.Articles
 				{
                     // A minor user, when set, takes precedence over the current user for favourite
                     // marking.
-                    User user = _userService.CurrentMinorUser ?? _userService.CurrentUser;
-                    bool isFavourite = sectionArticle.Users != null && sectionArticle.Users.Exists(item => item.DistrictId == user.DistrictId);
+                    bool isFavourite = favouriteAllocations.Exists(item => item.ArticleId == sectionArticle.Id);
 
 					Money netPrice = GetPriceForArticle(sectionArticle, netPrices);
 					Money grossPrice = GetPriceForArticle(sectionArticle, grossPrices);
@@ -184,8 +186,7 @@ namespace MisaNor.Core.Services.Articles
 				// Set inside the loop, so with no non-produced articles the header keeps its
 				// default open state regardless of collapsed.
 				nonProductionHeader.IsOpen = !collapsed;
-                User user = _userService.CurrentMinorUser ?? _userService.CurrentUser;
-                bool isFavourite = nonProducedArticle.Users != null && nonProducedArticle.Users.Exists(item => item.DistrictId == user.DistrictId);
+                bool isFavourite = favouriteAllocations.Exists(item => item.ArticleId == nonProducedArticle.Id);
                 
 				Money netPrice = GetPriceForArticle(nonProducedArticle, netPrices);
 				Money grossPrice = GetPriceForArticle(nonProducedArticle, grossPrices);
