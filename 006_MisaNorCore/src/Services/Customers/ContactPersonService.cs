@@ -153,9 +153,6 @@ namespace MisaNor.Core.Services.Customers {
 					await MainConnection.GetTable<ContactPerson>(item => item.CustomerId == customer.Id && item.SyncStatus == SynchronizationStatus.Inserted);
 
 			await MainConnection.DeleteItems(contactPersons, true, true);
-			foreach(var contactPerson in contactPersons) {
-				await MarkCustomerAsUpdated(contactPerson);
-			}
 		}
 
 		/// <summary>
