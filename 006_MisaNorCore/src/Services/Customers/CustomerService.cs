@@ -539,10 +539,11 @@ namespace MisaNor.Core.Services.Customers
                     continue;
 
                 customer.Attributes = allAttributes.Where(item => item.CustomerId == customer.Id).ToList();
-                // This replaces the list filtered above with every allocation of the customer, so
-                // with withAllChildren deleted allocations are included again and their Tour stays
-                // unset.
-                customer.TourAllocation = allTourAllocations.Where(item => item.CustomerId == customer.Id).ToList();
+                // This replaces the list above with the allocations of the customer, again leaving
+                // out deleted ones unless requested, and assigns their Tour.
+                customer.TourAllocation = allTourAllocations.Where(item => item.CustomerId == customer.Id && (includeDeleted || !_synchronizationService.CheckIfDeleted(item))).ToList();
+                foreach (var tourAllocation in customer.TourAllocation)
+                    tourAllocation.Tour ??= tours.FirstOrDefault(t => t.Id == tourAllocation.TourId);
                 customer.Group = customerGroups.Where(item => item.Id == customer.GroupId).FirstOrDefault();
 
                 customer.ShippingCondition = shippingConditions.Where(item => item.Id == customer.ShippingConditionId).FirstOrDefault();
@@ -909,12 +910,12 @@ namespace MisaNor.Core.Services.Customers
                 {
                     for (int i = 0; i < c1.Attributes.Count; i++)
                     {
-                        int? id1 = c1.Attributes[i].AttributeValue.AttributeNameId;
-                        string val1 = c1.Attributes[i].AttributeValue.Value;
+                        int? id1 = c1.Attributes[i].AttributeValue?.AttributeNameId;
+                        string val1 = c1.Attributes[i].AttributeValue?.Value;
 
-                        int? id2 = c2.Attributes[i].AttributeValue.AttributeNameId;
-                        string val2 = c2.Attributes[i].AttributeValue.Value;
-                        if (id1 != id2 || !val1.Equals(val2))
+                        int? id2 = c2.Attributes[i].AttributeValue?.AttributeNameId;
+                        string val2 = c2.Attributes[i].AttributeValue?.Value;
+                        if (id1 != id2 || !string.Equals(val1, val2))
                             return false;
                     }
                 }
