@@ -162,7 +162,7 @@ namespace MisaNor.Core.Services.Customers
                 Address = new Models.Common.Address(interestedPerson.Address),
                 SyncStatus = SynchronizationStatus.Inserted,
                 CreationDate = DateTime.UtcNow,
-                DistrictId = interestedPerson.CreatingUserId,
+                DistrictId = interestedPerson.CreatingUser.DistrictId,
                 District = interestedPerson.CreatingUser.District,
                 SalesRegionId = interestedPerson.CreatingUser.RegionId,
                 SalesRegion = interestedPerson.CreatingUser.Region,
