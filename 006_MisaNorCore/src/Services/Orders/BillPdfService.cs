@@ -352,14 +352,15 @@ namespace MisaNor.Core.Services.Orders
                 return;
             }
 
-            foreach (var downloadMedia in _toDownloadMediae)
+            var pending = _toDownloadMediae.ToList();
+            foreach (var downloadMedia in pending)
             {
                 await DownloadBillMedia(downloadMedia);
             }
 
-            // Cleared even where single downloads failed, since DownloadBillMedia handles its own
-            // errors; failed items are not retried from this queue.
-            _toDownloadMediae.Clear();
+            // Processed items are removed even where single downloads failed, since DownloadBillMedia
+            // handles its own errors; failed items are not retried from this queue.
+            _toDownloadMediae.RemoveAll(pending.Contains);
         }
 
 
