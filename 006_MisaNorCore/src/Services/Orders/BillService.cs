@@ -193,9 +193,10 @@ namespace MisaNor.Core.Services.Orders
                 sql += " AND ah.ArticleId = ?";
             }
 
+            sqlite3_stmt stmt = null;
             try
             {
-                var stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sql);
+                stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sql);
                 raw.sqlite3_bind_text(stmt, 1, customerId);
                 if (!string.IsNullOrWhiteSpace(articleId))
                     raw.sqlite3_bind_text(stmt, 2, articleId);
@@ -264,6 +265,11 @@ namespace MisaNor.Core.Services.Orders
             {
                 Debug.WriteLine(exception.Message);
             }
+            finally
+            {
+                if (stmt != null)
+                    SQLite3.Finalize(stmt);
+            }
 
             return result;
         }
@@ -294,9 +300,10 @@ namespace MisaNor.Core.Services.Orders
                 sql += " WHERE ah.ArticleId = ?";
             }
 
+            sqlite3_stmt stmt = null;
             try
             {
-                var stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sql);
+                stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sql);
                 if (!string.IsNullOrWhiteSpace(articleId))
                     raw.sqlite3_bind_text(stmt, 1, articleId);
 
@@ -353,6 +360,11 @@ namespace MisaNor.Core.Services.Orders
             catch (Exception exception)
             {
                 Debug.WriteLine(exception.Message);
+            }
+            finally
+            {
+                if (stmt != null)
+                    SQLite3.Finalize(stmt);
             }
 
             return result;
