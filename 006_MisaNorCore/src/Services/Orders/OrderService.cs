@@ -319,7 +319,8 @@ namespace MisaNor.Core.Services.Orders
                 await MainConnection.GetChildrenAsync(shoppingCartItem);
                 // The article of each cart item is loaded as well, because building the basket
                 // reads article fields.
-                await MainConnection.GetChildrenAsync(shoppingCartItem.Article);
+                if (shoppingCartItem.Article != null)
+                    await MainConnection.GetChildrenAsync(shoppingCartItem.Article);
             }
 
             if (result.SeparateShippingAddress != null)
@@ -417,7 +418,7 @@ namespace MisaNor.Core.Services.Orders
                         await _userService.SaveSettings(settings);
                     }
 
-                    order.SubmissionNumber = order.Id;
+                    insertOrder.SubmissionNumber = order.Id;
                 }
             }
 
@@ -1341,7 +1342,7 @@ namespace MisaNor.Core.Services.Orders
             // null when no stored order has this Id.
             Order originalOrder = await GetOrderForOrderId(order.Id);
 
-            if(await CheckIfOrderTypeCanBeEdited(originalOrder))
+            if(originalOrder != null && await CheckIfOrderTypeCanBeEdited(originalOrder))
             {
                 if (originalOrder.OrderType == OrderType.OrderWithVisit && order.OrderType == OrderType.OrderWithoutVisit)
                 {
