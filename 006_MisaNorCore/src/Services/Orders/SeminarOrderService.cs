@@ -161,12 +161,13 @@ namespace MisaNor.Core.Services.Orders
                 {
                     item.ShoppingCartItemConsultantUse = shoppingCartItemConsultantUse;
                     item.ShoppingCartItemConsultantUseId = shoppingCartItemConsultantUse.Id;
-                    // Each booked wrapper links its seminar both ways and writes an
+                    // Each booked wrapper whose seminar is not yet in item.Articles links it both
+                    // ways and writes an
                     // ArticleConsultantUseItemAllocation row. GetSeminarOrderByType reads those
                     // allocation rows back to rebuild item.Articles.
                     foreach (var wrapper in item.ArticleWrappers)
                     {
-                        if (wrapper.Booked)
+                        if (wrapper.Booked && !item.Articles.Any(article => article != null && article.Id == wrapper.Seminar.Id))
                         {
                             Seminar seminar = await _seminarService.GetSeminarById(wrapper.Seminar.Id);
                             item.Articles.Add(seminar);
@@ -558,7 +559,7 @@ namespace MisaNor.Core.Services.Orders
                 if (result.ShoppingCartItemConsultantUse == null)
                     result.ShoppingCartItemConsultantUse = new List<ShoppingCartItemConsultantUse>();
 
-                if (result.Customer.AddressId.HasValue)
+                if (result.Customer != null && result.Customer.AddressId.HasValue)
                 {
                     await result.Customer.LoadAddress(MainConnection, cancellationToken);
                 }
