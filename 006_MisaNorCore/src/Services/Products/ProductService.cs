@@ -270,6 +270,7 @@ namespace MisaNor.Core.Services.Products
                 // The section is linked to the root only after all its descendants are added. If
                 // cancelled mid-section, that section is in the flat list but missing from the
                 // root's Children.
+                allHeader.Children ??= new List<StatisticWrapper<IProductTreeMember>>();
                 allHeader.Children.Add(sectionHeader);
             }
 
