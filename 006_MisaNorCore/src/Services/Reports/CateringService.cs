@@ -157,7 +157,7 @@ namespace MisaNor.Core.Services.Reports
             // dinner 11.2 comes to 28, which is capped to 14. The itemised lines still show the
             // full amounts.
             Money maxSubtractions = additionalMealAllowance.Amount > 0 ? additionalMealAllowance : options.Conditions.MinAllowance;
-            subtractions = subtractions.Amount < maxSubtractions ? subtractions : maxSubtractions;
+            subtractions = subtractions.Amount < maxSubtractions.Amount ? subtractions : maxSubtractions;
 
             if (subtractions.Amount != 0)
             {
