@@ -113,9 +113,8 @@ namespace MisaNor.Core.Services.Reports
 					
 				foreach (var travelReport in monthlyReport.DailyReports)
 				{
-					// Receipts are attached by equal Date alone, so every receipt with that date
-					// goes to this daily report whatever its user.
-					travelReport.Receipts = receipts.Where(receipt => receipt.Date.Equals(travelReport.Date)).ToList();
+					// Receipts are attached by equal Date and by the monthly report's user.
+					travelReport.Receipts = receipts.Where(receipt => receipt.Date.Equals(travelReport.Date) && receipt.UserId == monthlyReport.UserId).ToList();
 				}
 			}
 			
@@ -150,10 +149,9 @@ namespace MisaNor.Core.Services.Reports
 
 			monthlyReport.User = await MainConnection.GetItem<User>(item => item.DistrictId == monthlyReport.UserId, recursive: true);
 
-			await monthlyReport.User.LoadAddress(MainConnection);
-
 			if (monthlyReport.User != null)
 			{
+				await monthlyReport.User.LoadAddress(MainConnection);
 				monthlyReport.User.Car = await MainConnection.GetItem<Car>(item => item.Id == monthlyReport.User.CarId, recursive: true);
 			}
 
@@ -219,7 +217,12 @@ namespace MisaNor.Core.Services.Reports
 		{
 			var total = 0;
 
-			// DailyReports must not be null here, unlike in the money and kilometre counts.
+			// A null DailyReports list counts as zero receipts.
+			if (monthlyReport.DailyReports == null)
+			{
+				return total;
+			}
+
 			foreach (var dailyReport in monthlyReport.DailyReports)
 			{
 				total += dailyReport.Receipts?.Count ?? 0;
@@ -255,6 +258,11 @@ namespace MisaNor.Core.Services.Reports
 		{
 			var catering = new Money(0);
 			var deduction = new Money(0);
+			
+			if (monthlyReport.DailyReports == null)
+			{
+				return catering;
+			}
 			
 			foreach (var dailyReport in monthlyReport.DailyReports)
 			{
