@@ -376,10 +376,9 @@ namespace MisaNor.Core.Services.Reports
         {
             SimpleContracts.RequiresNotNull(user, nameof(user));
 
-            // The query compares the stored tick count directly, so a UTC value keeps its calendar
-            // day while a local value is converted to UTC first; a local midnight becomes a UTC
-            // tick count that is not at midnight.
-            long ticks = date.Kind == DateTimeKind.Utc ? date.Date.Ticks : date.ToUniversalTime().Ticks;
+            // The query compares the stored tick count directly, so only the calendar day of the
+            // value is used, whatever its kind.
+            long ticks = date.Date.Ticks;
             var userId = onlyMyData ? _userService.CurrentUser.DistrictId : user.DistrictId;
             var map = ((SQLiteConnection)SynchronousMainConnection).GetMapping<TravelReport>();
             var sql = $"SELECT * FROM {map.TableName} WHERE {nameof(TravelReport.CreatingUserId)}=? AND {nameof(TravelReport.Date)}={ticks}";
@@ -479,12 +478,16 @@ namespace MisaNor.Core.Services.Reports
             {
                 // This runs on the raw SQLite handle, so it blocks even though the method is
                 // async. Column 0 holds the date as ticks. MAX gives a single row, and that row is
-                // NULL when there are no reports, which gives ticks of 0.
+                // NULL when there are no reports, in which case no report is built.
                 var statement = SQLite3.Prepare2(((SQLiteConnection)SynchronousMainConnection).Handle, sql);
 
                 while (SQLite3.Step(statement) == SQLite3.Result.Row)
                 {
                     var index = 0;
+                    if (SQLite3.ColumnType(statement, index) == SQLite3.ColType.Null)
+                    {
+                        break;
+                    }
                     report = new TravelReport
                     {
                         Date = new DateTime(SQLite3.ColumnInt64(statement, index), DateTimeKind.Utc)
@@ -492,7 +495,7 @@ namespace MisaNor.Core.Services.Reports
 
                     break;
                 }
-                statement = null;
+                SQLite3.Finalize(statement);
             }
             catch (Exception ex)
             {
