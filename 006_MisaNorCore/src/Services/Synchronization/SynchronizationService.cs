@@ -523,6 +523,7 @@ namespace MisaNor.Core.Services.Synchronization
 			} catch (Exception ex)
 			{
 				Debug.WriteLine(ex.Message);
+				throw;
 			}
 		}
 		
@@ -1165,6 +1166,7 @@ namespace MisaNor.Core.Services.Synchronization
 					Logger.Log(
 						$"Timeout: {e.Message}::endpoint={endpoint}; maxTimeouts={GlobalConstants.RetryAfterTimeoutCount}; TimeoutCount={calls}; retry={retry}",
 						Severity.Warn);
+					if (!retry) throw;
 				}
 				catch (Exception e)
 				{
