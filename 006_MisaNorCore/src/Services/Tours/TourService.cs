@@ -394,10 +394,9 @@ namespace MisaNor.Core.Services.Tours
                     await customer.LoadAddress(MainConnection);
                 }
                 
-                // TourAllocation comes from all allocations, including sync-deleted ones. A
-                // customer whose only allocation is marked deleted still lands in the "other tour"
-                // group.
-                if (customer.TourAllocation == null || customer.TourAllocation.Count == 0)
+                // TourAllocation comes from all allocations, including sync-deleted ones. Only
+                // allocations not marked deleted put a customer into the "other tour" group.
+                if (customer.TourAllocation == null || !customer.TourAllocation.Any(allocation => !_synchronizationService.CheckIfDeleted(allocation)))
                 {
                     noneTourCustomers.Add(new CustomerTourWrapper(customer) { Header = noneTourHeader, IsEditable = tour.DistrictId == _userService.CurrentUser.DistrictId });
                 }
@@ -482,6 +481,10 @@ namespace MisaNor.Core.Services.Tours
                 // FK-Simple-Load läuft viel schneller aber dafür muss die Location aktiv geladen werden.
                 await MainConnection.GetChildAsync(customers[0], customer => customer.Address);
                 var address = customers[0].Address;
+                if (address == null)
+                {
+                    continue;
+                }
                 await MainConnection.GetChildAsync(address, ad => ad.Location);
 
                 result.Add(customers[0].Address.Location);
@@ -904,12 +907,18 @@ namespace MisaNor.Core.Services.Tours
                     continue;
                 }
 
-                await customer.LoadAddress(MainConnection);
+                if (customer.AddressId != null)
+                {
+                    await customer.LoadAddress(MainConnection);
+                }
 
                 // Here the numbering uses ++i, so skipped customers leave no gaps.
                 // GetTourCustomers does this differently.
                 _customers.Add(new CustomerTourWrapper(++i, customer));
-                _locations.Add(customer.Address.Location);
+                if (customer.Address != null)
+                {
+                    _locations.Add(customer.Address.Location);
+                }
             }
 
             return true;
