@@ -64,7 +64,7 @@ namespace MisaNor.Core.Services.Users
             {
                 return item.EndTime == null || now.CompareTo(item.EndTime.Value) <= 0;
             }
-            return item.EndTime == null || now.CompareTo(item.StartTime.Value) >= 0 && now.CompareTo(item.EndTime.Value) <= 0;
+            return now.CompareTo(item.StartTime.Value) >= 0 && (item.EndTime == null || now.CompareTo(item.EndTime.Value) <= 0);
         }
 
         #endregion // Private Methods
@@ -73,7 +73,7 @@ namespace MisaNor.Core.Services.Users
 
         public async Task<IEnumerable<Indication>> LoadPendingIndications(Expression<Func<Indication, bool>> func = null)
         {
-            return _indications ?? (await DoLoadPendingIndications(func));
+            return (func == null ? _indications : null) ?? (await DoLoadPendingIndications(func));
         }
 
         public async Task MarkAsOpened(Indication indication)
@@ -294,7 +294,7 @@ namespace MisaNor.Core.Services.Users
 
         private async Task<IEnumerable<Indication>> DoLoadPendingIndications(Expression<Func<Indication, bool>> func = null)
         {
-            if (_indications != null)
+            if (func == null && _indications != null)
                 return _indications;
 
             // Dismissal is per user. An indication is hidden when the current user has an
@@ -328,7 +328,7 @@ namespace MisaNor.Core.Services.Users
 
             // Sorting by Flavor orders the dashboard by the enum's declared order. Items with no
             // creator are always kept; the others need read access to the creator's data.
-            indications = indications.OrderBy(item => item.Flavor).Where(item => string.IsNullOrWhiteSpace(item.CreatorId) || _userService.UserCanReadUserData(item.CreatorId, null, true));
+            indications = indications.OrderBy(item => item.Flavor).Where(item => string.IsNullOrWhiteSpace(item.CreatorId) || _userService.UserCanReadUserData(item.CreatorId, null, true)).ToList();
 
             var update = indications.FirstOrDefault(item => item.Flavor == IndicationFlavor.Update);
             if (update != null)
