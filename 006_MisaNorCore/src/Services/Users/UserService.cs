@@ -121,8 +121,8 @@ namespace MisaNor.Core.Services.Users
             }
 
             // For a sales manager this collects the DistrictIds of users whose SalesManagerId is
-            // the manager's DistrictId. The admin list is built only when this branch is not
-            // taken.
+            // the manager's DistrictId. The admin list below is built independently of this
+            // branch.
             if (CurrentUser.IsSalesManager && (_minorSalesManagers == null || !_minorSalesManagers.Any()))
             {
                 _minorSalesManagers = _users
@@ -130,7 +130,7 @@ namespace MisaNor.Core.Services.Users
                     .Select(elem => elem.DistrictId)
                     .ToList();
             }
-            else if (_usersFromAdmin == null || !_usersFromAdmin.Any())
+            if (_usersFromAdmin == null || !_usersFromAdmin.Any())
             {
                 // Collects the DistrictIds of users that have an admin allocation pointing at the
                 // signed-in user. A non-empty result makes CurrentUserIsAdmin true.
@@ -284,13 +284,12 @@ namespace MisaNor.Core.Services.Users
                 // entry.
                 var localMileage = mileages.FirstOrDefault(item => item.License == changedCar.License);
 
-                // Takes the rows of the signed-in user's most recent travel date, whatever car is
-                // being updated. With several cars on that date, only the first returned row is
-                // used.
-                var sql = "SELECT * FROM travel_report_car WHERE UserId=? AND Date=(SELECT MAX(Date) FROM travel_report_car WHERE UserId=?)";
+                // Takes the rows of the signed-in user's most recent travel date for the car being
+                // updated. Only the first returned row is used.
+                var sql = "SELECT * FROM travel_report_car WHERE UserId=? AND CarId=? AND Date=(SELECT MAX(Date) FROM travel_report_car WHERE UserId=? AND CarId=?)";
                 
                 Logger.Log($"SQL={sql}");
-                var tmpCars = await this.MainConnection.QueryAsync<TravelReportCar>(sql, CurrentUser.DistrictId, CurrentUser.DistrictId);
+                var tmpCars = await this.MainConnection.QueryAsync<TravelReportCar>(sql, CurrentUser.DistrictId, changedCar.CarId, CurrentUser.DistrictId, changedCar.CarId);
 
                 var travelReportCar = tmpCars.FirstOrDefault();
 
@@ -849,12 +848,12 @@ namespace MisaNor.Core.Services.Users
 
         public bool UserCanWriteUserData(string ownerId, User wantsToWrite = null, bool onlyMyData = false)
         {
-            // wantsToWrite falls back to CurrentUser, which must not be null. _usersFromAdmin must
-            // not be null either, so this is not for use after Logout.
+            // wantsToWrite falls back to CurrentUser, which must not be null. A null
+            // _usersFromAdmin grants no admin write rights.
             wantsToWrite = wantsToWrite ?? CurrentUser;
 
             return !string.IsNullOrWhiteSpace(ownerId) && (ownerId.Equals(wantsToWrite.DistrictId) ||
-                                                           (!onlyMyData && this._usersFromAdmin.Contains(ownerId)));
+                                                           (!onlyMyData && ListContains(this._usersFromAdmin, ownerId)));
         }
 
         public async Task<Car> GetCarForUser(string userId)
