@@ -95,10 +95,9 @@ namespace MisaNor.Core.TimePicker.Models.Time
 
         private void HoursOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only reacts to a property named SelectedValue, ignoring case. BaseTime raises
-            // "SelectedItem" when the selection changes, so this check only passes if something
-            // raises "SelectedValue" directly.
-            if (!e.PropertyName.ToLower().Equals("selectedvalue"))
+            // Only reacts to a property named SelectedValue or SelectedItem, ignoring case. BaseTime raises
+            // "SelectedItem" when the selection changes.
+            if (!e.PropertyName.ToLower().Equals("selectedvalue") && !e.PropertyName.ToLower().Equals("selecteditem"))
                 return;
 
             if (Hours.SelectedValue >= 24)
@@ -116,27 +115,28 @@ namespace MisaNor.Core.TimePicker.Models.Time
         }
 
         /// <summary>
-        /// The selected values are added to _time, which is never reset. A second call adds them on
-        /// top of the first result.
+        /// The selected values are added to a copy of _time, so repeated calls give the same result.
         /// </summary>
         public DateTime GetTime()
         {
+            var time = _time;
+
             if (ShowSeconds)
             {
-                _time = _time.AddSeconds(Seconds.SelectedValue);
+                time = time.AddSeconds(Seconds.SelectedValue);
             }
 
             if (ShowMinutes)
             {
-                _time = _time.AddMinutes(Minutes.SelectedValue);
+                time = time.AddMinutes(Minutes.SelectedValue);
             }
 
             if (ShowHours)
             {
-                _time = _time.AddHours(Hours.SelectedValue);
+                time = time.AddHours(Hours.SelectedValue);
             }
 
-            return _time;
+            return time;
         }
 
         /// <summary>
