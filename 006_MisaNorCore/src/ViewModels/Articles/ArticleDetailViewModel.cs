@@ -469,6 +469,7 @@ namespace MisaNor.Core.ViewModels.Articles
             // lookup.
             _allArticles = _articleService.PendingArticles ?? await _articleService.GetArticlesByMaterialGroup(Article.MaterialGroup);
             Title = Article.Name;
+            CreateArticleHierachy();
             GetValidPrice();
             // Must run after _allArticles is assigned and Article is set, since it searches that
             // list for Article.Id.
