@@ -749,6 +749,9 @@ namespace MisaNor.Core.ViewModels.Articles
                     break;
             }
 
+            if (ShoppingCartItems == null)
+                return;
+
             // The sort direction flips on every call, whichever column is chosen: the first click
             // sorts ascending (IsAscending starts false), and the next click sorts descending,
             // even when the second click picks a different column. The flag records the direction
@@ -757,9 +760,8 @@ namespace MisaNor.Core.ViewModels.Articles
             {
                 IsAscending = false;
                 // The sort runs on the currently shown ShoppingCartItems, not on the unfiltered
-                // items, so it keeps any active search or collapsed headers. Because it calls
-                // ToList on that collection, ShoppingCartItems must not be null here; while
-                // LoadArticles is running it has been set to null.
+                // items, so it keeps any active search or collapsed headers. While LoadArticles is
+                // running ShoppingCartItems is null, and the sort is skipped above.
                 var tmp = ShoppingCartItems.ToList().OrderByDescending(func).ToList();
                 ShoppingCartItems = tmp.ToObservableCollection();
             }
