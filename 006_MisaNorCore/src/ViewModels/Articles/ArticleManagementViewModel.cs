@@ -106,7 +106,10 @@ namespace MisaNor.Core.ViewModels.Articles
             _filterFunctions.SetUnfilteredItems(tmp);
 
             if (!string.IsNullOrWhiteSpace(_lcSearch))
+            {
+                _filterFunctions.ActiveSearchString = _lcSearch;
                 SearchString = _lcSearch;
+            }
 
             // A non-null Filters here came from ReloadFromBundle. ApplyFilter reapplies those
             // filters and runs the search, so the plain FilterAndSearch below is skipped to avoid
@@ -207,8 +210,14 @@ namespace MisaNor.Core.ViewModels.Articles
         }
         private void DoFilterCommand(string key)
         {
-            if (_filterFunctions != null)
-                _filterFunctions.ActiveSearchString = key;
+            // Before Init has loaded the articles, the key is held for Init to apply.
+            if (_filterFunctions == null)
+            {
+                _lcSearch = key;
+                return;
+            }
+
+            _filterFunctions.ActiveSearchString = key;
             
             FilterAndSearch();
         }
