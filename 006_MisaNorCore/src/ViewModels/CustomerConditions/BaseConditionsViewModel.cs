@@ -79,6 +79,10 @@ namespace MisaNor.Core.ViewModels.CustomerConditions
 
         private ObservableCollection<DiscountWrapper> _unfilteredDisounts;
 
+        private readonly object _conditionsLoadLock = new object();
+
+        private int _conditionsLoadVersion;
+
         /// <summary>
         /// Definies whether there the customer number is displayed within the conditions view
         /// </summary>
@@ -1113,7 +1117,16 @@ namespace MisaNor.Core.ViewModels.CustomerConditions
             _lastSelected = null;
             _lastNetSelected = null;
             ConditionsLoading = true;
-            await LoadConditions();
+            int version;
+            Task loadTask;
+            lock (_conditionsLoadLock)
+            {
+                version = ++_conditionsLoadVersion;
+                loadTask = LoadConditions();
+            }
+            await loadTask;
+            // A newer reload has started meanwhile; it finishes the lists and clears the loading flag.
+            if (version != _conditionsLoadVersion) return;
             FilterDeletedDiscounts();
             if(_selected != null)
             {
@@ -1132,17 +1145,23 @@ namespace MisaNor.Core.ViewModels.CustomerConditions
         /// </summary>
         private Task LoadConditions()
         {
+            var version = _conditionsLoadVersion;
             return Task.Run(async () =>
             {
                 // Loads the discounts for the current customer/product pair. Either selection may
                 // be null. The result is split by IsPercental into the two displayed lists.
-                _unfilteredDisounts = await CustomerConditionService.GetDiscountWrappersForCustomerAndProduct(SelectedCustomer, SelectedProduct, true, false, true, true);
-                PercentalDiscounts = _unfilteredDisounts.Where(item => item.IsPercental).ToObservableCollection();
-                NetPriceDiscounts = _unfilteredDisounts.Where(item => !item.IsPercental).ToObservableCollection();
-                // The search base is the unsorted split. A later search therefore starts from load
-                // order, and SearchAndSort re-sorts the result afterwards.
-                _discountFilterFunctions.SetUnfilteredItems(PercentalDiscounts);
-                _netDiscountFilterFunctions.SetUnfilteredItems(NetPriceDiscounts);
+                var discounts = await CustomerConditionService.GetDiscountWrappersForCustomerAndProduct(SelectedCustomer, SelectedProduct, true, false, true, true);
+                lock (_conditionsLoadLock)
+                {
+                    if (version != _conditionsLoadVersion) return;
+                    _unfilteredDisounts = discounts;
+                    PercentalDiscounts = _unfilteredDisounts.Where(item => item.IsPercental).ToObservableCollection();
+                    NetPriceDiscounts = _unfilteredDisounts.Where(item => !item.IsPercental).ToObservableCollection();
+                    // The search base is the unsorted split. A later search therefore starts from load
+                    // order, and SearchAndSort re-sorts the result afterwards.
+                    _discountFilterFunctions.SetUnfilteredItems(PercentalDiscounts);
+                    _netDiscountFilterFunctions.SetUnfilteredItems(NetPriceDiscounts);
+                }
             });
         }
 
