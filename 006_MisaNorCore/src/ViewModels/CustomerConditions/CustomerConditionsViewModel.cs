@@ -73,9 +73,6 @@ namespace MisaNor.Core.ViewModels.CustomerConditions
 
             await LoadCustomers(true, false);
             await ReloadConditions();
-            // Reset again after the reload, so after initialisation the flag always ends up false,
-            // even when the reload had set it true.
-            PercentalDiscountAddable = false;
         }
 
         protected override async Task LoadCustomers(bool includeCustomers = false, bool filterVisibility = true)
