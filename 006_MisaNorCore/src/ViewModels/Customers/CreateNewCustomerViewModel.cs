@@ -206,9 +206,10 @@ namespace MisaNor.Core.ViewModels.Customers
             }
             catch (Exception e)
             {
-                // Clears IsLoading, not IsSaving, and then rethrows, so the caller sees the
+                // Clears IsLoading and IsSaving, and then rethrows, so the caller sees the
                 // exception instead of a false result.
                 IsLoading = false;
+                IsSaving = false;
                 success = false;
                 throw e;
             }
