@@ -466,7 +466,7 @@ namespace MisaNor.Core.ViewModels.Customers
 
             // The last group is added after the loop, because only a section change adds groups
             // inside it.
-            txts.Add(txt);
+            if (txt != null) txts.Add(txt);
             FilteredCustomerTexts = txts.ToObservableCollection();
         }
 
@@ -983,7 +983,7 @@ namespace MisaNor.Core.ViewModels.Customers
             // Newlines become "%0A", because raw line breaks are not valid inside a URI.
             body = body.Replace("\n", Uri.EscapeDataString("\n"));
 
-            return new Uri("mailto: " + mail + "?subject=" + Subject + "&body=" + body);
+            return new Uri("mailto:" + mail + "?subject=" + Subject + "&body=" + body);
         }
     }
 }
