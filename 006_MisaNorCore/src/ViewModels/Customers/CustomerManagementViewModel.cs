@@ -973,32 +973,31 @@ namespace MisaNor.Core.ViewModels.Customers
                 }
 
                 // Combines the per-type hit lists by intersection, so the result is AND across
-                // types. A type with no hits is skipped rather than intersected, so an unmatched
-                // type does not empty the result. Example: MyService hits {A,B}, Status hits
-                // {B,C}, no Newsletter hits gives {B}.
+                // types. A type that is set but has no hits empties the result. Example:
+                // MyService hits {A,B}, Status hits {B,C}, no Newsletter filter set gives {B}.
                 if (_filters.Any())
                 {
-                    var filtered = new ObservableCollection<CustomerManagementWrapper>();
+                    ObservableCollection<CustomerManagementWrapper> filtered = null;
 
-                    if (filteredByMyService.Any())
+                    if (_filters.Any(f => f.GetType() == typeof(CustomerMyServiceFilter)))
                         filtered = filteredByMyService.ToObservableCollection();
 
-                    if (filteredByStatus.Any())
-                        filtered = filtered.Any() ? filtered.Intersect(filteredByStatus).ToObservableCollection() : filteredByStatus.ToObservableCollection();
+                    if (_filters.Any(f => f.GetType() == typeof(CustomerStatusFilter)))
+                        filtered = filtered != null ? filtered.Intersect(filteredByStatus).ToObservableCollection() : filteredByStatus.ToObservableCollection();
 
-                    if (filteredByNewsletter.Any())
-                        filtered = filtered.Any() ? filtered.Intersect(filteredByNewsletter).ToObservableCollection() : filteredByNewsletter.ToObservableCollection();
+                    if (_filters.Any(f => f.GetType() == typeof(CustomerNewsletterFilter)))
+                        filtered = filtered != null ? filtered.Intersect(filteredByNewsletter).ToObservableCollection() : filteredByNewsletter.ToObservableCollection();
 
-                    if (filteredByMyServiceNote.Any())
-                        filtered = filtered.Any() ? filtered.Intersect(filteredByMyServiceNote).ToObservableCollection() : filteredByMyServiceNote.ToObservableCollection();
+                    if (_filters.Any(f => f.GetType() == typeof(CustomerMyServiceNoteFilter)))
+                        filtered = filtered != null ? filtered.Intersect(filteredByMyServiceNote).ToObservableCollection() : filteredByMyServiceNote.ToObservableCollection();
 
-                    if (filteredByMyServiceWm.Any())
-                        filtered = filtered.Any() ? filtered.Intersect(filteredByMyServiceWm).ToObservableCollection() : filteredByMyServiceWm.ToObservableCollection();
+                    if (_filters.Any(f => f.GetType() == typeof(CustomerMyServiceWmFilter)))
+                        filtered = filtered != null ? filtered.Intersect(filteredByMyServiceWm).ToObservableCollection() : filteredByMyServiceWm.ToObservableCollection();
 
-                    // Non-checkbox filters are intersected last. If no checkbox type produced
-                    // hits, items is taken as it is.
+                    // Non-checkbox filters are intersected last. If no checkbox type is set,
+                    // items is taken as it is.
                     if (noneCheckBoxFilterSet)
-                        filtered = filtered.Any() ? filtered.Intersect(items).ToObservableCollection() : items.ToObservableCollection();
+                        filtered = filtered != null ? filtered.Intersect(items).ToObservableCollection() : items.ToObservableCollection();
 
                     // When a filter list is set but nothing matched, filtered stays empty and the
                     // view shows no customers.
