@@ -261,9 +261,10 @@ namespace MisaNor.Core.ViewModels.Customers
 				Logger.Error(e.Message);
 				Logger.Error(e.StackTrace);
 				IsMandatoryLoading = false;
-				// The exception is rethrown from an async void method, so it is not returned to
-				// any caller.
-				throw;
+				// The error is reported to the user here, since an async void method has no
+				// caller to return it to.
+				PopupCreator.ShowSimplePopup(new PopupOptions("Fehler",
+					"Der Interessent konnte nicht in einen Kunden umgewandelt werden."));
 			}
 		}
 
