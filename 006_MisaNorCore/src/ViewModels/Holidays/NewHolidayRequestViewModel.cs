@@ -127,7 +127,9 @@ namespace MisaNor.Core.ViewModels.Holidays
             else
             {
                 var request = HolidayService.PendingRequest;
+                RemoveListener();
                 RequestWrapper = await HolidayService.GetRequestWrapper(request);
+                RequestWrapper.PropertyChanged += RequestWrapperOnPropertyChanged;
 
                 KindWrappers = HolidayService.GetHolidayKindWrappers(request, this);
                 DisableWrapperEditingButNotForLastItem();
