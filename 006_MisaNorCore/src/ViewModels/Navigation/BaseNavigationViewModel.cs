@@ -580,6 +580,9 @@ namespace MisaNor.Core.ViewModels.Navigation
         {
             if (this is LoginViewModel) LastSyncState = SynchronizationState.Finished;
             else LastSyncState = await UserService.GetLastSyncState();
+
+            await RaisePropertyChanged(() => ViewsLocked);
+            await RaisePropertyChanged(() => IncompleteUserData);
         }
     }
 }
