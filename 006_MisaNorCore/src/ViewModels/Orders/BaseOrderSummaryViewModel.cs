@@ -237,7 +237,15 @@ namespace MisaNor.Core.ViewModels.Orders
         /// </summary>
         public async void Init()
         {
-            DeliveryFigure = await OrderService.GetDeliveryFigures();
+            try
+            {
+                DeliveryFigure = await OrderService.GetDeliveryFigures();
+            }
+            catch (Exception ex)
+            {
+                // DeliveryFigure stays unset, so the summary shows zero delivery costs.
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
 
         private MvxCommand _onRecordOrderDeliveryInfoViewClickCommand;
