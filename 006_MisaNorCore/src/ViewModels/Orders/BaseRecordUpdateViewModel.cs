@@ -55,6 +55,7 @@ namespace MisaNor.Core.ViewModels.Orders
 
         protected int _lcSelectedSection;
         protected int _lcSelectedGroup;
+        private int _loadArticlesVersion;
 
         protected readonly IMaterialService MaterialService;
         protected readonly IOrderService OrderService;
@@ -273,12 +274,13 @@ namespace MisaNor.Core.ViewModels.Orders
         
         private async void LoadMaterialGroups()
         {
-            // IsLoading is set to true here and is not cleared on either early return. It is reset
-            // to false when LoadArticles finishes.
+            // IsLoading is set to true here and is cleared on either early return. Otherwise it is
+            // reset to false when LoadArticles finishes.
             IsLoading = true;
             if (SelectedSection == null)
             {
                 Logger.Log("SelectedSection == null", Severity.Warning);
+                IsLoading = false;
                 return;
             }
 
@@ -286,11 +288,12 @@ namespace MisaNor.Core.ViewModels.Orders
             if (MaterialGroups == null || MaterialGroups.Count == 0)
             {
                 ShowErrorMessage("Fehler", "Die MaterialGruppen konnten nicht geladen werden!");
+                IsLoading = false;
                 return;
             }
             // _lcSelectedGroup holds the group index restored from the bundle, or 0. An index
-            // beyond the freshly loaded list throws here, and the exception is not caught.
-            SelectedGroup = MaterialGroups[_lcSelectedGroup];
+            // outside the freshly loaded list falls back to the first group.
+            SelectedGroup = MaterialGroups[_lcSelectedGroup >= 0 && _lcSelectedGroup < MaterialGroups.Count ? _lcSelectedGroup : 0];
             // Resetting to 0 makes the restored group index apply only to the first group load
             // after a restore. Later section changes start at the first group.
             _lcSelectedGroup = 0;
@@ -298,7 +301,7 @@ namespace MisaNor.Core.ViewModels.Orders
 
         protected async Task LoadArticles(CancellationToken cancellationToken = default(CancellationToken))
         {
-            
+            var loadVersion = 0;
             try
             {
                 if (SelectedSection == null || SelectedGroup == null || MainCustomer == null)
@@ -308,6 +311,7 @@ namespace MisaNor.Core.ViewModels.Orders
                 }
 
                 IsLoading = true;
+                loadVersion = ++_loadArticlesVersion;
                 // Unsaved quantities in the visible list are merged into Basket before the list is
                 // replaced, so switching groups does not lose entered amounts.
                 Basket = await OrderService.RefreshShoppingCart(ShoppingCartList, Basket, CurrentOrder);
@@ -317,8 +321,11 @@ namespace MisaNor.Core.ViewModels.Orders
                 // Setting the list to null first forces a change notification even if the service
                 // returns the same collection instance.
                 ShoppingCartList = null;
-                ShoppingCartList =
+                var orderList =
                     await OrderService.GenerateOrderListByMaterialGroup(SelectedGroup, CurrentOrder, Basket, Date, true, true, IsEditable, cancellationToken);
+                // A newer load has started; its result must not be overwritten.
+                if (loadVersion != _loadArticlesVersion) return;
+                ShoppingCartList = orderList;
                 // Checked only after the await. A cancelled load returns before filtering, totals
                 // and listeners, and leaves the freshly assigned list as it is.
                 if (cancellationToken.IsCancellationRequested)
@@ -371,8 +378,8 @@ namespace MisaNor.Core.ViewModels.Orders
 
             }
             // Also reached after an exception or an early cancel return, so the loading flag is
-            // always cleared except on the early argument check.
-            IsLoading = false;
+            // cleared unless a newer load has started, except on the early argument check.
+            if (loadVersion == _loadArticlesVersion) IsLoading = false;
         }
 
         protected override async Task LoadCustomer(string id)
@@ -519,8 +526,9 @@ namespace MisaNor.Core.ViewModels.Orders
             foreach (var orderListArticle in articlesDiscounted)
             {
                 // FirstOrDefault returns null when a returned article is not in the visible list,
-                // and the comparison on the next line would then throw.
+                // and such an article is skipped.
                 var oldElement = ShoppingCartList.OfType<OrderListArticle>().Where(item => item.ArticleId == orderListArticle.ArticleId).FirstOrDefault();
+                if (oldElement == null) continue;
                  if (oldElement.PercentalDiscount != orderListArticle.PercentalDiscount ||
                     oldElement.NetPrice != orderListArticle.NetPrice)
                     (ShoppingCartList).Update(orderListArticle);
