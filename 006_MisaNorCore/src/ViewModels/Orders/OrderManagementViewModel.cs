@@ -177,9 +177,13 @@ namespace MisaNor.Core.ViewModels.Orders
             await _orderService.GetAllOrdersAsTemplates(MinDateForOrders, activeUser, customerId) as
                 List<OrderManagementTemplate>;
 
-            // A result that is null or not a List<OrderManagementTemplate> returns early with
-            // IsLoading still true, so later calls to this method then return at once.
-            if (orders == null) return;
+            // A result that is null or not a List<OrderManagementTemplate> returns early and clears
+            // IsLoading, so later calls to this method can load again.
+            if (orders == null)
+            {
+                IsLoading = false;
+                return;
+            }
             foreach (var orderListTemplate in orders)
             {
                 // Every template gets this view model as a back reference, and day sections start
