@@ -7,6 +7,7 @@ using MisaNor.Core.Services.Users;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.ViewModels.Customers;
+using Prinonor.Common.Debugging;
 using Prinonor.MvvmCross.Plugins.Popup;
 using MvvmCross.Commands;
 using System;
@@ -146,34 +147,46 @@ namespace MisaNor.Core.ViewModels.Orders
 
             IsLoading = true;
             
-            // save contact report if it is an order with visit and there is none
-            if (Order is PendingOrder pendingOrder && Order != null && pendingOrder.OrderType == OrderType.OrderWithVisit)
+            try
             {
-                var existingReport = await ReportService.GetContactReportForOrder(Order.Id);
-                var report = new CustomerContactReport
+                // save contact report if it is an order with visit and there is none
+                if (Order is PendingOrder pendingOrder && Order != null && pendingOrder.OrderType == OrderType.OrderWithVisit)
                 {
-                    Id = existingReport?.Id,
-                    Order = pendingOrder,
-                    OrderId = pendingOrder.Id,
-                    Address = CustomerAssortment.MainCustomer.Address,
-                    AddressId = CustomerAssortment.MainCustomer.AddressId,
-                    Customer = CustomerAssortment.MainCustomer,
-                    CustomerId = CustomerAssortment.MainCustomer.Id,
-                    User = UserService.CurrentUser,
-                    UserId = UserService.CurrentUser.DistrictId,
-                    Date = Order.ContractDate,
-                    CreationDateTime = DateTime.UtcNow,
-                };
-                
-                await ReportService.SaveReport(report, false);
-            }
+                    var existingReport = await ReportService.GetContactReportForOrder(Order.Id);
+                    var report = new CustomerContactReport
+                    {
+                        Id = existingReport?.Id,
+                        Order = pendingOrder,
+                        OrderId = pendingOrder.Id,
+                        Address = CustomerAssortment.MainCustomer.Address,
+                        AddressId = CustomerAssortment.MainCustomer.AddressId,
+                        Customer = CustomerAssortment.MainCustomer,
+                        CustomerId = CustomerAssortment.MainCustomer.Id,
+                        User = UserService.CurrentUser,
+                        UserId = UserService.CurrentUser.DistrictId,
+                        Date = Order.ContractDate,
+                        CreationDateTime = DateTime.UtcNow,
+                    };
 
-            await _orderService.FinishOrder(Order);
+                    await ReportService.SaveReport(report, false);
+                }
+
+                await _orderService.FinishOrder(Order);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e.Message);
+                Logger.Error(e.StackTrace);
+                IsLoading = false;
+                PopupCreator.ShowSimplePopup(new PopupOptions("Fehler",
+                    "Der Auftrag konnte nicht gespeichert werden."));
+                return;
+            }
 
             IsLoading = false;
 
-            // The close happens only after FinishOrder completes. IsLoading is reset only on
-            // success, so an exception leaves the view loading.
+            // The close happens only after FinishOrder completes. On an exception IsLoading is
+            // reset and the view stays open.
             Close(this);
         }
 
