@@ -52,9 +52,12 @@ namespace MisaNor.Core.ViewModels.Orders
             IsLoading = true;
 
             var order = await _orderService.GetOrderByType<PendingOrder>(orderId);
-            // A missing order returns with IsLoading still true, leaving the view in its loading
-            // state.
-            if (order == null) return;
+            // A missing order clears the loading state and returns.
+            if (order == null)
+            {
+                IsLoading = false;
+                return;
+            }
 
             OrderId = orderId;
             RaisePropertyChanged(() => Title);
