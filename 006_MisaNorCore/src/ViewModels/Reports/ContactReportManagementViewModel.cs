@@ -239,18 +239,30 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             IsLoading = true;
 
-            // A null customer assortment passes a null main customer, so the list is not limited
-            // to one customer.
-            var reports = await _singleReportService.GetContactReportTemplates(DateFrom, DateTo, CustomerAssortment?.MainCustomer, ShowCustomerContactReports, ShowInterestedPersonReports, ShowInternalContactReports);
+            try
+            {
+                // A null customer assortment passes a null main customer, so the list is not limited
+                // to one customer.
+                var reports = await _singleReportService.GetContactReportTemplates(DateFrom, DateTo, CustomerAssortment?.MainCustomer, ShowCustomerContactReports, ShowInterestedPersonReports, ShowInternalContactReports);
 
-            // The district column is shown as soon as any single report asks for it.
-            ShowDistricts = reports.FirstOrDefault(item => item.ShowDistricts) != null;
+                // The district column is shown as soon as any single report asks for it.
+                ShowDistricts = reports.FirstOrDefault(item => item.ShowDistricts) != null;
 
-            _filterFunctions.SetUnfilteredItems(reports);
+                _filterFunctions.SetUnfilteredItems(reports);
 
-            FilterAndSearch();
+                FilterAndSearch();
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e.Message);
+                Logger.Error(e.StackTrace);
 
-            IsLoading = false;
+                ShowErrorMessage("Fehler", "Die Berichte können nicht geladen werden. Versuchen Sie es später erneut.");
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         protected override void RaiseCustomerAssortmentChanged()
