@@ -279,6 +279,7 @@ namespace MisaNor.Core.ViewModels.Reports
             // or null one leaves the field unchanged.
             if (!string.IsNullOrWhiteSpace(_lcSearch))
             {
+                DoFilterCommand(_lcSearch);
                 SearchString = _lcSearch;
             }
 
@@ -305,6 +306,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsMonthSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 // IsAscending is shared by all columns and is not reset when another column is
                 // selected. So the first sort of a new column runs in the opposite direction to
                 // the last sort of the previous column.
@@ -640,6 +642,7 @@ namespace MisaNor.Core.ViewModels.Reports
         void DoFilterCommand(string key)
         {
             if (_filterFunctions != null) _filterFunctions.ActiveSearchString = key;
+            else _lcSearch = key;
             FilterAndSearch();
         }
 
@@ -698,6 +701,7 @@ namespace MisaNor.Core.ViewModels.Reports
             // If _filterFunctions is null, Init has not run yet. The filters are then applied to
             // whatever list is currently shown.
             if (_filterFunctions != null) MonthlyReportWrappers = _filterFunctions.Search(_filterFunctions.FilterByMonthlyReport);
+            if (MonthlyReportWrappers == null) return;
 
             ObservableCollection<MonthlyReportWrapper> holder = new ObservableCollection<MonthlyReportWrapper>(MonthlyReportWrappers);
             foreach (var filter in _filters)
