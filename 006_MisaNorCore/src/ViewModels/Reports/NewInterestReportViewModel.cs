@@ -203,10 +203,10 @@ namespace MisaNor.Core.ViewModels.Reports
 
             IsMandatoryLoading = true;
 
-            _tmpreportDateTime = NavigationParameter.ReportDateTime;
-            _tmpReportFlag = NavigationParameter.ReportFlag;
-            _tmpNotes = NavigationParameter.Notes;
-            _tmpRouteAnnotations = NavigationParameter.RouteAnnotations;
+            _tmpreportDateTime = _tmpreportDateTime ?? NavigationParameter.ReportDateTime;
+            _tmpReportFlag = _tmpReportFlag ?? NavigationParameter.ReportFlag;
+            _tmpNotes = _tmpNotes ?? NavigationParameter.Notes;
+            _tmpRouteAnnotations = _tmpRouteAnnotations ?? NavigationParameter.RouteAnnotations;
             HideChooseCustomerButton = NavigationParameter.HideChooseCustomer;
 
             IsEditable = true;
