@@ -213,6 +213,7 @@ namespace MisaNor.Core.ViewModels.Reports
             // applied here, once the list exists.
             if (!string.IsNullOrWhiteSpace(_lcSearchString))
             {
+                DoFilterCommand(_lcSearchString);
                 SearchString = _lcSearchString;
             }
 
@@ -440,8 +441,9 @@ namespace MisaNor.Core.ViewModels.Reports
             // The search runs first over the unfiltered base. Each filter then narrows the
             // previous result in list order, so the shown list matches the search and all filters
             // at once.
-            if (_filterFunctions != null)
-                TravelReportWrappers = _filterFunctions.Search(_filterFunctions.FilterByTravelReport);
+            if (_filterFunctions == null)
+                return;
+            TravelReportWrappers = _filterFunctions.Search(_filterFunctions.FilterByTravelReport);
             // A copy is taken so the filters work on a separate collection from the bound one
             // until the final assignment.
             var filteredList = new ObservableCollection<TravelReport>(TravelReportWrappers);
