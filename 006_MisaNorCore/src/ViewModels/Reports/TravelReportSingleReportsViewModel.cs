@@ -291,6 +291,12 @@ namespace MisaNor.Core.ViewModels.Reports
             ObservableCollection<SingleReportWrapper> newList = SingleReportWrappers.ToList().ToObservableCollection();
             newList.Remove(srw);
             SingleReportWrappers = newList;
+            if (_filterFunctions != null)
+            {
+                ObservableCollection<SingleReportWrapper> unfiltered = _filterFunctions.GetUnfilteredItems().ToList().ToObservableCollection();
+                unfiltered.Remove(srw);
+                _filterFunctions.SetUnfilteredItems(unfiltered);
+            }
 
             // The order must be downgraded while the report still exists; HandleReportDelete reads
             // the report's OrderId before the report itself is deleted.
