@@ -177,10 +177,18 @@ namespace MisaNor.Core.ViewModels.Seminars
             // list does not fire OnOrderListTemplateChanged and recalculate the total partway
             // through.
             IsLoading = true;
-            RemoveOrderListTemplateListener();
-            CurrentOrder.CustomerId = CustomerId;
-            Basket = await SeminarOrderService.RefreshSeminarShoppingCart(ShoppingCartList, Basket, CurrentOrder);
-            await LoadArticles();
+            try
+            {
+                RemoveOrderListTemplateListener();
+                CurrentOrder.CustomerId = CustomerId;
+                Basket = await SeminarOrderService.RefreshSeminarShoppingCart(ShoppingCartList, Basket, CurrentOrder);
+                await LoadArticles();
+            }
+            catch (Exception e)
+            {
+                Logger.Log(e.Message, Severity.Error, "DoRefreshCommand");
+                Logger.Log(e.StackTrace, Severity.Error, "DoRefreshCommand");
+            }
             IsLoading = false;
         }
 
@@ -272,7 +280,7 @@ namespace MisaNor.Core.ViewModels.Seminars
         protected void RemoveOrderListTemplateListener()
         {
             if (ShoppingCartList == null) return;
-            foreach (var orderListTemplate in ShoppingCartList)
+            foreach (var orderListTemplate in FilterFunctions.GetUnfilteredItems())
             {
                 orderListTemplate.PropertyChanged -= OnOrderListTemplateChanged;
                 orderListTemplate.ShowDetailView -= OrderListTemplateOnShowDetailView;
@@ -281,7 +289,7 @@ namespace MisaNor.Core.ViewModels.Seminars
         protected void AddOrderListTemplateListener()
         {
             if (ShoppingCartList == null) return;
-            foreach (var orderListTemplate in ShoppingCartList)
+            foreach (var orderListTemplate in FilterFunctions.GetUnfilteredItems())
             {
                 orderListTemplate.PropertyChanged += OnOrderListTemplateChanged;
                 orderListTemplate.ShowDetailView += OrderListTemplateOnShowDetailView;
