@@ -134,7 +134,7 @@ namespace MisaNor.Core.ViewModels.Seminars
         /// </summary>
         private async void ClearCurrentOrder()
         {
-            await OrderService.ClearCurrentOrder();
+            await SeminarOrderService.ClearCurrentSeminarOrder();
             ShoppingCartList = null;
             await InitValues();
         }
@@ -185,7 +185,7 @@ namespace MisaNor.Core.ViewModels.Seminars
         }
 
         /// <summary>
-        /// With an empty basket nothing happens here, and the view stays open.
+        /// With an empty basket the view is closed directly.
         /// </summary>
         void DoCancelClickCommand()
         {
@@ -196,6 +196,8 @@ namespace MisaNor.Core.ViewModels.Seminars
                     "Ja", "Nein", DeleteOrderAndExit,
                     () => System.Diagnostics.Debug.WriteLine("Ich mache gar nichts :)")), true);
             }
+            else
+                Close(this);
         }
 
         private void DeleteOrderAndExit()
