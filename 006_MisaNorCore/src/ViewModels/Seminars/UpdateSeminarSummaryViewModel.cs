@@ -44,9 +44,9 @@ namespace MisaNor.Core.ViewModels.Seminars
 
             _order = await SeminarOrderService.GetSeminarOrderByType<Models.Orders.OrderSeminar>(NavigationParameter.OrderId);
 
-            // The customer id, not the order id, is passed to Init here, unlike
+            // The order id is passed to Init here, as in
             // SeminarDetailViewModel.
-            Init(_order.CustomerId, NavigationParameter.ReportId, NavigationParameter.SingleReportId);
+            Init(NavigationParameter.OrderId, NavigationParameter.ReportId, NavigationParameter.SingleReportId);
         }
 
         #region Update
