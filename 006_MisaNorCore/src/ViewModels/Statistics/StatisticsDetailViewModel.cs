@@ -157,6 +157,8 @@ namespace MisaNor.Core.ViewModels.Statistics
         /// </summary>
         public async void DoClickButtonSortCommand(string selected)
         {
+            if (ArticleSalesStatistics == null)
+                return;
             ArticleSalesStatistics = await SortArticleSalesStatistics(ArticleSalesStatistics, selected);
         }
         public StatisticsDetailViewModel(IPopupCreator popupCreator, IUserService userService, ISalesStatisticsService salesStatisticsService,
