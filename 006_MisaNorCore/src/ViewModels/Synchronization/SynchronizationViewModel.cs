@@ -208,15 +208,24 @@ namespace MisaNor.Core.ViewModels.Synchronization
             IsLoading = true;
 
             // In the update path the mileage warning is suppressed (showWarning false).
-            // HandleMileages already calls DoSync when there are no foreign mileages, and
-            // StartSync then checks mileages again, so a sync can run more than once in this path.
+            // HandleMileages runs DoSync in every case, so the sync runs once in this path.
             if (_doUpdate)
             {
-                var mileages = await _synchronizationService.CheckMileage();
+                LoadingMessage = "Datenabgleich wird gestartet";
 
-                await HandleMileages(mileages, false);
+                _systemService.KeepDisplayAwake(true);
 
-                await StartSync();
+                try
+                {
+                    var mileages = await _synchronizationService.CheckMileage();
+
+                    await HandleMileages(mileages, false);
+                }
+                catch (Exception e)
+                {
+                    IsLoading = false;
+                    ShowErrorMessage("Fehler", e.Message);
+                }
             }
             else
             {
@@ -258,11 +267,12 @@ namespace MisaNor.Core.ViewModels.Synchronization
                 // Kilometereinträge der Reiseberichte nachbearbeiten
                 var changes = await _travelReportService.AdjustKilometressFromStart(mileages);
 
-                // Without a warning, the corrections are announced through ForAll and the method
-                // returns without calling DoSync; the sync then continues from the caller in Init.
+                // Without a warning, the corrections are announced through ForAll and the sync
+                // continues directly.
                 if (!showWarning)
                 {
                     $"Wurde durch Update gestartet. Kilometerstände von {changes.Count} Reiseberichten korrigiert.".ForAll();
+                    await DoSync();
                     return;
                 }
 
@@ -294,7 +304,18 @@ namespace MisaNor.Core.ViewModels.Synchronization
                 PopupCreator.ShowSimplePopup(new PopupOptions("Achtung", message,
                     "Datenabgleich fortsetzen",
                     "Datenabgleich abbrechen",
-                    async () => await DoSync()));
+                    async () =>
+                    {
+                        try
+                        {
+                            await DoSync();
+                        }
+                        catch (Exception e)
+                        {
+                            IsLoading = false;
+                            ShowErrorMessage("Fehler", e.Message);
+                        }
+                    }));
             }
         }
 
@@ -340,6 +361,7 @@ namespace MisaNor.Core.ViewModels.Synchronization
         }
 
         private bool _doUpdate = false;
+        private bool _updateStarted;
         private bool _doSend;
 
         private async Task DoSync()
@@ -347,6 +369,7 @@ namespace MisaNor.Core.ViewModels.Synchronization
             SyncSuccess = false;
 
             _cancelling = false;
+            _updateStarted = false;
             // Reset before each run so that a cancel from an earlier run does not stop this one,
             // and so that progress messages are shown again.
             SynchronizationService.CancelSync = false;
@@ -394,6 +417,7 @@ namespace MisaNor.Core.ViewModels.Synchronization
             if (_doUpdate)
             {
                 Logger.Log("StartUpdate");
+                _updateStarted = true;
                 _updateService.StartUpdateProgramm(false);
             }else if (ContinueSync != null)
             {
@@ -423,9 +447,8 @@ namespace MisaNor.Core.ViewModels.Synchronization
             // FinishSync leaves the display kept awake.
             _systemService.KeepDisplayAwake(false);
 
-            // When _doUpdate is set, DoSync has already started the update, so it is started here
-            // a second time.
-            if (_doUpdate)
+            // When _doUpdate is set, the update is started here only if DoSync has not started it.
+            if (_doUpdate && !_updateStarted)
                 _updateService.StartUpdateProgramm(false);
 
             await UserService.TryToCompleteUserData();
