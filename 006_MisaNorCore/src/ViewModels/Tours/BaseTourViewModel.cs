@@ -370,7 +370,9 @@ namespace MisaNor.Core.ViewModels.Tours
                         // Stops are renumbered 1..n in list order, which matches the pin numbers
                         // used by PinTappedCommand.
                         Customers[i].Index = i + 1;
-                        locations.Add(Customers[i].Customer.Address.Location);
+                        var location = Customers[i].Customer?.Address?.Location;
+                        if (location != null)
+                            locations.Add(location);
                     }
                     Locations = locations;
 
