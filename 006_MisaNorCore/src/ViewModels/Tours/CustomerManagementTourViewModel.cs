@@ -156,10 +156,11 @@ namespace MisaNor.Core.ViewModels.Tours
                 FilterCustomerStates.Add(state);
             }
 
-            // Always filters the full preset list rather than the currently shown one, so showing
-            // a state again brings its customers back. Customers whose state is in
-            // FilterCustomerStates are hidden.
-            var customers = FilteredCustomers.Where(customer => !FilterCustomerStates.Contains(GetCustomerState(customer))).ToList();
+            // Always filters the full preset list (or all customers when none is set) rather than
+            // the currently shown one, so showing a state again brings its customers back.
+            // Customers whose state is in FilterCustomerStates are hidden.
+            var source = FilteredCustomers ?? await _customerService.GetAllCustomers(false, true);
+            var customers = source.Where(customer => !FilterCustomerStates.Contains(GetCustomerState(customer))).ToList();
             await LoadCustomersAndLocations(customers);
         }
     }
