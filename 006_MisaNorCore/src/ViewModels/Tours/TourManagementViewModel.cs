@@ -365,7 +365,7 @@ namespace MisaNor.Core.ViewModels.Tours
 
             if (Tours.Count > 0)
             {
-                SelectedTour = Tours[_lcSeletectedTour];
+                SelectedTour = Tours[_lcSeletectedTour >= 0 && _lcSeletectedTour < Tours.Count ? _lcSeletectedTour : 0];
             }
         }
 
@@ -570,7 +570,8 @@ namespace MisaNor.Core.ViewModels.Tours
             PopupCreator.ShowSimplePopup(new PopupOptions("Achtung", message,
                 "Ja, Änderungen speichern",
                 "Nein, diese Zuweisungen nicht ändern",
-                SaveWarningAllocations));
+                SaveWarningAllocations,
+                async () => await ReloadCustomers()));
         }
 
         private async void SaveWarningAllocations()
@@ -967,6 +968,7 @@ namespace MisaNor.Core.ViewModels.Tours
             if (before < 0) return;
 
             int next = before + 2;
+            if (next > Customers.Count) return;
 
             Customers.Insert(next, ctx);
             Customers.RemoveAt(before);
