@@ -91,7 +91,7 @@ namespace MisaNor.Tests.Dashboard
             await session.Do(() => groups.FilterCommand.Execute(""));
             await session.Do(() => groups.ClickDistrictCommand.Execute(null));
             await session.Do(() => groups.ClickDistrictCommand.Execute(null));
-            Assert.Equal(new[] { "Nord", "V11", "V10", "Süd" }, groups.AllUsers.Select(DashboardClicks.Row));
+            Assert.Equal(new[] { "Nord", "V11", "V10", "Süd", "Gesamt" }, groups.AllUsers.Select(DashboardClicks.Row));
             await session.Back();
 
             var contingents = Assert.IsType<UserContingentManagementViewModel>(await session.Click("Verkäufer-\nkontingente"));

@@ -28,6 +28,8 @@ namespace MisaNor.Core.ViewModels.Users
         private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
         private FilterFunctions<UserManagementWrapper> _filter;
 
+        private bool _summaryAdded;
+
         private CancellationTokenSource _cancellationTokenSource;
 
         protected readonly ISalesStatisticsService SalesStatisticsService;
@@ -109,6 +111,7 @@ namespace MisaNor.Core.ViewModels.Users
 
             // Must be set before StartCalculation runs, because ItemLoaded counts over this
             // collection.
+            _summaryAdded = false;
             _unfilteredUsers = allUsersTemp;
 
             // Only wrappers still flagged as loading start a background calculation; the others
@@ -120,6 +123,8 @@ namespace MisaNor.Core.ViewModels.Users
                     item.StartCalculation(this, SalesStatisticsService);
                 }
             }
+
+            ItemLoaded(PageCancellationTokenSource.Token);
 
             // The filter is created once and reused on later Init calls, so sort and search keep
             // working against the same instance.
@@ -162,10 +167,10 @@ namespace MisaNor.Core.ViewModels.Users
             var progress = Math.Abs(all) > double.Epsilon ? Math.Round(loaded / all * 100, 0) : 0;
             ArticleLoaded = $"Umsatzstatistiken zu {progress} % geladen";
 
-            // Completion runs the summing block. If this is reached again after completion, the
-            // headers are added into the summary a second time.
-            if (loading == 0 || progress >= 100)
+            // Completion runs the summing block, once per load.
+            if (!_summaryAdded && (loading == 0 || progress >= 100))
             {
+                _summaryAdded = true;
                 AsyncLoading = false;
                 ExcelExportEnabled = true;
                 var headers = _unfilteredUsers.OfType<UserManagementHeader>();
@@ -401,9 +406,8 @@ namespace MisaNor.Core.ViewModels.Users
         }
 
         /// <summary>
-        /// Only UserManagementUser items are sorted. Order then rebuilds the headers from each
-        /// user's Header, which means the summary and any header without users drop out of the
-        /// filter's list.
+        /// Only UserManagementUser items are sorted. Order then places each user under its
+        /// Header, keeping the summary and every header in the filter's list.
         /// </summary>
         private void OrderDescending(Func<UserManagementUser, object> func)
         {
@@ -428,16 +432,17 @@ namespace MisaNor.Core.ViewModels.Users
         {
             var result = new ObservableCollection<UserManagementWrapper>();
 
-            // Groups keep the header order by HeaderNumber. GroupBy preserves the sorted order
+            // Headers and the summary keep their current order. Where preserves the sorted order
             // inside each group, so only users move.
-            var groups = orderBy.GroupBy(item => item.Header).OrderBy(item => item.Key.HeaderNumber).ToList();
-            foreach (var group in groups)
+            var users = orderBy.ToList();
+            foreach (var wrapper in _filter.GetUnfilteredItems())
             {
-                var key = group.Key;
-                var values = group.ToList();
+                if (wrapper is UserManagementUser) continue;
 
-                result.Add(key);
-                foreach (var value in values) result.Add(value);
+                result.Add(wrapper);
+                var key = wrapper as UserManagementHeader;
+                if (key == null) continue;
+                foreach (var value in users.Where(item => Equals(item.Header, key))) result.Add(value);
             }
             return result;
         }
