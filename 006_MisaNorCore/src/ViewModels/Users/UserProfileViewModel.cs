@@ -49,6 +49,7 @@ namespace MisaNor.Core.ViewModels.Users
                 // empty header.
                 Title = CurrentUser != null ? CurrentUser.Name : "Name des Außendienstlers";
                 RaisePropertyChanged(() => CurrentUser);
+                RaisePropertyChanged(() => LeftContingent);
             }
         }
         
