@@ -369,8 +369,8 @@ namespace MisaNor.Core.ViewModels.Users
             SearchVersionAllowed = true;
             SendDbAllowed = true;
             ClearPersistEnabled = true;
-            // LoadSettings is async void and returns at its first await, so LoadVersions below
-            // runs while _settings is still null and shows the error text until a later refresh.
+            // LoadSettings is async void and returns at its first await; it shows the last version
+            // check itself once the settings have loaded.
             LoadSettings();
             LoadVersions();
             if (DebugVisible)
@@ -416,6 +416,7 @@ namespace MisaNor.Core.ViewModels.Users
             LoadingMessage = "Einstellungen werden geladen...";
 
             _settings = await UserService.LoadSettings();
+            NewestVersion = _settings.LastVersionCheck;
 
             // Exactly one of the two radio options is checked to match the stored mode.
             SimpleDataSyncViewChecked = _settings.DataSyncViewMode == DataSyncViewModes.Simple;
@@ -494,6 +495,8 @@ namespace MisaNor.Core.ViewModels.Users
                 return;
             }
 
+            try
+            {
             List<Tuple<string, double>> data = new List<Tuple<string, double>>();
             for (int i = 0; i < splittedCustomerNumbers.Count; i++)
             {
@@ -505,6 +508,13 @@ namespace MisaNor.Core.ViewModels.Users
 
             DebugResult = await _debugSalesStatisticsService.FindDifferences(data, DebugYear, DebugDistrict);
             IsMandatoryLoading = false;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e.Message);
+                Logger.Error(e.StackTrace);
+                IsMandatoryLoading = false;
+            }
         }
 
         public async Task<string> DoDebugSalesStats()
