@@ -107,14 +107,14 @@ namespace MisaNor.Core.Wrapper.Articles
         public ArticleWrapper() {}
 
         /// <summary>
-        /// The header is copied through the ArticleHeader copy constructor so the copy gets its own
+        /// A header, if present, is copied through the ArticleHeader copy constructor so the copy gets its own
         /// header object, while the base article is shared by reference with the source entry.
         /// </summary>
         public ArticleWrapper(ArticleWrapper toCopy)
         {
             IsVisible = toCopy.IsVisible;
 
-            Header = new ArticleHeader(toCopy.Header);
+            Header = toCopy.Header != null ? new ArticleHeader(toCopy.Header) : null;
             BaseArticle = toCopy.BaseArticle;
             ValidRetailPrice = toCopy.ValidRetailPrice;
             ValidGrossPrice = toCopy.ValidGrossPrice;
