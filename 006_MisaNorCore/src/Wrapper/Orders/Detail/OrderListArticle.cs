@@ -724,7 +724,7 @@ namespace MisaNor.Core.Wrapper.Orders.Detail
         private int GetDeliveryUnitAmount(int oldvalue, int value)
         {
             value = value >= 0 ? value : 0;
-            var delUnit = ShoppingCartItem.Article.DeliveryUnit > 0 ? ShoppingCartItem.Article.DeliveryUnit : 1;
+            var delUnit = ShoppingCartItem.Article?.DeliveryUnit > 0 ? ShoppingCartItem.Article.DeliveryUnit : 1;
             var tmp = value % delUnit > 0 && value >= oldvalue ? value / delUnit + 1 : value / delUnit;
             return tmp * delUnit;
         }
@@ -751,7 +751,7 @@ namespace MisaNor.Core.Wrapper.Orders.Detail
         private int GetRoundedDeliveryUnitAmount(int value)
         {
             value = value >= 0 ? value : 0;
-            int delUnit = ShoppingCartItem.Article.DeliveryUnit > 0 ? ShoppingCartItem.Article.DeliveryUnit : 1;
+            int delUnit = ShoppingCartItem.Article?.DeliveryUnit > 0 ? ShoppingCartItem.Article.DeliveryUnit : 1;
             decimal calcVal = value / (decimal)delUnit;
             int roundedVal = (int)Math.Round(calcVal, MidpointRounding.AwayFromZero);
             return roundedVal * delUnit;
@@ -774,15 +774,11 @@ namespace MisaNor.Core.Wrapper.Orders.Detail
         }
 
         /// <summary>
-        /// Keeps the given total only while a percentage discount is active, because that total
-        /// selects the discount's tier.
+        /// Keeps the given total, because that total selects a percentage discount's tier.
         /// </summary>
         public void RecalcDiscounts(Money total)
         {
-            if (ActiveDiscount is PercentalDiscount _)
-            {
-                _tmpTotal = total;
-            }
+            _tmpTotal = total;
 
             RaisePropertyChanged(() => PercentalDiscount);
             RaisePropertyChanged(() => NetPrice);
