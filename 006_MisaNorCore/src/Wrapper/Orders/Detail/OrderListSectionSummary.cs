@@ -9,7 +9,7 @@ namespace MisaNor.Core.Wrapper.Orders.Detail
     /// Running totals for one section: articles push deltas through the Recalc methods instead of
     /// the sum being rebuilt from the children.
     /// </summary>
-    public class OrderListSectionSummary : OrderListTemplate,
+    public partial class OrderListSectionSummary : OrderListTemplate,
         ICloseable, IVisibility
     {
         private Money _grossPrice;
