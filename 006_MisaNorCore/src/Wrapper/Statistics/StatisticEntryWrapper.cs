@@ -26,6 +26,7 @@ namespace MisaNor.Core.Wrapper.Statistics
         private Money _netAmountBfr;
         private DateTime _start;
         private DateTime _end;
+        private readonly object _sumLock = new object();
 
         /// <summary>
         /// true if receiving data
@@ -287,7 +288,8 @@ namespace MisaNor.Core.Wrapper.Statistics
         {
             // Amounts are rebuilt as Euro from the raw decimals, so every value added is treated
             // as Euro whatever currency it held.
-            NetAmountBfr = Money.Euro(NetAmountBfr.Amount + netAmountBfr.Amount);
+            lock (_sumLock)
+                NetAmountBfr = Money.Euro(NetAmountBfr.Amount + netAmountBfr.Amount);
             RecalcDiffecerences();
         }
         /// <summary>
@@ -296,7 +298,8 @@ namespace MisaNor.Core.Wrapper.Statistics
         /// <param name="netAmountPrv"></param>
         private void AddAmountPrv(Money netAmountPrv)
         {
-            NetAmountPrv= Money.Euro(NetAmountPrv.Amount + netAmountPrv.Amount);
+            lock (_sumLock)
+                NetAmountPrv= Money.Euro(NetAmountPrv.Amount + netAmountPrv.Amount);
             RecalcDiffecerences();
         }
         /// <summary>
@@ -305,7 +308,8 @@ namespace MisaNor.Core.Wrapper.Statistics
         /// <param name="netAmount"></param>
         private void AddAmount(Money netAmount)
         {
-            NetAmount = Money.Euro(NetAmount.Amount + netAmount.Amount);
+            lock (_sumLock)
+                NetAmount = Money.Euro(NetAmount.Amount + netAmount.Amount);
             RecalcDiffecerences();
         }
     }
