@@ -87,6 +87,7 @@ namespace MisaNor.Core.Wrapper.Tours
                 _isChecked = value;
                 RaisePropertyChanged(() => HasWarning);
                 RaisePropertyChanged(() => IsChecked);
+                RaisePropertyChanged(() => IndexInTour);
             }
         }
 
@@ -237,6 +238,8 @@ namespace MisaNor.Core.Wrapper.Tours
             {
                 _isEditable = value;
                 RaisePropertyChanged(() => IsEditable);
+                RaisePropertyChanged(() => ShowUp);
+                RaisePropertyChanged(() => ShowDown);
             }
         }
 
