@@ -31,11 +31,12 @@ namespace MisaNor.UWP.Calendar
             if (_popup != null) CloseCalendar();
 
             ValueChanged = valueChanged;
-            _popup = new Controls.CalendarControl(this);
-            var result = await _popup.ShowAsync();
+            var popup = new Controls.CalendarControl(this);
+            _popup = popup;
+            var result = await popup.ShowAsync();
 
             // Runs after the dialog ends, raising CalendarClosed with the picked date.
-            CloseCalendar();
+            if (_popup == popup) CloseCalendar();
         }
 
         public override void CloseCalendar()
