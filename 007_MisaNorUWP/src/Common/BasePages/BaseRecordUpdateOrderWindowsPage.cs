@@ -22,14 +22,25 @@ using MisaNor.Core.Wrapper.Orders.Detail;
         protected override void OnNavigatedTo(Windows.UI.Xaml.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
-            // The key handlers are attached on every navigation to this page and are never
-            // detached.
+            // The key handlers are attached on every navigation to this page and are
+            // detached when the page is left.
             CoreWindow current = CoreWindow.GetForCurrentThread();
+            current.KeyDown -= Main_OnKeyDown;
             current.KeyDown += Main_OnKeyDown;
 
             current = CoreWindow.GetForCurrentThread();
+            current.KeyUp -= Main_OnKeyUp;
             current.KeyUp += Main_OnKeyUp;
             
+        }
+
+        protected override void OnNavigatedFrom(Windows.UI.Xaml.Navigation.NavigationEventArgs e)
+        {
+            CoreWindow current = CoreWindow.GetForCurrentThread();
+            current.KeyDown -= Main_OnKeyDown;
+            current.KeyUp -= Main_OnKeyUp;
+            _ctrlPressed = false;
+            base.OnNavigatedFrom(e);
         }
 
         private void Main_OnKeyUp(CoreWindow sender, KeyEventArgs args)
