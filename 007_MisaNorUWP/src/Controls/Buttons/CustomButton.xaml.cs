@@ -234,7 +234,7 @@ namespace MisaNor.UWP.Controls.Buttons
 		//---------------------------------------------------------------
 
 		public static readonly DependencyProperty IsBackgroundColorSetProperty =
-			DependencyProperty.Register("IsBackgroundColorSet", typeof(bool), typeof(CustomButton), new PropertyMetadata(null, IsBackgroundColorChanged));
+			DependencyProperty.Register("IsBackgroundColorSet", typeof(bool), typeof(CustomButton), new PropertyMetadata(false, IsBackgroundColorChanged));
 
 		public bool IsBackgroundColorSet
 		{
@@ -530,7 +530,7 @@ namespace MisaNor.UWP.Controls.Buttons
 			var text = ControlHelper.FindChildControl<TextBlock>(this, "Text") as TextBlock;
 
 			if (border != null)
-				border.BorderBrush = value;
+				border.BorderBrush = new SolidColorBrush(value.Color) { Opacity = value.Opacity };
 			if (text != null)
 				text.Foreground = value;
 		}
