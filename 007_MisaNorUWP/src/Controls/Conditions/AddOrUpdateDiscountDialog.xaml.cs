@@ -120,11 +120,14 @@ namespace MisaNor.UWP.Controls.Conditions
 
 		/// <summary>
 		/// Throws if called before ShowAsync, because the completion source is still null. It
-		/// cancels the task but leaves the popup open.
+		/// cancels the task and hides the popup.
 		/// </summary>
 		public void Close()
 		{
-			_taskCompletionSource.TrySetCanceled();
+			if ( _taskCompletionSource.TrySetCanceled() )
+			{
+				Main.IsOpen = false;
+			}
 		}
 
 		/// <summary>
