@@ -71,8 +71,8 @@ namespace MisaNor.UWP.Controls.Customers
             // The previous-year fields are always read-only here and are taken out of the tab
             // order.
             var enabled = false;
-            BonusPercentagePreviousYearTextBox.Enabled = enabled;
-            BonusSumPreviousYearTextBox.Enabled = enabled;
+            BonusPercentagePreviousYearTextBox.IsEnabled = enabled;
+            BonusSumPreviousYearTextBox.IsEnabled = enabled;
             BonusPercentagePreviousYearTextBox.IsTabStop = enabled;
             BonusSumPreviousYearTextBox.IsTabStop = enabled;
 
