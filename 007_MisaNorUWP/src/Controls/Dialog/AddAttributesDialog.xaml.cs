@@ -90,6 +90,7 @@ namespace MisaNor.UWP.Controls.Dialog
                     }
 
                 }
+            ComboBoxAttribute.Items?.Clear();
             for (int i = 0; i < _comboboxDictionary.Count; i++)
             {
                 var tmpKeyValuePair = _comboboxDictionary.ElementAt(i);
@@ -281,7 +282,8 @@ namespace MisaNor.UWP.Controls.Dialog
         {
             if (ViewModel == null)
                 return null;
-            return ViewModel.AttributeValues.Where(attribute => attribute.Description.Equals(description)).Select(attribute => attribute.Value).FirstOrDefault();
+            var selectedAttributeName = (ComboBoxAttribute.SelectedValue as ComboBoxItem)?.Content as string;
+            return ViewModel.AttributeValues.Where(attribute => attribute.AttributeName.Name.Equals(selectedAttributeName) && attribute.Description.Equals(description)).Select(attribute => attribute.Value).FirstOrDefault();
         }
         #endregion
     }
