@@ -106,8 +106,7 @@ namespace MisaNor.UWP.Controls.Dialog
 
         public void Close()
         {
-            // The result is the last clicked customer, so Cancel after clicking an order-locked
-            // customer still returns that customer.
+            // The result is the last clicked customer; Cancel clears it first, so Cancel returns null.
             if (_taskCompletionSource.TrySetResult(_choosenCustomer))
             {
                 Main.IsOpen = false;
@@ -124,6 +123,7 @@ namespace MisaNor.UWP.Controls.Dialog
 
         private void CancelClicked(object sender, RoutedEventArgs e)
         {
+            _choosenCustomer = null;
             Close();
         }
 
