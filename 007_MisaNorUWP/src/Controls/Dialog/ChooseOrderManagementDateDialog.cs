@@ -116,8 +116,14 @@ namespace MisaNor.UWP.Controls.Dialog
             Rect2.Width = Window.Current.Bounds.Width;
             ContentStackPanel.Width = Window.Current.Bounds.Width / 3;
 
-            Picker.MaxYear = _maxDate;
-            Picker.MinYear = _minDate;
+            if (_maxDate != default(DateTime))
+            {
+                Picker.MaxYear = _maxDate;
+            }
+            if (_minDate != default(DateTime))
+            {
+                Picker.MinYear = _minDate;
+            }
             Picker.DayVisible = false;
         }
 
