@@ -26,6 +26,7 @@ namespace MisaNor.UWP.Controls.Dialog
 
         public CustomerManagementFilterDialog()
         {
+            _filters = new List<BaseFilter<CustomerManagementWrapper>>();
             InitializeComponent();
         }
 
@@ -283,9 +284,8 @@ namespace MisaNor.UWP.Controls.Dialog
                 }
             }
 
-            // Restores the district chosen in an earlier filter run. _filters is dereferenced
-            // here, so the dialog must have been built with the list constructor; the
-            // parameterless one leaves it null and this line throws.
+            // Restores the district chosen in an earlier filter run. The parameterless
+            // constructor starts _filters as an empty list, so nothing is restored then.
             var filter = _filters.FirstOrDefault(item => item.GetType() == typeof(CustomerDistrictFilter));
             if (filter != null)
             {
