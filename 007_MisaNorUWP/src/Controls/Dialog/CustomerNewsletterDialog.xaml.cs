@@ -21,6 +21,7 @@ namespace MisaNor.UWP.Controls.Dialog
 
 		private readonly string _customerId;
 		private Customer _customer;
+		private readonly TaskCompletionSource<bool> _customerLoaded = new TaskCompletionSource<bool>();
 		
 		public CustomerNewsletterDialog()
 		{
@@ -31,7 +32,7 @@ namespace MisaNor.UWP.Controls.Dialog
 		{
 			_customerId = customerId;
 			// InitDataAsync runs without being awaited, so _customer stays null until the lookup
-			// finishes. A selection made before then fails in AddAttribute.
+			// finishes. A selection made before then waits in AddAttribute until it is loaded.
 			InitDataAsync();
 			this.InitializeComponent();
 		}
@@ -43,6 +44,7 @@ namespace MisaNor.UWP.Controls.Dialog
 
 			var cac = await _customerService.GetCustomerAssortmentByCustomerId(_customerId);
 			_customer = cac.MainCustomer;
+			_customerLoaded.TrySetResult(true);
 		}
 
 		private TaskCompletionSource<bool> _taskCompletionSource;
@@ -135,6 +137,7 @@ namespace MisaNor.UWP.Controls.Dialog
 			// Only one attribute per AttributeNameId is kept: an existing newsletter entry is
 			// overwritten, and a new one is appended only when none is found. Selection changes
 			// never add duplicates.
+			await _customerLoaded.Task;
 			var index = _customer.Attributes.FindIndex(att => att.AttributeNameId.Equals(attribute.AttributeNameId));
 
 			if (index >= 0)
