@@ -105,7 +105,7 @@ namespace MisaNor.UWP.Controls.Dialog
 
         public static readonly DependencyProperty ProgressProperty =
             DependencyProperty.Register(nameof(Progress), typeof(double), typeof(LoadingDialog),
-                new PropertyMetadata(0, ProgressPropertyChanged));
+                new PropertyMetadata(0d, ProgressPropertyChanged));
 
         private static void ProgressPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
