@@ -26,7 +26,7 @@ namespace MisaNor.UWP.Controls
         {
             if (!(d is Header header)) return;
             var showBack = (bool) e.NewValue;
-            header.BackButton.IsEnabled = false;
+            header.BackButton.IsEnabled = showBack;
             header.BackButton.Visibility = showBack ? Visibility.Visible : Visibility.Collapsed;
         }
 
@@ -66,11 +66,11 @@ namespace MisaNor.UWP.Controls
         {
             if (!(d is Header header)) return;
             var show = (bool) e.NewValue;
-            // Shows the section area and its progress ring and hides the title. These are later
+            // When true, shows the section area and its progress ring and hides the title. These are later
             // replaced by the tab list when MaterialSections is set.
-            header.MaterialSection.Visibility = Visibility.Visible;
-            header.SectionProgress.Visibility = Visibility.Visible;
-            header.PageTitle.Visibility = Visibility.Collapsed;
+            header.MaterialSection.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+            header.SectionProgress.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+            header.PageTitle.Visibility = show ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public static readonly DependencyProperty MaterialSectionsProperty = DependencyProperty.Register(
