@@ -69,6 +69,7 @@ namespace MisaNor.UWP.Controls.Orders
         {
             var vm = (BaseOrderDeliveryInfoViewModel)DataContext;
             var dt = DeliveryDatePicker.Date;
+            if (vm.Order == null) return;
             // Without a valid delivery date, the order's creation date serves as the base for the
             // target window.
             if (!dt.IsValid()) dt = vm.Order.CreationDate;
