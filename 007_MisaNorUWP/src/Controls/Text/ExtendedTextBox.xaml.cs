@@ -387,7 +387,7 @@ namespace MisaNor.UWP.Controls.Text
 
         public static readonly DependencyProperty TextBoxHeightProperty =
             DependencyProperty.Register("TextBoxHeight", typeof(double), typeof(ExtendedTextBox),
-                new PropertyMetadata(0, HeightChanged));
+                new PropertyMetadata(0.0, HeightChanged));
 
 
         public double TextBoxHeight
@@ -423,7 +423,7 @@ namespace MisaNor.UWP.Controls.Text
 
         public static readonly DependencyProperty TextBoxWidthProperty =
             DependencyProperty.Register("TextBoxWidth", typeof(double), typeof(ExtendedTextBox),
-                new PropertyMetadata(0, TextBoxWidthChanged));
+                new PropertyMetadata(0.0, TextBoxWidthChanged));
 
         public double TextBoxWidth
         {
@@ -587,8 +587,8 @@ namespace MisaNor.UWP.Controls.Text
         }
 
         /// <summary>
-        /// CheckMandatory runs before the inner box is updated and reads this control's IsEnabled,
-        /// not the new Enabled value.
+        /// CheckMandatory runs before the inner box is updated and reads this control's IsEnabled
+        /// together with the new Enabled value.
         /// </summary>
         private static void EnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -767,17 +767,20 @@ namespace MisaNor.UWP.Controls.Text
             }
 
             // Once the text holds exactly one comma, this branch decides alone and returns early.
-            // A second comma (key 188) is always rejected, and any key is rejected when the
-            // fraction already has DigitCount digits; navigation and backspace keys are included.
+            // A second comma (key 188) is always rejected, and any other key is rejected when the
+            // fraction already has DigitCount digits, except Backspace, Delete and the arrow keys.
             // The OnlyNumbers and MaxLength checks below are then skipped.
             if (DigitCount >= 0 && Content.SelectedText.Length <= 1)
             {
                 var texts = Content.Text.Split(',');
                 if (texts.Length == 2)
                 {
-                    // With DigitCount 2 and text "3,45", every key is handled, so nothing more can
-                    // be typed until the selection covers two or more characters.
-                    e.Handled = (int)e.Key == 188 || !(texts[1].Length < DigitCount);
+                    // With DigitCount 2 and text "3,45", every other key is handled, so nothing more
+                    // can be typed until the selection covers two or more characters.
+                    e.Handled = (int)e.Key == 188 || (!(texts[1].Length < DigitCount)
+                        && e.Key != VirtualKey.Back && e.Key != VirtualKey.Delete
+                        && e.Key != VirtualKey.Left && e.Key != VirtualKey.Right
+                        && e.Key != VirtualKey.Up && e.Key != VirtualKey.Down);
                     return;
                 }
             }
@@ -804,7 +807,8 @@ namespace MisaNor.UWP.Controls.Text
             // The key is refused once the length reaches the limit and nothing is selected. With a
             // selection, typing replaces text, so it is allowed. This check runs only when
             // ShowErrorMessage is true.
-            if (Content.Text.Length >= maxLength && Content.SelectedText.Length == 0 && ShowErrorMessage)
+            if (Content.Text.Length >= maxLength && Content.SelectedText.Length == 0 && ShowErrorMessage
+                && e.Key != VirtualKey.Back && e.Key != VirtualKey.Delete)
             {
                 ErrorMessage.Text = $"Der Inhalt darf nicht länger als {maxLength} Zeichen sein.";
                 ErrorMessage.Visibility = Visibility.Visible;
@@ -1110,7 +1114,7 @@ namespace MisaNor.UWP.Controls.Text
             }
 
             // A disabled field is never flagged as missing.
-            var isValid = IsEnabled && IsEnabled && string.IsNullOrWhiteSpace(Text);
+            var isValid = IsEnabled && Enabled && string.IsNullOrWhiteSpace(Text);
 
             if (TextfieldValidationChangedCommand != null)
             {
