@@ -813,7 +813,7 @@ namespace MisaNor.UWP.Controls.Tours
                 allConnections.Add(route);
             }
 
-            return new List<Route>();
+            return allConnections;
         }
 
 
