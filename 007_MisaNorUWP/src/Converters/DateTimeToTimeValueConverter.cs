@@ -35,13 +35,13 @@ namespace MisaNor.UWP.Converters
             switch (messageStr.ToLower())
             {
                 case "time":
-                    // "hh" is a 12-hour clock with no AM/PM marker, so 14:30 renders as "02:30".
-                    return value.ToString("hh\\:mm");
+                    // "HH" is a 24-hour clock, so 14:30 renders as "14:30".
+                    return value.ToString("HH\\:mm");
                 case "date":
                     // MMM yields the culture's abbreviated month name between the dots.
                     return value.ToString("dd.MMM.yyyy");
                 case "datetime":
-                    return value.ToString("dd.MMM.yyyy hh:mm");
+                    return value.ToString("dd.MMM.yyyy HH:mm");
 
             }
 
