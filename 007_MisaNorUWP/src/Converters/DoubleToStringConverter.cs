@@ -22,9 +22,8 @@ namespace MisaNor.UWP.Converters
         protected override double ConvertBack(string value, Type targetType, object parameter, CultureInfo culture)
         {
             double result = 0.0;
-            // Parsing uses the current culture, not de-DE, so display and input agree only when
-            // the UI runs German; unparsable text becomes 0.
-            var success = double.TryParse(value, out result);
+            // Parsing uses de-DE, matching the display; unparsable text becomes 0.
+            var success = double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, new CultureInfo("de-DE"), out result);
             if (success)
             {
                 return result;
