@@ -19,7 +19,7 @@ namespace NodaMoney
             Amount = Math.Round((decimal)amount, 2, MidpointRounding.ToEven);
         }
 
-        private Money(decimal amount)
+        public Money(decimal amount)
         {
             Amount = Math.Round(amount, 2, MidpointRounding.ToEven);
         }

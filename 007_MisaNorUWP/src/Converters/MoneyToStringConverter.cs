@@ -38,8 +38,8 @@ namespace MisaNor.UWP.Converters
             // Text before the first euro sign is parsed, so "12.50 €" reads as 12.50; unparsable
             // text gives an amount of 0.
             var parts = value.Split('€');
-            float money = 0;
-            float.TryParse(parts[0].Trim(), out money);
+            decimal money = 0;
+            decimal.TryParse(parts[0].Trim(), out money);
             // Built without a currency argument, so the currency comes from the Money default and
             // not from the text.
             return new Money(money);
