@@ -45,7 +45,13 @@ namespace MisaNor.UWP.Services.ArticleMedia
                 // file.
                 var buffer = new byte[length];
 
-                await fileStream.ReadAsync(buffer, 0, buffer.Length);
+                int read = 0, count;
+                while (read < buffer.Length && (count = await fileStream.ReadAsync(buffer, read, buffer.Length - read)) > 0)
+                {
+                    read += count;
+                }
+
+                Array.Resize(ref buffer, read);
 
                 await FileIO.WriteBytesAsync(file, buffer);
             }
