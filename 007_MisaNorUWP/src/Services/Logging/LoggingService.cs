@@ -723,6 +723,7 @@ namespace MisaNor.UWP.Services.Logging
                 catch (Exception e)
                 {
                     Logger.Log(e.Message, Severity.Trace);
+                    success = false;
                     exception = new HandledException
                     {
                         ExceptionDate = DateTime.Now,
