@@ -3,7 +3,7 @@ using pdftron.PDF;
 
 namespace pdftron.SDF
 {
-    public enum SDFDocSaveOptions { e_incremental }
+    public enum SDFDocSaveOptions { e_incremental, e_remove_unused }
 
     public class SDFDoc
     {

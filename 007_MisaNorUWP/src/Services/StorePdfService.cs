@@ -458,9 +458,10 @@ namespace MisaNor.UWP.Services
 
             using (var stream = await file.OpenAsync(FileAccessMode.ReadWrite))
             {
-                // The save is incremental into a stream opened for read and write. Bytes already
-                // in a reused file are not truncated first.
-                await doc.SaveAsync(stream, SDFDocSaveOptions.e_incremental);
+                // The stream is truncated first, so a reused file keeps none of its earlier bytes,
+                // and the whole document is written.
+                stream.Size = 0;
+                await doc.SaveAsync(stream, SDFDocSaveOptions.e_remove_unused);
             }
         }
 
@@ -509,8 +510,8 @@ namespace MisaNor.UWP.Services
         {
             //Sonderbehandlung für HandleTable mit Vertical-Alignment! Y-Achse wird zwischengespeichert und an den Seitenanfang bzw in einen anderen Bereich gesetzt.
             double yBackup = -1;
-            // A bottom-aligned table is drawn starting at y = SpaceY (40) rather than at the
-            // cursor. Its rows still subtract from there.
+            // A bottom-aligned table is placed so that its last row ends at y = SpaceY (40) rather
+            // than starting at the cursor.
             if (pdfTreeTable.VerticalAlignment == PdfTreeVerticalAlignment.Bottom)
             {
                 yBackup = _y;
@@ -525,6 +526,11 @@ namespace MisaNor.UWP.Services
             double availableTableWidth = pdfTreeTable.Width > Double.Epsilon
                 ? pdfTreeTable.Width
                 : PageWidth - _x - SpaceX - pdfTreeTable.Margin.Right - pdfTreeTable.Margin.Left;
+
+            if (pdfTreeTable.VerticalAlignment == PdfTreeVerticalAlignment.Bottom)
+            {
+                _y = SpaceY + MeasureTableHeight(pdfTreeTable, availableTableWidth, doc);
+            }
 
             for (int i = 0; i < pdfTreeTable.Rows; i++)
             {
@@ -653,6 +659,8 @@ namespace MisaNor.UWP.Services
                 // table.
                 _y = yBackup;
             }
+
+            _x -= pdfTreeTable.Margin.Left;
         }
 
 
@@ -749,8 +757,8 @@ namespace MisaNor.UWP.Services
                     // CalculateTextHeight.
                     charHeight += 3.0d;
 
-                    // An explicit Height reserves exactly that amount of space. Otherwise only one
-                    // line's height is reserved, even when the text wraps onto several lines.
+                    // An explicit Height reserves exactly that amount of space. Otherwise one
+                    // line's height is reserved here and further wrapped lines after drawing.
                     if (pdfTreeText.Height > Double.Epsilon)
                     {
                         _y -= pdfTreeText.Height;
@@ -799,6 +807,11 @@ namespace MisaNor.UWP.Services
                     }
 
                     writer.WriteElement(builder.CreateTextEnd());
+
+                    if (pdfTreeText.Height <= Double.Epsilon && lines.Count > 1)
+                    {
+                        _y -= backUpMarginBottom * (lines.Count - 1);
+                    }
 
                     return writer.End();
                 }
@@ -1097,6 +1110,47 @@ namespace MisaNor.UWP.Services
         private double CalculateTextHeight(int lines, double charHeight)
         {
             return lines * charHeight;
+        }
+
+        private double MeasureTableHeight(PdfTreeTable pdfTreeTable, double availableTableWidth, PDFDoc doc)
+        {
+            double tableHeight = 0;
+            for (int i = 0; i < pdfTreeTable.Rows; i++)
+            {
+                double rowHeight = pdfTreeTable.RowHeight(i);
+                double rowMargin = 0;
+                for (int j = 0; j < pdfTreeTable.Columns; j++)
+                {
+                    try
+                    {
+                        double width = pdfTreeTable.ColumnWidth(i, j);
+                        if (Math.Abs(width) < Double.Epsilon)
+                        {
+                            int stretchedColumns = pdfTreeTable.GetStretchedCols(i);
+                            width = stretchedColumns != 0 ? (availableTableWidth - pdfTreeTable.GetBlockedWidth(i)) / stretchedColumns : 0;
+                        }
+
+                        var text = (pdfTreeTable.GetChild(i, j) as PdfTreeColumn)?.Content as PdfTreeText;
+                        if (text == null)
+                            continue;
+
+                        double height = CalculateTextHeight(text, width, doc);
+                        if (height > rowHeight)
+                        {
+                            rowHeight = height;
+                            rowMargin = text.Margin.Top + text.Margin.Bottom;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(ex.Message);
+                    }
+                }
+
+                tableHeight += rowHeight + rowMargin;
+            }
+
+            return tableHeight;
         }
 
         #endregion Helper
