@@ -418,12 +418,12 @@ namespace MisaNor.UWP.TimePicker.Controls
                 {
                     // A colon is added only when an earlier part exists, so the text never starts
                     // with a separator.
-                    output += output.Length > 0 ? ":mm" : "MM";
+                    output += output.Length > 0 ? ":mm" : "mm";
                 }
 
                 if (_timePicker.ShowSeconds)
                 {
-                    output += output.Length > 0 ? ":ss" : "SS";
+                    output += output.Length > 0 ? ":ss" : "ss";
                 }
                 // Culture may be null, in which case ToString uses the current culture.
                 Text = date.ToString(output, Culture);
