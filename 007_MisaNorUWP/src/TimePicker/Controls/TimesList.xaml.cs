@@ -154,7 +154,7 @@ namespace MisaNor.UWP.TimePicker.Controls
         {
             if (!Scrollable)
             {
-                SelectedTime = Times.FirstOrDefault();
+                SelectedTime = Times?.FirstOrDefault();
             }
 
             // The flag is applied to the panel only when one exists.
