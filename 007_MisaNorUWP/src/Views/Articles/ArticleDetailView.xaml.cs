@@ -251,6 +251,8 @@ namespace MisaNor.UWP.Views.Articles
             PdfHubSection.Visibility = Visibility.Collapsed;
 
             InitializeImageHub();
+            InitializeVideoHub();
+            InitializePdfHub();
         }
 
         private void InitializeVideoHub()
