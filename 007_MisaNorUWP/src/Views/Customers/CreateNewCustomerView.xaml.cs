@@ -113,6 +113,9 @@ namespace MisaNor.UWP.Views.Customers
             if (customerGroupBox == null) return;
             if (dataContext?.CustomerGroups == null) return;
 
+            int selectedIndex = customerGroupBox.SelectedIndex;
+            customerGroupBox.Items?.Clear();
+
             foreach (CustomerGroup customerGroup in dataContext.CustomerGroups)
             {
                 ItemCollection items = customerGroupBox.Items;
@@ -125,6 +128,11 @@ namespace MisaNor.UWP.Views.Customers
                 // Item text is the id and name, e.g. group 3 "Retail" shows as "3 Retail".
                 componentBoxItem.Content = customerGroup.Id + " " + customerGroup.Name;
                 items.Add(componentBoxItem);
+            }
+
+            if (selectedIndex >= 0 && customerGroupBox.Items != null && selectedIndex < customerGroupBox.Items.Count)
+            {
+                customerGroupBox.SelectedIndex = selectedIndex;
             }
         }
 
