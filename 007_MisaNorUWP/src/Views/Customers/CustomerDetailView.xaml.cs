@@ -105,7 +105,7 @@ namespace MisaNor.UWP.Views.Customers
             if (_horizontalOffset > 0)
             {
                 var viewer = FindElementsHelper.FindChildScrollViewer(CustomerDetailHub);
-                viewer.ChangeView(_horizontalOffset, null, null);
+                viewer?.ChangeView(_horizontalOffset, null, null);
             }
 
             if (this.ViewModel.ContactPersonsExist)
