@@ -41,11 +41,10 @@ namespace MisaNor.UWP.Views.Customers
 
 		private void FireReactionAfterInit(object sender, EventArgs eventArgs)
         {
-            // Both checks can be true, which opens the attributes dialog twice.
+            // Both checks can be true; the attributes dialog is opened only once.
             if (ViewModel.AddAttribute)
 				ShowAttributesDialog();
-
-            if (ViewModel.CurrentAttribute != null && ViewModel.CurrentAttributeValue != null)
+            else if (ViewModel.CurrentAttribute != null && ViewModel.CurrentAttributeValue != null)
             {
                 ShowAttributesDialog();
             }
