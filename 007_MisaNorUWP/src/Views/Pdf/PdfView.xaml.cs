@@ -61,11 +61,18 @@ namespace MisaNor.UWP.Views.Pdf
             }
             else
             {
-                file = await StorageFile.GetFileFromPathAsync(ViewModel.Filepath);
+                try
+                {
+                    file = await StorageFile.GetFileFromPathAsync(ViewModel.Filepath);
+                }
+                catch (Exception e)
+                {
+                    Logger.Log(e.Message, Severity.Error);
+                }
             }
 
-            // Reached when the picker is cancelled. The viewer then stays without a document, and
-            // OnSizeChanged returns early.
+            // Reached when the picker is cancelled or the path cannot be opened. The viewer then
+            // stays without a document, and OnSizeChanged returns early.
             if (file == null)
             {
                 Logger.Log("_file == null", Severity.Warning);
