@@ -68,7 +68,7 @@ namespace MisaNor.UWP.Views.Reports
             // report again.
             var stack = Frame.BackStack;
             BackstackHelper.RemoveViews(stack,
-                new[] {typeof (NewInterestReportViewModel)}.ToList());
+                new[] {typeof (NewInterestReportView)}.ToList());
         }
 
         private void ChangedText(object sender, KeyRoutedEventArgs e)
