@@ -215,9 +215,16 @@ namespace MisaNor.UWP.Views.Tours
             // Get drop offset
             var dropOffset = e.GetPosition(TourListView.ItemsPanelRoot);
             // Get height of a ListViewItem
-            var container = (ListViewItem)TourListView.ContainerFromIndex(0);
-            // ContainerFromIndex(0) returns null when the first row is not realized, so this cast
-            // result must exist for the drop to work at all.
+            // ContainerFromIndex(0) returns null when the first row is not realized, so another
+            // realized row gives the height; an empty list has none and the drop ends here.
+            var container = (ListViewItem)TourListView.ContainerFromIndex(0)
+                ?? TourListView.ItemsPanelRoot?.Children.OfType<ListViewItem>().FirstOrDefault();
+            if (container == null)
+            {
+                ViewModel.MovingCustomer = null;
+                ViewModel.DragModeActive = false;
+                return;
+            }
             var itemHeight = container.ActualHeight + container.Margin.Top + container.Margin.Bottom;
             // Calculate drop index
             var index = Math.Min(TourListView.Items.Count - 1, (int)(dropOffset.Y / itemHeight));
