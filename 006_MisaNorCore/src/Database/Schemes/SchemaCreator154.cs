@@ -18,8 +18,8 @@ namespace MisaNor.Core.Database.Schemes
             var success = true;
             try
             {
-                // Skipped when the view is not in EffectiveTables for this run.
-                if (EffectiveTables.Contains(typeof(CustomerContactReportView)))
+                // Skipped when EffectiveTables is set and does not contain the view for this run.
+                if (EffectiveTables == null || EffectiveTables.Contains(typeof(CustomerContactReportView)))
                 {
                     var view = new CustomerContactReportView(null, null, null);
                     success = await view.RecreateView(connection);
