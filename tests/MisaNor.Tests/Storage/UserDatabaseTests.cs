@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Database;
+using MisaNor.Core.Extensions;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Services.Customers;
 using MisaNor.Core.Services.Initialization;
@@ -74,6 +75,24 @@ namespace MisaNor.Tests.Storage
             Assert.Equal(new[] { "Kunde ist umgezogen", "Kunde hat geheiratet", "Adressdaten korrigiert" },
                 reasons.OrderBy(reason => reason.Id).Select(reason => reason.Reason));
             Assert.True(File.Exists(Path.Combine(_data, "rep2.db")));
+        }
+
+        [Fact]
+        public async Task ACommitWithNothingOpenLeavesTheNextTransactionWorking()
+        {
+            Assert.True(await Initialization.SetupConnection("rep3"));
+            var db = _setup.IoCProvider.Resolve<IDatabaseConnectionService>().MainConnection;
+
+            // A nested Begin is ignored, so the outer Commit finds nothing open.
+            await db.BeginTransaction();
+            await db.BeginTransaction();
+            await db.Commit();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => db.Commit());
+
+            await db.BeginTransaction();
+            await db.InsertAsync(new CustomerChangeReason { Id = 99, Reason = "Firmenname geändert" });
+            await db.Commit();
+            Assert.False(db.IsTransactionOpen());
         }
     }
 }
