@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core.Filter;
+using MisaNor.Core.Models.CustomerConditions;
 using MisaNor.Core.Filter.OrderManagement.OrderType;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Reports;
@@ -51,6 +52,21 @@ namespace MisaNor.Tests.Orders
             Assert.Equal(new[] { ("100001", 6d), ("100002", 6d) }, items.Select(item => (item.ArticleId, item.AmountFeeBased)).OrderBy(item => item.ArticleId));
             Assert.Equal("0000100001", (await session.Db().Table<CustomerContactReport>().Where(report => report.OrderId == id).FirstAsync()).CustomerId);
             Assert.Empty(await session.Db().Table<PendingOrder>().ToListAsync());
+        }
+
+        [Fact]
+        public async Task DiscountTiersStoredOutOfOrderStillPriceTheOrder()
+        {
+            using var session = await AppSession.LoggedIn();
+            var tier = await session.Db().Table<PercentalDiscountTier>().Where(item => item.Discount == 5m).FirstAsync();
+            await session.Db().DeleteAsync(tier);
+            await session.Db().InsertAsync(new PercentalDiscountTier { DiscountId = tier.DiscountId, MinSummedPriceValue = 1000m, Discount = 8m });
+            await session.Db().InsertAsync(new PercentalDiscountTier { DiscountId = tier.DiscountId, MinSummedPriceValue = 0m, Discount = 5m });
+            var record = await session.OpenTile<RecordOrderViewModel>("Auftragserfassung");
+            await session.Step<RecordOrderViewModel>(() => record.CustomerChoosenCommand.Execute("0000100001"));
+            var shampoo = Assert.Single(record.ShoppingCartList.OfType<OrderListArticle>());
+            await session.Do(() => shampoo.SetAmountFeeBasedByButton(1));
+            Assert.Equal(71.25m, record.Total.Amount);
         }
 
         [Fact]
