@@ -385,11 +385,10 @@ namespace MisaNor.Core.Services.Orders
             insertOrder.DescriptionKey = "ZTAA";
 
             // A cash-on-delivery customer forces cash on delivery on the order. A customer without
-            // it never clears the flag. This sets the flag on order, not on the copy, so it
-            // reaches the stored data only when both are the same object.
+            // it never clears the flag. The flag is set on the stored copy.
             if (order.Customer != null && order.Customer.CashOnDelivery && !order.CashOnDelivery)
             {
-                order.CashOnDelivery = order.Customer.CashOnDelivery;
+                insertOrder.CashOnDelivery = order.Customer.CashOnDelivery;
             }
 
             if (order is PendingOrder)
