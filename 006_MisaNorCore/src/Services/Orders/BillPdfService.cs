@@ -107,6 +107,7 @@ namespace MisaNor.Core.Services.Orders
                 {
                     result.Add(SQLite3.ColumnText16(statement, 0));
                 }
+                SQLite3.Finalize(statement);
 
                 return result;
             });
@@ -137,6 +138,7 @@ namespace MisaNor.Core.Services.Orders
                 {
                     result.Add(SQLite3.ColumnText16(statement, 0));
                 }
+                SQLite3.Finalize(statement);
 
                 return result;
             });
