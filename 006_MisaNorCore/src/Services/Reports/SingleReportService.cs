@@ -723,6 +723,7 @@ namespace MisaNor.Core.Services.Reports
                     };
                     break;
                 }
+                SQLite3.Finalize(stmt);
             }
             catch (Exception ex)
             {
@@ -755,6 +756,7 @@ namespace MisaNor.Core.Services.Reports
                         res.Add(interestReport.Date);
                     }
                 }
+                SQLite3.Finalize(stmt);
 
                 stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sql_internalcontact_reports);
                 while (SQLite3.Step(stmt) == SQLite3.Result.Row)
@@ -770,6 +772,7 @@ namespace MisaNor.Core.Services.Reports
                         res.Add(internalContactReport.Date);
                     }
                 }
+                SQLite3.Finalize(stmt);
 
                 stmt = SQLite3.Prepare2(SynchronousMainConnection.Handle, sql_customercontact_reports);
                 while (SQLite3.Step(stmt) == SQLite3.Result.Row)
@@ -785,6 +788,7 @@ namespace MisaNor.Core.Services.Reports
                         res.Add(customerContactReport.Date);
                     }
                 }
+                SQLite3.Finalize(stmt);
 
                 
             }
