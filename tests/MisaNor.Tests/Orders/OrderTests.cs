@@ -70,6 +70,14 @@ namespace MisaNor.Tests.Orders
         }
 
         [Fact]
+        public async Task SavedOrderKeepsItsNumberAsSubmissionNumber()
+        {
+            using var session = await AppSession.LoggedIn();
+            var id = await session.SaveOrder(await session.RecordOrder("0000100001", "100001"));
+            Assert.Equal(id, (await session.Db().Table<Order>().Where(item => item.Id == id).FirstAsync()).SubmissionNumber);
+        }
+
+        [Fact]
         public async Task SeparateDeliveryAddressNeedsAFiveDigitPostalCode()
         {
             using var session = await AppSession.LoggedIn();
