@@ -85,6 +85,17 @@ namespace MisaNor.Tests.Reports
         }
 
         [Fact]
+        public async Task MonthlyReportCountsOnlyTheReceiptsOfItsUser()
+        {
+            using var session = await AppSession.LoggedIn();
+            var parking = await session.Db().Table<Receipt>().Where(r => r.UserId == "V11").FirstAsync();
+            await session.Db().InsertAsync(new Receipt { UserId = "V12", Date = parking.Date, ReceiptDate = parking.ReceiptDate, ReceiptTypeId = parking.ReceiptTypeId, MoneyValue = Money.Euro(8m) });
+            var list = Assert.IsType<MonthlyReportManagementViewModel>(await session.Open("Monatsberichte"));
+            var november = list.MonthlyReportWrappers.Single(m => m.User.DistrictId == "V11");
+            Assert.Equal((1, 4.50m), (november.AmountReceipts, november.Expenditure.Amount));
+        }
+
+        [Fact]
         public async Task MonthlyReportsSumTheDayReportsOfTheirMonth()
         {
             using var session = await AppSession.LoggedIn();
