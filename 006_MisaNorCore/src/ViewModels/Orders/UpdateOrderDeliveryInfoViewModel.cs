@@ -188,48 +188,63 @@ namespace MisaNor.Core.ViewModels.Orders
                 Order.SeparateShippingAddressId = null;
             }
 
-            var existingReport = await ReportService.GetContactReportForOrder(Order.Id);
-
-            if (Order.OrderType == Models.Orders.OrderType.OrderWithVisit)
-            { 
-                // The earlier report date, or the contract date if there was no report, tells
-                // whether the report has moved to another day.
-                var prevDate = existingReport?.Date ?? Order.ContractDate;
-                var report = new CustomerContactReport
-                {
-                    Id = existingReport?.Id,
-                    Order = Order,
-                    OrderId = Order.Id,
-                    Address = CustomerAssortment.MainCustomer.Address,
-                    AddressId = CustomerAssortment.MainCustomer.AddressId,
-                    Customer = CustomerAssortment.MainCustomer,
-                    CustomerId = CustomerAssortment.MainCustomer.Id,
-                    User = UserService.CurrentUser,
-                    UserId = UserService.CurrentUser.DistrictId,
-                    Date = Order.ContractDate,
-                    CreationDateTime = DateTime.UtcNow,
-                    IndexInTravelReport = existingReport?.IndexInTravelReport ?? -1
-                };
-                Logger.Log($"Kontaktbericht für den {report.Date} wird mit Order={Order.Id} überschrieben.");
-                await ReportService.SaveReport(report);
-                // When the date changes, both the old day and the new day are reordered. Reports
-                // sent in another travel report are left as they are.
-                if (prevDate.CompareTo(report.Date) != 0)
-                {
-                    if (!report.IsSendInOtherTravelReport)
-                        await ReportService.ReorderSingleReport(prevDate, report.User);
-                }
-                
-                if (!report.IsSendInOtherTravelReport)
-                    await ReportService.ReorderSingleReport(report.Date, report.User);
-            }
-            else if (existingReport != null)
+            try
             {
-                Logger.Log($"CustomerContactReport für {existingReport.Date} und Order={Order.Id} wird gelöscht.");
-                await ReportService.DeleteReport(existingReport);
+                var existingReport = await ReportService.GetContactReportForOrder(Order.Id);
+
+                if (Order.OrderType == Models.Orders.OrderType.OrderWithVisit)
+                { 
+                    // The earlier report date, or the contract date if there was no report, tells
+                    // whether the report has moved to another day.
+                    var prevDate = existingReport?.Date ?? Order.ContractDate;
+                    var report = new CustomerContactReport
+                    {
+                        Id = existingReport?.Id,
+                        Order = Order,
+                        OrderId = Order.Id,
+                        Address = CustomerAssortment.MainCustomer.Address,
+                        AddressId = CustomerAssortment.MainCustomer.AddressId,
+                        Customer = CustomerAssortment.MainCustomer,
+                        CustomerId = CustomerAssortment.MainCustomer.Id,
+                        User = UserService.CurrentUser,
+                        UserId = UserService.CurrentUser.DistrictId,
+                        Date = Order.ContractDate,
+                        CreationDateTime = DateTime.UtcNow,
+                        IndexInTravelReport = existingReport?.IndexInTravelReport ?? -1
+                    };
+                    Logger.Log($"Kontaktbericht für den {report.Date} wird mit Order={Order.Id} überschrieben.");
+                    await ReportService.SaveReport(report);
+                    // When the date changes, both the old day and the new day are reordered. Reports
+                    // sent in another travel report are left as they are.
+                    if (prevDate.CompareTo(report.Date) != 0)
+                    {
+                        if (!report.IsSendInOtherTravelReport)
+                            await ReportService.ReorderSingleReport(prevDate, report.User);
+                    }
+                
+                    if (!report.IsSendInOtherTravelReport)
+                        await ReportService.ReorderSingleReport(report.Date, report.User);
+                }
+                else if (existingReport != null)
+                {
+                    Logger.Log($"CustomerContactReport für {existingReport.Date} und Order={Order.Id} wird gelöscht.");
+                    await ReportService.DeleteReport(existingReport);
+                }
+
+                await _orderService.UpdateOrder(Order);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e.Message);
+                Logger.Error(e.StackTrace);
+                IsLoading = false;
+                IsSaving = false;
+                FinishOrderEnabled = true;
+                PopupCreator.ShowSimplePopup(new PopupOptions("Fehler",
+                    "Der Auftrag konnte nicht gespeichert werden."));
+                return;
             }
 
-            await _orderService.UpdateOrder(Order);
             IsLoading = false;
             IsSaving = false;
             FinishOrderEnabled = false;
