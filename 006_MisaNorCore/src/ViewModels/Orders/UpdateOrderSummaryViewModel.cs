@@ -87,10 +87,14 @@ namespace MisaNor.Core.ViewModels.Orders
                 // treated as an error.
                 throw new ArgumentException($"Order={orderId}; Seite 2 aufgerufen ohne vorher auf Seite 1 gewesen zu sein.");
             }
-            // Only orders that are inserted or updated can be edited. A missing order returns
-            // before any further loading.
+            // Only orders that are inserted or updated can be edited. A missing order clears the
+            // loading state and returns before any further loading.
             IsEditable = order == null || order.SyncStatus == Models.Synchronization.SynchronizationStatus.Inserted || order.SyncStatus == Models.Synchronization.SynchronizationStatus.Updated;
-            if (order == null) return;
+            if (order == null)
+            {
+                IsLoading = false;
+                return;
+            }
             OrderId = orderId;
             RaisePropertyChanged(() => Title);
             // The template list is built from the session order, so unsaved item edits from step
