@@ -349,6 +349,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsReceiptSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -385,6 +386,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsExpenditureSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -421,6 +423,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsOverNightExpenditureSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -457,6 +460,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsCarExpenditureSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -493,6 +497,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsAdditionalExpenditureSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -529,6 +534,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsCateringExpenditureSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -565,6 +571,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsKilometresSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -601,6 +608,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsUserSelected)
             {
+                if (MonthlyReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
