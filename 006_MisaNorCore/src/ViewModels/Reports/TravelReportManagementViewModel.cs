@@ -281,6 +281,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsDateSelected)
             {
+                if (TravelReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -312,6 +313,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsStateSelected)
             {
+                if (TravelReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -343,6 +345,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsDaySelected)
             {
+                if (TravelReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
@@ -376,6 +379,7 @@ namespace MisaNor.Core.ViewModels.Reports
         {
             if (IsDistrictSelected)
             {
+                if (TravelReportWrappers == null) return;
                 if (IsAscending)
                 {
                     IsAscending = false;
