@@ -37,6 +37,11 @@ namespace MisaNor.Tests.Customers
             await session.Do(() => overview.ApplyFilter(new List<BaseFilter<CustomerManagementWrapper>> { new CustomerStatusFilter(ruhend.CustomerAttributeValue) }));
             Assert.Equal(CustomerSteps.Schnittpunkt, Assert.Single(overview.Customers).Customer.Id);
 
+            // and newsletter "Newsletter ja", which no customer has: no customer passes both
+            var newsletter = overview.CustomerNewsletterValues.Single(value => value.CustomerAttributeValue.Description == "Newsletter ja");
+            await session.Do(() => overview.ApplyFilter(new List<BaseFilter<CustomerManagementWrapper>> { new CustomerStatusFilter(ruhend.CustomerAttributeValue), new CustomerNewsletterFilter(newsletter.CustomerAttributeValue) }));
+            Assert.Empty(overview.Customers);
+
             // without filter, a search for the city
             await session.Do(() => overview.ApplyFilter(new List<BaseFilter<CustomerManagementWrapper>>()));
             await session.Do(() => overview.FilterCommand.Execute("Hamburg"));
