@@ -55,6 +55,15 @@ namespace MisaNor.Tests.Customers
         }
 
         [Fact]
+        public async Task PickupMailIsAddressedToTheCollectionOrderMail()
+        {
+            using var session = await AppSession.LoggedIn();
+            var detail = await session.OpenCustomer(CustomerSteps.Haarmonie);
+            var mail = await session.Resolve<ICustomerService>().GetCurrentCollectionOrderMail();
+            Assert.StartsWith("mailto:" + mail + "?subject=", (await detail.GetMailToUri()).AbsoluteUri);
+        }
+
+        [Fact]
         public async Task DeletingAsksForAReasonMarksTheCustomerAndRecantUndoesIt()
         {
             using var session = await AppSession.LoggedIn();
