@@ -97,6 +97,7 @@ namespace MisaNor.Tests.Orders
             var seminar = Assert.Single(update.ShoppingCartList.OfType<OrderSeminarListArticle>());
             await session.Do(() => ++seminar.AmountParticipants);
             var summary = await session.Step<UpdateSeminarSummaryViewModel>(() => update.OnUpdateOrderSeminarSummaryViewClickCommand.Execute(null), screen => screen.Seminars != null);
+            Assert.Equal($"Auftrag: {id}", summary.Title);
             NameParticipants(summary);
             await session.Step<PdfViewModel>(() => summary.OnUpdateOrderViewClickCommand.Execute(null));
             var order = await session.Db().Table<OrderSeminar>().Where(item => item.Id == id).FirstAsync();
