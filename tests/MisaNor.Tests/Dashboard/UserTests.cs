@@ -58,6 +58,7 @@ namespace MisaNor.Tests.Dashboard
             var settings = Assert.IsType<UserSettingsViewModel>(session.Shown);
             Assert.Equal("179", settings.DatabaseScheme);
             Assert.True(settings.ExtendedDataSyncViewChecked);
+            Assert.Equal("Noch nicht abgerufen", settings.NewestVersion);
 
             // the clearing runs on its own; its button is enabled again when it is done
             await session.Do(() => settings.ClearPersistCommand.Execute(null));
