@@ -102,9 +102,15 @@ namespace MisaNor.UWP.Services
             using (var stream = fileStream)
             {
                 var fileData = new byte[fileLength];
-                // A single ReadAsync may return fewer bytes than requested. Any bytes it does not
-                // fill stay zero in the written file.
-                await stream.ReadAsync(fileData, 0, fileData.Length);
+                // A single ReadAsync may return fewer bytes than requested, so reading repeats
+                // until the buffer is full or the stream ends.
+                int read = 0, count;
+                while (read < fileData.Length && (count = await stream.ReadAsync(fileData, read, fileData.Length - read)) > 0)
+                {
+                    read += count;
+                }
+
+                Array.Resize(ref fileData, read);
                 await FileIO.WriteBytesAsync(storageFile, fileData);
             }
         }
