@@ -175,6 +175,7 @@ namespace MisaNor.UWP.Controls.Dialog
 		{
 			// A blank or invalid address leaves Address.EMail unchanged, yet the customer is still
 			// updated with the chosen attribute.
+			await _customerLoaded.Task;
 			var email = EMailTextBox.Text;
 			
 			//  save in address
