@@ -34,8 +34,14 @@ namespace MisaNor.UWP.Common.BasePages
         {
             base.OnNavigatedTo(e);
 
-            // The handler is attached on every navigation to the page and is never detached here.
+            // The handler is attached on every navigation to the page and detached when it is left.
             CoreWindow.GetForCurrentThread().KeyUp += Main_OnKeyUp;
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            CoreWindow.GetForCurrentThread().KeyUp -= Main_OnKeyUp;
+            base.OnNavigatedFrom(e);
         }
 
         private void Main_OnKeyUp(CoreWindow sender, KeyEventArgs args)
