@@ -44,6 +44,7 @@ namespace MisaNor.UWP.Views.Reports
             {
                 var itemOne = new ComboBoxItem{ Content=VisitWithoutOrder};
                 var itemTwo = new ComboBoxItem{ Content=VisitCustomerNotFound};
+                comboBox.Items?.Clear();
                 comboBox.Items?.Add(itemOne);
                 comboBox.Items?.Add(itemTwo);
                 // Items are added in code, so index 0 is "without order" and index 1 is "not met";
