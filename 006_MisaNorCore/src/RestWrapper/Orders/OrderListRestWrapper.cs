@@ -603,13 +603,11 @@ namespace MisaNor.Core.RestWrapper.Orders
                 return null;
             }
 
-            var xxx = await connection.GetItem<T>(item =>
+            return await connection.GetItem<T>(item =>
                 numberId != null && numberId == item.Id ||
                 submissionId != null && submissionId == item.Id ||
                 submissionId != null && submissionId == item.SubmissionNumber
             );
-
-            return xxx;
         }
 
         private async Task<T> HandleOrderContactPersonWrapper<T>(BaseOrder order, List<OrderContactPersonWrapper> items,
