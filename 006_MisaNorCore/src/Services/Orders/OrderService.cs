@@ -1164,7 +1164,7 @@ namespace MisaNor.Core.Services.Orders
                 {
                     if (isOrderType)
                     {
-                        var olCta = new Order
+                        var order = new Order
                         { 
                             DateOfDelivery = new DateTime(SQLite3.ColumnInt64(stmt, 0)),
                             ValutaDate = new DateTime(SQLite3.ColumnInt64(stmt, 1)),             
@@ -1183,7 +1183,7 @@ namespace MisaNor.Core.Services.Orders
                             SyncStatus = (SynchronizationStatus)SQLite3.ColumnInt(stmt, 21)
                         };
 
-                        result.Add(olCta as T);
+                        result.Add(order as T);
                     }
                     else
                     {
