@@ -50,7 +50,7 @@ namespace MisaNor.Core.Extensions
 				{
 					var serializer = new JsonValueSerializer();
 					// An entry that does not deserialize is skipped silently, as are null results.
-					T value = serializer.Deserialize<T>((string)serializedString);
+					T value = serializer.Deserialize<T>(serializedString);
 					if (value != null)
 						filteredList.Add(value);
 				}

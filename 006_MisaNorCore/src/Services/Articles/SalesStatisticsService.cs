@@ -164,7 +164,7 @@ namespace MisaNor.Core.Services.Articles
                                    CustomerGroupId = SQLite3.ColumnText16(preparedStmt, 4),
                                    BillId = SQLite3.ColumnText16(preparedStmt, 5),
                                    ArticleId = SQLite3.ColumnText16(preparedStmt, 6),
-                                   BillingDate = new DateTime((long) SQLite3.ColumnInt64(preparedStmt, 7), DateTimeKind.Utc),
+                                   BillingDate = new DateTime(SQLite3.ColumnInt64(preparedStmt, 7), DateTimeKind.Utc),
                                    Number = SQLite3.ColumnText16(preparedStmt, 8),
                                    ProductSectionId = SQLite3.ColumnText16(preparedStmt, 9),
                                    NetAmountValue = (decimal) SQLite3.ColumnDouble(preparedStmt, 10),
@@ -236,7 +236,7 @@ namespace MisaNor.Core.Services.Articles
                                         decimal value = (decimal) SQLite3.ColumnDouble(preparedStmt, 0);
                                         // Dates are converted to local time here, while
                                         // GetTimeExpression compares against UTC bounds.
-                                        DateTime date = (new DateTime((long) SQLite3.ColumnInt64(preparedStmt, 1), DateTimeKind.Utc)).ToLocalTime();
+                                        DateTime date = (new DateTime(SQLite3.ColumnInt64(preparedStmt, 1), DateTimeKind.Utc)).ToLocalTime();
 
                                         result.Add(new DateValuePair { Date = date, Value = value });
                                     }
