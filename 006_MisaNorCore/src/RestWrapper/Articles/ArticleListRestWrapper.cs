@@ -78,7 +78,7 @@ namespace MisaNor.Core.RestWrapper.Articles
                 {
                     // Entries with no ProductId, or one shorter than 9 characters, are skipped and
                     // not counted in the progress steps.
-                    if (articleWrapper.ProductId == null || articleWrapper.ProductId.Length < 9)
+                    if (articleWrapper.ProductId == null || articleWrapper.ProductId.Length < ProductLocator.ProductLocatorLength)
                     {
                         Logger.Log($"DOCNUM={articleWrapper.DocNum}: Artikel mit ID={articleWrapper.Id} wird übersprungen. ProduktId={articleWrapper.ProductId}");
                         continue;
