@@ -206,8 +206,7 @@ namespace MisaNor.Core.Filter
             var JustSearchItemsOriginalFunction = Search(SearchFilterFunction, searchInAll);
 
             //visibility functionality
-            var visibleItemsOriginalFunction = FilterVisibility(JustSearchItemsOriginalFunction);
-            return visibleItemsOriginalFunction;
+            return FilterVisibility(JustSearchItemsOriginalFunction);
         }
 
         public void ResetUnfilteredItems()

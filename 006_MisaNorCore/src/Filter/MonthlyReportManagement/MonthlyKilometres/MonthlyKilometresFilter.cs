@@ -36,10 +36,8 @@ namespace MisaNor.Core.Filter.MonthlyReportManagement.MonthlyKilometres
 
         public override List<MonthlyReportWrapper> Filter(List<MonthlyReportWrapper> list)
         {
-            var reportList = list.Where(item => KilometresFrom <= item.TotalKilometres &&
+            return list.Where(item => KilometresFrom <= item.TotalKilometres &&
                                                 KilometresTo >= item.TotalKilometres).ToList();
-
-            return reportList;
         }
     }
 }

@@ -36,9 +36,7 @@ namespace MisaNor.Core.Filter.OrderManagement.DurationFilter
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => From <= item.CreationDate && Until >= item.CreationDate).ToList();
-
-            return orderList;
+            return orderlist.Where(item => From <= item.CreationDate && Until >= item.CreationDate).ToList();
         }
 
         /// <summary>

@@ -15,9 +15,7 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderCreatorType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => item.HasSubmissionNumber && item.DescriptionKey == "ZTAA").ToList();
-
-            return orderList;
+            return orderlist.Where(item => item.HasSubmissionNumber && item.DescriptionKey == "ZTAA").ToList();
         }
 
         public override bool Filter(BaseOrder item)
@@ -36,10 +34,8 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderCreatorType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => !item.HasSubmissionNumber && item.DescriptionKey == "ZTAA")
+            return orderlist.Where(item => !item.HasSubmissionNumber && item.DescriptionKey == "ZTAA")
                                      .ToList();
-
-            return orderList;
         }
 
         public override bool Filter(BaseOrder item)
@@ -59,9 +55,7 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderCreatorType
             // Without a district id, the input list itself is returned unfiltered, not a copy.
             if (string.IsNullOrWhiteSpace(currentUserId)) return orderlist;
 
-            var orderList = orderlist.Where(item => item.CreatingUserId == currentUserId).ToList();
-
-            return orderList;
+            return orderlist.Where(item => item.CreatingUserId == currentUserId).ToList();
         }
 
         /// <summary>

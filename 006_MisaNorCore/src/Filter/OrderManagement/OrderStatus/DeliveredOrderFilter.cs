@@ -15,9 +15,7 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderStatus
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => item.SyncStatus == SynchronizationStatus.Ok).ToList();
-
-            return orderList;
+            return orderlist.Where(item => item.SyncStatus == SynchronizationStatus.Ok).ToList();
         }
 
         public override bool Filter(BaseOrder item)
@@ -36,10 +34,8 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderStatus
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => item.SyncStatus == SynchronizationStatus.Inserted ||
+            return orderlist.Where(item => item.SyncStatus == SynchronizationStatus.Inserted ||
                                                     item.SyncStatus == SynchronizationStatus.Updated).ToList();
-
-            return orderList;
         }
 
         public override bool Filter(BaseOrder item)
@@ -59,9 +55,7 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderStatus
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => item.SyncStatus == SynchronizationStatus.Pending).ToList();
-
-            return orderList;
+            return orderlist.Where(item => item.SyncStatus == SynchronizationStatus.Pending).ToList();
         }
 
         public override bool Filter(BaseOrder item)

@@ -13,10 +13,8 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => item.OrderType == Models.Orders.OrderType.OrderWithoutVisit)
+            return orderlist.Where(item => item.OrderType == Models.Orders.OrderType.OrderWithoutVisit)
                                      .ToList();
-
-            return orderList;
         }
 
         /// <summary>
@@ -35,9 +33,7 @@ namespace MisaNor.Core.Filter.OrderManagement.OrderType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var orderList = orderlist.Where(item => item.OrderType == Models.Orders.OrderType.OrderWithVisit).ToList();
-
-            return orderList;
+            return orderlist.Where(item => item.OrderType == Models.Orders.OrderType.OrderWithVisit).ToList();
         }
 
         /// <summary>

@@ -13,9 +13,7 @@ namespace MisaNor.Core.Filter.OrderManagement.SpecialArticleType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var articleList = orderlist.Where(item => !(item is Order)).ToList();
-
-            return articleList;
+            return orderlist.Where(item => !(item is Order)).ToList();
         }
 
         /// <summary>
@@ -36,9 +34,7 @@ namespace MisaNor.Core.Filter.OrderManagement.SpecialArticleType
 
         public override List<BaseOrder> Filter(List<BaseOrder> orderlist)
         {
-            var articleList = orderlist.Where(item => item is OrderSeminar).ToList();
-
-            return articleList;
+            return orderlist.Where(item => item is OrderSeminar).ToList();
         }
 
         public override bool Filter(BaseOrder item)

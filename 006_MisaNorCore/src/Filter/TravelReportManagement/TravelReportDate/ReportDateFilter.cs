@@ -40,9 +40,7 @@ namespace MisaNor.Core.Filter.TravelReportManagement.TravelReportDate
 
         public override List<TravelReport> Filter(List<TravelReport> list)
         {
-            var reportList = list.Where(item => From <= item.Date && Until >= item.Date).ToList();
-
-            return reportList;
+            return list.Where(item => From <= item.Date && Until >= item.Date).ToList();
         }
     }
 }

@@ -14,9 +14,7 @@ namespace MisaNor.Core.Filter.TravelReportManagement.TravelReportStatus
 
         public override List<TravelReport> Filter(List<TravelReport> travelReportList)
         {
-            var reportList = travelReportList.Where(item => item.SyncStatus != SynchronizationStatus.Ok).ToList();
-
-            return reportList;
+            return travelReportList.Where(item => item.SyncStatus != SynchronizationStatus.Ok).ToList();
         }
     }
 
@@ -29,9 +27,7 @@ namespace MisaNor.Core.Filter.TravelReportManagement.TravelReportStatus
 
         public override List<TravelReport> Filter(List<TravelReport> travelReportList)
         {
-            var reportList = travelReportList.Where(item => item.SyncStatus == SynchronizationStatus.Ok).ToList();
-
-            return reportList;
+            return travelReportList.Where(item => item.SyncStatus == SynchronizationStatus.Ok).ToList();
         }
     }
 }

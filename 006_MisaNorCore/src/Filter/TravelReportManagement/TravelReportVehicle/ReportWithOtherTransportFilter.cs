@@ -13,9 +13,7 @@ namespace MisaNor.Core.Filter.TravelReportManagement.TravelReportVehicle
 
         public override List<TravelReport> Filter(List<TravelReport> list)
         {
-            var reportList = list.Where(item => !item.OtherTransportChecked).ToList();
-
-            return reportList;
+            return list.Where(item => !item.OtherTransportChecked).ToList();
         }
     }
 

@@ -48,11 +48,9 @@ namespace MisaNor.Core.Filter.TravelReportSingleReports.ContactReportType
 
         public override List<SingleReportWrapper> Filter(List<SingleReportWrapper> list)
         {
-            var reportList = list.Where(wrapper => wrapper.Report.GetType() == typeof(CustomerContactReport))
+            return list.Where(wrapper => wrapper.Report.GetType() == typeof(CustomerContactReport))
                                  .Where(wrapper => (wrapper.Report as CustomerContactReport).Order != null)
                                  .ToList();
-
-            return reportList;
         }
     }
 }

@@ -15,10 +15,8 @@ namespace MisaNor.Core.Filter.TravelReportSingleReports.ReportType
 
         public override List<SingleReportWrapper> Filter(List<SingleReportWrapper> list)
         {
-            var reportList = list.Where(item => item.Report.GetType() == typeof(InternalContactReport) ||
+            return list.Where(item => item.Report.GetType() == typeof(InternalContactReport) ||
                                                 item.Report.GetType() == typeof(CustomerContactReport)).ToList();
-
-            return reportList;
         }
     }
 
@@ -32,10 +30,8 @@ namespace MisaNor.Core.Filter.TravelReportSingleReports.ReportType
 
         public override List<SingleReportWrapper> Filter(List<SingleReportWrapper> list)
         {
-            var reportList = list.Where(item => item.Report.GetType() == typeof(CustomerContactReport) ||
+            return list.Where(item => item.Report.GetType() == typeof(CustomerContactReport) ||
                                                 item.Report.GetType() == typeof(InterestReport)).ToList();
-
-            return reportList;
         }
     }
 }
