@@ -52,9 +52,7 @@ namespace MisaNor.Core.Database.Schemes
 
             // The step's result depends only on recreating UpdateInfo. The view rebuild calls
             // above do not affect the returned value.
-            var success = await RecreateTable<UpdateInfo>(connection);
-
-            return success;
+            return await RecreateTable<UpdateInfo>(connection);
         }
 
         public SchemaCreator138()

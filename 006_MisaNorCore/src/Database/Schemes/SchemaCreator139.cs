@@ -48,8 +48,7 @@ namespace MisaNor.Core.Database.Schemes
 
             // As in step 135, false is passed here. Only the ActYear result decides whether the
             // step succeeds.
-            var success = await RecreateTable<ActYear>(connection, false);
-            return success;
+            return await RecreateTable<ActYear>(connection, false);
         }
 
         public SchemaCreator139()

@@ -35,8 +35,7 @@ namespace MisaNor.Core.DatabaseViews.Customers
             await EnsureExists(connection);
             int resultCount = await ViewMethods.GetViewContentCount(connection, Types);
             var results = await ViewMethods.GetViewContent(connection, Types,GetType(),ResolveStmt,ItemLoadedCommand,maxSteps: resultCount, message:"Kunden werden geladen",cancellationToken:cancellationToken);
-            var customers = results.Select(item => item[0] as Customer).ToList();
-            return customers;
+            return results.Select(item => item[0] as Customer).ToList();
         }
 
         /// <summary>

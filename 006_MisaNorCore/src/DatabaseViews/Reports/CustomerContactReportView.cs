@@ -123,8 +123,7 @@ namespace MisaNor.Core.DatabaseViews.Reports
             }
             customerContactReport.Address = address;
 
-            var resultList = new List<object> { customerContactReport, order, address, location };
-            return resultList;
+            return new List<object> { customerContactReport, order, address, location };
         }
     }
 }

@@ -70,9 +70,7 @@ namespace MisaNor.Core.DatabaseViews.Reports
             var results = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand, maxSteps: resultCount, message: "Interessentenberichte werden geladen" , cancellationToken:cancellationToken);
             // The first element of each resolved row is the report. The other objects are reached
             // through its Customer and InterestedPerson properties.
-            var interestReports = results.Select(item => item[0] as InterestReport).ToList();
-            
-            return interestReports;
+            return results.Select(item => item[0] as InterestReport).ToList();
         }
 
         /// <summary>

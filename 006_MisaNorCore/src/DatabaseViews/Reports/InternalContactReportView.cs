@@ -55,9 +55,7 @@ namespace MisaNor.Core.DatabaseViews.Reports
             int resultCount = await ViewMethods.GetViewContentCount(connection, Types);
             
             var results = await ViewMethods.GetViewContent(connection, Types, GetType(), ResolveStmt, ItemLoadedCommand, maxSteps: resultCount, message: "Interne Kontaktberichte werden geladen", cancellationToken:cancellationToken);
-            var interestReports = results.Select(item => item[0] as InternalContactReport).ToList();
-            
-            return interestReports;
+            return results.Select(item => item[0] as InternalContactReport).ToList();
         }
 
         /// <summary>
