@@ -349,9 +349,7 @@ namespace MisaNor.Core.Converter
                 // and the annotated formats decide how they are read.
                 reader.DateParseHandling = DateParseHandling.None;
                 JObject parsedJObject = JObject.Load(reader);
-                object result = HandleJson(parsedJObject, objectType);
-
-                return result;
+                return HandleJson(parsedJObject, objectType);
             }
             catch (Exception)
             {
@@ -463,9 +461,8 @@ namespace MisaNor.Core.Converter
         {
             IdocPropertyAttribute idocPropertyAttr = _embededListProperty;
             if (idocPropertyAttr == null) return null;
-            object handleResult = HandlePathProperty(null, idocPropertyAttr,
+            return HandlePathProperty(null, idocPropertyAttr,
                 parsedJObject, propertyInfo, itemType, listType);
-            return handleResult;
         }
 
         private object HandlePathProperty(object result, IdocPropertyAttribute idocProperty, JObject parsedJObject, PropertyInfo propertyInfo, Type itemType = null, Type listType = null)

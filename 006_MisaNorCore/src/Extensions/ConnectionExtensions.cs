@@ -326,8 +326,7 @@ namespace MisaNor.Core.Extensions
 			// fills the cache.
 			if (!persist || function != default(Expression<Func<T, bool>>))
 			{
-				var data = await LoadData(conn, recursive, function, cancellationToken);
-				return data;
+				return await LoadData(conn, recursive, function, cancellationToken);
 			}
 
 			var type = typeof(T);
@@ -345,9 +344,7 @@ namespace MisaNor.Core.Extensions
 			var persistence = await GetPersistence<T>(key, conn, recursive);
 			// An empty list is returned only if GetPersistence returns null; otherwise cached or
 			// freshly loaded items come back.
-			var items = persistence != null ? persistence.Items : new List<T>();
-
-			return items;
+			return persistence != null ? persistence.Items : new List<T>();
 		}
 		#endregion
 		#region Updating
