@@ -548,8 +548,7 @@ namespace MisaNor.Core.Services.Articles
             // BillingDate is stored.
             var startDateTimeTicks = new DateTime(year, 1, 1).ToUniversalTime().Ticks;
             var endDateTimeTicks = new DateTime(year+1, 1, 1).ToUniversalTime().Ticks;
-            string stmt = $"BillingDate >= {startDateTimeTicks} AND BillingDate < {endDateTimeTicks}";
-            return stmt;
+            return $"BillingDate >= {startDateTimeTicks} AND BillingDate < {endDateTimeTicks}";
         }
 
         public string GetWhereStmtForMonth(int monthDateTime, int year)
@@ -560,8 +559,7 @@ namespace MisaNor.Core.Services.Articles
             long startDateTimeTicks = date.Ticks;
             date = new DateTime(year, 1, 1).AddMonths(monthDateTime).ToUniversalTime();
             var endDateTimeTicks = date.Ticks;
-            string stmt = $"BillingDate >= {startDateTimeTicks} AND BillingDate < {endDateTimeTicks}";
-            return stmt;
+            return $"BillingDate >= {startDateTimeTicks} AND BillingDate < {endDateTimeTicks}";
         }
 
 

@@ -255,8 +255,7 @@ namespace MisaNor.Core.Services.Bonusvereinbarung
 		public async Task<List<BonusAgreementRequest>> GetBonusAgreement(string customerId)
 		{
 			var results = await  MainConnection.GetTable<BonusAgreementRequest>(item => item.CustomerId == customerId);
-			var ordered = results.OrderByDescending(item => item.AgreementDate).ToList();
-			return ordered;
+			return results.OrderByDescending(item => item.AgreementDate).ToList();
 		}
 
 		public async Task<List<BonusAgreementTemplate>> GetBonusAgreementAsTemplate(string customerId)

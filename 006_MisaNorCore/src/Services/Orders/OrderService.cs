@@ -1273,9 +1273,7 @@ namespace MisaNor.Core.Services.Orders
 
             orders = orders.OrderByDescending(order => order.CreationDate).ThenByDescending(order => order.Id);
 
-            var result = await OrdersToManagementTemplates(orders, customerId);
-            
-            return result;
+            return await OrdersToManagementTemplates(orders, customerId);
         }
 
         /// <summary>
@@ -1522,8 +1520,7 @@ namespace MisaNor.Core.Services.Orders
 		    // is set.
 		    articleHeader.IsVisible = includeAllArticles && visible;
 
-			var discountResult = discount ? await _articleService.GetAllDiscounts(result) : result;
-			return discountResult;
+			return discount ? await _articleService.GetAllDiscounts(result) : result;
 		}
 
 		public async Task<List<OrderTextAllocation>> GetOrderTextAllocationsForOrder(string orderId, CancellationToken cancellationToken = default(CancellationToken))
@@ -1572,9 +1569,7 @@ namespace MisaNor.Core.Services.Orders
         {
             // The key has to match the "order_{Id}" format used in AddUpdatingOrder and
             // ClearUpdatingOrder.
-            var result = _persistenceService.GetData($"order_{orderId}") as OrderPersist;
-
-            return result;
+            return _persistenceService.GetData($"order_{orderId}") as OrderPersist;
         }
 
         /// <summary>

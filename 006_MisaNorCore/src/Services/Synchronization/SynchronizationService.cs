@@ -874,10 +874,9 @@ namespace MisaNor.Core.Services.Synchronization
 		{
 			IBaseRestWrapper<object> wrapper = item as IBaseRestWrapper<object>;
 			Logger.Log("Start Migration; Type=" + typeof(T).Name + ".");
-			bool migrate = wrapper != null 
+			return wrapper != null 
 				? await wrapper.Migrate(MainConnection, this, pageNumber)
 				: await MainConnection.UpdateItem(item) > 0;
-			return migrate;
 		}
 
 		public async Task GetItemsFromBackend<T>(int step, int maxSteps,bool ignoreVersion = false, bool moved = false, T item=null) where T : class, new()

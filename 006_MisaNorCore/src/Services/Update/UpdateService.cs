@@ -60,10 +60,9 @@ namespace MisaNor.Core.Services.Update
         public async Task<string> GetLastVersionString()
         {
             var last = await GetLastVersion();
-            var lastVersion = last != null 
+            return last != null 
                         ? $"{last.Version} ({DateTime.Now.ToString("dd.MM.yy HH:mm")})"
                         : null;
-            return lastVersion;
         }
         
         /// <summary>
