@@ -55,8 +55,7 @@ namespace MisaNor.Core.RestWrapper.Articles
 
             var versions = new List<string> {lastArticle, lastSeminar};
             var ordered = versions.OrderByDescending(item => item, StringComparer.CurrentCulture);
-            var firstOrDefault = ordered.FirstOrDefault(item => !String.IsNullOrWhiteSpace(item));
-            return firstOrDefault;
+            return ordered.FirstOrDefault(item => !String.IsNullOrWhiteSpace(item));
         }
 
         public override async Task<bool> Migrate(SQLiteAsyncConnection connection, ISynchronizationService synchronizationService, int pageNumber = -1)

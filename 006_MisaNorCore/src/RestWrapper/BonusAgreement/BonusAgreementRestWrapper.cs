@@ -43,9 +43,7 @@ namespace MisaNor.Core.RestWrapper.BonusAgreement
             // Resolved per request from the MvvmCross container, so a registration must exist
             // before sync runs.
             var bonusService = MvvmCross.Mvx.IoCProvider.Resolve<IBonusAgreementService>();
-            var success = await bonusService.SendPdf(request);
-            
-            return success;
+            return await bonusService.SendPdf(request);
         }
 
         /// <summary>

@@ -94,8 +94,7 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
             };
 
             var ordered = from item in versions orderby item descending select item;
-            var highest = ordered.FirstOrDefault(item => !string.IsNullOrWhiteSpace(item));
-            return highest;
+            return ordered.FirstOrDefault(item => !string.IsNullOrWhiteSpace(item));
         }
 
         /// <summary>
@@ -115,8 +114,7 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
                 lastGrossPrice
             };
             var ordered = from item in versions orderby item descending select item;
-            var highest = ordered.FirstOrDefault(item => !string.IsNullOrWhiteSpace(item));
-            return highest;
+            return ordered.FirstOrDefault(item => !string.IsNullOrWhiteSpace(item));
         }
 
         /// <summary>
