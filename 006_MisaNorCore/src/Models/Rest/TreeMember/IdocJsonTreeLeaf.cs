@@ -118,9 +118,9 @@ namespace MisaNor.Core.Models.Rest.TreeMember
 				//24:00:00 would be saved in timespan property as "1.0:00:00" and would cause a format exception (OverflowException)
 				var timeOptimized = (TimeSpan)Value;
 				//TimeFormat = "hh':'mm':'ss"; hh... must be lower case; removing the spaces to set the correct format
-				var timeOdateProvDateProvataOptimized = TimeFormat.ToLower().Replace(" ", "");
+				var timeFormatOptimized = TimeFormat.ToLower().Replace(" ", "");
 				//surpressing the format exception by setting the dividers inside quotes (no double quotes used; this might lead to an additional format exception)
-				var timeInQuotesOptimized = timeOdateProvDateProvataOptimized.Replace(":", "\\:");
+				var timeInQuotesOptimized = timeFormatOptimized.Replace(":", "\\:");
 				overrideValue = timeOptimized.ToString(timeInQuotesOptimized);
 				// A span of 24 hours or more is capped at "24:00", which keeps a whole day within
 				// a field of hours.
