@@ -78,7 +78,7 @@ namespace MisaNor.Core.Models.Rest.TreeMember
 			// A null "docnum" is always sent as an empty string, whatever NullStringIsEmpty says.
 			if (!string.IsNullOrWhiteSpace(Key) && Key.ToLower() == "docnum" && Value == null)
 				Value = string.Empty;
-			var overrideValue = (object)Value;
+			var overrideValue = Value;
 			var overrideTokenType = this.TokenType;
 			// Looks among the public fields of the value's type for an IdocConverterAttribute
 			// whose Value equals this value, and sends its IdocValue as a string instead, or null
