@@ -165,8 +165,7 @@ namespace MisaNor.Core.Wrapper.Orders.Detail
 
                 // Strips the section prefix from the group id. MaterialSection can be null when
                 // the article has no group id, but that case already returned above.
-                var retVal = ShoppingCartItem.Article.MaterialGroupId.Replace(MaterialSection, "");
-                return retVal;
+                return ShoppingCartItem.Article.MaterialGroupId.Replace(MaterialSection, "");
             }
         }
 
@@ -193,8 +192,7 @@ namespace MisaNor.Core.Wrapper.Orders.Detail
             get
             {
                 // Returns -1 when there is no article or no position number.
-                var retVal = ShoppingCartItem == null || ShoppingCartItem.Article == null || !ShoppingCartItem.Article.MaterialPositionNumber.HasValue ? -1 : ShoppingCartItem.Article.MaterialPositionNumber.Value;
-                return retVal;
+                return ShoppingCartItem == null || ShoppingCartItem.Article == null || !ShoppingCartItem.Article.MaterialPositionNumber.HasValue ? -1 : ShoppingCartItem.Article.MaterialPositionNumber.Value;
             }
         }
 
