@@ -75,8 +75,7 @@ namespace MisaNor.Core.Models.Tours
 		{
 			unchecked
 			{
-				var hashCode = Id.GetHashCode();
-				return hashCode;
+				return Id.GetHashCode();
 			}
 		}
 	}
