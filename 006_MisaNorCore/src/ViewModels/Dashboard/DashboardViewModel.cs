@@ -169,7 +169,7 @@ namespace MisaNor.Core.ViewModels.Dashboard {
         /// </summary>
         /// <returns>The indication items.</returns>
         private async Task LoadIndicationItems() {
-            // Load pending orders and seminar orders first, to update notifications in Dashboard (Aussendienst #92)
+            // Load pending orders and seminar orders first, to update notifications in Dashboard
             await _orderService.ShowOpenOrders();
             await _seminarOrderService.ShowOpenOrders();
 
@@ -226,7 +226,7 @@ namespace MisaNor.Core.ViewModels.Dashboard {
                 new NavigationItem("Verkäufer-\nkontingente", "/Assets/dashboard/dashboard_quota.png", typeof(UserContingentManagementViewModel))
             };
 
-            // Optional item for sales manager or admins #75
+            // Optional item for sales manager or admins
             if(UserService.CurrentUser != null && (UserService.CurrentUser.IsSalesManager || UserService.CurrentUserIsAdmin)) {
                 navigationItems = navigationItems.Concat(managerNavigationItems).ToList();
             }
