@@ -43,7 +43,7 @@ namespace MisaNor.Core.Models.Materials
                 // A 3-character group code is rejected here, because RequiresCorrectLocator
                 // accepts it but the length check does not.
                 MaterialLocator.RequiresLocator(value, MaterialTreeMemberKind.Section);
-                if (value.Length != 2)
+                if (value.Length != MaterialLocator.SectionLocatorLength)
                     throw new ArgumentException("A section id must be exactly 2 characters.", nameof(value));
                 _id = value;
             }
