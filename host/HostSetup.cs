@@ -145,7 +145,7 @@ namespace MisaNor.Host
 
             var dbConnectionService = ioc.Resolve<IDatabaseConnectionService>();
 
-            var initializationService = new InitializationService((IDatabaseProvider)dbConnectionService, _appConfig);
+            var initializationService = new InitializationService(dbConnectionService, _appConfig);
             ioc.RegisterSingleton<IInitializationService>(initializationService);
 
             ioc.LazyConstructAndRegisterSingleton<IPersistenceService, PersistenceService>();

@@ -176,9 +176,7 @@ namespace MisaNor.UWP
 
             var dbConnectionService = Mvx.IoCProvider.Resolve<IDatabaseConnectionService>();
 
-            // The cast assumes the registered connection service also implements the database
-            // provider interface; if it does not, start-up fails here with an invalid cast.
-            var initializationService = new InitializationService((IDatabaseProvider)dbConnectionService, _appConfig);
+            var initializationService = new InitializationService(dbConnectionService, _appConfig);
             Mvx.IoCProvider.RegisterSingleton<IInitializationService>(initializationService);
 
             // init persistence service - to save in files
