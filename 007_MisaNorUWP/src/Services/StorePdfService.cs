@@ -60,7 +60,7 @@ namespace MisaNor.UWP.Services
         /// The page box runs from (0,1200) to (827,0), the same size as PageWidth x PageHeight, so
         /// every page created with it has the dimensions the layout math assumes.
         /// </summary>
-        readonly Rect _rect = new Rect(0, 1200, 827, 0);
+        readonly Rect _rect = new Rect(0, PageHeight, PageWidth, 0);
 
         public StorePdfService(IUserService userService, INetworkConnection networkConnection, IExceptionService exceptionService)
         {
@@ -377,8 +377,8 @@ namespace MisaNor.UWP.Services
             try
             {
                 // Zurücksetzen
-                _x = 40;
-                _y = PageHeight - 40;
+                _x = SpaceX;
+                _y = PageHeight - SpaceY;
                 _pages.Clear();
 
                 using (PDFDoc doc = new PDFDoc())
@@ -962,7 +962,7 @@ namespace MisaNor.UWP.Services
                 writer.Begin(newPage);
                 _pages.Add(newPage);
                 // An explicit page break resets only _y. _x keeps whatever value it had.
-                _y = PageHeight - 40;
+                _y = PageHeight - SpaceY;
 
                 return newPage;
             }
@@ -983,7 +983,7 @@ namespace MisaNor.UWP.Services
                 newPage = doc.PageCreate(_rect);
                 _pages.Add(newPage);
                 writer.Begin(newPage);
-                _y = PageHeight - 40;
+                _y = PageHeight - SpaceY;
             }
 
             return _pages.LastOrDefault();
