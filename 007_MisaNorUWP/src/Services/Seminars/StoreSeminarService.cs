@@ -210,9 +210,7 @@ namespace MisaNor.UWP.Services.Seminars
             }
 
             var filename = GetFilename(order, type);
-            var file = await seminarFolder.GetFileAsync(filename);
-
-            return file;
+            return await seminarFolder.GetFileAsync(filename);
         }
     }
 }
