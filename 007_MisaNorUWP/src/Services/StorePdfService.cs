@@ -293,16 +293,14 @@ namespace MisaNor.UWP.Services
             {
                 if (create)
                 {
-                    var storageFile = await currentFolder.CreateFileAsync(filename, option);
-                    return storageFile;
+                    return await currentFolder.CreateFileAsync(filename, option);
                 }
                 else
                 {
                     var fileExists = await currentFolder.ContainsFileAsync(filename);
                     if (fileExists)
                     {
-                        var storageFile = await currentFolder.GetFileAsync(filename);
-                        return storageFile;
+                        return await currentFolder.GetFileAsync(filename);
                     }
 
                     return null;
@@ -347,16 +345,14 @@ namespace MisaNor.UWP.Services
             {
                 if (create)
                 {
-                    var file = await library.CreateFileAsync(filename, option);
-                    return file;
+                    return await library.CreateFileAsync(filename, option);
                 }
                 else
                 {
                     var fileExists = await library.ContainsFileAsync(filename);
                     if (fileExists)
                     {
-                        var file = await library.GetFileAsync(filename);
-                        return file;
+                        return await library.GetFileAsync(filename);
                     }
 
                     return null;
