@@ -93,9 +93,7 @@ namespace MisaNor.UWP.Services.Holidays
             var parameterString = $"export?month={monthAndYear.Month}&year={monthAndYear.Year}&access_token={accessToken}";
             Uri url = new Uri(baseUrl + "/index.php/vacations/web/" + parameterString);
 
-            var stream = await httpClient.GetStreamAsync(url);
-
-            return stream;
+            return await httpClient.GetStreamAsync(url);
         }
 
         /// <summary>
