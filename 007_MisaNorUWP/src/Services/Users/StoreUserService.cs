@@ -30,8 +30,7 @@ namespace MisaNor.UWP.Services.Users
             var buffer = CryptographicBuffer.ConvertStringToBinary(value, BinaryStringEncoding.Utf8);
             var hashed = hashAlgorithm.HashData(buffer);
 
-            var res = CryptographicBuffer.EncodeToHexString(hashed);
-            return res;
+            return CryptographicBuffer.EncodeToHexString(hashed);
         }
 
 
