@@ -33,9 +33,7 @@ namespace MisaNor.UWP.Services.System
 
             var uri = new global::System.Uri(baseUrl + "/index.php/admin#/" + pagename);
 
-            bool result = await Launcher.LaunchUriAsync(uri);
-
-            return result;
+            return await Launcher.LaunchUriAsync(uri);
         }
     }
 }
