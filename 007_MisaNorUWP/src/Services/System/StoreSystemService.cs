@@ -91,8 +91,7 @@ namespace MisaNor.UWP.Services.System
 
         public async Task<string> GetWindowsDomainName()
         {
-            var result = await GetUserProperty(KnownUserProperties.DomainName);
-            return result;
+            return await GetUserProperty(KnownUserProperties.DomainName);
         }
 
         public async Task<bool> IsInternalDomain()
