@@ -12,9 +12,7 @@ namespace MisaNor.UWP.Services.System
         public async Task<string> GetStringAsync(global::System.Uri url)
         {
             var client = CreateHttpClient();
-            var result = await client.GetStringAsync(url);
-
-            return result;
+            return await client.GetStringAsync(url);
         }
 
         /// <summary>
@@ -25,9 +23,7 @@ namespace MisaNor.UWP.Services.System
         {
             var httpClientHandler = new HttpBaseProtocolFilter();
 
-            var client = new HttpClient(httpClientHandler);
-
-            return client;
+            return new HttpClient(httpClientHandler);
         }
 
         public async Task<Stream> GetStreamAsync(global::System.Uri url)
