@@ -25,8 +25,7 @@ namespace MisaNor.UWP.Converters
                
                 // The offset is taken from the value's Kind; a failure here yields
                 // DateTimeOffset.MinValue.
-                var tmpResult = new DateTimeOffset(tmpValue);
-                return tmpResult;
+                return new DateTimeOffset(tmpValue);
             }
             catch (Exception)
             {
@@ -43,9 +42,7 @@ namespace MisaNor.UWP.Converters
                 // DateTime, so the property always receives a wall-clock time.
                 if (tmpValue == DateTimeOffset.MinValue) tmpValue = DateTimeOffset.Now;
 
-                var tmpResult = tmpValue.DateTime;
-
-                return tmpResult;
+                return tmpValue.DateTime;
             }
             catch (Exception)
             {
