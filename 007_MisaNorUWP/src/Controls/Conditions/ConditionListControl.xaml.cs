@@ -112,8 +112,7 @@ namespace MisaNor.UWP.Controls.Conditions
         {
             var grid = sender as Grid;
 
-            var ctx = grid?.DataContext as DiscountWrapper;
-            return ctx;
+            return grid?.DataContext as DiscountWrapper;
         }
 
         private void Condition_OnTapped(object sender, TappedRoutedEventArgs e)
