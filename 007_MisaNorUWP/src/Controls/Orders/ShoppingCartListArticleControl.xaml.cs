@@ -29,8 +29,7 @@ namespace MisaNor.UWP.Controls.Orders
         {
             Button button = sender as Button;
             if (button == null) return null;
-            OrderListArticle orderArticle = button?.DataContext as OrderListArticle;
-            return orderArticle;
+            return button?.DataContext as OrderListArticle;
         }
 
         private void AmountFeeBased_Decrement_Clicked(object sender, RoutedEventArgs e)
