@@ -128,10 +128,7 @@ namespace MisaNor.Core.Services.Articles
             foreach (Article article in articles)
 			{
 				article.MaterialGroup = materialGroups.FirstOrDefault(item => item.Id == article.MaterialGroupId);
-                // The date-dependent sales state chosen in GetAllArticles is kept while the
-                // SalesStateDate still lies in the future.
-                if (!article.SalesStateDate.IsValid() || DateTime.Now.Date.CompareTo(article.SalesStateDate.Date) >= 0)
-                    article.SalesState = salesStates.FirstOrDefault(item => item.Id == article.SalesStateId);
+                // The sales state is the date-dependent one that GetAllArticles chose.
             }
 
             foreach (Article nonProducedArticle in nonProducedArticles)
