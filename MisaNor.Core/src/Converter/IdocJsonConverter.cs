@@ -37,7 +37,6 @@ namespace MisaNor.Core.Converter
         private Type _masterObjType = null;
         private bool _nullStringIsEmpty = false;
         private bool _stringToUppercase = false;
-        private IdocPropertyAttribute _embededListProperty = null;
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
@@ -413,8 +412,7 @@ namespace MisaNor.Core.Converter
                         // The declared ForType is passed down as the parent type, so nested
                         // attributes can tell which owner they are read for.
                         Type prType = idocProperty.ForType ?? type;
-                        _embededListProperty = idocProperty;
-                        result = HandleEmbededProperty(result, parsedJObject, prop, prType);
+                        result = HandleEmbededProperty(result, parsedJObject, prop, prType, idocProperty);
                     }
                     else if (!string.IsNullOrWhiteSpace(idocProperty.Path))
                     {
@@ -426,7 +424,7 @@ namespace MisaNor.Core.Converter
             return result;
         }
 
-        private object HandleEmbededProperty(object result, JObject parsedJObject, PropertyInfo propertyInfo, Type parentType)
+        private object HandleEmbededProperty(object result, JObject parsedJObject, PropertyInfo propertyInfo, Type parentType, IdocPropertyAttribute idocProperty)
         {
             // An existing value is reused, for example one set by a constructor. Otherwise a new
             // instance is created just to find out the runtime list and element types.
@@ -441,7 +439,7 @@ namespace MisaNor.Core.Converter
             if (list != null && instance.GetType().GetTypeInfo().GenericTypeArguments != null)
             {
                 Type itemType = instance.GetType().GetTypeInfo().GenericTypeArguments[0];
-                handleResult = HandleList(parsedJObject, propertyInfo, itemType, embType);
+                handleResult = HandleList(parsedJObject, propertyInfo, itemType, embType, idocProperty);
             }
             else
             {
@@ -457,9 +455,8 @@ namespace MisaNor.Core.Converter
             return result;
         }
 
-        private object HandleList(JObject parsedJObject, PropertyInfo propertyInfo, Type itemType, Type listType)
+        private object HandleList(JObject parsedJObject, PropertyInfo propertyInfo, Type itemType, Type listType, IdocPropertyAttribute idocPropertyAttr)
         {
-            IdocPropertyAttribute idocPropertyAttr = _embededListProperty;
             if (idocPropertyAttr == null) return null;
             return HandlePathProperty(null, idocPropertyAttr,
                 parsedJObject, propertyInfo, itemType, listType);
