@@ -101,16 +101,7 @@ namespace MisaNor.UWP.Services
             var fileLength = fileStream.Length;
             using (var stream = fileStream)
             {
-                var fileData = new byte[fileLength];
-                // A single ReadAsync may return fewer bytes than requested, so reading repeats
-                // until the buffer is full or the stream ends.
-                int read = 0, count;
-                while (read < fileData.Length && (count = await stream.ReadAsync(fileData, read, fileData.Length - read)) > 0)
-                {
-                    read += count;
-                }
-
-                Array.Resize(ref fileData, read);
+                var fileData = await stream.ReadFullyAsync(fileLength);
                 await FileIO.WriteBytesAsync(storageFile, fileData);
             }
         }

@@ -12,6 +12,7 @@ using Windows.Storage;
 using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Extensions;
+using MisaNor.UWP.Extensions;
 using Prinonor.Common.Debugging;
 using MisaNor.Core.Utils;
 using Windows.Storage.Streams;
@@ -43,15 +44,7 @@ namespace MisaNor.UWP.Services.ArticleMedia
             {
                 // The whole file is held in memory at once; a zero-length stream writes an empty
                 // file.
-                var buffer = new byte[length];
-
-                int read = 0, count;
-                while (read < buffer.Length && (count = await fileStream.ReadAsync(buffer, read, buffer.Length - read)) > 0)
-                {
-                    read += count;
-                }
-
-                Array.Resize(ref buffer, read);
+                var buffer = await fileStream.ReadFullyAsync(length);
 
                 await FileIO.WriteBytesAsync(file, buffer);
             }
