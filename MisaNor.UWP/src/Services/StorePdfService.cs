@@ -536,16 +536,7 @@ namespace MisaNor.UWP.Services
 
                 for (int j = 0; j < pdfTreeTable.Columns; j++)
                 {
-                    double width = pdfTreeTable.ColumnWidth(i, j);
-
-                    // A zero column width means the column stretches. It gets an equal share of
-                    // the width left after fixed columns. For example, (747 - 147) / 2 = 300 each.
-                    if (Math.Abs(width) < Double.Epsilon)
-                    {
-                        double blockedWidth = pdfTreeTable.GetBlockedWidth(i);
-                        int stretchedColumns = pdfTreeTable.GetStretchedCols(i);
-                        width = stretchedColumns != 0 ? (availableTableWidth - blockedWidth) / stretchedColumns : 0;
-                    }
+                    double width = CellWidth(pdfTreeTable, i, j, availableTableWidth);
 
                     maxWidth += width;
 
@@ -590,14 +581,7 @@ namespace MisaNor.UWP.Services
                 // with the cells measured above.
                 for (int j = 0; j < pdfTreeTable.Columns; j++)
                 {
-                    double width = pdfTreeTable.ColumnWidth(i, j);
-
-                    if (Math.Abs(width) < Double.Epsilon)
-                    {
-                        double blockedWidth = pdfTreeTable.GetBlockedWidth(i);
-                        int stretchedColumns = pdfTreeTable.GetStretchedCols(i);
-                        width = stretchedColumns != 0 ? (availableTableWidth - blockedWidth) / stretchedColumns : 0;
-                    }
+                    double width = CellWidth(pdfTreeTable, i, j, availableTableWidth);
 
                     if (pdfTreeTable.ShowBorder)
                     {
@@ -1105,6 +1089,24 @@ namespace MisaNor.UWP.Services
             return lines * charHeight;
         }
 
+        /// <summary>
+        /// A zero column width means the column stretches. It gets an equal share of the width
+        /// left after fixed columns. For example, (747 - 147) / 2 = 300 each.
+        /// </summary>
+        private static double CellWidth(PdfTreeTable pdfTreeTable, int row, int column, double availableTableWidth)
+        {
+            double width = pdfTreeTable.ColumnWidth(row, column);
+
+            if (Math.Abs(width) < Double.Epsilon)
+            {
+                double blockedWidth = pdfTreeTable.GetBlockedWidth(row);
+                int stretchedColumns = pdfTreeTable.GetStretchedCols(row);
+                width = stretchedColumns != 0 ? (availableTableWidth - blockedWidth) / stretchedColumns : 0;
+            }
+
+            return width;
+        }
+
         private double MeasureTableHeight(PdfTreeTable pdfTreeTable, double availableTableWidth, PDFDoc doc)
         {
             double tableHeight = 0;
@@ -1116,12 +1118,7 @@ namespace MisaNor.UWP.Services
                 {
                     try
                     {
-                        double width = pdfTreeTable.ColumnWidth(i, j);
-                        if (Math.Abs(width) < Double.Epsilon)
-                        {
-                            int stretchedColumns = pdfTreeTable.GetStretchedCols(i);
-                            width = stretchedColumns != 0 ? (availableTableWidth - pdfTreeTable.GetBlockedWidth(i)) / stretchedColumns : 0;
-                        }
+                        double width = CellWidth(pdfTreeTable, i, j, availableTableWidth);
 
                         var text = (pdfTreeTable.GetChild(i, j) as PdfTreeColumn)?.Content as PdfTreeText;
                         if (text == null)
