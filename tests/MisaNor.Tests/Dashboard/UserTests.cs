@@ -59,6 +59,14 @@ namespace MisaNor.Tests.Dashboard
             Assert.Equal("179", settings.DatabaseScheme);
             Assert.True(settings.ExtendedDataSyncViewChecked);
             Assert.Equal("Noch nicht abgerufen", settings.NewestVersion);
+            // the debug export sums each customer's stored sales per month
+            string export = null;
+            settings.DebugCustomerYear = "2026";
+            await session.Do(async () => export = await settings.DoDebugSalesStats());
+            var row = export.Split('\n')[1].Split('\t');
+            Assert.Equal(new[] { "\"0000100001\"", "V11" }, row.Take(2));
+            Assert.EndsWith("71.25", row[12]); // November
+            Assert.EndsWith("71.25", row[14]); // the year
 
             // the clearing runs on its own; its button is enabled again when it is done
             await session.Do(() => settings.ClearPersistCommand.Execute(null));

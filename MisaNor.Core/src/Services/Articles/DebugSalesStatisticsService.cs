@@ -85,13 +85,10 @@ namespace MisaNor.Core.Services.Articles
                 "and "+ nameof(Models.Articles.ArticleSalesStatistic.BillingDate) + ">=" + from.Ticks + " " +
                 "and "+ nameof(Models.Articles.ArticleSalesStatistic.BillingDate) + "<" + until.Ticks ;
 
-            // Numeric ids are bound as 64-bit integers and all others as text. Padded ids like
-            // "0000004711" parse to 4711 and are bound as an integer.
+            // The id is bound as text, as it is stored, without the quotes that
+            // GetCustomerIdsAndDistricts puts around it, so padded ids like "0000004711" match.
             var result = SQLite3.Prepare2(this.SynchronousMainConnection.Handle, stmt);
-            if (long.TryParse(customerId, out var numericCustomerId))
-                raw.sqlite3_bind_int64(result, 1, numericCustomerId);
-            else
-                raw.sqlite3_bind_text(result, 1, customerId);
+            raw.sqlite3_bind_text(result, 1, customerId.Trim('"'));
 
             // Aggregate queries yield one row, so SetData normally runs once per call.
             while (SQLite3.Step(result) == SQLite3.Result.Row)
