@@ -32,7 +32,7 @@ namespace MisaNor.Core.Models.Customers
             Name = copy.Name;
             GroupId = copy.GroupId;
             Group = new CustomerGroup(copy.Group);
-            Customers = new List<CustomerGroup>(copy.Customers);
+            Customers = new List<Customer>(copy.Customers);
         }
 
         [PrimaryKey, MaxLength(2)]
@@ -47,6 +47,6 @@ namespace MisaNor.Core.Models.Customers
         public CustomerGroup Group { get; set; }
 
         [OneToMany, IgnoreDataMember]
-        public List<CustomerGroup> Customers { get; set; }
+        public List<Customer> Customers { get; set; }
     }
 }
