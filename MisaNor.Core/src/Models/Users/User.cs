@@ -23,7 +23,7 @@ namespace MisaNor.Core.Models.Users
 
         /// <summary>
         /// Copy constructor; Articles and Admins become new lists, but the entities inside them are
-        /// shared. A null Articles or Admins on the source throws here.
+        /// shared. A null Articles on the source throws here; a null Admins stays null.
         /// </summary>
         public User(User user)
         {
@@ -40,7 +40,7 @@ namespace MisaNor.Core.Models.Users
             District = user.District;
             CarId = user.CarId;
             Car = user.Car;
-            Admins = new List<AdminUserAllocations>(user.Admins);
+            Admins = user.Admins != null ? new List<AdminUserAllocations>(user.Admins) : null;
             Index = user.Index;
         }
 
