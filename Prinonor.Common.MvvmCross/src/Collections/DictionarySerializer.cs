@@ -125,9 +125,8 @@ namespace Prinonor.Common.MvvmCross.Collections
                 }
                 
                 var elementType = type.GetElementType();
-                // An empty string yields one empty element and not an empty array, so empty arrays
-                // do not survive a round trip.
-                var stringValues = value.Split(new[] {ArrayValueSeparator}, StringSplitOptions.None);
+                // An empty string is read as an empty array, so empty arrays survive a round trip.
+                var stringValues = value.Length == 0 ? new string[0] : value.Split(new[] {ArrayValueSeparator}, StringSplitOptions.None);
                 Array array = Array.CreateInstance(elementType, stringValues.Length);
                 for (int i = 0; i < stringValues.Length; i++)
                 {
