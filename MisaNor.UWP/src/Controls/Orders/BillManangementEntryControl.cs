@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;
@@ -22,6 +24,9 @@ namespace MisaNor.UWP.Controls.Orders
     public BillManangementEntryControl()
         {
             this.InitializeComponent();
+            // The menu has one item, keyed by its label, which opens the order behind the entry's
+            // bill.
+            _flyout = new ListViewFlyout<Grid>(new Dictionary<string, Action> { { "Auftrag anzeigen", ShowOrderDetail } });
         }
 
         private void UIElement_OnRightTapped(object sender, RightTappedRoutedEventArgs e)
