@@ -81,7 +81,7 @@ namespace MisaNor.UWP.TimePicker.Controls
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = 380;
                     ContentWrapper.HorizontalAlignment = HorizontalAlignment.Stretch;
-                    ContentWrapper.VerticalAlignment = VerticalAlignment.Top;
+                    ContentWrapper.VerticalAlignment = VerticalAlignment.Bottom;
                     Buttons.HorizontalAlignment = HorizontalAlignment.Right;
                     Buttons.VerticalAlignment = VerticalAlignment.Bottom;
 
@@ -92,7 +92,7 @@ namespace MisaNor.UWP.TimePicker.Controls
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = 380;
                     ContentWrapper.HorizontalAlignment = HorizontalAlignment.Stretch;
-                    ContentWrapper.VerticalAlignment = VerticalAlignment.Bottom;
+                    ContentWrapper.VerticalAlignment = VerticalAlignment.Center;
                     Buttons.HorizontalAlignment = HorizontalAlignment.Right;
                     Buttons.VerticalAlignment = VerticalAlignment.Bottom;
 
@@ -122,7 +122,7 @@ namespace MisaNor.UWP.TimePicker.Controls
                     ContentWrapper.Width = width;
                     ContentWrapper.Height = 380;
                     ContentWrapper.HorizontalAlignment = HorizontalAlignment.Stretch;
-                    ContentWrapper.VerticalAlignment = VerticalAlignment.Center;
+                    ContentWrapper.VerticalAlignment = VerticalAlignment.Top;
                     Buttons.HorizontalAlignment = HorizontalAlignment.Right;
                     Buttons.VerticalAlignment = VerticalAlignment.Bottom;
                     break;
