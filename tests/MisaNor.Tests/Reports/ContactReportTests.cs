@@ -5,6 +5,7 @@ using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.ViewModels.Customers;
+using MisaNor.Core.ViewModels.Dashboard;
 using MisaNor.Core.ViewModels.Reports;
 using MisaNor.Core.Wrapper.Reports.Management;
 using MisaNor.Tests.Session;
@@ -88,6 +89,18 @@ namespace MisaNor.Tests.Reports
 
             var stored = Assert.Single(await session.Db().Table<InterestReport>().Where(r => r.InterestedPersonId == "V110000001").ToListAsync());
             Assert.Equal(("Interesse an der Pflegeserie", DateTime.Today), (stored.Annotation, stored.Date));
+
+            // The prospect becomes a customer: its report, with no day report yet, opens archived and read-only.
+            await session.Do(() => prospects.ShowInterestedPerson(prospect.Id, 0d));
+            var detail = await session.Screen<InterestedPersonDetailViewModel>(vm => vm.InterestedPerson != null && vm.Title != null);
+            await session.Do(() => detail.ChangeInterestedPersonToCustomer.Execute(null));
+            await session.Do(() => session.Setup.PopupCreator.Last.YesButtonDelegate());
+            await session.Screen<CustomerDetailViewModel>(vm => vm.MainCustomer != null && !vm.Initializing);
+            while (!(session.Shown is DashboardViewModel)) await session.Do(() => session.Setup.NavigationService.Close(session.Shown));
+            var list = await session.OpenContactReports();
+            await session.Do(() => list.ListItemClicked(list.Reports.OfType<ContactReportManagementEntry>().Single(entry => entry.Report.Report is InterestReport && entry.Report.Report.Id == stored.Id)));
+            var archived = await session.Screen<NewInterestReportViewModel>();
+            Assert.Equal(("Archivierter Interessentenbericht für: Studio Neuschnitt", false), (archived.Title, archived.IsEditable));
         }
 
         [Fact]

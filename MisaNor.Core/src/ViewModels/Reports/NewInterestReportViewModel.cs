@@ -282,10 +282,10 @@ namespace MisaNor.Core.ViewModels.Reports
 
                 }
 
-                // This overwrites the IsEditable = false set for archived reports: an archived
-                // report is editable again if its travel report is still only Inserted or there is
-                // none. The ShowChooseCustomerButton check and later narrowing still apply.
-                IsEditable = ((_travelReport != null &&
+                // An archived report stays read-only; any other report is editable only while its
+                // travel report is still only Inserted or there is none. The
+                // ShowChooseCustomerButton check and later narrowing still apply.
+                IsEditable = IsEditable && ((_travelReport != null &&
                                    _travelReport.SyncStatus == SynchronizationStatus.Inserted)
                               || _travelReport == null);
 
