@@ -149,6 +149,11 @@ namespace MisaNor.Tests.Reports
             await session.Do(() => detail.DecideCancellation(HolidayRequestState.Accepted, "In Ordnung"));
             var cancellation = await session.Db().Table<HolidayCancellation>().Where(c => c.ExternalId == 3).FirstAsync();
             Assert.Equal((HolidayRequestState.Accepted, "In Ordnung", SynchronizationStatus.Updated), (cancellation.Status, cancellation.DeciderNotice, cancellation.SyncStatus));
+
+            // The decided request waits as the pending one; once written, its form counts as not yet uploaded.
+            Assert.True((await Stored(session, 3)).PdfUploaded);
+            await session.Do(() => session.Resolve<IHolidayService>().UpdatePendingRequest());
+            Assert.False((await Stored(session, 3)).PdfUploaded);
         }
     }
 }

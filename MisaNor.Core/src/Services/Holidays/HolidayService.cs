@@ -217,7 +217,8 @@ namespace MisaNor.Core.Services.Holidays
         /// Writes PendingRequest, together with its cancellation and its elements, then clears it.
         /// Returns the request, or null when nothing was pending. The cancellation is written
         /// before the request, and the elements are given the request's Id after the request itself
-        /// is written. Because PdfUploaded is reset, the form is treated as not yet uploaded.
+        /// is written. PdfUploaded is reset before the request is written, so the stored form is
+        /// treated as not yet uploaded.
         /// </summary>
         public virtual async Task<HolidayRequest> UpdatePendingRequest()
         {
@@ -229,6 +230,7 @@ namespace MisaNor.Core.Services.Holidays
             {
                 await MainConnection.UpdateItem(PendingRequest.Cancellation);
             }
+            PendingRequest.PdfUploaded = false;
             await MainConnection.UpdateItem(PendingRequest);
 
             if (PendingRequest.KindElements != null)
@@ -241,7 +243,6 @@ namespace MisaNor.Core.Services.Holidays
             }
 
             var request = PendingRequest;
-            request.PdfUploaded = false;
 
             // The flavour is worked out for the current and the previous state. The indication is
             // only changed when both exist, and it is marked completed once the request has
