@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MisaNor.Core.CustomEventArgs;
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.Services.Reports;
 using MisaNor.Core.ViewModels.Reports;
 using MisaNor.Tests.Session;
 using NodaMoney;
@@ -24,6 +25,8 @@ namespace MisaNor.Tests.Reports
         {
             using var session = await AppSession.LoggedIn();
             var detail = await session.NewDayReport(Friday);
+            // Asked without a user, the valid days are the current user's, as the screen got them.
+            Assert.Equal(detail.ValidDates, await session.Resolve<ISingleReportService>().GetValidTravelReportDates());
 
             // The time pickers, the company car's end mileage, a parking receipt and lunch.
             detail.TravelSegments[0].Segment.Start = TimeSpan.FromHours(8);

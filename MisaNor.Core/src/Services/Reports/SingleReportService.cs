@@ -708,6 +708,7 @@ namespace MisaNor.Core.Services.Reports
             // Only the first returned row is read, which with MAX gives one row per user. It holds
             // the date of the user's latest travel report, read as ticks.
             var sql = "SELECT tr.Date, MAX(Date)from travel_reports tr WHERE tr.CreatingUserId = ?";
+            currentUser = currentUser ?? _userService.CurrentUser;
             var districtId = currentUser.DistrictId;
             try
             {
