@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MisaNor.Core.CustomEventArgs;
 using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.Models.Users;
 using MisaNor.Core.Services.Reports;
 using MisaNor.Core.ViewModels.Reports;
 using MisaNor.Tests.Session;
@@ -85,6 +86,16 @@ namespace MisaNor.Tests.Reports
             next.DateIsInValid += (sender, args) => refused = (TravelReportEventArgs)args;
             await session.Do(() => next.CreateAndSetTravelReport(synced.Date));
             Assert.Equal("Dieses Datum kann nicht ausgewält werden, da es vor dem letzten Reisebericht liegt.", refused.Message);
+        }
+
+        [Fact]
+        public async Task DayReportsAreListedWhenTheUserOfOneIsNotStoredLocally()
+        {
+            using var session = await AppSession.LoggedIn();
+            // V12 is no longer among the local users, his day report still is.
+            await session.Db().Table<User>().DeleteAsync(user => user.DistrictId == "V12");
+            var list = Assert.IsType<TravelReportManagementViewModel>(await session.Open("Reiseberichte"));
+            Assert.Equal(new[] { "V12", "V11" }, list.TravelReportWrappers.Select(r => r.CreatingUser.DistrictId));
         }
 
         [Fact]

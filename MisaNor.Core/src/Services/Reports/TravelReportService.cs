@@ -643,7 +643,9 @@ namespace MisaNor.Core.Services.Reports
                     {
                         var result = await MainConnection.GetTable<User>(item =>
                                     item.DistrictId == travelReport.CreatingUserId, recursive: true);
-                        travelReport.CreatingUser  = result.FirstOrDefault();
+                        // A user whose row is not stored locally stands in as a bare user with
+                        // the district id, so the report and its children still load.
+                        travelReport.CreatingUser  = result.FirstOrDefault() ?? new User { DistrictId = travelReport.CreatingUserId };
 
                         //Adresse laden, weil info werden später noch gebraucht
                         await travelReport.CreatingUser.LoadAddress(MainConnection);
@@ -672,8 +674,8 @@ namespace MisaNor.Core.Services.Reports
                     (await GetTravelSegmentsByDate(travelReport.Date, travelReport.CreatingUser));
                 travelReport.Receipts = (await GetAllReceiptsByDate(travelReport.Date, travelReport.CreatingUser));
 
-                // CreatingUser is used here without a null check; a report whose user could not be
-                // loaded throws.
+                // CreatingUser is used here without a null check; LoadCreatingUserForTravelReports
+                // sets it for every report that names its creating user.
                 if (travelReport.CreatingUser.DistrictId != null)
                 {
                     travelReport.CreatingUser.District =
