@@ -1,7 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using MisaNor.Core.Models.Common;
+using MisaNor.Core.Models.Reports;
 using MisaNor.Core.Models.Synchronization;
 using MisaNor.Core.Models.Tours;
+using MisaNor.Core.Services.Tours;
 using MisaNor.Core.ViewModels.Reports;
 using MisaNor.Core.ViewModels.Tours;
 using MisaNor.Core.Wrapper.Tours;
@@ -90,6 +94,23 @@ namespace MisaNor.Tests.Dashboard
             var onFriday = allocations.Where(a => a.TourId == friday.Tour.Id).OrderBy(a => a.Order).ToList();
             Assert.Equal(new[] { "0000100002", "0000100001" }, onFriday.Select(a => a.CustomerId));
             Assert.All(onFriday, a => Assert.Equal(SynchronizationStatus.Inserted, a.SyncStatus));
+        }
+
+        [Fact]
+        public async Task ATourRouteAndATravelReportRouteWithTheSameIdAreStoredApart()
+        {
+            using var session = await AppSession.LoggedIn();
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+            var service = session.Resolve<ITourService>();
+            var monday = await db.Table<Tour>().Where(t => t.TourIdentifier == "MO").FirstAsync();
+            var report = await db.Table<TravelReport>().Where(r => r.Id == monday.Id).FirstAsync();
+            var home = await db.Table<Location>().FirstAsync();
+
+            // the map's round trip from home, once for the tour and once for the day report
+            await session.Do(() => service.SaveRoutes(monday.Id, new List<Route> { new Route { RouteOption = RouteOption.Highway, StartLocationId = home.Id, EndLocationId = home.Id } }));
+            await session.Do(() => service.SaveRoutesForTravelReport(report.Id, new List<Route> { new Route { RouteOption = RouteOption.Highway, StartLocationId = home.Id, EndLocationId = home.Id } }));
+            Assert.Single(await service.GetRoutesByTour(monday, RouteOption.Unknown));
+            Assert.Single(await service.GetRoutesByTravelReport(report, RouteOption.Unknown));
         }
 
         private static CustomerTourWrapper Customer(TourManagementViewModel tours, string id)

@@ -15,8 +15,9 @@ namespace MisaNor.Core.Models.Tours
 		public string Id
 		{
 			// Without an explicit id, a composite key is built from tour or report, option and
-			// both locations, e.g. "5_Fastest_3_9"; a null part becomes an empty segment.
-			get { return _id ?? string.Concat((TourId ?? TravelReportId), "_", RouteOption, "_", StartLocationId, "_", EndLocationId); }
+			// both locations, e.g. "5_Highway_3_9" for tour 5 and "R5_Highway_3_9" for travel
+			// report 5, so the two never share a key; a null part becomes an empty segment.
+			get { return _id ?? string.Concat(TourId, TravelReportId == null ? null : "R" + TravelReportId, "_", RouteOption, "_", StartLocationId, "_", EndLocationId); }
 			set { _id = value; }
 		}
 
