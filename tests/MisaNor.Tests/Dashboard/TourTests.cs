@@ -97,6 +97,22 @@ namespace MisaNor.Tests.Dashboard
         }
 
         [Fact]
+        public async Task AnAssignmentWithoutItsTourDoesNotStopTheToursFromBeingSent()
+        {
+            using var session = await AppSession.LoggedIn();
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+            var tours = Assert.IsType<TourManagementViewModel>(await session.Click("Tourenverwaltung"));
+            // the rename dialog confirmed unchanged
+            await session.Do(() => tours.TourRename(tours.SelectedTour, "MO", "Montag Hamburg und Lübeck"));
+            await session.Do(() => session.Setup.NavigationService.Close(tours));
+            // an unsent assignment left over from a tour that is gone
+            await db.InsertAsync(new TourAllocation { TourId = 99, CustomerId = "0000100001", UserId = "V11", SyncStatus = SynchronizationStatus.Inserted });
+
+            await session.Synchronise();
+            Assert.Equal(SynchronizationStatus.Ok, (await db.Table<Tour>().Where(t => t.TourIdentifier == "MO").FirstAsync()).SyncStatus);
+        }
+
+        [Fact]
         public async Task ATourRouteAndATravelReportRouteWithTheSameIdAreStoredApart()
         {
             using var session = await AppSession.LoggedIn();

@@ -47,6 +47,12 @@ namespace MisaNor.Core.RestWrapper.Tours
 				{
 					List<Tour> tours = await connection.GetTable<Tour> (tour => tour.Id == allocation1.TourId).ConfigureAwait (false);
 					Tour tourToAdd = tours.FirstOrDefault ();
+					// An assignment whose tour no longer exists locally has no tour to be sent with.
+					if (tourToAdd == null)
+					{
+						continue;
+					}
+
 					// Loads every assignment of the tour, including those marked for deletion;
 					// CreateCustomerNumbers filters those out before sending.
 					tourToAdd.Allocations = await connection.GetTable<TourAllocation> (alloc => alloc.TourId == tourToAdd.Id).ConfigureAwait (false) ?? new List<TourAllocation> ();
