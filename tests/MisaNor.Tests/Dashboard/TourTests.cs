@@ -113,6 +113,26 @@ namespace MisaNor.Tests.Dashboard
         }
 
         [Fact]
+        public async Task AnAssignmentStaysToBeSentWhenTheServerRejectsItsTour()
+        {
+            using var session = await AppSession.LoggedIn();
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+            // the server no longer knows the tour under the id stored for it
+            var monday = await db.Table<Tour>().Where(t => t.TourIdentifier == "MO").FirstAsync();
+            monday.ExternalId = 99;
+            await db.UpdateAsync(monday);
+            var tours = Assert.IsType<TourManagementViewModel>(await session.Click("Tourenverwaltung"));
+            await session.Do(() => Tick(tours, "0000100002"));
+            await session.Do(() => tours.SaveAllocationsCommand.Execute(null));
+            await session.Yes();
+            await session.Do(() => session.Setup.NavigationService.Close(tours));
+
+            await session.Synchronise();
+            var removed = await db.Table<TourAllocation>().Where(a => a.TourId == monday.Id && a.CustomerId == "0000100002").FirstOrDefaultAsync();
+            Assert.Equal(SynchronizationStatus.DeleteAfterOk, removed?.SyncStatus);
+        }
+
+        [Fact]
         public async Task ATourRouteAndATravelReportRouteWithTheSameIdAreStoredApart()
         {
             using var session = await AppSession.LoggedIn();

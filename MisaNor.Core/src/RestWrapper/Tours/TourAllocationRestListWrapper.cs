@@ -61,6 +61,7 @@ namespace MisaNor.Core.RestWrapper.Tours
 			}
 
 			bool success = true;
+			List<int?> failedTourIds = new List<int?> ();
 			int subStep = 0;
 			int maxSubSteps = 0;
 			if (toursToSend != null)
@@ -111,6 +112,7 @@ namespace MisaNor.Core.RestWrapper.Tours
 					catch (Exception e)
 					{
 						success = false;
+						failedTourIds.Add (tour.Id);
 						tour.SyncError = e.Message;
 						Logger.Log (e.Message, Severity.Error);
 						Logger.Log (e.StackTrace, Severity.Error);
@@ -127,9 +129,15 @@ namespace MisaNor.Core.RestWrapper.Tours
 
 			List<TourAllocation> updateAllocations = new List<TourAllocation> ();
 			List<TourAllocation> deleteAllocations = new List<TourAllocation> ();
-			// Assignments are set to Ok or deleted even if sending their tour failed above.
+			// Assignments are set to Ok or deleted, except those of a tour whose sending failed
+			// above: they keep their status and are sent again with their tour on the next run.
 			foreach (TourAllocation allocation in changedTourAllocations)
 			{
+				if (failedTourIds.Contains (allocation.TourId))
+				{
+					continue;
+				}
+
 				if (allocation.SyncStatus == SynchronizationStatus.DeleteAfterOk || allocation.SyncStatus == SynchronizationStatus.DeleteAfterUpdate)
 				{
 					deleteAllocations.Add (allocation);
