@@ -133,6 +133,23 @@ namespace MisaNor.Tests.Dashboard
         }
 
         [Fact]
+        public async Task ATourStaysToBeDeletedWhenTheServerRejectsItsDeletion()
+        {
+            using var session = await AppSession.LoggedIn();
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+            // a synchronised tour that the server no longer knows under the id stored for it
+            await db.InsertAsync(new Tour { TourIdentifier = "FR", Description = "Freitag Kiel", DistrictId = "V11", ExternalId = 99, SyncStatus = SynchronizationStatus.Ok });
+            var tours = Assert.IsType<TourManagementViewModel>(await session.Click("Tourenverwaltung"));
+            await session.Do(() => tours.TourDeleteClicked(tours.Tours.Single(wrapper => wrapper.Tour.TourIdentifier == "FR")));
+            await session.Yes();
+            await session.Do(() => session.Setup.NavigationService.Close(tours));
+
+            await session.Synchronise();
+            var stored = await db.Table<Tour>().Where(t => t.TourIdentifier == "FR").FirstOrDefaultAsync();
+            Assert.Equal(SynchronizationStatus.DeleteAfterOk, stored?.SyncStatus);
+        }
+
+        [Fact]
         public async Task ATourRouteAndATravelReportRouteWithTheSameIdAreStoredApart()
         {
             using var session = await AppSession.LoggedIn();

@@ -71,13 +71,21 @@ namespace MisaNor.Core.RestWrapper.Tours
 
 			if (toursToDelete != null)
 			{
-				foreach (Tour tourToDelete in toursToDelete)
+				foreach (Tour tourToDelete in toursToDelete.ToList ())
 				{
-					// Deletions are sent before the inserts and updates. The result of
-					// SendSyncItem is not checked here, and the local tours are removed further
-					// down whatever the server answered.
+					// Deletions are sent before the inserts and updates. A tour whose deletion the
+					// server refused stays marked and is sent again on the next run; only the
+					// others are removed locally further down.
 					string endpoint = "tours/" + (tourToDelete.ExternalId);
-					await synchronizationService.SendSyncItem<Tour> (null, endpoint, HttpMethod.Delete, true, false) ;
+					try
+					{
+						await synchronizationService.SendSyncItem<Tour> (null, endpoint, HttpMethod.Delete, true, true) ;
+					}
+					catch (Exception)
+					{
+						success = false;
+						toursToDelete.Remove (tourToDelete);
+					}
 				}
 			}
 
