@@ -3,8 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core;
 using MisaNor.Core.Models.Orders;
+using MisaNor.Core.ViewModels.Articles;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.Core.ViewModels.Pdf;
+using MisaNor.Core.Wrapper.Articles;
 using MisaNor.Core.Wrapper.Orders.Management;
 using MisaNor.Tests.Customers;
 using MisaNor.Tests.Session;
@@ -39,6 +41,21 @@ namespace MisaNor.Tests.Orders
             var pdf = await session.Step<PdfViewModel>(() => bills.ItemClicked(entry));
             Assert.EndsWith("90000001.pdf", pdf.NavigationParameter.Path);
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(session.Setup.DataFolder, GlobalConstants.BillPdfFolderName, "90000001.pdf")));
+        }
+
+        [Fact]
+        public async Task ArticlesBilledLinesAreOnlyThoseOfTheRepsCustomers()
+        {
+            using var session = await AppSession.LoggedIn();
+            session.WithArticleDetailView();
+            var list = await session.OpenTile<ArticleManagementViewModel>("Artikelübersicht");
+            await session.Do(() => list.FilterCommand.Execute("Color"));
+            var detail = await session.Step<ArticleDetailViewModel>(() => list.ArticleTemplates.OfType<ArticleWrapper>().Single().ShowArticleDetailsCommand.Execute(null), screen => !screen.Initializing);
+
+            // 100002 is billed to Salon Haarmonie (V11) and to a customer of V12.
+            var history = await session.Step<ArticleHistoryViewModel>(() => detail.OnArticleHistoryViewClickCommand.Execute(null));
+            var line = Assert.Single(history.ShoppingCartItems);
+            Assert.Equal(("0000100001", "90000001"), (line.CustomerId, line.ShoppingCartItem.BillId));
         }
     }
 }

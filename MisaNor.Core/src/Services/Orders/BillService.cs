@@ -133,8 +133,8 @@ namespace MisaNor.Core.Services.Orders
         #region GetAllBillSchoppingCartItems
 
         /// <summary>
-        /// Lists billed article lines for one customer or for all customers, oldest first; never
-        /// returns null.
+        /// Lists billed article lines for one customer or for all customers whose district the user
+        /// may read, oldest first; never returns null.
         /// </summary>
         public async Task<ObservableCollection<BillShoppingCartEntry>> GetAllBillShoppingCartItems(
             string articleId,
@@ -154,6 +154,11 @@ namespace MisaNor.Core.Services.Orders
             var list = !string.IsNullOrWhiteSpace(customerId)
                 ? await GetBillsByCustomer(customerId, articleId)
                 : await GetBillsByArticle(articleId);
+
+            // As in GetAllBills, only lines of customers whose district the user may read are kept.
+            var customers = (await MainConnection.GetTable<Customer>()).ToLookup(customer => customer.Id);
+            list = list.Where(entry => _userService.UserCanReadUserData(
+                customers[entry.CustomerId].FirstOrDefault()?.DistrictId, user, onlyMyData)).ToList();
 
             if (!list.Any())
                 return list.ToObservableCollection();
@@ -293,8 +298,8 @@ namespace MisaNor.Core.Services.Orders
                       $"LEFT JOIN addresses adr ON adr.Id = cu.AddressId";
             
 
-            // Without an article id this reads every bill line of every customer, with no district
-            // permission check.
+            // Without an article id this reads every bill line of every customer; the district
+            // permission check is left to GetAllBillShoppingCartItems.
             if (!string.IsNullOrWhiteSpace(articleId))
             {
                 sql += " WHERE ah.ArticleId = ?";
