@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using MisaNor.Core.Commands;
+using MisaNor.Core.Commands.Orders;
 using MisaNor.Core.Filter;
 using MisaNor.Core.Models.CustomerConditions;
 using MisaNor.Core.Filter.OrderManagement.OrderType;
@@ -148,6 +150,18 @@ namespace MisaNor.Tests.Orders
 
             var delivery = await session.Step<OrderDeliveryInfoViewModel>(() => detail.OnOrderDeliveryInfoViewClickCommand.Execute(null));
             Assert.Equal(("20095", "Hamburg"), (delivery.Address.Location.PostalCode, delivery.Address.Location.City));
+        }
+
+        [Fact]
+        public async Task OpenOrdersNoticeShowsOnlyTheOpenOrders()
+        {
+            using var session = await AppSession.LoggedIn();
+            var id = await session.SaveOrder(await session.RecordOrder("0000100001", "100001"));
+
+            // what the Dashboard's aggregated open-orders notice runs
+            await session.Do(() => Command.Create<ShowOrderManagementViewCommand>().OnlyOpenOrders().Execute());
+            var overview = await session.Screen<OrderManagementViewModel>();
+            Assert.Equal(new[] { id }, await session.OpenOrders(overview));
         }
     }
 }

@@ -7,7 +7,7 @@ namespace MisaNor.Core.Commands.Orders
 {
     /// <summary>
     /// Opens the order list. Calling OnlyOpenOrders sets the ShowOnlyOpenOrders property and
-    /// returns the command for chaining.
+    /// returns the command for chaining; the list then shows only the open orders.
     /// </summary>
     public class ShowOrderManagementViewCommand : ViewDispatchingCommand
     {
@@ -25,7 +25,7 @@ namespace MisaNor.Core.Commands.Orders
 
         public override void Execute(object parameter)
         {
-            NavigateTo<OrderManagementViewModel>();
+            NavigateTo<OrderManagementViewModel, OrderManagementViewModel.Parameter>(new OrderManagementViewModel.Parameter { OnlyOpenOrders = ShowOnlyOpenOrders });
         }
     }
 }

@@ -1,5 +1,6 @@
 using MisaNor.Core.Extensions;
 using MisaNor.Core.Filter;
+using MisaNor.Core.Filter.OrderManagement.OrderStatus;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Users;
@@ -147,6 +148,10 @@ namespace MisaNor.Core.ViewModels.Orders
             await base.Initialize();
 
             Init();
+
+            // The open-orders switch starts the list with the open-order filter set.
+            if (NavigationParameter.OnlyOpenOrders)
+                Filters = new List<BaseFilter<BaseOrder>> { new OpenOrderFilter() };
             
             // MinDateForOrders is set before ApplyFilter because the service query reads it.
             MinDateForOrders = NavigationParameter.MinDate;
@@ -488,6 +493,7 @@ namespace MisaNor.Core.ViewModels.Orders
             /// An empty CustomerId is passed to the service as is, not as null.
             /// </summary>
             public string CustomerId { get; internal set; } = string.Empty;
+            public bool OnlyOpenOrders { get; internal set; }
         }
     }
 }
