@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MisaNor.Core;
 using MisaNor.Core.Models.Orders;
 using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.Services.Articles;
+using MisaNor.Core.Services.Orders;
 using MisaNor.Core.ViewModels.Orders;
 using MisaNor.Core.ViewModels.Pdf;
 using MisaNor.Core.ViewModels.Seminars;
@@ -115,6 +118,23 @@ namespace MisaNor.Tests.Orders
             await AppSession.Until(() => session.Shown == overview);
             Assert.Empty(await session.Db().Table<OrderSeminar>().Where(item => item.Id == id).ToListAsync());
             Assert.False(File.Exists(receipt));
+        }
+
+        [Fact]
+        public async Task ReceiptOfABookingWithoutItsLinesReadsThemBack()
+        {
+            using var session = await AppSession.LoggedIn();
+            var booking = await BookSeminar(session, 1);
+            NameParticipants(booking);
+            var id = await FinishSeminar(session, booking);
+
+            // the stored booking handed over with an empty seminar list: the lines come from the
+            // database
+            var order = await session.Resolve<ISeminarOrderService>().GetSeminarOrderByType<OrderSeminar>(id);
+            order.ShoppingCartItemSeminar = new List<ShoppingCartItemSeminar>();
+            string receipt = null;
+            await session.Do(async () => receipt = await session.Resolve<ISeminarService>().CreateSeminarPdf(order));
+            Assert.Contains("S00001", File.ReadAllLines(receipt));
         }
     }
 }

@@ -178,23 +178,6 @@ namespace MisaNor.Core.Services.Articles
 
             pdf.AddChild(new PdfTreePlain(Color.Transparent) { Height = 40 });
 
-            // The row count is read before the null/empty check below reloads the items, so a null
-            // list throws here and an empty list sizes the table for the header only while the
-            // reloaded items are then written into rows beyond it.
-            var rows = seminar.ShoppingCartItemSeminar.Count + 1;
-            var shoppingCartTable = new PdfTreeTable(rows, 8);
-            shoppingCartTable.AddChild(0, 0, new PdfTreeText("Seminar-Bezeichnung") { FontSize = tableFontSize }, 170);
-            shoppingCartTable.AddChild(0, 1, new PdfTreeText("Buch.-Nr.") { FontSize = tableFontSize });
-            shoppingCartTable.AddChild(0, 2, new PdfTreeText("Termine") { FontSize = tableFontSize });
-            shoppingCartTable.AddChild(0, 3, new PdfTreeText("Anzahl Teiln.") { FontSize = tableFontSize });
-            shoppingCartTable.AddChild(0, 4, new PdfTreeText("Zimmer Zeitraum von...bis") { FontSize = tableFontSize });
-            shoppingCartTable.AddChild(0, 5, new PdfTreeText("Anz. E Z") { FontSize = tableFontSize }, 50);
-            shoppingCartTable.AddChild(0, 6, new PdfTreeText("Anz. D Z") { FontSize = tableFontSize }, 50);
-            shoppingCartTable.AddChild(0, 7, new PdfTreeText("Ort") { FontSize = tableFontSize });
-
-            var row = 1;
-            var participants = new List<SeminarParticipant>();
-            var notices = new List<KeyValuePair<string, string>>();
             // Items missing from the passed order are reloaded from the local database by order
             // id; if that still yields nothing the PDF cannot be built and an exception is thrown
             // instead of producing a document without seminars.
@@ -210,6 +193,21 @@ namespace MisaNor.Core.Services.Articles
                 }
             }
 
+            // The table has a header row and one row per item, counted after the reload above.
+            var rows = seminar.ShoppingCartItemSeminar.Count + 1;
+            var shoppingCartTable = new PdfTreeTable(rows, 8);
+            shoppingCartTable.AddChild(0, 0, new PdfTreeText("Seminar-Bezeichnung") { FontSize = tableFontSize }, 170);
+            shoppingCartTable.AddChild(0, 1, new PdfTreeText("Buch.-Nr.") { FontSize = tableFontSize });
+            shoppingCartTable.AddChild(0, 2, new PdfTreeText("Termine") { FontSize = tableFontSize });
+            shoppingCartTable.AddChild(0, 3, new PdfTreeText("Anzahl Teiln.") { FontSize = tableFontSize });
+            shoppingCartTable.AddChild(0, 4, new PdfTreeText("Zimmer Zeitraum von...bis") { FontSize = tableFontSize });
+            shoppingCartTable.AddChild(0, 5, new PdfTreeText("Anz. E Z") { FontSize = tableFontSize }, 50);
+            shoppingCartTable.AddChild(0, 6, new PdfTreeText("Anz. D Z") { FontSize = tableFontSize }, 50);
+            shoppingCartTable.AddChild(0, 7, new PdfTreeText("Ort") { FontSize = tableFontSize });
+
+            var row = 1;
+            var participants = new List<SeminarParticipant>();
+            var notices = new List<KeyValuePair<string, string>>();
             foreach (var shoppingCartItemSeminar in seminar.ShoppingCartItemSeminar)
             {
                 // Seminar, its address and its participants are loaded lazily per item so that
