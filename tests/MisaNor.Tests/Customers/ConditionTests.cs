@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using MisaNor.Core.Models.CustomerConditions;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Products;
 using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.Services.CustomerConditions;
 using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Core.Wrapper.Conditions;
@@ -103,6 +106,10 @@ namespace MisaNor.Tests.Customers
             var screen = await OpenConditions(session);
             var pflege = screen.Products.Single(p => p.Id == "1001");
             await session.Reloaded(screen, () => screen.ProductItemClicked(pflege));
+            var service = DispatchProxy.Create<ICustomerConditionService, HeldLoad>();
+            var held = (HeldLoad)(object)service;
+            held.Service = session.Resolve<ICustomerConditionService>();
+            session.Setup.IoCProvider.RegisterSingleton(service);
             await session.Do(() => screen.OnEffectiveConditionsViewClickCommand.Execute(null));
 
             var effective = await session.Screen<EffectiveConditionsViewModel>(vm => !vm.IsLoading);
@@ -113,6 +120,41 @@ namespace MisaNor.Tests.Customers
             // the discount runs until the end of 2027
             await session.Do(() => effective.SelectedDate = new DateTime(2028, 1, 3));
             Assert.False(effective.ShowEffectiveDiscount);
+
+            // today picked and left again while today's discounts are still loading, that load
+            // the slower one: the shown discounts stay those of 2028
+            held.Hold = () => AppSession.Until(() => !effective.IsLoading);
+            await session.Do(async () =>
+            {
+                effective.SelectedDate = DateTime.Now.Date;
+                await AppSession.Until(() => held.Hold == null);
+                effective.SelectedDate = new DateTime(2028, 1, 3);
+            });
+            Assert.False(effective.ShowEffectiveDiscount);
+        }
+
+        /// <summary>
+        /// The condition service with its next discount load held until Hold's wait is over, as a
+        /// slow load is.
+        /// </summary>
+        public class HeldLoad : DispatchProxy
+        {
+            public ICustomerConditionService Service;
+            public Func<Task> Hold;
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                var hold = method.Name == nameof(ICustomerConditionService.GetDiscountWrappers) ? Hold : null;
+                if (hold == null) return method.Invoke(Service, args);
+                Hold = null;
+                return Held(hold, method, args);
+            }
+
+            private async Task<List<DiscountWrapper>> Held(Func<Task> hold, MethodInfo method, object[] args)
+            {
+                await hold();
+                return await (Task<List<DiscountWrapper>>)method.Invoke(Service, args);
+            }
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace MisaNor.Core.ViewModels.Customers
 				_selectedDate = value;
 				// Every date change reloads the data and recomputes the effective discount.
 				// ApplyConfig is async void, so a quick run of changes can start overlapping
-				// loads.
+				// loads; only the load for the date still selected shows its discounts.
 				ApplyConfig();
 				RaisePropertyChanged(() => SelectedDate);
 			}
@@ -144,17 +144,24 @@ namespace MisaNor.Core.ViewModels.Customers
 			}
 
 			IsLoading = true;
+			var date = SelectedDate;
 			var customers = await _customerService.GetCustomerOrderedByGroup(includeCustomers: true);
 			var customer = customers.FirstOrDefault(item => item.Id == _config.IndividualsId);
 
 			var productGroups = await _productService.GetProductWrappers();
 			var product = productGroups.FirstOrDefault(item => item.Id == _config.ProductId);
 
-			Discounts = await _customerConditionService.GetDiscountWrappers(SelectedDate,
+			var discounts = await _customerConditionService.GetDiscountWrappers(date,
 				customer,
 				product,
 				customers,
 				productGroups);
+
+			// A load overtaken by a later date change is dropped; the later load shows its own.
+			if (date != SelectedDate)
+				return;
+
+			Discounts = discounts;
 
 			// Only the first discount flagged as effective is shown. When none is flagged, the
 			// effective panel is hidden.
