@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -162,6 +163,29 @@ namespace MisaNor.Tests.Orders
             await session.Do(() => Command.Create<ShowOrderManagementViewCommand>().OnlyOpenOrders().Execute());
             var overview = await session.Screen<OrderManagementViewModel>();
             Assert.Equal(new[] { id }, await session.OpenOrders(overview));
+        }
+
+        [Fact]
+        public async Task OrderTypeOfAClosedDayIsRevertedAtEveryChange()
+        {
+            using var session = await AppSession.LoggedIn();
+            var id = await session.SaveOrder(await session.RecordOrder("0000100001", "100001"));
+            // the order's day has its travel report written, so the order's type is fixed
+            var order = await session.Db().Table<Order>().Where(item => item.Id == id).FirstAsync();
+            order.OrderDate = DateTime.Now.Date;
+            await session.Db().UpdateAsync(order);
+            await session.Db().InsertAsync(new TravelReport { CreatingUserId = AppSession.Rep, Date = order.OrderDate, SyncStatus = SynchronizationStatus.Inserted });
+            var overview = await session.OpenTile<OrderManagementViewModel>("Auftragsübersicht");
+            var update = await session.ShowOrder<UpdateOrderViewModel>(overview, id, screen => screen.SelectedGroup != null);
+
+            for (var change = 1; change <= 2; change++)
+            {
+                var popup = session.Setup.PopupCreator.Last;
+                await session.Do(() => update.CurrentOrderType = OrderType.OrderWithoutVisit);
+                Assert.NotSame(popup, session.Setup.PopupCreator.Last);
+                Assert.Equal("Der zugehörige Auftrag ist bereits abgeschlossen. Der Auftragstyp kann nicht mehr bearbeitet werden.", session.Setup.PopupCreator.Last.Message);
+                Assert.Equal(OrderType.OrderWithVisit, update.CurrentOrderType);
+            }
         }
     }
 }

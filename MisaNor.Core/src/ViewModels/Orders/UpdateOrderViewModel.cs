@@ -39,7 +39,7 @@ namespace MisaNor.Core.ViewModels.Orders
         private bool _inital;
         /// <summary>
         /// Set once the "order closed" popup has been shown, so the reverting assignment in
-        /// ChangeOrderType does not show it again.
+        /// ChangeOrderType does not show it again; that reverting run clears it for the next change.
         /// </summary>
         private bool _orderTypeResetted;
 
@@ -281,7 +281,8 @@ namespace MisaNor.Core.ViewModels.Orders
             {
                 // If the order type can no longer be edited, the type is toggled to the other
                 // value, OrderWithVisit or OrderWithoutVisit. That assignment runs this method again with _inital
-                // false, and _orderTypeResetted stops a second popup and a further toggle.
+                // false, and _orderTypeResetted stops a second popup and a further toggle; that run
+                // clears it, so every later change is warned about and reverted as well.
                 if (await _orderService.CheckIfOrderTypeCanBeEdited(CurrentOrder))
                 {
                     // DataHasChanged takes whatever the service returns, so a change reporting
@@ -295,6 +296,10 @@ namespace MisaNor.Core.ViewModels.Orders
                         _popupCreator.ShowSimplePopup(new PopupOptions("Achtung", "Der zugehörige Auftrag ist bereits abgeschlossen. Der Auftragstyp kann nicht mehr bearbeitet werden."));
                         _orderTypeResetted = true;
                         CurrentOrderType = CurrentOrderType != OrderType.OrderWithVisit ? OrderType.OrderWithVisit : OrderType.OrderWithoutVisit;
+                    }
+                    else
+                    {
+                        _orderTypeResetted = false;
                     }
                 }
                 RaisePropertyChanged(() => CurrentOrderType);
