@@ -215,8 +215,9 @@ namespace MisaNor.Core.Wrapper.Orders.Management
         /// <inheritdoc />
         public override bool IsVisible
         {
-            // Shopping cart entries are always visible, whatever their header's state.
-            get => true;
+            // An entry without a header is always visible; one with a header is shown only while
+            // that header is visible and open. Writes are ignored.
+            get => Header == null || Header.IsVisible && Header.IsOpen;
             set
             {
             }
