@@ -402,8 +402,7 @@ namespace MisaNor.Core.Extensions
 			if (items == null || !items.Any())
 				return;
 
-			// A failed write is only logged; the cache is still updated below, so cache and
-			// database can disagree afterwards.
+			// A failed write is logged and rethrown, so the cache below is left as it was.
 			try
 			{
 				if (!onlyLocal)
@@ -426,6 +425,7 @@ namespace MisaNor.Core.Extensions
 				Logger.Error($"Error für Model={typeof(T).FullName}");
 				Logger.Log(e.Message, Severity.Error);
 				Logger.Log(e.StackTrace, Severity.Error);
+				throw;
 			}
 
 			if (markAsDirty) conn.MarkListAsDirty(items);

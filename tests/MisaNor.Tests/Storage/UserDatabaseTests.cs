@@ -94,5 +94,21 @@ namespace MisaNor.Tests.Storage
             await db.Commit();
             Assert.False(db.IsTransactionOpen());
         }
+
+        [Fact]
+        public async Task AFailedWriteOfSeveralItemsIsReportedAndLeavesTheCacheAsStored()
+        {
+            Assert.True(await Initialization.SetupConnection("rep4"));
+            var db = _setup.IoCProvider.Resolve<IDatabaseConnectionService>().MainConnection;
+            var moved = (await db.GetTable<CustomerChangeReason>()).Single(reason => reason.Reason == "Kunde ist umgezogen");
+
+            // The database refuses writes, so the changed reason is not stored.
+            await db.ExecuteScalarAsync<int>("PRAGMA query_only = ON");
+            var changed = new CustomerChangeReason { Id = moved.Id, Reason = "Kunde ist verzogen" };
+            await Assert.ThrowsAnyAsync<Exception>(() => db.UpdateItems(new List<CustomerChangeReason> { changed }));
+            await db.ExecuteScalarAsync<int>("PRAGMA query_only = OFF");
+
+            Assert.Contains(await db.GetTable<CustomerChangeReason>(), reason => reason.Id == moved.Id && reason.Reason == "Kunde ist umgezogen");
+        }
     }
 }
