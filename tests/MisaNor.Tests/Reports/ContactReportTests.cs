@@ -69,6 +69,25 @@ namespace MisaNor.Tests.Reports
         }
 
         [Fact]
+        public async Task VisitReportIsSavedWhenItsOrderIsNoLongerStored()
+        {
+            using var session = await ReportScreens.Start();
+            var singles = await session.SingleReportsOfNewDayReport(Friday);
+            await session.Do(() => singles.ShowNewCustomerContactViewModel());
+            var report = Assert.IsType<NewCustomerContactReportViewModel>(session.Shown);
+            var db = session.Db();
+            var order = await db.Table<Order>().Where(o => o.CustomerId == "0000100001").FirstAsync();
+            await session.Do(() => report.ChooseOrderCommand.Execute(order));
+
+            // The chosen order is removed from the device before the report is saved.
+            await db.DeleteAsync(order);
+            report.Annotation = "Auftrag storniert";
+            await session.Do(() => report.SaveReportCommand.Execute(null));
+            Assert.Same(singles, session.Shown);
+            Assert.Equal("Auftrag storniert", Assert.Single(await db.Table<CustomerContactReport>().Where(r => r.OrderId == order.Id).ToListAsync()).Annotation);
+        }
+
+        [Fact]
         public async Task InterestReportNeedsAProspectAndIsStoredForIt()
         {
             using var session = await ReportScreens.Start();

@@ -76,7 +76,7 @@ namespace MisaNor.Core.Services.Reports
         }
 
         /// <summary>
-        /// If the report is a customer contact report with an order, the order's ContractDate is
+        /// If the report is a customer contact report with a stored order, the order's ContractDate is
         /// first moved to the report date and the order is marked for sync. After that the report
         /// itself is saved.
         /// </summary>
@@ -102,9 +102,9 @@ namespace MisaNor.Core.Services.Reports
                 var orderService = Mvx.IoCProvider.Resolve<IOrderService>();
                 var order = await orderService.GetOrderForOrderId(ccr.OrderId);
 
-                // The order is only updated and marked for sync when the date has really changed,
-                // so no needless sync traffic is created.
-                if (order.ContractDate != report.Date)
+                // The order is only updated and marked for sync when it is still stored and the
+                // date has really changed, so no needless sync traffic is created.
+                if (order != null && order.ContractDate != report.Date)
                 {
                     order.ContractDate = report.Date;
                     _synchronizationService.MarkForUpdate(order);
