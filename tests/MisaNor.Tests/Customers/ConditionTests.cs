@@ -3,15 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using MisaNor.Core.Models.Articles;
 using MisaNor.Core.Models.CustomerConditions;
 using MisaNor.Core.Models.Customers;
 using MisaNor.Core.Models.Products;
 using MisaNor.Core.Models.Synchronization;
+using MisaNor.Core.RestWrapper.CustomerConditions;
 using MisaNor.Core.Services.CustomerConditions;
+using MisaNor.Core.Services.Synchronization;
 using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Core.Wrapper.Conditions;
 using MisaNor.Tests.Session;
+using Prinonor.Common.Sqlite.Services;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace MisaNor.Tests.Customers
@@ -132,6 +137,27 @@ namespace MisaNor.Tests.Customers
             });
             Assert.False(effective.ShowEffectiveDiscount);
         }
+
+        [Fact]
+        public async Task ALaterRecordOfAPriceInTheSameDownloadedPageReplacesTheEarlierOne()
+        {
+            using var session = await CustomerSteps.LoggedIn();
+            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+
+            // One page: the price of 100001 changed, then deleted; the price of 100002 changed twice.
+            var page = JsonConvert.DeserializeObject<CustomerConditionListRestWrapper>("{\"customer_conditions\": [" +
+                string.Join(",", GrossPrice("100001", "13.00", ""), GrossPrice("100001", "13.00", "X"),
+                    GrossPrice("100002", "10.50", ""), GrossPrice("100002", "11.00", "")) + "]}");
+            Assert.True(await page.Migrate(db, session.Resolve<ISynchronizationService>()));
+
+            var prices = await db.Table<GrossPriceDuration>().ToListAsync();
+            Assert.DoesNotContain(prices, price => price.BaseArticleId == "100001");
+            Assert.Equal(11.00m, Assert.Single(prices, price => price.BaseArticleId == "100002").AmountValue);
+        }
+
+        private static string GrossPrice(string article, string amount, string deleteFlag) =>
+            "{\"IDOC\":{\"E1KOMG\":{\"KSCHL\":\"PR00\",\"KOTABNR\":\"904\",\"MATNR\":\"" + article + "\",\"E1KONH\":{\"KNUMH\":\"0000700001\"," +
+            "\"DATAB\":\"2026-01-01\",\"DATBI\":\"9999-12-31\",\"E1KONP\":{\"KBETR\":\"" + amount + "\",\"KONWA\":\"EUR\",\"LOEVM_KO\":\"" + deleteFlag + "\"}}}}}";
 
         /// <summary>
         /// The condition service with its next discount load held until Hold's wait is over, as a

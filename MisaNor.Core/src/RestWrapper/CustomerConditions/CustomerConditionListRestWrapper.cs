@@ -605,6 +605,9 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
             // durations.
             var localGrossPrice = await connection.GetItem<GrossPriceDuration>(item => item.ValidFrom == grossPrice.ValidFrom &&
                  item.ValidUntil == grossPrice.ValidUntil && item.BaseArticleId == grossPrice.BaseArticleId);
+            // An earlier record of this page for the same article and validity range is replaced.
+            _grossPrices.RemoveAll(item => item.ValidFrom == grossPrice.ValidFrom &&
+                                           item.ValidUntil == grossPrice.ValidUntil && item.BaseArticleId == grossPrice.BaseArticleId);
 
             if (DeleteCondition(wrapper))
             {
@@ -620,16 +623,12 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
                 grossPrice.Id = localGrossPrice.Id;
                 grossPrice.DocNum = GetHigherDocNum(grossPrice.DocNum, localGrossPrice.DocNum);
             }
-            // Only the first record per article and validity range in this page is queued. Later
-            // duplicates in the same page are ignored.
-            var exists = 0 <= _grossPrices.FindIndex(item => item.ValidFrom == grossPrice.ValidFrom &&
-                                                             item.ValidUntil == grossPrice.ValidUntil && item.BaseArticleId == grossPrice.BaseArticleId);
-            if(!exists) _grossPrices.Add(grossPrice);
+            _grossPrices.Add(grossPrice);
         }
         
         /// <summary>
         /// Only table 004 is imported for ZUPE. The handling otherwise matches HandleGrossPrice,
-        /// including first-wins deduplication within the page.
+        /// including the later record within the page replacing an earlier one.
         /// </summary>
         private async Task HandleRecommendedPrice(CustomerConditionRestWrapper wrapper, SQLiteAsyncConnection connection)
         {
@@ -649,6 +648,8 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
 
             var localRecommendedPrice = await connection.GetItem<RecommendedRetailPriceDuration>(item => item.ValidFrom == recommendedPrice.ValidFrom &&
                 item.ValidUntil == recommendedPrice.ValidUntil && item.BaseArticleId == recommendedPrice.BaseArticleId);
+            _recommendedPrices.RemoveAll(item => item.ValidFrom == recommendedPrice.ValidFrom &&
+                                                 item.ValidUntil == recommendedPrice.ValidUntil && item.BaseArticleId == recommendedPrice.BaseArticleId);
 
             if (DeleteCondition(wrapper))
             {
@@ -663,9 +664,7 @@ namespace MisaNor.Core.RestWrapper.CustomerConditions
                 recommendedPrice.Id = localRecommendedPrice.Id;
                 recommendedPrice.DocNum = GetHigherDocNum(recommendedPrice.DocNum, localRecommendedPrice.DocNum);
             }
-            var exists = 0 <= _recommendedPrices.FindIndex(item => item.ValidFrom == recommendedPrice.ValidFrom &&
-                                                                   item.ValidUntil == recommendedPrice.ValidUntil && item.BaseArticleId == recommendedPrice.BaseArticleId);
-            if (!exists) _recommendedPrices.Add(recommendedPrice);
+            _recommendedPrices.Add(recommendedPrice);
         }
     }
 }
