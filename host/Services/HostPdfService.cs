@@ -112,8 +112,8 @@ namespace MisaNor.Host.Services
         }
 
         /// <summary>
-        /// As on UWP: true once a request was sent, also when its status was an error and nothing
-        /// was saved (unless throwsHttpException); false without network or after another error.
+        /// As on UWP: true once the file was saved; false when the status was an error (unless
+        /// throwsHttpException), without network or after another error.
         /// </summary>
         public new async Task<bool> DownloadPdf(Uri uri, string filename, List<string> folders, bool throwsHttpException = false)
         {
@@ -142,6 +142,7 @@ namespace MisaNor.Host.Services
                     catch (HttpRequestException exception)
                     {
                         Logger.Log(exception.Message, Severity.Warning);
+                        return false;
                     }
 
                     return true;

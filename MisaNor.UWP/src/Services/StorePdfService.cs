@@ -135,8 +135,8 @@ namespace MisaNor.UWP.Services
         }
 
         /// <summary>
-        /// Returns true when a request was sent, even if the HTTP status was an error and nothing
-        /// was saved, unless throwsHttpException is set. It returns false with no report when there
+        /// Returns true when the file was saved. An HTTP error status is reported and returns false,
+        /// or is thrown when throwsHttpException is set. It returns false with no report when there
         /// is no network, and false after reporting any other exception.
         /// </summary>
         public async Task<bool> DownloadPdf(Uri uri, string filename, List<string> folders, bool throwsHttpException = false)
@@ -169,7 +169,7 @@ namespace MisaNor.UWP.Services
                     HttpRequestException httpExceptionStatusCode = null;
                     try
                     {
-                        // A non-success status skips saving. That path still reaches "return true"
+                        // A non-success status skips saving, and the method then returns false
                         // unless throwsHttpException is set.
                         response.EnsureSuccessStatusCode();
 
@@ -195,7 +195,7 @@ namespace MisaNor.UWP.Services
                         }
                     }
 
-                    return true;
+                    return httpExceptionStatusCode == null;
                 }
             }
             catch (Exception exception)

@@ -44,6 +44,21 @@ namespace MisaNor.Tests.Orders
         }
 
         [Fact]
+        public async Task ABillPdfTheServerDoesNotDeliverIsNeitherShownNorMarkedDownloaded()
+        {
+            using var session = await AppSession.LoggedIn("V12", "vertrieb102");
+            var customer = await session.OpenCustomer("0000200001");
+            var bills = await session.Step<BillManagementViewModel>(() => customer.ShowBillManagementViewCommand.Execute(null));
+            var entry = Assert.Single(bills.Bills.OfType<BillEntry>());
+
+            // The stand-in answers 404 for the PDF of 90000002.
+            await session.Do(() => bills.ItemClicked(entry));
+            Assert.Same(bills, session.Shown);
+            Assert.Equal("Momentan kann keine Verbindung zur Zentrale hergestellt werden. Bitte versuchen Sie es erneut.", session.Setup.PopupCreator.Last.Message);
+            Assert.False((await session.Db().Table<BillMedia>().Where(media => media.BillId == "90000002").FirstAsync()).Downloaded);
+        }
+
+        [Fact]
         public async Task ArticlesBilledLinesAreOnlyThoseOfTheRepsCustomers()
         {
             using var session = await AppSession.LoggedIn();

@@ -375,6 +375,8 @@ namespace MisaNor.Core.Services.Orders
                     await PdfService.DownloadPdf(url, media.PdfFileName, GlobalConstants.BillPdfFolderName, false);
 
                 await MainConnection.UpdateItem(media);
+                // A download that saved nothing (no network or an error status) is a failure.
+                return media.Downloaded;
             }
             catch (PdfDownloadException e)
             {
@@ -393,8 +395,8 @@ namespace MisaNor.Core.Services.Orders
             catch (Exception e)
             {
                 Logger.Log(e.Message, Severity.Error);
-                // Returns false only for errors other than PdfDownloadException; a PDF status
-                // error still returns true.
+                // Returns false for errors other than PdfDownloadException; a PDF status error
+                // thrown as PdfDownloadException still returns true.
                 return false;
             }
 
