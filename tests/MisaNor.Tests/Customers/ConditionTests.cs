@@ -15,7 +15,6 @@ using MisaNor.Core.ViewModels.CustomerConditions;
 using MisaNor.Core.ViewModels.Customers;
 using MisaNor.Core.Wrapper.Conditions;
 using MisaNor.Tests.Session;
-using Prinonor.Common.Sqlite.Services;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -142,7 +141,7 @@ namespace MisaNor.Tests.Customers
         public async Task ALaterRecordOfAPriceInTheSameDownloadedPageReplacesTheEarlierOne()
         {
             using var session = await CustomerSteps.LoggedIn();
-            var db = session.Resolve<IDatabaseConnectionService>().MainConnection;
+            var db = session.Db();
 
             // One page: the price of 100001 changed, then deleted; the price of 100002 changed twice.
             var page = JsonConvert.DeserializeObject<CustomerConditionListRestWrapper>("{\"customer_conditions\": [" +
